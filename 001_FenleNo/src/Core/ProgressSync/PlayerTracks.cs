@@ -49,23 +49,23 @@ public static class PlayerTracks
         {
             refs.Add(track.IsExternal
                 ? new TrackRef(
-                    Index: null,
-                    Language: Blank(track.Language),
+                    N: null,
+                    Lang: Blank(track.Language),
                     Codec: Blank(track.Codec),
-                    Channels: null,
+                    Ch: null,
                     Title: Blank(track.Title),
                     Forced: track.IsForced,
                     Pid: null,
-                    ExternalName: ExternalName(track.ExternalFilename, track.Title))
+                    File: ExternalName(track.ExternalFilename, track.Title))
                 : new TrackRef(
-                    Index: embeddedIndex++,
-                    Language: Blank(track.Language),
+                    N: embeddedIndex++,
+                    Lang: Blank(track.Language),
                     Codec: Blank(track.Codec),
-                    Channels: track.Channels > 0 ? (int)track.Channels : null,
+                    Ch: track.Channels > 0 ? (int)track.Channels : null,
                     Title: Blank(track.Title),
                     Forced: track.IsForced,
                     Pid: transportStream && track.DemuxerId is > 0 and <= int.MaxValue ? (int)track.DemuxerId : null,
-                    ExternalName: null));
+                    File: null));
         }
         return refs;
     }

@@ -1,5 +1,4 @@
 using System.Linq;
-using FenleNo.Core.Utils;
 
 namespace FenleNo.Core.ProgressSync;
 

@@ -1,7 +1,5 @@
 using System.Text;
 using System.Text.Json;
-using FenleNo.Core.Preferences;
-using FenleNo.Core.Services.Monetization;
 
 namespace FenleNo.Core.ProgressSync;
 
