@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
 using Grpc.Core;
 
-namespace FenleNo.Core.Grpc;
+namespace FenleNo.Core.Services;
 
 /// <summary>
 /// Positional record, so value equality compares all four fields, tokens included.

@@ -1,4 +1,5 @@
 using System;
+using FenleNo.Core.Utilities;
 using Grpc.Core;
 
 namespace FenleNo.Core.Services;

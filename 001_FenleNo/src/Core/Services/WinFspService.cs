@@ -101,3 +101,11 @@ internal static class WinFspService
         return IsMountManagerEnabled == enabled ? WinFspSettingResult.Changed : WinFspSettingResult.Failed;
     }
 }
+
+/// <summary>How a change of the WinFsp mount-manager setting ended.</summary>
+internal enum WinFspSettingResult
+{
+    Changed,
+    Cancelled,
+    Failed,
+}

@@ -1,3 +1,5 @@
+using FenleNo.Core.Services;
+
 namespace FenleNo.Core.Utilities;
 
 /// <summary>
