@@ -78,10 +78,10 @@ public static class DsdSelfTest
         Check("reset restarts the marker phase", restarted[3] == 0x05);
 
         var silence = new byte[8];
-        // One channel and two groups give 2 × 4 bytes. Bytes 1 and 3 are the data positions
-        // checked for the idle pattern.
+        // One channel and two groups give 2 × 4 bytes. Bytes 1 and 2 are the data positions
+        // checked for the idle pattern; byte 3 is the marker, as in Encode32.
         DopEncoder.EncodeSilence32(silence, channels: 1, groups: 2);
-        Check("DoP silence uses the idle pattern", silence[1] == 0x69 && silence[3] == 0x69);
+        Check("DoP silence uses the idle pattern", silence[1] == 0x69 && silence[2] == 0x69);
 
         // planar split: alternating bytes into two halves
         var stereo = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };

@@ -1,0 +1,31 @@
+using FenleNo.Core.Media.Sacd;
+
+namespace FenleNo.Core.Media.Dsd;
+
+/// <summary>Opens a DSD source from a local path, an http URL or a sacd:// URL.</summary>
+public static class DsdSourceOpener
+{
+    /// <summary>The source, or null when the address does not hold DSD this reader can play.</summary>
+    public static IDsdSource? Open(string url)
+    {
+        Stream? stream = url.StartsWith("sacd://", StringComparison.OrdinalIgnoreCase)
+            ? SacdProtocol.Open(url)
+            : url.StartsWith("http", StringComparison.OrdinalIgnoreCase)
+                ? HttpRangeStream.TryOpen(url)
+                : new FileStream(url, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        return stream is null ? null : Parse(stream);
+    }
+
+    /// <summary>Parses a DSF stream, taking ownership of it; null when it is not one.</summary>
+    public static IDsdSource? Parse(Stream stream)
+    {
+        // A forward-only stream (an SACD area) is buffered so the header can be read and sought.
+        if (!stream.CanSeek)
+        {
+            var copy = new MemoryStream();
+            using (stream) stream.CopyTo(copy);
+            stream = copy;
+        }
+        return DsfDsdSource.TryOpen(stream, ownsStream: true);
+    }
+}
