@@ -107,6 +107,91 @@ internal static unsafe class AsioNative
         return vtable[index];
     }
 
+    // IASIO vtable, after IUnknown's QueryInterface (0), AddRef (1) and Release (2). ASIO's
+    // "long" is 32 bits; the methods are thiscall (the x64 ABI ignores that distinction).
+    internal static uint Release(nint asio)
+        => ((delegate* unmanaged[Stdcall]<nint, uint>)Slot(asio, 2))(asio);
+
+    internal static int Init(nint asio, nint systemHandle)
+        => ((delegate* unmanaged[Thiscall]<nint, nint, int>)Slot(asio, 3))(asio, systemHandle);
+
+    internal static void GetDriverName(nint asio, byte* name)
+        => ((delegate* unmanaged[Thiscall]<nint, byte*, void>)Slot(asio, 4))(asio, name);
+
+    internal static void GetErrorMessage(nint asio, byte* message)
+        => ((delegate* unmanaged[Thiscall]<nint, byte*, void>)Slot(asio, 6))(asio, message);
+
+    internal static int Start(nint asio)
+        => ((delegate* unmanaged[Thiscall]<nint, int>)Slot(asio, 7))(asio);
+
+    internal static int Stop(nint asio)
+        => ((delegate* unmanaged[Thiscall]<nint, int>)Slot(asio, 8))(asio);
+
+    internal static int GetChannels(nint asio, out int inputs, out int outputs)
+    {
+        int i, o;
+        var rc = ((delegate* unmanaged[Thiscall]<nint, int*, int*, int>)Slot(asio, 9))(asio, &i, &o);
+        (inputs, outputs) = (i, o);
+        return rc;
+    }
+
+    internal static int GetLatencies(nint asio, out int input, out int output)
+    {
+        int i, o;
+        var rc = ((delegate* unmanaged[Thiscall]<nint, int*, int*, int>)Slot(asio, 10))(asio, &i, &o);
+        (input, output) = (i, o);
+        return rc;
+    }
+
+    internal static int GetBufferSize(nint asio, out int min, out int max, out int preferred, out int granularity)
+    {
+        int a, b, c, d;
+        var rc = ((delegate* unmanaged[Thiscall]<nint, int*, int*, int*, int*, int>)Slot(asio, 11))(asio, &a, &b, &c, &d);
+        (min, max, preferred, granularity) = (a, b, c, d);
+        return rc;
+    }
+
+    internal static int CanSampleRate(nint asio, double rate)
+        => ((delegate* unmanaged[Thiscall]<nint, double, int>)Slot(asio, 12))(asio, rate);
+
+    internal static int GetSampleRate(nint asio, out double rate)
+    {
+        double r;
+        var rc = ((delegate* unmanaged[Thiscall]<nint, double*, int>)Slot(asio, 13))(asio, &r);
+        rate = r;
+        return rc;
+    }
+
+    internal static int SetSampleRate(nint asio, double rate)
+        => ((delegate* unmanaged[Thiscall]<nint, double, int>)Slot(asio, 14))(asio, rate);
+
+    /// <summary>getSamplePosition: the sample count and the system time in nanoseconds.</summary>
+    internal static int GetSamplePosition(nint asio, out long samples, out long timeStamp)
+    {
+        ulong s, t;
+        var rc = ((delegate* unmanaged[Thiscall]<nint, ulong*, ulong*, int>)Slot(asio, 17))(asio, &s, &t);
+        (samples, timeStamp) = (Recombine(s), Recombine(t));
+        return rc;
+    }
+
+    internal static int GetChannelInfo(nint asio, ref ChannelInfo info)
+    {
+        fixed (ChannelInfo* p = &info)
+            return ((delegate* unmanaged[Thiscall]<nint, ChannelInfo*, int>)Slot(asio, 18))(asio, p);
+    }
+
+    internal static int CreateBuffers(nint asio, BufferInfo* infos, int channels, int bufferSize, void* callbacks)
+        => ((delegate* unmanaged[Thiscall]<nint, BufferInfo*, int, int, void*, int>)Slot(asio, 19))(asio, infos, channels, bufferSize, callbacks);
+
+    internal static int DisposeBuffers(nint asio)
+        => ((delegate* unmanaged[Thiscall]<nint, int>)Slot(asio, 20))(asio);
+
+    internal static int Future(nint asio, int selector, void* parameter)
+        => ((delegate* unmanaged[Thiscall]<nint, int, void*, int>)Slot(asio, 22))(asio, selector, parameter);
+
+    internal static int OutputReady(nint asio)
+        => ((delegate* unmanaged[Thiscall]<nint, int>)Slot(asio, 23))(asio);
+
     /// <summary>Turns a raw 64-bit read of an ASIO sample position into its value.</summary>
     /// <remarks>
     /// ASIO stores the high word first, so the two halves of a raw little-endian read are swapped.

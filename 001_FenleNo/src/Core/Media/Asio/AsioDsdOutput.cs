@@ -80,10 +80,10 @@ public sealed class AsioDsdOutput : IDisposable
 
         // Rounds down to a multiple of 8 bits. For example, a preferred size of 2050 becomes 2048
         // bits, which is 256 bytes per channel.
-        int bits = sizes.Value.preferred & -8;
+        int bits = sizes.Value.Preferred & -8;
         if (bits < 8)
         {
-            _log?.Invoke($"[asio] unusable DSD buffer size {sizes.Value.preferred}");
+            _log?.Invoke($"[asio] unusable DSD buffer size {sizes.Value.Preferred}");
             return false;
         }
 

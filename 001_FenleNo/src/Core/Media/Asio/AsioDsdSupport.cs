@@ -153,7 +153,7 @@ public static class AsioDsdSupport
             }
 
             // Missing channel information counts as zero outputs.
-            int outputs = driver.Channels?.output ?? 0;
+            int outputs = driver.Channels?.Outputs ?? 0;
             if (outputs <= 0)
             {
                 rejected.Add(new AsioDriverRejection(entry, "the driver has no outputs"));

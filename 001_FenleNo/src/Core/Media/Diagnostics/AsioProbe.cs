@@ -91,7 +91,7 @@ public static class AsioProbe
     {
         report.AppendLine($"-- {entry.Name} --");
 
-        using var driver = AsioDriver.TryLoad(entry);
+        using var driver = AsioDriver.TryLoad(entry, null);
         if (driver == null) { report.AppendLine("  CoCreateInstance failed."); report.AppendLine(); return; }
 
         // The desktop window is passed as the owner handle because the probe has no window of its

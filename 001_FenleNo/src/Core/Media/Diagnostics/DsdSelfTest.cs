@@ -325,7 +325,7 @@ public static class DsdSelfTest
         {
             // The active device may be null. The routing is still resolved and shown with no
             // device.
-            var plan = AudioOutputPlan.Resolve(AudioSourceProfile.Dsd(rate, 2), active, deviceStandardDop: true);
+            var plan = AudioOutputPlan.Resolve(AudioSourceProfile.Dsd(rate, 2), active);
             sb.AppendLine($"  {DsdFormat.DisplayName(rate),-8} → {plan.Mode,-6} " +
                           $"@ {plan.SampleRate,8} Hz   {plan.Reason}");
         }
