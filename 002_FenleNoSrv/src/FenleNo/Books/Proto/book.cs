@@ -148,7 +148,7 @@ namespace FenleNo.Books.Proto {
     /// The default is the enum's zero entry, so it is also the value that is left off the wire and
     /// that MergeFrom never copies.
     /// </summary>
-    private global::FenleNo.Books.Proto.Baseline baseline_ = global::FenleNo.Books.Proto.Baseline.BaselineNone;
+    private global::FenleNo.Books.Proto.Baseline baseline_ = global::FenleNo.Books.Proto.Baseline.None;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute, global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public global::FenleNo.Books.Proto.Baseline Baseline {
       get { return baseline_; }
@@ -254,7 +254,7 @@ namespace FenleNo.Books.Proto {
       if (Italic != false) hash ^= Italic.GetHashCode();
       if (Underline != false) hash ^= Underline.GetHashCode();
       if (Strike != false) hash ^= Strike.GetHashCode();
-      if (Baseline != global::FenleNo.Books.Proto.Baseline.BaselineNone) hash ^= Baseline.GetHashCode();
+      if (Baseline != global::FenleNo.Books.Proto.Baseline.None) hash ^= Baseline.GetHashCode();
       if (Color != 0) hash ^= Color.GetHashCode();
       if (UprightCombine != false) hash ^= UprightCombine.GetHashCode();
       if (Orientation != global::FenleNo.Books.Proto.Orientation.HorizontalLtr) hash ^= Orientation.GetHashCode();
@@ -310,7 +310,7 @@ namespace FenleNo.Books.Proto {
         output.WriteRawTag(56);
         output.WriteBool(Strike);
       }
-      if (Baseline != global::FenleNo.Books.Proto.Baseline.BaselineNone) {
+      if (Baseline != global::FenleNo.Books.Proto.Baseline.None) {
         output.WriteRawTag(64);
         output.WriteEnum((int) Baseline);
       }
@@ -364,7 +364,7 @@ namespace FenleNo.Books.Proto {
       if (Strike != false) {
         size += 1 + 1;
       }
-      if (Baseline != global::FenleNo.Books.Proto.Baseline.BaselineNone) {
+      if (Baseline != global::FenleNo.Books.Proto.Baseline.None) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Baseline);
       }
       if (Color != 0) {
@@ -413,7 +413,7 @@ namespace FenleNo.Books.Proto {
       if (other.Strike != false) {
         Strike = other.Strike;
       }
-      if (other.Baseline != global::FenleNo.Books.Proto.Baseline.BaselineNone) {
+      if (other.Baseline != global::FenleNo.Books.Proto.Baseline.None) {
         Baseline = other.Baseline;
       }
       if (other.Color != 0) {
