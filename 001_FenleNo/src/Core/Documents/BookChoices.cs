@@ -55,4 +55,6 @@ public enum ReaderTextKind
     Recognizing,
     Ready,
     Failed,
+    /// <summary>The page has no text to give and asking again will not change that.</summary>
+    Unavailable,
 }
