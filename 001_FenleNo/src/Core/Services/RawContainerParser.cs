@@ -103,9 +103,9 @@ namespace FenleNo.Core.Services
                 ? RawExifWriter.App1Segment(_ifd0, _exif, _gps) : null;
 
             byte[] image;
-            // Original copies the whole JPEG; any other output reads only the headers plus 16 KB
+            // Full copies the whole JPEG; any other output reads only the headers plus 16 KB
             // of scan data, which is enough for dimensions and tags.
-            if (output == RawPreviewExtractor.Output.Original)
+            if (output == RawPreviewExtractor.Output.Full)
             {
                 image = await _reader.Source.ReadAsync(best.Offset, (int)best.Length, _ct);
                 // Scanned candidates carry a guessed length, so the copy is cut just after the

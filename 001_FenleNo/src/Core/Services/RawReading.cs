@@ -1,5 +1,3 @@
-using FenleNo.Core.SmartPlay;
-
 namespace FenleNo.Core.Services;
 
 /// <summary>
