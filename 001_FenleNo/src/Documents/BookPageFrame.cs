@@ -54,6 +54,8 @@ sealed partial class BookPageFramePeer : FrameworkElementAutomationPeer
 {
     BookPageFrame _owner;
 
+    public BookPageFramePeer(BookPageFrame owner) : base(owner) => _owner = owner;
+
     /// <summary>
     /// A shown page with no base children still answers with an empty list rather than null.
     /// </summary>

@@ -68,7 +68,7 @@ internal sealed class BookTypesetting
     /// </summary>
     public string FamilyNames(RunStyle? style, string lang, bool preformatted)
     {
-        var fc = style?.FontClass ?? FontClass.Default;
+        var fc = style?.FontClass ?? FontClass.Unspecified;
         // Code keeps its monospace stack whatever serif or sans font the reader chose.
         if (preformatted || fc == FontClass.Monospace) return Mono(lang);
         return Font switch
@@ -89,14 +89,14 @@ internal sealed class BookTypesetting
     /// font choice or the book's font class asks for sans.</summary>
     public string VerticalFamily(RunStyle? style, string lang)
     {
-        var fc = style?.FontClass ?? FontClass.Default;
+        var fc = style?.FontClass ?? FontClass.Unspecified;
         // Sans applies when the reader picked sans, or picked nothing and the book asks for sans.
-        bool sans = Font == BookFontChoice.Sans || (Font == BookFontChoice.Default && fc == FontClass.Sans);
+        bool sans = Font == BookFontChoice.Sans || (Font == BookFontChoice.Book && fc == FontClass.Sans);
         if (IsJapanese(lang)) return sans ? "Yu Gothic" : "Yu Mincho";
         if (IsTraditional(lang)) return sans ? "Microsoft JhengHei" : "PMingLiU";
         // Cursive and fantasy faces are only used for non-Japanese, non-Traditional text.
-        if (Font == BookFontChoice.Default && fc == FontClass.Cursive) return "KaiTi";
-        if (Font == BookFontChoice.Default && fc == FontClass.Fantasy) return "FangSong";
+        if (Font == BookFontChoice.Book && fc == FontClass.Cursive) return "KaiTi";
+        if (Font == BookFontChoice.Book && fc == FontClass.Fantasy) return "FangSong";
         return sans ? "Microsoft YaHei" : "SimSun";
     }
 

@@ -301,7 +301,7 @@ sealed class RichTextChunkLayout : BookChunkLayout
     int FirstPageOf(int flow) => Math.Max(0, _pages.FindIndex(p => p.Flow == flow));
     int LastPageOf(int flow) => Math.Max(0, _pages.FindLastIndex(p => p.Flow == flow));
 
-    public override void Show(IReadOnlyList<(int Page, Rect Rect)> pages)
+    public override void Show(IReadOnlyList<(int Page, Rect Viewport)> pages)
     {
         for (int i = 0; i < _pages.Count; i++)
         {

@@ -507,7 +507,7 @@ internal sealed class VerticalChunkLayout : BookChunkLayout
     }
 
     public override void Show(
-        IReadOnlyList<(int Page, Rect Bounds)> pages)
+        IReadOnlyList<(int Page, Rect Viewport)> pages)
     {
         for (int i = 0; i < _hosts.Count; i++)
         {
@@ -516,7 +516,7 @@ internal sealed class VerticalChunkLayout : BookChunkLayout
             // stale page.
             if (i < pages.Count && pages[i].Page >= 0 && pages[i].Page < _pages.Count)
             {
-                Rect bounds = pages[i].Bounds;
+                Rect bounds = pages[i].Viewport;
                 host.Width = bounds.Width;
                 host.Height = bounds.Height;
                 Canvas.SetLeft(host, bounds.X);
