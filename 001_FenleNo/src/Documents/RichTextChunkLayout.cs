@@ -41,8 +41,8 @@ sealed class RichTextChunkLayout : BookChunkLayout
     public static RichTextChunkLayout Build(Chunk chunk, BookTypesetting type,
         Canvas host, Action<int, Hyperlink> onLink, bool rightToLeft)
     {
-        // Flows are built unmeasured; Paginate measures each one as it lays it out.
-        List<BookFlow> flows = new BookFlowBuilder(chunk, type, onLink).Build(measured: false);
+        // Flows are split at breaks; Paginate measures each one as it lays it out.
+        List<BookFlow> flows = new BookFlowBuilder(chunk, type, onLink).Build(joinFlows: false);
         RichTextChunkLayout layout = new(chunk, host, flows);
         layout.Paginate(type, rightToLeft
             ? FlowDirection.RightToLeft : FlowDirection.LeftToRight);
