@@ -38,7 +38,7 @@ public sealed partial class MediaLibraryPage : Page, IMediaServerPage
     // Views: sort field and direction; the toolbar's Grid/List/Gallery
     // switch; and the folder view — entered from a folder tree, with the
     // folders button as the escape.
-    private LibrarySort _sort = LibrarySort.SortName;
+    private LibrarySort _sort = LibrarySort.Title;
     private bool _ascending = true;
     private LibraryViewMode _viewMode = LibraryViewMode.Grid;
     private bool _folderView;

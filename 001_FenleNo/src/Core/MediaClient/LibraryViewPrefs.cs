@@ -10,7 +10,7 @@ namespace FenleNo.Core.MediaClient;
 /// state, page, page size, view mode.</summary>
 public sealed class LibraryViewPrefs
 {
-    [JsonPropertyName("sort")] public LibrarySort Sort { get; set; } = LibrarySort.SortName;
+    [JsonPropertyName("sort")] public LibrarySort Sort { get; set; } = LibrarySort.Title;
     [JsonPropertyName("ascending")] public bool Ascending { get; set; } = true;
     [JsonPropertyName("filters")] public LibraryFilterState Filters { get; set; } = new();
     /// <summary>
