@@ -15,7 +15,6 @@ public sealed class EmbyJellyfinClient
 {
     private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(30) };
     private static readonly JsonSerializerOptions Json = new() { PropertyNameCaseInsensitive = true };
-    private static readonly string DeviceId = Environment.MachineName;
 
     /// <summary>The fields list asks for what the pages show beyond the default item fields.</summary>
     private const string ItemFields =
@@ -329,7 +328,8 @@ public sealed class EmbyJellyfinClient
     {
         get
         {
-            var header = $"MediaBrowser Client=\"FenleNo\", Device=\"{DeviceId}\", DeviceId=\"{DeviceId}\", Version=\"{MediaClientFeature.AppVersion}\"";
+            var header = $"MediaBrowser Client=\"{MediaClientFeature.ClientName}\", Device=\"{MediaClientFeature.DeviceName}\", " +
+                         $"DeviceId=\"{MediaClientFeature.DeviceId}\", Version=\"{MediaClientFeature.AppVersion}\"";
             return string.IsNullOrEmpty(Token) ? header : header + $", Token=\"{Token}\"";
         }
     }
