@@ -2,10 +2,12 @@ using System;
 using System.Threading;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using Media = Microsoft.UI.Xaml.Media;
 using FenleNo.Core.MediaClient;
 
 namespace FenleNo.Components;
+
+// Inside the namespace, so it wins over the FenleNo.Media namespace.
+using Media = Microsoft.UI.Xaml.Media;
 
 /// <summary>
 /// A remote poster over a rounded matte. While it loads, the matte below shows through.

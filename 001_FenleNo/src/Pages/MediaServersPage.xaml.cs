@@ -6,6 +6,7 @@ using FenleNo.Dialogs;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
+using Microsoft.Extensions.DependencyInjection;
 using WinRT.Interop;
 
 namespace FenleNo.Pages;
@@ -43,4 +44,81 @@ public sealed class MediaServerCardViewModel
     public string OpenLabel => Loc.T("Media_ServerOpen");
     public string EditLabel => Loc.T("Media_ServerEdit");
     public string RemoveLabel => Loc.T("Media_ServerRemove");
+}
+
+/// <summary>
+/// The configured servers as cards: open one (it becomes the current server), edit its
+/// direct-stream settings, remove it, or add another.
+/// </summary>
+public sealed partial class MediaServersPage : Microsoft.UI.Xaml.Controls.Page, IMediaServerPage
+{
+    private readonly MediaClientSession _session;
+
+    /// <summary>The current server, so the section bar's actions keep acting on it here.</summary>
+    public MediaServer? Server => _session.DefaultServer;
+
+    public MediaServersPage()
+    {
+        InitializeComponent();
+        _session = App.Services.GetRequiredService<MediaClientSession>();
+        AddButton.Content = Loc.T("Media_AddTitle");
+        _session.PropertyChanged += OnSessionChanged;
+        Unloaded += (_, _) => _session.PropertyChanged -= OnSessionChanged;
+        Rebuild();
+    }
+
+    protected override void OnNavigatedTo(Microsoft.UI.Xaml.Navigation.NavigationEventArgs e)
+    {
+        base.OnNavigatedTo(e);
+        MediaNav.SetTitle(Loc.T("Media_SectionSettings"));
+    }
+
+    private void OnSessionChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName is nameof(MediaClientSession.Revision) or nameof(MediaClientSession.LastVisitedServerId))
+            DispatcherQueue.TryEnqueue(Rebuild);
+    }
+
+    // Cards are rebuilt whole, since each is fixed when built.
+    private void Rebuild()
+    {
+        var current = _session.DefaultServer?.Id;
+        ServerList.ItemsSource = _session.Servers
+            .Select(s => new MediaServerCardViewModel { Model = s, IsCurrent = s.Id == current })
+            .ToList();
+    }
+
+    private MediaServer? ServerOf(object sender) =>
+        (sender as FrameworkElement)?.Tag is string id ? _session.Find(id) : null;
+
+    private void Add_Click(object sender, RoutedEventArgs e) => MediaNav.Navigate(typeof(MediaAddServerPage), null);
+
+    private void Open_Click(object sender, RoutedEventArgs e)
+    {
+        if (ServerOf(sender) is not { } server) return;
+        _session.RememberLastVisited(server);
+        MediaNav.Navigate(typeof(MediaHomePage), new MediaServerArg(server));
+    }
+
+    private async void Edit_Click(object sender, RoutedEventArgs e)
+    {
+        if (ServerOf(sender) is not { } server) return;
+        await new MediaServerEditDialog(XamlRoot, server, _session).ShowAsync();
+    }
+
+    private async void Remove_Click(object sender, RoutedEventArgs e)
+    {
+        if (ServerOf(sender) is not { } server) return;
+        var confirm = new Microsoft.UI.Xaml.Controls.ContentDialog
+        {
+            XamlRoot = XamlRoot,
+            Title = server.Name,
+            Content = Loc.T("Media_ServerRemove"),
+            PrimaryButtonText = Loc.T("Common_Yes"),
+            CloseButtonText = Loc.T("Common_Cancel"),
+            DefaultButton = Microsoft.UI.Xaml.Controls.ContentDialogButton.Close,
+        };
+        if (await confirm.ShowAsync() == Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary)
+            _session.Remove(server);
+    }
 }

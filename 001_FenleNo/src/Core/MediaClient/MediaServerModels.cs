@@ -192,6 +192,45 @@ public sealed class BaseItemDto
     /// <summary>A Blu-ray/DVD/ISO item, which streams as a disc image.</summary>
     [JsonIgnore] public bool IsDiscVideo => VideoType is "BluRay" or "Dvd" or "Iso";
 
+    [JsonIgnore] public bool IsPlayed => UserData?.Played == true;
+    /// <summary>The resume position in milliseconds, or null when there is none.</summary>
+    [JsonIgnore]
+    public int? ResumePositionMs => UserData?.PlaybackPositionTicks is > 0 and var ticks ? (int)(ticks / 10_000) : null;
+    /// <summary>How far playback got (0..1), or null when it has not started.</summary>
+    [JsonIgnore]
+    public double? ResumeFraction => UserData?.PlaybackPositionTicks is > 0 and var ticks && RunTimeTicks is > 0
+        ? Math.Clamp((double)ticks / RunTimeTicks.Value, 0, 1) : null;
+    /// <summary>A series' or season's unplayed-episode count, shown as a badge.</summary>
+    [JsonIgnore]
+    public int? EpisodeCountBadge => Type is "Series" or "Season" ? UserData?.UnplayedItemCount : null;
+    /// <summary>A plain file-system folder (not a series, season or box set).</summary>
+    [JsonIgnore] public bool IsPlainFolder => Type is "Folder" or "CollectionFolder";
+    [JsonIgnore] public bool IsFolderWithoutArtwork => IsFolder == true && PrimaryImageTag is null && ThumbImageTag is null;
+    /// <summary>"1h 42m" / "42m" from the run time, or null without one.</summary>
+    [JsonIgnore]
+    public string? RuntimeText
+    {
+        get
+        {
+            if (RunTimeTicks is not > 0) return null;
+            var span = TimeSpan.FromTicks(RunTimeTicks.Value);
+            var minutes = (int)Math.Round(span.TotalMinutes);
+            if (minutes < 1) return null;
+            return minutes >= 60 ? $"{minutes / 60}h {minutes % 60}m" : $"{minutes}m";
+        }
+    }
+    /// <summary>
+    /// Whether opening the item browses it (true) or shows its detail (false); null for a plain
+    /// folder, which the router decides by its children.
+    /// </summary>
+    [JsonIgnore]
+    public bool? BrowseRouteDecision => Type switch
+    {
+        "Folder" => null,
+        "CollectionFolder" or "UserView" or "BoxSet" or "Playlist" or "PhotoAlbum" => true,
+        _ => IsFolder == true && Type is not ("Series" or "Season" or "MusicAlbum") ? true : false,
+    };
+
     /// <summary>The item types a library view lists, from its collection type; null lists all.</summary>
     [JsonIgnore]
     public string? LibraryIncludeItemTypes => CollectionType switch
