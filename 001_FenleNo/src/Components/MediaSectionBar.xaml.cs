@@ -5,16 +5,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 namespace FenleNo.Components;
-/// <summary>One action in the shared media-section toolbar (<see cref="MediaSectionBar"/>).</summary>
-public enum MediaSectionAction
-{
-    Home,
-    Refresh,
-    Search,
-    Favorites,
-    History,
-    Settings
-}
 /// <summary>
 /// The header row of every media-library section page: back arrow, title and the six fixed
 /// section actions. <b>XAML:</b> <c>Components/MediaSectionBar.xaml</c>.
