@@ -1,4 +1,13 @@
+using System.Collections.ObjectModel;
 using FenleNo.Core.MediaClient;
+using FenleNo.Core.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Navigation;
 
 namespace FenleNo.Pages;
 

@@ -23,7 +23,7 @@ public sealed partial class MediaFilteredLibraryPage : Page, IMediaServerPage
     private EmbyJellyfinClient? _client;
     private MediaFilterKind _kind;
     private string _value = "";
-    private LibrarySort _sort = LibrarySort.Name;
+    private LibrarySort _sort = LibrarySort.Title;
     private bool _ascending = true;
 
     // 只留一页 + 一段预读窗口。

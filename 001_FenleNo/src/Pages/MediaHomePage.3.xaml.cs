@@ -265,7 +265,7 @@ public sealed partial class MediaHomePage : Page, IMediaServerPage
         // session.
         LibraryPrefsStore.ResetPaging(server.Id, library.Id);
         MediaNav.Navigate(typeof(MediaLibraryPage),
-            new MediaLibraryArg(server, library, Folders: null));
+            new MediaLibraryArg(server, library, FolderTree: null));
     }
 
     private async void Item_Invoked(object? sender, object item)

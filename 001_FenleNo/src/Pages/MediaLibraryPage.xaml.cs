@@ -40,7 +40,7 @@ public sealed partial class MediaLibraryPage : Page, IMediaServerPage
     // folders button as the escape.
     private LibrarySort _sort = LibrarySort.Title;
     private bool _ascending = true;
-    private LibraryViewMode _viewMode = LibraryViewMode.Grid;
+    private LibraryViewMode _viewMode = LibraryViewMode.Poster;
     private bool _folderView;
     private FolderTree? _folderTree;
     // The library's active filters and the values offered for them: a

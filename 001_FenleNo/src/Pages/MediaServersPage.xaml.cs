@@ -1,7 +1,6 @@
 using FenleNo.Components;
 using FenleNo.Core.MediaClient;
 using FenleNo.Core.Services;
-using FenleNo.Core.Updates;
 using FenleNo.Dialogs;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;

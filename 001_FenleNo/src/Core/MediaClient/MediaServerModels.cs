@@ -13,15 +13,21 @@ public sealed class MediaServer
     public string? UserName { get; set; }
     /// <summary>The server's own id from System/Info/Public, when known.</summary>
     public string? ServerId { get; set; }
-    public bool IsDirectStreamEnabled { get; set; }
-    public List<PathMappingRule> PathMappingRules { get; set; } = new();
+    /// <summary>The server's version when it was added.</summary>
+    public string? Version { get; set; }
+    public bool DirectStreamEnabled { get; set; }
+    /// <summary>The direct-stream path mappings; null when there are none.</summary>
+    public List<PathMappingRule>? PathMappings { get; set; }
+
+    [JsonIgnore] public bool IsDirectStreamEnabled => DirectStreamEnabled;
+    [JsonIgnore] public IReadOnlyList<PathMappingRule> PathMappingRules => PathMappings ?? [];
 
     /// <summary>Editor-session copy; the rules are copied too.</summary>
     public MediaServer Clone() => new()
     {
         Id = Id, Name = Name, BaseUrl = BaseUrl, Kind = Kind, UserId = UserId, UserName = UserName,
-        ServerId = ServerId, IsDirectStreamEnabled = IsDirectStreamEnabled,
-        PathMappingRules = PathMappingRules.Select(r => r.Clone()).ToList(),
+        ServerId = ServerId, Version = Version, DirectStreamEnabled = DirectStreamEnabled,
+        PathMappings = PathMappings?.Select(r => r.Clone()).ToList(),
     };
 }
 
@@ -192,6 +198,8 @@ public sealed class BaseItemDto
     /// <summary>A Blu-ray/DVD/ISO item, which streams as a disc image.</summary>
     [JsonIgnore] public bool IsDiscVideo => VideoType is "BluRay" or "Dvd" or "Iso";
 
+    /// <summary>The item's tags without empty ones, as shown on the detail page.</summary>
+    [JsonIgnore] public List<string> DisplayTags => (Tags ?? []).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
     [JsonIgnore] public bool IsPlayed => UserData?.Played == true;
     /// <summary>The resume position in milliseconds, or null when there is none.</summary>
     [JsonIgnore]
@@ -265,6 +273,10 @@ public sealed class MediaSourceInfo
     public int? DefaultSubtitleStreamIndex { get; set; }
     public List<MediaStreamInfo>? MediaStreams { get; set; }
 
+    /// <summary>The version's name in the version picker: its own name, else its container.</summary>
+    [JsonIgnore]
+    public string VersionLabel => !string.IsNullOrEmpty(Name) ? Name : Container?.Split(',')[0].ToUpperInvariant() ?? "";
+
     /// <summary>The extension the source streams with: the path's own, else the container's first.</summary>
     [JsonIgnore]
     public string? StreamExtension
@@ -283,7 +295,7 @@ public sealed class MediaSourceInfo
 public sealed class MediaStreamInfo
 {
     public string? Type { get; set; }
-    public int Index { get; set; }
+    public int? Index { get; set; }
     public string? Codec { get; set; }
     public string? Language { get; set; }
     public string? Title { get; set; }
@@ -308,6 +320,19 @@ public sealed class MediaStreamInfo
     public string? PixelFormat { get; set; }
     public string? ColorPrimaries { get; set; }
     public string? VideoRange { get; set; }
+
+    /// <summary>The track's name in the track pickers: the server's display title, else its
+    /// title, language and codec.</summary>
+    [JsonIgnore]
+    public string TrackLabel
+    {
+        get
+        {
+            if (!string.IsNullOrEmpty(DisplayTitle)) return DisplayTitle;
+            var parts = new[] { Title, Language, Codec?.ToUpperInvariant() }.Where(p => !string.IsNullOrEmpty(p)).ToList();
+            return parts.Count > 0 ? string.Join(" · ", parts) : $"#{Index}";
+        }
+    }
 }
 
 /// <summary>Items/{id}/PlaybackInfo.</summary>
