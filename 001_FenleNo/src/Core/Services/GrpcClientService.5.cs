@@ -611,6 +611,7 @@ namespace FenleNo.Core.Services
             catch (RpcException) { return null; }
         }
 
+#if false // duplicate of PreviewCloudSyncAsync in GrpcClientService.8.cs
         public async Task<(FenleNoSrv.Protos.CloudSyncPreview? Preview, string ErrorMessage)> PreviewCloudSyncAsync(CancellationToken ct = default)
         {
             try
@@ -619,7 +620,9 @@ namespace FenleNo.Core.Services
             }
             catch (RpcException ex) { return (null, ex.Status.Detail); }
         }
+#endif
 
+#if false // duplicate of EnableCloudSyncAsync in GrpcClientService.7.cs, which sends the strategy and tells a version mismatch apart
         public async Task<(FenleNoSrv.Protos.CloudSyncResult Result, bool Changed, string ErrorMessage)>
             EnableCloudSyncAsync(bool localOverwritesRemote,
                                  string expectedCloudDataVersion, CancellationToken ct = default)
@@ -635,7 +638,9 @@ namespace FenleNo.Core.Services
             }
             catch (RpcException ex) { return (null!, false, ex.Status.Detail); }
         }
+#endif
 
+#if false // duplicate of DisableCloudSyncAsync in GrpcClientService.7.cs
         public async Task<(FenleNoSrv.Protos.DisableCloudSyncResult Result, string ErrorMessage)>
             DisableCloudSyncAsync(bool clearCloudData, CancellationToken ct = default)
         {
@@ -649,6 +654,7 @@ namespace FenleNo.Core.Services
             }
             catch (RpcException ex) { return (null!, ex.Status.Detail); }
         }
+#endif
 
         /// <summary>启动「注销账号」流程：服务端会发验证码邮件，同时返回当前账户预检数据。</summary>
         public async Task<(bool Success, DeleteAccountPreflight? Preflight, string ErrorMessage)>

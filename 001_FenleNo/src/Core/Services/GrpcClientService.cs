@@ -220,6 +220,7 @@ public partial class GrpcClientService : IDisposable
 
     // ==================== File Browser ====================
 
+#if false // duplicate of GetSubFilesAsync in GrpcClientService.7.cs, which maps every field through MapFile
     public async IAsyncEnumerable<FileItem> GetSubFilesAsync(
         string path, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct = default)
     {
@@ -241,6 +242,7 @@ public partial class GrpcClientService : IDisposable
             }
         }
     }
+#endif
 
     public async IAsyncEnumerable<FileItem> SearchAsync(
         string path, string query, bool fuzzyMatch = false,
