@@ -71,12 +71,12 @@ public sealed class GrpcProgressSyncBackend : IProgressSyncBackend
         _grpc.CreateAndWriteFileAsync(dir, name, bytes, ct);
 
     /// <summary>
-    /// Synced maps to true, a null outcome stays null, and every other outcome becomes false.
+    /// Finished maps to true, a null outcome stays null, and every other outcome becomes false.
     /// </summary>
     public async Task<bool?> AwaitUploadAsync(string name, TimeSpan wait, CancellationToken ct) =>
         await CloudUploadWatcher.AwaitCompletionAsync(name, ct, wait) switch
         {
-            CloudUploadWatcher.Outcome.Synced => true,
+            CloudUploadWatcher.Outcome.Finished => true,
             null => null,
             _ => false,
         };
