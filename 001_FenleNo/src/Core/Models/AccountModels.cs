@@ -75,3 +75,29 @@ public sealed class RunInfo
     public int TempFileCount { get; set; }
     public double MemoryUsagePercent => TotalMemoryKb > 0 ? MemoryUsageKb * 100.0 / TotalMemoryKb : 0;
 }
+
+/// <summary>What deleting the account would release, sent with the confirmation email.</summary>
+public sealed class DeleteAccountPreflight
+{
+    public string Email { get; set; } = "";
+    /// <summary>In cents.</summary>
+    public long Balance { get; set; }
+    public bool HasActiveSubscription { get; set; }
+    public int BoundDeviceCount { get; set; }
+    public int ExpiresInMinutes { get; set; }
+    /// <summary>A remaining balance is lost with the account.</summary>
+    public bool RequiresBalanceForfeit => Balance > 0;
+    public string BalanceFormatted => "¥" + (Balance / 100d).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+}
+
+/// <summary>A signed-in session of the account.</summary>
+public sealed class AccountSession
+{
+    public string Id { get; set; } = "";
+    public string DeviceId { get; set; } = "";
+    public string DeviceName { get; set; } = "";
+    public string DeviceOsType { get; set; } = "";
+    public long CreatedAt { get; set; }
+    public long LastUsedAt { get; set; }
+    public string LastIpAddress { get; set; } = "";
+}

@@ -1,8 +1,8 @@
 using System.Runtime.CompilerServices;
 using System.Web;
-using FenleNo.Core.Api.Proto.Services;
+//U using FenleNo.Core.Api.Proto.Services;
 using FenleNo.Core.Models;
-using FenleNo.Core.Utils;
+//U using FenleNo.Core.Utils;
 using FenleNoSrv.Protos;
 using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;
