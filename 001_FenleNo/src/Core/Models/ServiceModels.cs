@@ -157,17 +157,6 @@ public sealed class MergeTask
     public bool IsMove { get; set; }
 }
 
-/// <summary>An offline (server-side) download.</summary>
-public sealed class OfflineFile
-{
-    public string Name { get; set; } = "";
-    public string InfoHash { get; set; } = "";
-    public string Url { get; set; } = "";
-    public long Size { get; set; }
-    public string Status { get; set; } = "";
-    public double Progress { get; set; }
-}
-
 /// <summary>A device signed in to the account right now.</summary>
 public sealed class OnlineDevice
 {
