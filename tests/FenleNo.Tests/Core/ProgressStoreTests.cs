@@ -1,3 +1,4 @@
+using FenleNo.Core.Media;
 using FenleNo.Core.ProgressSync;
 using Xunit;
 
@@ -5,11 +6,34 @@ namespace FenleNo.Tests.Core;
 
 public class ProgressStoreTests
 {
-    [Fact]
-    public void ASavedPositionIsResumedAndANewerOneFromAnotherDeviceWins()
+    private static void FreshAccount()
     {
         ProgressStore.Init(Path.Combine(Path.GetTempPath(), "fenleno-tests-" + Guid.NewGuid().ToString("N")));
         ProgressStore.SwitchAccount("user-" + Guid.NewGuid().ToString("N"));
+    }
+
+    [Fact]
+    public void SideloadedCloudSubtitlesAreCarriedThroughTheProgressItem()
+    {
+        FreshAccount();
+        var stored = new Dictionary<string, string>();
+        SideloadedSubtitles.UseStorage(k => stored.GetValueOrDefault(k, ""), (k, v) => stored[k] = v);
+        SideloadedSubtitlesSync.Install();
+        const string video = "/films/b.mkv";
+
+        SideloadedSubtitles.Remember(video, "b.srt", "/subs/b.srt", isCloud: true);
+        SideloadedSubtitles.Remember(video, "local.srt", @"C:\subs\local.srt", isCloud: false);
+        Assert.Equal(["/subs/b.srt"], ProgressStore.SubtitleFiles(video).Files);
+
+        stored.Clear();
+        SideloadedSubtitlesSync.MergeSynced(video);
+        Assert.Equal(["/subs/b.srt"], SideloadedSubtitles.For(video).Select(e => e.Path));
+    }
+
+    [Fact]
+    public void ASavedPositionIsResumedAndANewerOneFromAnotherDeviceWins()
+    {
+        FreshAccount();
         const string path = "/films/a.mkv";
 
         ProgressStore.BeginVideo(path, 0, 0);

@@ -52,11 +52,11 @@ public partial class GrpcClientService : IDisposable
         _deviceToken = "";
     }
 
-    private CallOptions AuthOptions(int timeoutSecs = 30, CancellationToken ct = default)
+    private CallOptions AuthOptions(int timeoutSeconds = 30, CancellationToken ct = default)
     {
         return new CallOptions(
             headers: AuthHeaders(),
-            deadline: DateTime.UtcNow.AddSeconds(timeoutSecs),
+            deadline: DateTime.UtcNow.AddSeconds(timeoutSeconds),
             cancellationToken: ct);
     }
 

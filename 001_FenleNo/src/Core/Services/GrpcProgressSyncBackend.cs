@@ -1,5 +1,6 @@
 using FenleNo.Core.Models;
 using FenleNo.Core.ProgressSync;
+using FenleNo.Core.Utilities;
 using FenleNoSrv.Protos;
 using Grpc.Core;
 

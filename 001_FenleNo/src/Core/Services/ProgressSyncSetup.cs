@@ -40,7 +40,7 @@ public static class ProgressSyncSetup
             {
                 // Only changes to IsLoggedIn notify the service; other AppState properties are
                 // ignored.
-                if (e.PropertyName == nameof(AppState.IsLoggedIn)) _ = ProgressSyncService.OnAccountChanged();
+                if (e.PropertyName == nameof(AppState.IsLoggedIn)) ProgressSyncService.OnAccountChanged();
             };
         }
         // Errors from StartAsync are not observed here.
