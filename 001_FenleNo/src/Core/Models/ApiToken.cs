@@ -23,3 +23,13 @@ public sealed class ApiToken
     public ApiTokenPermissions Permissions { get; set; } = new();
     public TokenPreset Preset { get; set; }
 }
+
+/// <summary>One permission flag of the token settings screen: its label resource, and how to read
+/// and set it.</summary>
+public sealed record ApiPermissionItem(string LabelKey, Func<ApiTokenPermissions, bool> Get, Action<ApiTokenPermissions, bool> Set);
+
+/// <summary>A titled run of permission items.</summary>
+public sealed record ApiPermissionSection(string TitleKey, IReadOnlyList<ApiPermissionItem> Items);
+
+/// <summary>A titled, described group of sections.</summary>
+public sealed record ApiPermissionGroup(string TitleKey, string DescriptionKey, IReadOnlyList<ApiPermissionSection> Sections);

@@ -391,6 +391,9 @@ namespace FenleNo.Core.Models
 		/// </summary>
 		public double ResumeFractionValue => _resumeFraction ?? 0d;
 
+		/// <summary>The progress bar shows once some of the item has been read or watched.</summary>
+		public bool HasResumeProgress => _resumeFraction is > 0;
+
 		public bool IsBook => !IsDirectory && Kind == FileKind.Book;
 
 		// ReadPercentText/Suffix 是书籍阅读百分比显示字段；NameWithReadPercent 用于无障碍、详情等语义场景。

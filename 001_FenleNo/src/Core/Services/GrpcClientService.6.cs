@@ -185,9 +185,8 @@ public partial class GrpcClientService : IDisposable
             return [.. resp.LogFiles.Select(f => new LogFileInfo
             {
                 FileName = f.FileName,
-                FullPath = f.FullPath,
-                FileSize = f.FileSize,
-                ModifiedTime = f.ModifiedTime
+                SizeBytes = f.FileSize,
+                LastModified = f.ModifiedTime
             })];
         }
         catch { return []; }

@@ -261,13 +261,13 @@ public partial class GrpcClientService : IDisposable
             {
                 yield return new FileItem
                 {
-                    FilePath = file.FilePath,
+                    Path = file.FilePath,
                     Name = file.Name,
                     IsDirectory = file.IsDirectory,
                     Size = file.Size,
-                    CreateDate = file.CreateTime?.ToDateTime() ?? DateTime.MinValue,
-                    WriteDate = file.WriteTime?.ToDateTime() ?? DateTime.MinValue,
-                    AccessDate = file.AccessTime?.ToDateTime() ?? DateTime.MinValue,
+                    CreateTime = file.CreateTime?.ToDateTime() ?? DateTime.MinValue,
+                    ModifiedTime = file.WriteTime?.ToDateTime() ?? DateTime.MinValue,
+                    AccessTime = file.AccessTime?.ToDateTime() ?? DateTime.MinValue,
                 };
             }
         }
