@@ -43,13 +43,14 @@ public class SettingsAndGateTests
     }
 
     [Fact]
-    public void AnUnknownStatusClosesTheGate()
+    public void AFailedReadAfterAKnownStatusClosesTheGateAndKeepsItKnown()
     {
         var gate = new ProFeatureGate();
         gate.Update(new AccountStatus { RoleValues = { [ProFeatureGate.ProRole] = 1 } });
 
         gate.Update(null);
 
-        Assert.False(gate.IsKnown || gate.IsProEnabled);
+        Assert.True(gate.IsKnown);
+        Assert.False(gate.IsProEnabled);
     }
 }

@@ -23,10 +23,12 @@ public sealed partial class ProFeatureGate : INotifyPropertyChanged
 
     public event PropertyChangedEventHandler? PropertyChanged;
 
-    /// <summary>A null status (signed out, or the read failed) makes the gate unknown and closed.</summary>
+    /// <summary>A null status (signed out, or the read failed) closes the gate; once a status has
+    /// been seen the gate stays known, so a failed read never turns a known unpaid account into an
+    /// unknown one that callers let through.</summary>
     public void Update(AccountStatus? status)
     {
-        var known = status != null;
+        var known = IsKnown || status != null;
         var pro = status != null && Grants(status);
         lock (_lock)
         {
