@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Web;
-//U using FenleNo.Core.Api.Proto.Services;
 using FenleNo.Core.Models;
-//U using FenleNo.Core.Utils;
 using FenleNoSrv.Protos;
 using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;

@@ -2,7 +2,6 @@ using Grpc.Core;
 using Grpc.Net.Client;
 using FenleNoSrv.Protos;
 using FenleNo.Core.Models;
-//U using FenleNo.Core.Security;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Net.Http;
