@@ -20,6 +20,7 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Graphics;
 using Windows.System;
 using Windows.UI.Core;
+using Layout = FenleNo.Books.Proto.Layout;
 
 namespace FenleNo.Documents;
 

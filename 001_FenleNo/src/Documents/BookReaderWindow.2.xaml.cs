@@ -101,7 +101,7 @@ public sealed partial class BookReaderWindow : Window
         {
             // With no book loaded the normal left-to-right direction is used.
             if (_book is null) return false;
-            var vertical = _book.WritingMode != WritingMode.LeftToRight;
+            var vertical = _book.WritingMode != WritingMode.HorizontalTb;
             // A vertical book read as horizontal text turns like a horizontal book, but fixed
             // pages keep the book's own direction because their layout cannot change.
             if (vertical && _prefs.Vertical == BookVerticalChoice.Horizontal &&
@@ -109,9 +109,9 @@ public sealed partial class BookReaderWindow : Window
             // Vertical right-to-left writing turns left even when the progression is not
             // right-to-left.
             return vertical
-                ? _book.WritingMode == WritingMode.VerticalRightToLeft ||
-                  _book.Progression == Direction.RightToLeft
-                : _book.Progression == Direction.RightToLeft;
+                ? _book.WritingMode == WritingMode.VerticalRl ||
+                  _book.Progression == Direction.Rtl
+                : _book.Progression == Direction.Rtl;
         }
     }
 

@@ -17,6 +17,7 @@ using Windows.System;
 using Windows.Foundation;
 using Windows.UI.ViewManagement;
 using WinRT.Interop;
+using Layout = FenleNo.Books.Proto.Layout;
 
 namespace FenleNo.Documents;
 

@@ -3,8 +3,8 @@ using FenleNo.Books.Proto;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Windows.Foundation;
-using BookFlow = FenleNo.Books.Proto.BookChunkLayout.Types.Flow;
-using BookTypesetting = FenleNo.Books.Proto.BookChunkLayout.Types.Typesetting;
+using BookFlow = FenleNo.Documents.BookFlow;
+using BookTypesetting = FenleNo.Documents.BookTypesetting;
 
 namespace FenleNo.Documents;
 

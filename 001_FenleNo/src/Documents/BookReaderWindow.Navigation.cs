@@ -157,8 +157,8 @@ public sealed partial class BookReaderWindow
     }
 
     private bool IsVerticalChunk(Chunk chunk) =>
-        !_verticalUnavailable && _prefs.Vertical == BookVerticalChoice.Vertical
-        && chunk.WritingMode != WritingMode.Horizontal;
+        !_verticalUnavailable && _prefs.Vertical == BookVerticalChoice.AsInBook
+        && chunk.WritingMode != WritingMode.HorizontalTb;
 
     // Reading-bar heights as measured, kept within a sensible range so an unmeasured bar still gets
     // a representative height.
@@ -181,8 +181,8 @@ public sealed partial class BookReaderWindow
     // forces the single-page layout the option was named for.
     private bool TwoPagesAllowed =>
         _dualPage && !_continuous && IsLandscape && PageArea.ActualWidth >= 600;
-    private bool BookIsVertical => _book is not null && _book.WritingMode != WritingMode.Horizontal
-        && _prefs.Vertical == BookVerticalChoice.Vertical && !_verticalUnavailable;
+    private bool BookIsVertical => _book is not null && _book.WritingMode != WritingMode.HorizontalTb
+        && _prefs.Vertical == BookVerticalChoice.AsInBook && !_verticalUnavailable;
 
     private PageGeometry Geometry(bool vertical)
     {

@@ -62,7 +62,6 @@ public sealed partial class BookReaderWindow : Window
 	BookTypesetting? _scrollType;
 	bool _extending;
 	int _scrollGeneration;
-	double? _pendingOffset;
 	const int MaxPieces = 24;
 	bool _scrollPointerDown;
 	bool _directManipulation;

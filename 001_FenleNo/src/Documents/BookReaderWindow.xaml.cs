@@ -99,7 +99,7 @@ public sealed partial class BookReaderWindow : Window
         {
             // Only the follow-app theme reacts to the app's theme change; a fixed reader theme
             // stays as chosen.
-            if (_prefs.Theme == BookReaderTheme.FollowApp) ApplyTheme(true);
+            if (_prefs.Theme == BookThemeChoice.Auto) ApplyTheme(true);
         };
         ApplyLocalization();
         ApplyTheme(false);
