@@ -1,4 +1,3 @@
-using FenleNo.Core.Exceptions;
 using FenleNo.Core.Media.Diagnostics;
 using FenleNo.Core.Native;
 
