@@ -1,3 +1,4 @@
+using System.Text;
 using System.ComponentModel;
 using FenleNo.Core.Media;
 using FenleNo.Core.Media.Diagnostics;

@@ -53,7 +53,7 @@ public enum LiveInputKind
     Audio,
 
     /// <summary>文本字幕 — 直接翻译。</summary>
-    Text,
+    TextSubtitle,
 
     /// <summary>位图字幕 — 走 OCR。</summary>
     BitmapSubtitle,

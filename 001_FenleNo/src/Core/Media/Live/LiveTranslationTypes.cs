@@ -4,28 +4,10 @@ namespace FenleNo.Core.Media.Live;
 
 // Pure types for the live-translation layer.
 
-/// <summary>What a given source can actually offer the pipeline.</summary>
-public enum LiveInputKind
-{
-    /// <summary>
-    /// The only kind for which IsSubtitle returns false.
-    /// </summary>
-    AudioOnly,
-
-    /// <summary>The source exposes no subtitle streams at all.</summary>
-    None,
-
-    /// <summary>Embedded subtitles exist but none are usable.</summary>
-    Unsupported,
-
-    /// <summary>A usable text subtitle stream is selected.</summary>
-    TextSubtitle,
-}
-
 public static class LiveInputKindExtensions
 {
-    /// <summary>True for every kind except audio-only.</summary>
-    public static bool IsSubtitle(this LiveInputKind kind) => kind != LiveInputKind.AudioOnly;
+    /// <summary>True for every kind except audio.</summary>
+    public static bool IsSubtitle(this LiveInputKind kind) => kind != LiveInputKind.Audio;
 }
 
 /// <summary>One ASR working window of audio.</summary>

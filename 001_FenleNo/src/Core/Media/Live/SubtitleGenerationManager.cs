@@ -303,7 +303,7 @@ public sealed class SubtitleGenerationManager : INotifyPropertyChanged
         // exists.
         var useOcr = useTracks && !useText && probe.BitmapSubtitleTrackId >= 0 && SubtitleOcr.IsAvailable;
         var fromTrack = useText || useOcr;
-        var input = useText ? LiveInputKind.Subtitle : useOcr ? LiveInputKind.Ocr : LiveInputKind.Audio;
+        var input = useText ? LiveInputKind.TextSubtitle : useOcr ? LiveInputKind.BitmapSubtitle : LiveInputKind.Audio;
         var selectedTrack = useText ? probe.TextSubtitleTrackId : useOcr ? probe.BitmapSubtitleTrackId : 0;
         var sourceKey = useText ? $"sub:{selectedTrack}" : useOcr ? $"ocr:{selectedTrack}" : $"audio:{probe.AudioTrackId}";
         var trackLanguage = useText ? probe.TextSubtitleLanguage : probe.BitmapSubtitleLanguage;

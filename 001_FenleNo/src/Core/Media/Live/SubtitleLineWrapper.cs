@@ -1,3 +1,4 @@
+using System.Text;
 namespace FenleNo.Core.Media.Live;
 
 /// <summary>Breaks subtitle text into display lines at a character budget, so the overlay never forces a horizontal scroll.</summary>

@@ -1,3 +1,4 @@
+using System.Text;
 namespace FenleNo.Core.Media.Live;
 
 /// <summary>Splits transcript text into subtitle-sized cues with timings proportional to their text.</summary>
