@@ -34,3 +34,13 @@ public class SiblingSubtitlesTests
         Assert.Equal("Other.srt", SiblingSubtitles.Describe("Movie", "Other.srt"));
     }
 }
+
+public class SiblingArtworkTests
+{
+    [Theory]
+    [InlineData(new[] { "back.jpg", "Folder.JPG", "cover.png" }, "01 Intro.flac", "cover.png")]
+    [InlineData(new[] { "cover.jpg", "01 Intro.png" }, "01 Intro.flac", "01 Intro.png")]
+    [InlineData(new[] { "scan1.jpg", "cover.txt" }, "01 Intro.flac", null)]
+    public void ConventionalNameWinsByRank(string[] names, string audio, string? expected) =>
+        Assert.Equal(expected, SiblingArtwork.Best(names, audio));
+}
