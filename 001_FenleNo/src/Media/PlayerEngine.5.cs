@@ -241,7 +241,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     private void UpdateMenuColorSpace(string gamma)
     {
         _menu?.SetVideoColorSpace(gamma == "pq"
-            ? BlurayOverlayColorSpace.Hdr10Pq
+            ? BlurayOverlayColorSpace.Pq
             : BlurayOverlayColorSpace.Sdr);
     }
 

@@ -26,3 +26,54 @@ internal enum BdjFrame : byte
     Idle = 0x86,
     Ended = 0x87,
 }
+
+/// <summary>
+/// The frames the player and its BD-J sidecar exchange over their pipe: a
+/// <see cref="BdjFrame"/> byte, an int32 LE payload length, then the payload.
+/// </summary>
+internal static class BdjFrames
+{
+    private const int HeaderBytes = 5;
+
+    /// <summary>Larger payloads are refused as a broken stream.</summary>
+    private const int MaxPayload = 64 * 1024 * 1024;
+
+    public static void Write(Stream stream, BdjFrame type, ReadOnlySpan<byte> payload)
+    {
+        Span<byte> header = stackalloc byte[HeaderBytes];
+        header[0] = (byte)type;
+        BinaryPrimitives.WriteInt32LittleEndian(header[1..], payload.Length);
+        stream.Write(header);
+        stream.Write(payload);
+        stream.Flush();
+    }
+
+    /// <summary>The next frame, or null once the stream has ended or broken.</summary>
+    public static (BdjFrame Type, byte[] Payload)? Read(Stream stream)
+    {
+        Span<byte> header = stackalloc byte[HeaderBytes];
+        try
+        {
+            stream.ReadExactly(header);
+            var length = BinaryPrimitives.ReadInt32LittleEndian(header[1..]);
+            if (length < 0 || length > MaxPayload) return null;
+            var payload = new byte[length];
+            stream.ReadExactly(payload);
+            return ((BdjFrame)header[0], payload);
+        }
+        catch (Exception ex) when (ex is EndOfStreamException or IOException or ObjectDisposedException)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>A pipe name for one sidecar, unique to this process and moment.</summary>
+    public static string NewPipeName() =>
+        $"fenleno-bdj-{Environment.ProcessId}-{Guid.NewGuid():N}";
+
+    public static NamedPipeServerStream CreateServer(string name) =>
+        new(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+
+    public static NamedPipeClientStream CreateClient(string name) =>
+        new(".", name, PipeDirection.InOut, PipeOptions.Asynchronous);
+}

@@ -215,6 +215,48 @@ public sealed partial class BlurayDisc : IDisposable
     }
 
     /// <summary>
+    /// Every playlist bd_get_titles lists under <paramref name="flags"/> with its
+    /// playable length, and into <see cref="PlaylistsWithMenus"/> those whose
+    /// clips carry interactive graphics. Runs before the title list is read,
+    /// since each bd_get_titles call renumbers the titles.
+    /// </summary>
+    unsafe IReadOnlyDictionary<uint, TimeSpan> BuildPlaylistDurations(byte flags)
+    {
+        var durations = new Dictionary<uint, TimeSpan>();
+        var withMenus = new HashSet<uint>();
+        var count = BlurayNative.bd_get_titles(_handle, flags, 0);
+        for (uint i = 0; i < count; i++)
+        {
+            var ptr = BlurayNative.bd_get_title_info(_handle, i, 0);
+            if (ptr == IntPtr.Zero) continue;
+            try
+            {
+                var info = (BlurayNative.BLURAY_TITLE_INFO*)ptr;
+                durations[info->Playlist] = IsMenuLoopPlaylist(info) ? TimeSpan.Zero : Ticks(info->Duration);
+                for (uint c = 0; c < info->ClipCount; c++)
+                {
+                    if (info->Clips[c].IgStreamCount > 0)
+                    {
+                        withMenus.Add(info->Playlist);
+                        break;
+                    }
+                }
+            }
+            finally { BlurayNative.bd_free_title_info(ptr); }
+        }
+        PlaylistsWithMenus = withMenus;
+        return durations;
+    }
+
+    // The clip's file name without its extension, such as "00001".
+    static unsafe string ClipIdOf(BlurayNative.BLURAY_CLIP_INFO* clip)
+    {
+        var length = 0;
+        while (length < 6 && clip->ClipId[length] != 0) length++;
+        return System.Text.Encoding.ASCII.GetString(clip->ClipId, length);
+    }
+
+    /// <summary>
     /// The playable length of one playlist - zero when it plays nothing
     /// or is a loop of the same clip. Takes the handle's gate.
     /// </summary>

@@ -47,10 +47,10 @@ internal sealed class BlurayOverlayCompositor
     public event Action<BlurayOverlayFrame>? FrameReady;
 
     // Current encoding of the plane pixels.
-    private BlurayOverlayColorSpace _space = BlurayOverlayColorSpace.Argb;
+    private BlurayOverlayColorSpace _space = BlurayOverlayColorSpace.Sdr;
     private readonly BlurayOverlayColorEncoder _color = new();
     // Volatile: written on the caller's thread, consumed on this one.
-    private int _pendingSpace = (int)BlurayOverlayColorSpace.Argb;
+    private int _pendingSpace = (int)BlurayOverlayColorSpace.Sdr;
 
     /// <summary>Requests a new output color space. Takes effect on the next message.</summary>
     public void SetVideoColorSpace(BlurayOverlayColorSpace space) =>
@@ -185,7 +185,7 @@ internal sealed class BlurayOverlayCompositor
 
             // ARGB pixels are copied as they are. Other spaces are encoded pixel by pixel, because
             // the planes already hold that encoding.
-            if (_space == BlurayOverlayColorSpace.Argb)
+            if (_space == BlurayOverlayColorSpace.Sdr)
             {
                 // Only the menu plane needs the compare, and only until the first
                 // differing row has been found.
