@@ -565,7 +565,7 @@ public sealed partial class BookReaderWindow : Window
 
     /// <summary>The phrase at the current place, from whichever chunk the laid-out face cites.</summary>
     private static string LocalText(PlaceNow now) =>
-        now.Chunk != null ? BookMath.TextFrom(now.Chunk, now.Place!.Block, Math.Max(0, now.Place.Run), now.Place.Offset, length: 64) : "";
+        now.Chunk != null ? BookMath.TextFrom(now.Chunk, now.Place!.Block, Math.Max(0, now.Place.Run), now.Place.Offset, max: 64) : "";
 
     private void ShowSyncNotice(string message, string action, Action apply)
     {

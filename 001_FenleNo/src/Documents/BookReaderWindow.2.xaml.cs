@@ -190,7 +190,7 @@ public sealed partial class BookReaderWindow : Window
             case ViewMode.Scrolled: RelayoutScrolled(onlyIfGeometryChanged); break;
             case ViewMode.Strip: RelayoutStrip(onlyIfGeometryChanged); break;
             // Fixed pages are re-shown in place without adding a history entry.
-            case ViewMode.Fixed: ShowFixedAsync(_fixedPage, push: false); break;
+            case ViewMode.Fixed: ShowFixedAsync(_fixedPage, userMove: false); break;
             case ViewMode.FixedColumn: RefreshFixedColumn(); break;
         }
     }
@@ -572,7 +572,7 @@ public sealed partial class BookReaderWindow : Window
     /// later, low-priority pass.</summary>
     private void FocusContents()
     {
-        DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, FocusContentsList);
+        DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, FocusContentsSelection);
     }
 
     private void Contents_ItemClick(object sender, ItemClickEventArgs e)
@@ -584,7 +584,7 @@ public sealed partial class BookReaderWindow : Window
         var place = _toc[index].Place;
         if (place is null) return;
         // No text is highlighted, and the jump is recorded in history so the reader can go back.
-        JumpToPlaceAsync((int)place.Sec, place.Byte, reveal: "", push: true);
+        JumpToPlaceAsync((int)place.Sec, place.Byte, text: "", userMove: true);
     }
 
     private void MarkChapter(int index, bool announce)

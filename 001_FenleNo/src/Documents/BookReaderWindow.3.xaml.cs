@@ -55,19 +55,19 @@ public sealed partial class BookReaderWindow : Window
         panel.Children.Add(sizeGroup);
         UpdateFontSizeValue();
         panel.Children.Add(Choice("Book_LineSpacing", BookReaderPrefs.LineSpacings.Select(s => s.ToString("0.0", System.Globalization.CultureInfo.CurrentCulture)).ToArray(), Array.IndexOf(BookReaderPrefs.LineSpacings, _prefs.LineSpacing),
-            i => { _prefs.LineSpacing = BookReaderPrefs.LineSpacings[i]; Relayout(jumpToCurrent: false); }));
+            i => { _prefs.LineSpacing = BookReaderPrefs.LineSpacings[i]; Relayout(onlyIfGeometryChanged: false); }));
         panel.Children.Add(Choice("Book_Margins", [FenleNo.Core.Services.Loc.T("Book_MarginSmall"), FenleNo.Core.Services.Loc.T("Book_MarginMedium"), FenleNo.Core.Services.Loc.T("Book_MarginLarge")], (int)_prefs.Margins,
-            i => { _prefs.Margins = (BookMarginChoice)i; Relayout(jumpToCurrent: false); }));
+            i => { _prefs.Margins = (BookMarginChoice)i; Relayout(onlyIfGeometryChanged: false); }));
         panel.Children.Add(Choice("Book_Font", [FenleNo.Core.Services.Loc.T("Book_FontBook"), FenleNo.Core.Services.Loc.T("Book_FontSerif"), FenleNo.Core.Services.Loc.T("Book_FontSans")], (int)_prefs.Font,
-            i => { _prefs.Font = (BookFontChoice)i; Relayout(jumpToCurrent: false); }));
+            i => { _prefs.Font = (BookFontChoice)i; Relayout(onlyIfGeometryChanged: false); }));
         panel.Children.Add(Choice("Book_Theme", [FenleNo.Core.Services.Loc.T("Book_ThemeAuto"), FenleNo.Core.Services.Loc.T("Book_ThemeWhite"),
             FenleNo.Core.Services.Loc.T("Book_ThemeSepia"), FenleNo.Core.Services.Loc.T("Book_ThemeDark"), FenleNo.Core.Services.Loc.T("Book_ThemeBlack")], (int)_prefs.Theme,
-            i => { _prefs.Theme = (BookThemeChoice)i; ApplyTheme(reload: true); }));
+            i => { _prefs.Theme = (BookThemeChoice)i; ApplyTheme(relayout: true); }));
         if (_book != null && _book.WritingMode != WritingMode.HorizontalTb && _book.Layout == Layout.Reflowable)
             panel.Children.Add(Choice("Book_Vertical", [FenleNo.Core.Services.Loc.T("Book_VerticalAsBook"), FenleNo.Core.Services.Loc.T("Book_VerticalHorizontal")], (int)_prefs.Vertical,
                 i => { _prefs.Vertical = (BookVerticalChoice)i; ApplyDirection(); SwitchModeAsync(); }));
         var styles = new ToggleSwitch { Header = FenleNo.Core.Services.Loc.T("Book_BookStyles"), IsOn = _prefs.BookStyles };
-        styles.Toggled += (_, _) => { if (_settingsUpdating) return; _prefs.BookStyles = styles.IsOn; Relayout(jumpToCurrent: false); };
+        styles.Toggled += (_, _) => { if (_settingsUpdating) return; _prefs.BookStyles = styles.IsOn; Relayout(onlyIfGeometryChanged: false); };
         panel.Children.Add(styles);
         _settingsUpdating = false;
         return new ScrollViewer { Content = panel, MaxHeight = 640, Padding = new Thickness(0, 0, 12, 0) };
@@ -113,7 +113,7 @@ public sealed partial class BookReaderWindow : Window
         if (scale == _prefs.Scale) return;
         _prefs.Scale = scale;
         UpdateFontSizeValue();
-        Relayout(jumpToCurrent: false);
+        Relayout(onlyIfGeometryChanged: false);
         // Spoken through the announcer in addition to the polite live readout, so screen readers
         // hear the new size after a button press.
         Announce(Announcer, string.Format(FenleNo.Core.Services.Loc.T("Book_FontSizeValue"), scale), "FenleNo.BookFontSize");
@@ -140,7 +140,7 @@ public sealed partial class BookReaderWindow : Window
         {
             if (link.Kind == LinkKind.External)
             {
-                await ConfirmExternalAsync(link.Href);
+                await OpenLinkAsync(link.Href);
                 return;
             }
             // Falls back to resolving by href whenever the link has no resolved place, so either
@@ -157,18 +157,18 @@ public sealed partial class BookReaderWindow : Window
                 if (note.Note.Trim().Length > 0)
                     ShowFootnote(note.Note.Trim());
                 else if (note.Found && note.Place is not null)
-                    await JumpToPlaceAsync((int)note.Place.Sec, note.Place.Byte, "", byPercent: true);
+                    await JumpToPlaceAsync((int)note.Place.Sec, note.Place.Byte, "", userMove: true);
             }
             else if (!byHref)
             {
-                await JumpToPlaceAsync((int)link.Place.Sec, link.Place.Byte, "", byPercent: true);
+                await JumpToPlaceAsync((int)link.Place.Sec, link.Place.Byte, "", userMove: true);
             }
             else
             {
                 var target = await client.LinkAsync((int)chunk.Sec, link.Href, null);
                 if (_closed) return;
                 if (target.Found && target.Place is not null)
-                    await JumpToPlaceAsync((int)target.Place.Sec, target.Place.Byte, "", byPercent: true);
+                    await JumpToPlaceAsync((int)target.Place.Sec, target.Place.Byte, "", userMove: true);
             }
         }
         catch (BookException exception) when (exception.IsCancelled)
@@ -238,7 +238,7 @@ public sealed partial class BookReaderWindow : Window
         _dualPage = DualPageButton.IsChecked == true;
         if (_file is not null) _prefs.SaveDualPage(_file.Path, _dualPage);
         UpdateLayoutToggles();
-        Relayout(jumpToCurrent: false);
+        Relayout(onlyIfGeometryChanged: false);
     }
 
     private void CoverButton_Click(object sender, RoutedEventArgs e)
@@ -246,7 +246,7 @@ public sealed partial class BookReaderWindow : Window
         _coverSeparate = CoverButton.IsChecked == true;
         if (_file is not null) _prefs.SaveCoverSeparate(_file.Path, _coverSeparate);
         UpdateLayoutToggles();
-        Relayout(jumpToCurrent: false);
+        Relayout(onlyIfGeometryChanged: false);
     }
 
     private void ApplyLocalization()

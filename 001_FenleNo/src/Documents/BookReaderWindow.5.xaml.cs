@@ -125,7 +125,7 @@ public sealed partial class BookReaderWindow : Window
         {
             // Fixed modes open by section number only, defaulting to the first section when
             // nothing was located.
-            await ShowFixedPageAsync((int)(start?.Place?.Sec ?? 0), startInStrip: false);
+            await ShowFixedPageAsync((int)(start?.Place?.Sec ?? 0), userMove: false);
         }
         else if (start is not null)
         {
@@ -135,7 +135,7 @@ public sealed partial class BookReaderWindow : Window
         {
             Chunk first = await LoadChunkAsync(FirstLinear(), 0);
             if (ct.IsCancellationRequested || _closed) return;
-            await ShowChunkAsync(first, null, startInStrip: false, loadGen);
+            await ShowChunkAsync(first, null, atEnd: false, loadGen);
         }
         SetBusy(false);
         if (ct.IsCancellationRequested || _closed) return;
@@ -143,6 +143,6 @@ public sealed partial class BookReaderWindow : Window
         // resolved.
         if (syncNotice is { } shown && shown.Notice.Length > 0)
             ShowSyncNotice(shown.Notice, shown.GoToLabel, () =>
-                _ = GoToAsync(shown.GoSec, shown.GoByte, shown.GoText, shown.GoFrac));
+                _ = JumpToPlaceAsync(shown.GoSec, (ulong)Math.Max(0L, shown.GoByte), shown.GoText, userMove: true, shown.GoFrac));
     }
 }

@@ -320,7 +320,7 @@ public sealed partial class BookReaderWindow
     private bool IsCover(PageRef page) => _coverSeparate && page.Page == 0
                                         && PreviousChunkEnd(page.Layout.Chunk) is null;
 
-    private void ShowSpread(PageRef first, PageRef? second, ChunkPlace? anchor)
+    private void ShowSpread(PageRef first, PageRef? second = null, ChunkPlace? anchor = null)
     {
         var geometry = EnsureGeometry();
         _first = first;

@@ -265,7 +265,7 @@ public sealed partial class BookReaderWindow : Window
             if (ct.IsCancellationRequested) return;
             if (error is not null)
             {
-                ShowError(error, canRetry: true);
+                ShowError(error, retry: true);
                 return;
             }
             await OpenBookAsync(localPath, url, ct);
@@ -290,7 +290,7 @@ public sealed partial class BookReaderWindow : Window
             catch (Exception ex) when (ex is DllNotFoundException or EntryPointNotFoundException)
             {
                 App.LogException(ex);
-                ShowError(Loc.T("Book_ErrorIo"), canRetry: false);
+                ShowError(Loc.T("Book_ErrorIo"), retry: false);
                 return;
             }
 
@@ -305,7 +305,7 @@ public sealed partial class BookReaderWindow : Window
             if (ct.IsCancellationRequested || _closed || client != _client) return;
 
             SetUpBook(book);
-            await RestorePlaceAsync(ct);
+            await LoadFirstChunkAsync(ct);
             if (ct.IsCancellationRequested || _closed) return;
 
             _ready = true;

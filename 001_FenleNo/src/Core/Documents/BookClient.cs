@@ -15,8 +15,8 @@ public sealed class BookClient : IDisposable
 	private readonly SemaphoreSlim _turn = new(1, 1);
 	private bool _disposed;
 
-	public async Task<Book> OpenAsync(string path, string url, string name, ulong size, CancellationToken ct = default)
-		=> (await CallAsync(new Request { Open = new() { Path = path, Url = url, Name = name, Size = size } }, Response.KindOneofCase.Book, ct)).Book;
+	public async Task<Book> OpenAsync(string path, string url, string name, long size, CancellationToken ct = default)
+		=> (await CallAsync(new Request { Open = new() { Path = path, Url = url, Name = name, Size = (ulong)Math.Max(0, size) } }, Response.KindOneofCase.Book, ct)).Book;
 
 	public async Task<PdfInfo> OpenPdfAsync(string path, string url, string name, CancellationToken ct = default)
 		=> (await CallAsync(new Request { Open = new() { Path = path, Url = url, Name = name, Pdf = true } }, Response.KindOneofCase.Pdf, ct)).Pdf;
