@@ -11,7 +11,7 @@ public class SacdTests
     private const int AudioStart = 600, AudioSectors = 16, AudioPerSector = 2015;
 
     /// <summary>A stereo plain-DSD image: master TOC at 510, text at 511, area TOC at 540 with its track lists, two 8-sector tracks.</summary>
-    private static byte[] BuildImage()
+    internal static byte[] BuildImage()
     {
         var img = new byte[(AudioStart + AudioSectors) * Sector];
         Span<byte> S(int lsn) => img.AsSpan(lsn * Sector, Sector);
