@@ -16,16 +16,10 @@ public static class DsdSourceOpener
         return stream is null ? null : Parse(stream);
     }
 
+    /// <summary>True for names of the container this reader parses (DSF).</summary>
+    public static bool LooksLikeDsd(string name)
+        => name.EndsWith(".dsf", StringComparison.OrdinalIgnoreCase);
+
     /// <summary>Parses a DSF stream, taking ownership of it; null when it is not one.</summary>
-    public static IDsdSource? Parse(Stream stream)
-    {
-        // A forward-only stream (an SACD area) is buffered so the header can be read and sought.
-        if (!stream.CanSeek)
-        {
-            var copy = new MemoryStream();
-            using (stream) stream.CopyTo(copy);
-            stream = copy;
-        }
-        return DsfDsdSource.TryOpen(stream, ownsStream: true);
-    }
+    public static IDsdSource? Parse(Stream stream) => DsfDsdSource.TryOpen(stream, ownsStream: true);
 }

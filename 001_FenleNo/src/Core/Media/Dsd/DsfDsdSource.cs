@@ -41,7 +41,8 @@ public sealed class DsfDsdSource : IDsdSource
     {
         try
         {
-            stream.Position = 0;
+            // A forward-only stream (an SACD area served as DSF) is read from where it stands.
+            if (stream.CanSeek) stream.Position = 0;
             Span<byte> head = stackalloc byte[92];
             stream.ReadExactly(head);
             if (!head[..4].SequenceEqual("DSD "u8) || !head[28..32].SequenceEqual("fmt "u8)) return Fail();
@@ -55,11 +56,16 @@ public sealed class DsfDsdSource : IDsdSource
             if (channels is < 1 or > 6 || blockSize <= 0 || bits is not (1 or 8)) return Fail();
             if (DsdFormat.FromBitRate(rateHz) is not { } rate) return Fail();
 
-            // The data chunk follows fmt: 4-byte id and 8-byte size, then the payload.
+            // The data chunk follows fmt: 4-byte id and 8-byte size, then the payload. With the
+            // usual 52-byte fmt chunk its header is the last 12 bytes already read.
             var dataAt = 28 + fmtSize;
-            stream.Position = dataAt;
             Span<byte> data = stackalloc byte[12];
-            stream.ReadExactly(data);
+            if (fmtSize == 52) head[80..].CopyTo(data);
+            else
+            {
+                stream.Position = dataAt;
+                stream.ReadExactly(data);
+            }
             if (!data[..4].SequenceEqual("data"u8)) return Fail();
             return new DsfDsdSource(stream, ownsStream, channels, rate, dataAt + 12, blockSize, bits == 1, samples / 8);
         }
@@ -113,6 +119,9 @@ public sealed class DsfDsdSource : IDsdSource
     {
         // Lands on a whole frame (one byte of every channel), within the payload.
         offset = Math.Clamp(offset / Channels * Channels, 0, TotalDsdBytes);
+        // A forward-only stream stays where it is, except at the start where nothing is to move.
+        if (!_stream.CanSeek)
+            return offset == _position ? _position : throw new NotSupportedException("the DSD stream cannot seek");
         var groupBytes = (long)_blockSize * Channels;
         var group = offset / groupBytes;
         _stream.Position = _dataStart + group * groupBytes;

@@ -26,7 +26,9 @@ internal static class MpvStreamServer
     public static int Register(nint ctx, string scheme, Func<string, Stream?> open)
     {
         lock (Gate) Openers[scheme] = open;
-        return MpvNative.mpv_stream_cb_add_ro(ctx, scheme, nint.Zero, OpenFn);
+        var rc = MpvNative.mpv_stream_cb_add_ro(ctx, scheme, nint.Zero, OpenFn);
+        if (rc < 0) Diagnostics.MediaLog.Write($"[dsd] could not register {scheme}://: " + MpvNative.ErrorString(rc));
+        return rc;
     }
 
     private static int Open(nint userData, nint uriPtr, nint info)
@@ -37,8 +39,9 @@ internal static class MpvStreamServer
         lock (Gate) if (colon > 0) Openers.TryGetValue(uri[..colon], out opener);
         Stream? stream;
         try { stream = opener?.Invoke(uri); }
-        catch (Exception)
+        catch (Exception ex)
         {
+            Diagnostics.MediaLog.Write($"[dsd] {uri}: {ex.Message}");
             stream = null;
         }
         if (stream is null) return MpvErrorLoadingFailed;
