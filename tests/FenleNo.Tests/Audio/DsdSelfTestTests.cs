@@ -4,7 +4,7 @@ using Xunit;
 
 namespace FenleNo.Tests.Audio;
 
-/// <summary>The command-line modes --dsd-selftest, --sacd-probe, --dop-probe and --audio-devices, through the methods Program calls.</summary>
+/// <summary>The command-line modes --dsd-selftest, --sacd-probe, --dop-probe, --asio-probe and --audio-devices, through the methods Program calls.</summary>
 public class DsdSelfTestTests
 {
     [Fact]
@@ -63,6 +63,15 @@ public class DsdSelfTestTests
             Assert.Equal(new byte[] { 0x05, 0x05, 0xFA }, new[] { head[70], head[73], head[76] });
         }
         finally { File.Delete(path); }
+    }
+
+    [Fact]
+    public void AsioProbeWithoutRegisteredDriversSaysSo()
+    {
+        // Off Windows there is no registry, so the probe takes its "nothing registered" branch.
+        var report = AsioProbe.Run();
+        Assert.Contains("No ASIO drivers are registered", report);
+        Assert.Contains("is delivered as DoP", report);
     }
 
     [Fact]
