@@ -10,7 +10,7 @@ public class SacdTests
     private const int Sector = 2048;
     private const int AudioStart = 600, AudioSectors = 16, AudioPerSector = 2015;
 
-    /// <summary>A stereo plain-DSD image: master TOC at 510, text at 511, area TOC at 540 with its track lists, two 8-sector tracks.</summary>
+    /// <summary>A stereo plain-DSD image: master TOC at 510, text at 511, area TOC at 540 with its track lists and track text, two 8-sector tracks.</summary>
     internal static byte[] BuildImage()
     {
         var img = new byte[(AudioStart + AudioSectors) * Sector];
@@ -18,7 +18,7 @@ public class SacdTests
 
         "SACDMTOC"u8.CopyTo(S(510));
         BinaryPrimitives.WriteUInt32BigEndian(S(510)[64..], 540);
-        BinaryPrimitives.WriteUInt16BigEndian(S(510)[80..], 3);
+        BinaryPrimitives.WriteUInt16BigEndian(S(510)[84..], 4);
         "SACDText"u8.CopyTo(S(511));
         BinaryPrimitives.WriteUInt16BigEndian(S(511)[16..], 64);
         BinaryPrimitives.WriteUInt16BigEndian(S(511)[18..], 96);
@@ -32,6 +32,10 @@ public class SacdTests
         toc[69] = 2;
         BinaryPrimitives.WriteUInt32BigEndian(toc[72..], AudioStart);
         BinaryPrimitives.WriteUInt32BigEndian(toc[76..], AudioStart + AudioSectors - 1);
+        "SACDTTxt"u8.CopyTo(S(543));
+        S(543)[11] = 64;
+        S(543)[64] = 1; S(543)[68] = 1; S(543)[69] = 0x20;
+        "Second"u8.CopyTo(S(543)[70..]);
         "SACDTRL1"u8.CopyTo(S(541));
         "SACDTRL2"u8.CopyTo(S(542));
         for (var t = 0; t < 2; t++)
@@ -65,6 +69,7 @@ public class SacdTests
         Assert.Equal([1, 2], area.Tracks.Select(t => t.Index));
         Assert.Equal((uint)AudioStart + 8, area.Tracks[1].StartLsn);
         Assert.Equal(TimeSpan.FromSeconds(6 / 75.0), area.Tracks[1].Start);
+        Assert.Equal((null, "Second"), (area.Tracks[0].Title, area.Tracks[1].Title));
         Assert.Same(area, image.SelectArea(multichannel: true));
     }
 

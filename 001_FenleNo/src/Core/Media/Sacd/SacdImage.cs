@@ -30,12 +30,12 @@ public sealed class SacdImage : IDisposable
         }
 
         var areas = new List<SacdArea>();
-        // area_1_toc_1_start (stereo) at 64, area_2_toc_1_start (multichannel) at 68,
-        // area_1/2_toc_length at 80/82.
+        // area_1_toc_1_start (stereo) at 64, area_2_toc_1_start (multichannel) at 72,
+        // area_1/2_toc_size at 84/86.
         for (var a = 0; a < 2; a++)
         {
-            var start = BinaryPrimitives.ReadUInt32BigEndian(master.AsSpan(64 + 4 * a));
-            var length = BinaryPrimitives.ReadUInt16BigEndian(master.AsSpan(80 + 2 * a));
+            var start = BinaryPrimitives.ReadUInt32BigEndian(master.AsSpan(64 + 8 * a));
+            var length = BinaryPrimitives.ReadUInt16BigEndian(master.AsSpan(84 + 2 * a));
             if (start == 0) continue;
             areas.Add(ReadArea(start, Math.Max((ushort)1, length), a == 0 ? SacdAreaKind.Stereo : SacdAreaKind.Multichannel));
         }
@@ -105,13 +105,14 @@ public sealed class SacdImage : IDisposable
         var audioStart = BinaryPrimitives.ReadUInt32BigEndian(toc.AsSpan(72));
         var audioEnd = BinaryPrimitives.ReadUInt32BigEndian(toc.AsSpan(76));
 
-        byte[]? list1 = null, list2 = null;
+        byte[]? list1 = null, list2 = null, text = null;
         for (var s = 1; s < tocLength; s++)
         {
             var sector = ReadSectorOrNull(tocLsn + (uint)s);
             if (sector is null) break;
             if (sector.AsSpan(0, 8).SequenceEqual("SACDTRL1"u8)) list1 = sector;
             else if (sector.AsSpan(0, 8).SequenceEqual("SACDTRL2"u8)) list2 = sector;
+            else if (text is null && sector.AsSpan(0, 8).SequenceEqual("SACDTTxt"u8)) text = sector;
         }
 
         var tracks = new List<SacdTrack>();
@@ -123,7 +124,7 @@ public sealed class SacdImage : IDisposable
                 var lengthLsn = BinaryPrimitives.ReadUInt32BigEndian(list1.AsSpan(8 + 1020 + 4 * t));
                 var start = list2 is null ? TimeSpan.Zero : Time(list2, 8 + 4 * t);
                 var duration = list2 is null ? TimeSpan.Zero : Time(list2, 8 + 1020 + 4 * t);
-                tracks.Add(new SacdTrack(trackOffset + t + 1, startLsn, lengthLsn, start, duration, null));
+                tracks.Add(new SacdTrack(trackOffset + t + 1, startLsn, lengthLsn, start, duration, TrackTitle(text, t)));
             }
         }
 
@@ -137,6 +138,29 @@ public sealed class SacdImage : IDisposable
             Duration = total,
             Tracks = tracks,
         };
+    }
+
+    /// <summary>
+    /// A track's title from the first SACDTTxt sector: a position per track at 8 + 2 × track,
+    /// pointing at an entry count, three reserved bytes, then entries of a type byte (1 = title),
+    /// a separator byte and a NUL-terminated string.
+    /// </summary>
+    private static string? TrackTitle(byte[]? text, int track)
+    {
+        if (text is null || 10 + 2 * track > text.Length) return null;
+        int pos = BinaryPrimitives.ReadUInt16BigEndian(text.AsSpan(8 + 2 * track));
+        if (pos == 0 || pos + 4 > text.Length) return null;
+        var entries = text[pos];
+        var p = pos + 4;
+        for (var e = 0; e < entries && p + 2 < text.Length; e++)
+        {
+            var type = text[p];
+            p += 2;
+            if (type == 1) return TextAt(text, p);
+            while (p < text.Length && text[p] != 0) p++;
+            while (p < text.Length && text[p] == 0) p++;
+        }
+        return null;
     }
 
     /// <summary>A Scarlet Book time code: minutes, seconds, frames of 1/75 s.</summary>
