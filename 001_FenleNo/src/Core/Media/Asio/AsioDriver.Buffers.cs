@@ -15,6 +15,8 @@ public sealed partial class AsioDriver
     /// </summary>
     public unsafe bool CreateBuffers(int channels, int bufferSize)
     {
+        // Buffers from an earlier call are handed back to the driver before their memory goes.
+        if (_bufferInfoCount > 0) AsioNative.DisposeBuffers(_asio);
         FreeBuffers();
         _bufferInfos = (AsioNative.BufferInfo*)NativeMemory.AllocZeroed((nuint)channels, (nuint)sizeof(AsioNative.BufferInfo));
         for (var i = 0; i < channels; i++)

@@ -498,8 +498,9 @@ public sealed class AudioDeviceManager : IDisposable
         {
             try
             {
-                // The minimum device period stands in for the endpoint's latency.
-                if (client.GetDevicePeriod(out minDevicePeriod, out maxDevicePeriod) >= 0)
+                // The minimum device period (GetDevicePeriod's second value; the first is the
+                // default period) stands in for the endpoint's latency.
+                if (client.GetDevicePeriod(out maxDevicePeriod, out minDevicePeriod) >= 0)
                 {
                     // The period comes in 100-ns units, the same as TimeSpan ticks: 30000 reads as
                     // 3 ms.
