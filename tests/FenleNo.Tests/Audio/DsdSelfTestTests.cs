@@ -52,7 +52,7 @@ public class DsdSelfTestTests
         var path = Path.GetTempFileName();
         try
         {
-            File.WriteAllBytes(path, DsdTests.BuildDsf(2).Dsf.ToArray());
+            File.WriteAllBytes(path, DsdTests.BuildDsf(2).ToArray());
             // The engine's half of the probe needs libmpv; the stream it is handed is the DoP one.
             Assert.StartsWith("Opening " + DopProtocol.BuildUrl(path, 24), DsdSelfTest.ProbeDop(path, 24));
 

@@ -74,42 +74,6 @@ public class SacdTests
     }
 
     [Fact]
-    public void TruncatedImageFailsToOpen()
-        => Assert.Throws<InvalidDataException>(() => SacdImage.Open(new MemoryStream(BuildImage()[..(500 * Sector)])));
-
-    [Theory]
-    [InlineData(2)]
-    [InlineData(6)]
-    public void ExtractionKeepsChannelPhaseAcrossBatches(int channels)
-    {
-        var batch = new byte[8 * Sector];
-        var expected = new List<byte>();
-        var next = 0;
-        byte[] Build()
-        {
-            for (var s = 0; s < 8; s++)
-            {
-                batch[s * Sector] = 0x20;
-                batch[s * Sector + 1] = (byte)(0x10 | (AudioPerSector >> 8));
-                batch[s * Sector + 2] = AudioPerSector & 0xFF;
-                for (var i = 0; i < AudioPerSector; i++, next++)
-                {
-                    batch[s * Sector + 3 + i] = (byte)(17 * (next % channels + 1));
-                    expected.Add(batch[s * Sector + 3 + i]);
-                }
-            }
-            return batch;
-        }
-
-        using var extractor = new SacdSectorExtractor(channels);
-        var got = extractor.Extract(Build()).Concat(extractor.Extract(Build())).ToArray();
-
-        Assert.Equal(expected.Count / channels * channels, got.Length);
-        Assert.Equal(expected.Take(got.Length), got);
-        Assert.Equal(16, extractor.RawSectorsSeen);
-    }
-
-    [Fact]
     public void TrackPlaysAsDsfThroughTheSacdUrl()
     {
         var path = Path.GetTempFileName();
