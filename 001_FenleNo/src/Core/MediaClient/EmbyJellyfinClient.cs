@@ -122,7 +122,7 @@ public sealed class EmbyJellyfinClient
             ("HasSubtitles", Bool(hasSubtitles)), ("IsHD", Bool(isHd)), ("Is4K", Bool(is4K)),
             ("PersonIds", personIds), ("SearchTerm", searchTerm), ("IsFolder", Bool(isFolder)),
             ("Fields", ItemFields), ("EnableTotalRecordCount", "true"));
-        return SendAsync<ItemsResult>(HttpMethod.Get, $"Users/{Esc(userId ?? User)}/Items", query, null, ct);
+        return SendAsync<ItemsResult>(HttpMethod.Get, $"Users/{(userId != null ? Esc(userId) : User)}/Items", query, null, ct);
     }
 
     /// <summary>The same items again with their user data (played state, favorite, progress).</summary>
