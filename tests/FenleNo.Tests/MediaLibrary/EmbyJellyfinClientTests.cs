@@ -48,6 +48,29 @@ public class EmbyJellyfinClientTests
         Assert.Single(await client.UserViewsAsync());
     }
 
+    // J68: Quick Connect signs in once the code is approved by a signed-in session, not before.
+    [Fact]
+    public async Task QuickConnectSignsInAfterTheCodeIsApproved()
+    {
+        await using var server = await StubMediaServer.StartAsync(Library());
+        var client = EmbyJellyfinClient.Create(server.BaseUrl, MediaServerKind.Unknown)!;
+        await client.FetchPublicInfoAsync();
+        Assert.True(await client.QuickConnectEnabledAsync());
+
+        var started = await client.QuickConnectInitiateAsync();
+        Assert.False(await client.QuickConnectApprovedAsync(started.Secret!));
+        var approver = await SignedInAsync(server);
+        using var http = new HttpClient();
+        using var approve = new HttpRequestMessage(HttpMethod.Post, server.BaseUrl + "QuickConnect/Authorize?Code=" + started.Code);
+        approve.Headers.Add("X-Emby-Token", approver.Token);
+        (await http.SendAsync(approve)).EnsureSuccessStatusCode();
+
+        Assert.True(await client.QuickConnectApprovedAsync(started.Secret!));
+        var auth = await client.AuthenticateWithQuickConnectAsync(started.Secret!);
+        Assert.Equal("u1", auth.User?.Id);
+        Assert.Single(await client.UserViewsAsync());
+    }
+
     // J70: libraries, then a library's items sorted and paged, with the total for the pager.
     [Fact]
     public async Task ListsLibrariesAndTheirItemsByPage()
@@ -121,6 +144,21 @@ public class EmbyJellyfinClientTests
         Assert.Equal("mkv", Assert.Single(video.MediaSources!).StreamExtension);
         Assert.Null(pointer.PlaySessionId);
         Assert.Equal("strm", Assert.Single(pointer.MediaSources!).StreamExtension);
+    }
+
+    // J73: playback reports carry the position, which the server then offers to resume from.
+    [Fact]
+    public async Task PlaybackReportsSetTheResumePoint()
+    {
+        await using var server = await StubMediaServer.StartAsync(Library());
+        var client = await SignedInAsync(server);
+
+        var info = await client.PlaybackInfoAsync("m2");
+        await client.ReportPlaybackStartAsync("m2", 0, "m2", info.PlaySessionId, null, -1);
+        await client.ReportPlaybackStoppedAsync("m2", 90_000_000, "m2", info.PlaySessionId, null, -1);
+
+        var resumed = Assert.Single(await client.ResumeItemsAsync(12));
+        Assert.Equal(("m2", 9_000), (resumed.Id, resumed.ResumePositionMs));
     }
 
     // J69: the library folders and sample item paths a path mapping is built and tested against.
