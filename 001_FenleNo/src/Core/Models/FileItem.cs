@@ -482,7 +482,7 @@ namespace FenleNo.Core.Models
 				IsArchiveFolder = f.IsArchiveFolder,
 				ArchiveFormat = f.ArchiveFolderBadge?.Format,
 				ArchiveState = f.ArchiveFolderBadge is null ? null : (int?)f.ArchiveFolderBadge.State,
-				EncryptionType = f.FileEncryptionType,
+				EncryptionType = (FileEncryptionType)f.FileEncryptionType,
 				CreateTime = ToDate(f.CreateTime),
 				ModifiedTime = ToDate(f.WriteTime),
 				AccessTime = ToDate(f.AccessTime),

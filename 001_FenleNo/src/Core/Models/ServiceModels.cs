@@ -189,3 +189,23 @@ public sealed class WebhookConfig
     public string Content { get; set; } = "";
     public bool IsValid { get; set; }
 }
+
+/// <summary>The service's file-buffer disk cache: its size, limit and eviction rule.</summary>
+public sealed class DiskCacheStats
+{
+    public ulong TotalBytes { get; set; }
+    public ulong EntryCount { get; set; }
+    /// <summary>0 means no limit.</summary>
+    public ulong MaxBytes { get; set; }
+    public ulong SegmentCount { get; set; }
+    public string RootDir { get; set; } = "";
+    public bool Enabled { get; set; }
+    public FenleNoSrv.Protos.EvictionStrategy EvictionStrategy { get; set; }
+
+    public bool HasLimit => MaxBytes > 0;
+    public string SizeFormatted => HasLimit
+        ? $"{ByteFormatter.Format(TotalBytes)} / {ByteFormatter.Format(MaxBytes)}"
+        : ByteFormatter.Format(TotalBytes);
+    /// <summary>0 to 100; 0 without a limit.</summary>
+    public double UsagePercent => HasLimit ? Math.Min(100, TotalBytes * 100.0 / MaxBytes) : 0;
+}
