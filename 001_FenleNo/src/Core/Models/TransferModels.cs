@@ -184,6 +184,10 @@ public class UploadTask : IRefreshableRow<UploadTask>, INotifyPropertyChanged
 
     /// <summary>Target path on the fenleno.</summary>
     public string DestinationPath { get; set; } = "";
+    public string SourcePath { get; set; } = "";
+    public IReadOnlyList<string> Processes { get; set; } = Array.Empty<string>();
+    public string DetailInfo { get; set; } = "";
+    public IReadOnlyList<string> AdditionalCloudsProcess { get; set; } = Array.Empty<string>();
     public long FileSize { get; set; }
     public long UploadedBytes { get; set; }
 

@@ -47,6 +47,7 @@ public partial class GrpcClientService : IDisposable
         }
     }
 
+#if false // the same listing as GetUploadListAsync in GrpcClientService.cs, which maps into the members UploadTask has; nothing calls this one
     /// <summary>
     /// Any failure, including cancellation, yields an empty result instead of throwing.
     /// </summary>
@@ -97,6 +98,7 @@ public partial class GrpcClientService : IDisposable
         }
         catch { return new UploadListResult(); }
     }
+#endif
 
     /// <summary>
     /// Streams QR login status for one provider; any key not in the switch throws ArgumentException

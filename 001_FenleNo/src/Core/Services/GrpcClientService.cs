@@ -441,7 +441,7 @@ public partial class GrpcClientService : IDisposable
                     FileSize = (long)d.FileLength,
                     BufferUsed = (long)d.TotalBufferUsed,
                     ConnectionCount = (int)d.DownloadThreadCount,
-                    Processes = new ReadOnlyArray<string>(d.Process.ToArray()),
+                    Processes = new System.Collections.ObjectModel.ReadOnlyCollection<string>(d.Process.ToArray()),
                     Speed = d.BytesPerSecond,
                     DetailInfo = d.DetailDownloadInfo,
                     ErrorMessage = d.HasLastDownloadError ? d.LastDownloadError : null,
@@ -473,26 +473,26 @@ public partial class GrpcClientService : IDisposable
             // Statistics come from this RPC too
             // (TotalFiles / TotalLength / TotalTransferredLength).
             var result = await Client.GetUploadFileListAsync(req, AuthOptions(60, ct));
-            var total = result.TotalFiles > 0 ? result.TotalFiles : result.UploadFiles.Count;
+            var total = result.TotalFiles > 0 ? (int)result.TotalFiles : result.UploadFiles.Count;
             return new UploadListResult
             {
                 Files = result.UploadFiles.Select(u => new UploadTask
                 {
-                    FilePath = u.DestPath,
+                    DestinationPath = u.DestPath,
                     SourcePath = u.SourcePath,
                     FileSize = u.FileLength,
-                    TransferredBytes = u.TransferredBytes,
-                    Processes = new ReadOnlyArray<string>(u.Process.ToArray()),
+                    UploadedBytes = u.TransferredBytes,
+                    Processes = new System.Collections.ObjectModel.ReadOnlyCollection<string>(u.Process.ToArray()),
                     Speed = u.BytesPerSecond,
                     DetailInfo = u.DetailUploadInfo,
                     ErrorMessage = u.HasErrorMessage ? u.ErrorMessage : null,
-                    AdditionalCloudsProcess = new ReadOnlyArray<string>(u.AdditionalCloudsProcess.ToArray()),
+                    AdditionalCloudsProcess = new System.Collections.ObjectModel.ReadOnlyCollection<string>(u.AdditionalCloudsProcess.ToArray()),
                     OperatorType = (UploadOperatorType)(int)u.OperatorType,
                 }).ToList(),
                 GlobalBytesPerSecond = result.GlobalBytesPerSecond,
-                TotalFiles = total,
-                TotalLength = (long)result.TotalLength,
-                TotalTransferred = (long)result.TotalTransferredLength,
+                TotalCount = total,
+                TotalBytes = (long)result.TotalLength,
+                FinishedBytes = (long)result.TotalTransferredLength,
             };
         }
         catch
@@ -511,7 +511,7 @@ public partial class GrpcClientService : IDisposable
                 SourcePath = c.SourceFile,
                 DestPath = c.DestPath,
                 TotalBytes = c.TotalBytes,
-                TotalTransferedBytes = c.TotalTransferedBytes,
+                ProcessedBytes = c.TotalTransferedBytes,
                 Speed = c.Speed,
                 StartTime = c.StartTime.ToDateTime(),
                 ErrorMessage = c.ErrorMessage,
