@@ -69,7 +69,9 @@ public sealed class BackupJob
     public List<BackupJobDestination> Destinations { get; set; } = [];
     public bool IsEnabled { get; set; }
     public string Status { get; set; } = "";
-    public bool FileSystemWatchEnabled { get; set; }
+    public bool WatchForChanges { get; set; }
+    /// <summary>Only sent when the job is added.</summary>
+    public bool DontStartScanAfterAdd { get; set; }
     public long WalkIntervalSeconds { get; set; }
     public bool SyncDeletedFiles { get; set; }
     public bool ForceScanOnStart { get; set; }
@@ -94,6 +96,18 @@ public sealed class BackupJob
     public bool TwoWayBootstrapped { get; set; }
     public List<BackupReplicaInfo> Replicas { get; set; } = [];
     public List<BackupFileRule> FileRules { get; set; } = [];
+    public List<BackupSchedule> Schedules { get; set; } = [];
+}
+
+/// <summary>A time of day, on the chosen days (none: every day), when a backup runs.</summary>
+public sealed class BackupSchedule
+{
+    public bool IsEnabled { get; set; } = true;
+    public uint Hour { get; set; }
+    public uint Minute { get; set; }
+    public uint Second { get; set; }
+    /// <summary>Days of the week, 0 = Sunday.</summary>
+    public List<int> Days { get; set; } = [];
 }
 
 /// <summary>One include/exclude rule of a backup.</summary>

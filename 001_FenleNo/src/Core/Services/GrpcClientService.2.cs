@@ -30,7 +30,7 @@ namespace FenleNo.Core.Services
                     IsEnabled = b.Backup.IsEnabled,
                     Status = b.Status.ToString(),
                     // 规则与调度配置放到 BackupJob，列表载入时一并恢复。
-                    FileSystemWatchEnabled = b.Backup.FileSystemWatchEnabled,
+                    WatchForChanges = b.Backup.FileSystemWatchEnabled,
                     WalkIntervalSeconds = b.Backup.WalkingThroughIntervalSecs,
                     SyncDeletedFiles = b.Backup.SyncDeleteFromDest,
                     ForceScanOnStart = b.Backup.ForceWalkingThroughOnStart,
