@@ -257,7 +257,7 @@ namespace FenleNo.Core.Services
                 MountPoint = m.MountPath,
                 SourceDir = m.SourcePath,
                 LocalMount = m.IsLocalMount,
-                ReadOnly = m.IsReadOnly,
+                ReadOnly = m.ReadOnly,
                 AutoMount = m.AutoMount,
                 Name = m.Name,
                 Permissions = m.Permissions,
