@@ -378,7 +378,7 @@ public sealed class LiveTranslationController : INotifyPropertyChanged, IDisposa
         string? whisperModel = null;
         // Only local speech-to-text on audio needs a downloaded model; subtitle input and remote
         // models do not.
-        if (modelSource == LiveModelSource.Local && inputKind == LiveInputKind.Audio)
+        if (modelSource == LiveModelSource.WhisperCpp && inputKind == LiveInputKind.Audio)
         {
             whisperModel = _settings.ResolvedWhisperModelPath();
             if (whisperModel is null)
@@ -392,7 +392,7 @@ public sealed class LiveTranslationController : INotifyPropertyChanged, IDisposa
         var dualLanguage = _settings.OutputFormat == LiveOutputFormat.Ass && _settings.DualLanguage;
         // The local model translates straight into English only when remote translation is off.
         var whisperTranslate = inputKind == LiveInputKind.Audio
-            && modelSource == LiveModelSource.Local
+            && modelSource == LiveModelSource.WhisperCpp
             && LiveLanguages.IsEnglish(target)
             && !_settings.UseRemoteTranslation;
 

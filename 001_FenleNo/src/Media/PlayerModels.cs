@@ -54,7 +54,7 @@ public sealed class AudioTrackInfo
             // known the label falls back to "#" plus the id, so it is never empty.
             List<string> parts = [];
             if (!string.IsNullOrEmpty(Language))
-                parts.Add(LanguageNames.Describe(Language));
+                parts.Add(Core.Media.Live.LiveLanguages.DisplayName(Language));
             if (!string.IsNullOrEmpty(Title))
                 parts.Add(Title);
             if (!string.IsNullOrEmpty(Codec))
@@ -108,7 +108,7 @@ public sealed class VideoTrackInfo
             if (!string.IsNullOrEmpty(Title))
                 parts.Add(Title);
             if (!string.IsNullOrEmpty(Language))
-                parts.Add(LanguageNames.Describe(Language));
+                parts.Add(Core.Media.Live.LiveLanguages.DisplayName(Language));
             if (Width > 0 && Height > 0)
                 parts.Add($"{Width}×{Height}");
             if (!string.IsNullOrEmpty(Codec))
@@ -153,7 +153,7 @@ public sealed class SubtitleTrackInfo
             // carries it.
             List<string> parts = [];
             if (!string.IsNullOrEmpty(Language))
-                parts.Add(LanguageNames.Describe(Language));
+                parts.Add(Core.Media.Live.LiveLanguages.DisplayName(Language));
             if (!string.IsNullOrEmpty(Title))
                 parts.Add(Title);
             else if (IsExternal && !string.IsNullOrEmpty(ExternalFilename))

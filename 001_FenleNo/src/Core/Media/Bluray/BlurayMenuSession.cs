@@ -388,6 +388,36 @@ public sealed partial class BlurayMenuSession : IDisposable
         }
     }
 
+    /// <summary>
+    /// Closes the current segment where the disc jumped, played on or changed
+    /// playlist, so mpv takes what follows as a stream of its own. The new
+    /// segment is announced once its first bytes arrive; one that has handed
+    /// over nothing yet just takes the new flags.
+    /// </summary>
+    private void StartNewSegment(string reason, long time90k, bool film, bool continuing)
+    {
+        lock (_gate)
+        {
+            if (!_current.Produced)
+            {
+                _current.Film = film;
+                if (_pendingAnnounce is not null)
+                    _pendingAnnounce = (time90k, film, continuing);
+                return;
+            }
+
+            _current.Closed = true;
+            var fresh = new Segment(_nextSegment++, film);
+            _segments[fresh.Id] = fresh;
+            _current = fresh;
+            _pendingAnnounce = (time90k, film, continuing);
+            Monitor.PulseAll(_gate);
+
+            MediaLog.Write($"[bluray] {reason}: segment {fresh.Id - 1} closed, segment {fresh.Id} follows" +
+                           (film ? " (film)" : ""));
+        }
+    }
+
     private void OnComposited(BlurayOverlayFrame frame)
     {
         _igDrawn = frame.IgVisible;

@@ -73,7 +73,7 @@ public static class LiveTranslationCapabilities
     /// <summary>On-device translation needs the automatic model source, local ASR and an English
     /// target.</summary>
     public static bool OnDeviceTranslationAvailable(string targetLanguage, LiveModelSource source) =>
-        source == LiveModelSource.Auto
+        source == LiveModelSource.WhisperCpp
         && OnDeviceAsrAvailable
         && LiveLanguages.IsEnglish(targetLanguage);
 }
@@ -272,7 +272,7 @@ public sealed record SidecarConfig
     public required string CacheKey { get; init; }
     public required string ValidationToken { get; init; }
     public bool WriteToSourceFolder { get; init; }
-    public LiveOutputFormat Format { get; init; } = LiveOutputFormat.VideoTexttrack;
+    public LiveOutputFormat Format { get; init; } = LiveOutputFormat.Srt;
     public bool DualLanguage { get; init; }
     /// <summary>
     /// Identifies the audio a timing sidecar was written against; "" when there is no timing.

@@ -25,7 +25,7 @@ public static class LiveTranslationSelfTest
             string? modelPath = null;
             // Local mode needs the native whisper library and a resolved model file. Remote mode
             // needs only a transcribe endpoint.
-            if (settings.ModelSource == LiveModelSource.Local)
+            if (settings.ModelSource == LiveModelSource.WhisperCpp)
             {
                 if (!WhisperNative.IsAvailable)
                     return (false, Loc.T("Live_ErrorWhisperUnavailable"));
@@ -38,7 +38,7 @@ public static class LiveTranslationSelfTest
                 return (false, Loc.T("Live_ErrorNoTranscribeEndpoint"));
             }
 
-            ILiveSubtitleEngine engine = settings.ModelSource == LiveModelSource.Local
+            ILiveSubtitleEngine engine = settings.ModelSource == LiveModelSource.WhisperCpp
                 ? new WhisperCppEngine()
                 : new RemoteOpenAiEngine();
             // Continuations run asynchronously, so TrySetResult from an engine callback does not
@@ -112,7 +112,7 @@ public static class LiveTranslationSelfTest
             if (!remote.CanTranslate)
                 return (false, Loc.T("Live_ErrorNoTranslateEndpoint"));
 
-            using var translator = TextTranslatorFactory.Create(settings.TargetLanguage, ClipLanguage, remote, webVttConventions: false, asciiPunctuation: false);
+            using var translator = TextTranslatorFactory.Create(settings.TargetLanguage, ClipLanguage, remote, alreadyTranslated: false);
             await translator.PrepareAsync(ct);
             // Caps the probe at 45 seconds on top of the caller's token. A timeout surfaces as
             // OperationCanceledException and lands in the cancelled branch.

@@ -371,8 +371,7 @@ public sealed class RemoteOpenAiEngine : ILiveSubtitleEngine
             if (remote.TranscribeApiKey.Length > 0)
                 req.Headers.TryAddWithoutValidation("Authorization", "Bearer " + remote.TranscribeApiKey);
             return req;
-        }, ct, maxAttempts: 4, retryBaseDelaySeconds: 0.6, timeoutSeconds: 30,
-           logRequestBody: false);
+        }, ct, maxRetries: 3, baseBackoff: 0.6);
         return ParseVerboseJson(body, windowStart, samples.Length);
     }
 
@@ -494,7 +493,7 @@ public sealed class RemoteOpenAiEngine : ILiveSubtitleEngine
                 // parsed as one document.
                 req.Headers.TryAddWithoutValidation("X-DashScope-SSE", "disable");
                 return req;
-            }, ct, maxAttempts: 4, retryBaseDelaySeconds: 0.6, timeoutSeconds: 30, logRequestBody: false);
+            }, ct, maxRetries: 3, baseBackoff: 0.6);
         }
         catch (LiveTranslationException ex) when (ex.Message.Contains("ASR_RESPONSE_HAVE_NO_WORDS", StringComparison.Ordinal))
         {
@@ -603,8 +602,7 @@ public sealed class RemoteOpenAiEngine : ILiveSubtitleEngine
             if (remote.TranscribeApiKey.Length > 0)
                 req.Headers.TryAddWithoutValidation("Authorization", "Bearer " + remote.TranscribeApiKey);
             return req;
-        }, ct, maxAttempts: 4, retryBaseDelaySeconds: 0.6, timeoutSeconds: 30,
-           logRequestBody: false);
+        }, ct, maxRetries: 3, baseBackoff: 0.6);
 
         var content = RemoteChatTranslator.ExtractContent(body);
         if (string.IsNullOrWhiteSpace(content)) return new();

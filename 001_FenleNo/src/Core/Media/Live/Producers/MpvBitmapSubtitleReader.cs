@@ -217,7 +217,7 @@ namespace FenleNo.Core.Media.Live.Producers
                 // frame-step.
                 mpv.DiscardPendingFrame();
                 if (result == HeadlessMpv.Pumped.FileLoaded) return true;
-                if (result == HeadlessMpv.Pumped.LoadFailed || result == HeadlessMpv.Pumped.Shutdown) return false;
+                if (result == HeadlessMpv.Pumped.EndOfFile || result == HeadlessMpv.Pumped.Shutdown) return false;
             }
             return false;
         }

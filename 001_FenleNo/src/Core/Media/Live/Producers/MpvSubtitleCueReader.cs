@@ -139,7 +139,7 @@ namespace FenleNo.Core.Media.Live.Producers
             {
                 var result = mpv.Pump(0.2, out _);
                 if (result == HeadlessMpv.Pumped.FileLoaded) return true;
-                if (result == HeadlessMpv.Pumped.LoadFailed || result == HeadlessMpv.Pumped.Shutdown) return false;
+                if (result == HeadlessMpv.Pumped.EndOfFile || result == HeadlessMpv.Pumped.Shutdown) return false;
             }
             return false;
         }

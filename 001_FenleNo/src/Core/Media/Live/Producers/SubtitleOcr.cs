@@ -73,7 +73,7 @@ internal static class SubtitleOcr
             // The substitution is reported only when a language was actually asked for; an empty
             // hint falls back silently.
             if (wanted.Length > 0) problem = string.Format(CultureInfo.CurrentCulture, Loc.T("Live_ProblemOcrNoLanguage"),
-                LanguageNames.Describe(languageHint), language.DisplayName);
+                LiveLanguages.DisplayName(languageHint), language.DisplayName);
         }
 
         OcrEngine? engine;
