@@ -41,8 +41,8 @@ sealed class RichTextChunkLayout : BookChunkLayout
     public static RichTextChunkLayout Build(Chunk chunk, BookTypesetting type,
         Canvas host, Action<int, Hyperlink> onLink, bool rightToLeft)
     {
-        // Flows are built unmeasured; Paginate measures each one as it lays it out.
-        List<BookFlow> flows = new BookFlowBuilder(chunk, type, onLink).Build(measured: false);
+        // Flows are split at breaks; Paginate measures each one as it lays it out.
+        List<BookFlow> flows = new BookFlowBuilder(chunk, type, onLink).Build(joinFlows: false);
         RichTextChunkLayout layout = new(chunk, host, flows);
         layout.Paginate(type, rightToLeft
             ? FlowDirection.RightToLeft : FlowDirection.LeftToRight);
@@ -301,7 +301,7 @@ sealed class RichTextChunkLayout : BookChunkLayout
     int FirstPageOf(int flow) => Math.Max(0, _pages.FindIndex(p => p.Flow == flow));
     int LastPageOf(int flow) => Math.Max(0, _pages.FindLastIndex(p => p.Flow == flow));
 
-    public override void Show(IReadOnlyList<(int Page, Rect Rect)> pages)
+    public override void Show(IReadOnlyList<(int Page, Rect Viewport)> pages)
     {
         for (int i = 0; i < _pages.Count; i++)
         {
