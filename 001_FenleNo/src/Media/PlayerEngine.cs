@@ -170,7 +170,6 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     private const double SmallestUsefulBar = 1;
     private const double SubtitleLineHeight = 8;
     private const double ControlsGap = 1;
-    private double _controlsCover;
     private bool? _dialogueBandAware;
     private bool? _dialogueMarginAware;
     private bool? _dialogueFitAware;
