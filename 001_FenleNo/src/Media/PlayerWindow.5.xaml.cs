@@ -1,4 +1,4 @@
-using FenleNo.App.ViewModels;
+using FenleNo.ViewModels;
 using FenleNo.Core.Http;
 using FenleNo.Core.Media;
 using Microsoft.UI.Input;
