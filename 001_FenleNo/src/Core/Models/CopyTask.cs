@@ -54,6 +54,9 @@ public class CopyTask : IRefreshableRow<CopyTask>, INotifyPropertyChanged
     /// <summary>Bytes transferred so far.</summary>
     public long ProcessedBytes { get; set; }
 
+    /// <summary>Bytes per second.</summary>
+    public double Speed { get; set; }
+
     /// <summary>Whether this transfer is paused.</summary>
     public bool IsPaused { get; set; }
 

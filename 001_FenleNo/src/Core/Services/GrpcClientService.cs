@@ -514,7 +514,7 @@ public partial class GrpcClientService : IDisposable
                 ProcessedBytes = c.TotalTransferedBytes,
                 Speed = c.Speed,
                 StartTime = c.StartTime.ToDateTime(),
-                ErrorMessage = c.ErrorMessage,
+                Errors = string.IsNullOrEmpty(c.ErrorMessage) ? [] : [new TaskError { Message = c.ErrorMessage }],
                 Status = (CopyTaskStatus)(int)c.Status,
             }).ToList();
         }
