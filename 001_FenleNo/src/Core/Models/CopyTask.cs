@@ -54,9 +54,6 @@ public class CopyTask : IRefreshableRow<CopyTask>, INotifyPropertyChanged
     /// <summary>Bytes transferred so far.</summary>
     public long ProcessedBytes { get; set; }
 
-    /// <summary>Bytes per second.</summary>
-    public double Speed { get; set; }
-
     /// <summary>Whether this transfer is paused.</summary>
     public bool IsPaused { get; set; }
 

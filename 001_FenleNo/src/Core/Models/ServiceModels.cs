@@ -134,6 +134,7 @@ public sealed class BackupStatusInfo
 public sealed class DavUser
 {
     public string UserName { get; set; } = "";
+    public string Password { get; set; } = "";
     public string RootPath { get; set; } = "/";
     public bool ReadOnly { get; set; }
     public bool IsEnabled { get; set; } = true;

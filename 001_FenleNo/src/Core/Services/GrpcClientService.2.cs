@@ -61,7 +61,7 @@ namespace FenleNo.Core.Services
                         State = (int)r.State,
                         Message = r.Message,
                         PendingChanges = (int)r.PendingChanges,
-                        Watching = r.WatcherStatus == BackupStatus.Types.FileWatchStatus.FileWatchStatusOn,
+                        Watching = r.WatcherStatus == BackupStatus.Types.FileWatchStatus.WatcherOn,
                         IndexReady = r.IndexReady,
                         OpenIssues = (int)r.OpenIssues
                     })],

@@ -134,16 +134,17 @@ namespace FenleNo.Core.Services
                 Size = (long)f.Size,
                 Status = f.Status switch
                 {
-                    OfflineFileStatus.OfflineFileStatus_Init => "Init",
-                    OfflineFileStatus.OfflineFileStatus_Downloading => "Downloading",
-                    OfflineFileStatus.OfflineFileStatus_Finished => "Finished",
-                    OfflineFileStatus.OfflineFileStatus_Error => "Error",
+                    OfflineFileStatus.OfflineInit => "Init",
+                    OfflineFileStatus.OfflineDownloading => "Downloading",
+                    OfflineFileStatus.OfflineFinished => "Finished",
+                    OfflineFileStatus.OfflineError => "Error",
                     _ => "Unknown"
                 },
                 Progress = f.PercendDone
             };
         }
 
+#if false // duplicate of LocalGetSubFilesAsync in GrpcClientService.8.cs, which calls LocalGetSubFiles with FolderOnly
         /// <summary>
         /// Lazily streams sub-folder paths; the call is disposed when enumeration ends or is
         /// abandoned, and cancelling ct stops the read.
@@ -160,6 +161,7 @@ namespace FenleNo.Core.Services
                 yield return reply.SubPath;
             }
         }
+#endif
 
         /// <summary>
         /// G2 挂载引导：本机盘符探测。查询失败返回 false。

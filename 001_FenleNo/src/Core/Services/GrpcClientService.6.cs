@@ -186,7 +186,7 @@ public partial class GrpcClientService : IDisposable
             {
                 FileName = f.FileName,
                 SizeBytes = f.FileSize,
-                LastModified = f.ModifiedTime
+                LastModified = f.ModifiedTime?.ToDateTime()
             })];
         }
         catch { return []; }

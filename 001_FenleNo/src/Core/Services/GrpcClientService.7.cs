@@ -84,7 +84,7 @@ public partial class GrpcClientService : IDisposable
             var reply = await Client.BackupTestFileRulesAsync(req, AuthOptions(30, ct));
             return (new Models.BackupRuleTestResult
             {
-                Outcome = reply.Outcome,
+                Outcome = (Models.BackupRuleTestOutcome)reply.Outcome,
                 RelativePath = reply.RelativePath,
                 IsFolder = reply.IsFolder,
                 FoundInSource = reply.FoundInSource,

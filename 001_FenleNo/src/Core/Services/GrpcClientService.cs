@@ -7,6 +7,8 @@ using BoundDevice = FenleNo.Core.Models.BoundDevice;
 using CopyTask = FenleNo.Core.Models.CopyTask;
 using MountPoint = FenleNo.Core.Models.MountPoint;
 using SpaceInfo = FenleNo.Core.Models.SpaceInfo;
+using UploadOperatorType = FenleNo.Core.Models.UploadOperatorType;
+using UploadStatus = FenleNo.Core.Models.UploadStatus;
 
 namespace FenleNo.Core.Services;
 
@@ -244,6 +246,7 @@ public partial class GrpcClientService : IDisposable
     }
 #endif
 
+#if false // duplicate of SearchFilesAsync in FenleNoGrpcService.streaming.cs, which calls GetSearchResults and maps through MapFile
     public async IAsyncEnumerable<FileItem> SearchAsync(
         string path, string query, bool fuzzyMatch = false,
         bool? contentSearch = null, bool? addResultToMountedSearchFolder = null,
@@ -272,6 +275,7 @@ public partial class GrpcClientService : IDisposable
             }
         }
     }
+#endif
 
     public async Task<(bool Success, string Error)> CreateFolderAsync(
         string parentPath, string name, CancellationToken ct = default)
@@ -508,13 +512,21 @@ public partial class GrpcClientService : IDisposable
             var result = await Client.GetCopyTasksAsync(new Empty(), AuthOptions(30, ct));
             return result.CopyTasks.Select(c => new CopyTask
             {
-                SourcePath = c.SourceFile,
+                TaskMode = (CopyTaskMode)(int)c.TaskMode,
+                SourcePath = c.SourcePath,
                 DestPath = c.DestPath,
-                TotalBytes = c.TotalBytes,
-                ProcessedBytes = c.TotalTransferedBytes,
-                Speed = c.Speed,
+                TotalFolders = (long)c.TotalFolders,
+                TotalFiles = (long)c.TotalFiles,
+                FailedFolders = (long)c.FailedFolders,
+                FailedFiles = (long)c.FailedFiles,
+                ProcessedFiles = (long)c.UploadedFiles,
+                CancelledFiles = (long)c.CancelledFiles,
+                SkippedFiles = (long)c.SkippedFiles,
+                TotalBytes = (long)c.TotalBytes,
+                ProcessedBytes = (long)c.UploadedBytes,
+                IsPaused = c.Paused,
                 StartTime = c.StartTime.ToDateTime(),
-                Errors = string.IsNullOrEmpty(c.ErrorMessage) ? [] : [new TaskError { Message = c.ErrorMessage }],
+                Errors = [.. c.Errors.Select(e => new Models.TaskError { Message = e.Message, Time = e.Time?.ToDateTime() ?? default })],
                 Status = (CopyTaskStatus)(int)c.Status,
             }).ToList();
         }
