@@ -525,7 +525,7 @@ public partial class GrpcClientService : IDisposable
                 TotalBytes = (long)c.TotalBytes,
                 ProcessedBytes = (long)c.UploadedBytes,
                 IsPaused = c.Paused,
-                StartTime = c.StartTime.ToDateTime(),
+                StartTime = c.StartTime?.ToDateTime() ?? default,
                 Errors = [.. c.Errors.Select(e => new Models.TaskError { Message = e.Message, Time = e.Time?.ToDateTime() ?? default })],
                 Status = (CopyTaskStatus)(int)c.Status,
             }).ToList();
