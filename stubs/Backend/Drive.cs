@@ -1,0 +1,185 @@
+// Stands in for the backend's virtual drive (the clouds it mounts under one tree): here the tree is one local
+// folder given to the server. Paths are "/"-rooted, as the app sends them. Files being uploaded stay open under
+// a numeric handle from CreateFile until CloseFile. Deleted items go to a recycle folder outside the tree.
+using System.Collections.Concurrent;
+using FenleNoSrv.Protos;
+using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
+
+namespace FenleNo.Stubs.Backend;
+
+internal sealed class Drive(string root, string recycle)
+{
+    private readonly string _root = Path.GetFullPath(root);
+    private readonly ConcurrentDictionary<ulong, FileStream> _open = new();
+    private long _nextHandle;
+
+    /// <summary>The local path for a drive path; one that leaves the tree is NotFound.</summary>
+    public string Local(string path)
+    {
+        var full = Path.GetFullPath(Path.Combine(_root, path.Replace('\\', '/').TrimStart('/')));
+        if (full != _root && !full.StartsWith(_root + Path.DirectorySeparatorChar))
+            throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
+        return full;
+    }
+
+    public int OpenCount => _open.Count;
+
+    public static string Join(string parent, string name) => parent.TrimEnd('/') + "/" + name;
+
+    public static string Parent(string path)
+    {
+        var trimmed = path.TrimEnd('/');
+        var i = trimmed.LastIndexOf('/');
+        return i <= 0 ? "/" : trimmed[..i];
+    }
+
+    public FenleNoFile Describe(string path)
+    {
+        var local = Local(path);
+        FileSystemInfo info = Directory.Exists(local) ? new DirectoryInfo(local) : new FileInfo(local);
+        if (!info.Exists) throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
+        var isRoot = local == _root;
+        return new FenleNoFile
+        {
+            Name = isRoot ? "/" : info.Name,
+            FullPathName = isRoot ? "/" : "/" + Path.GetRelativePath(_root, local).Replace('\\', '/'),
+            IsDirectory = info is DirectoryInfo,
+            IsRoot = isRoot,
+            IsLocal = true,
+            Size = info is FileInfo f ? f.Length : 0,
+            CreateTime = Timestamp.FromDateTime(info.CreationTimeUtc),
+            WriteTime = Timestamp.FromDateTime(info.LastWriteTimeUtc),
+            AccessTime = Timestamp.FromDateTime(info.LastAccessTimeUtc),
+            CanDeletePermanently = true,
+            CanSearch = true,
+        };
+    }
+
+    public IEnumerable<FenleNoFile> List(string path)
+    {
+        var local = Local(path);
+        if (!Directory.Exists(local)) throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
+        return new DirectoryInfo(local).EnumerateFileSystemInfos()
+            .OrderBy(i => i.Name, StringComparer.Ordinal)
+            .Select(i => Describe(Join(path, i.Name)));
+    }
+
+    public IEnumerable<FenleNoFile> Search(string path, string text)
+    {
+        var local = Local(path);
+        if (!Directory.Exists(local)) throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
+        return Directory.EnumerateFileSystemEntries(local, "*", SearchOption.AllDirectories)
+            .Where(p => Path.GetFileName(p).Contains(text, StringComparison.OrdinalIgnoreCase))
+            .Select(p => Describe("/" + Path.GetRelativePath(_root, p).Replace('\\', '/')));
+    }
+
+    public void CreateFolder(string parent, string name)
+    {
+        var local = Local(Join(parent, name));
+        if (!Directory.Exists(Local(parent))) throw new RpcException(new Status(StatusCode.NotFound, $"{parent} not found"));
+        if (File.Exists(local) || Directory.Exists(local))
+            throw new RpcException(new Status(StatusCode.AlreadyExists, $"{Join(parent, name)} already exists"));
+        Directory.CreateDirectory(local);
+    }
+
+    public ulong CreateFile(string parent, string name)
+    {
+        if (!Directory.Exists(Local(parent))) throw new RpcException(new Status(StatusCode.NotFound, $"{parent} not found"));
+        var stream = new FileStream(Local(Join(parent, name)), FileMode.Create, FileAccess.Write, FileShare.Read);
+        var handle = (ulong)Interlocked.Increment(ref _nextHandle);
+        _open[handle] = stream;
+        return handle;
+    }
+
+    public ulong Write(ulong handle, ulong startPos, ReadOnlySpan<byte> bytes)
+    {
+        if (!_open.TryGetValue(handle, out var stream))
+            throw new RpcException(new Status(StatusCode.NotFound, $"file handle {handle} is not open"));
+        lock (stream)
+        {
+            stream.Position = (long)startPos;
+            stream.Write(bytes);
+        }
+        return (ulong)bytes.Length;
+    }
+
+    /// <summary>Closes an upload handle and gives the drive path of the file it wrote.</summary>
+    public string Close(ulong handle)
+    {
+        if (!_open.TryRemove(handle, out var stream))
+            throw new RpcException(new Status(StatusCode.NotFound, $"file handle {handle} is not open"));
+        var name = stream.Name;
+        stream.Dispose();
+        return "/" + Path.GetRelativePath(_root, name).Replace('\\', '/');
+    }
+
+    public void Rename(string path, string newName)
+    {
+        var local = Local(path);
+        var target = Local(Join(Parent(path), newName));
+        MoveEntry(local, target, path);
+    }
+
+    public void Move(string path, string destFolder) => MoveEntry(Local(path), Local(Join(destFolder, Path.GetFileName(path.TrimEnd('/')))), path);
+
+    public void Copy(string path, string destFolder)
+    {
+        var local = Local(path);
+        var target = Local(Join(destFolder, Path.GetFileName(path.TrimEnd('/'))));
+        if (File.Exists(target) || Directory.Exists(target))
+            throw new RpcException(new Status(StatusCode.AlreadyExists, $"{Path.GetFileName(target)} already exists"));
+        if (File.Exists(local)) File.Copy(local, target);
+        else if (Directory.Exists(local)) CopyTree(local, target);
+        else throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
+    }
+
+    /// <summary>Deletes to the recycle folder, or for good.</summary>
+    public void Delete(string path, bool permanently)
+    {
+        var local = Local(path);
+        if (local == _root) throw new RpcException(new Status(StatusCode.PermissionDenied, "the root can't be deleted"));
+        if (!File.Exists(local) && !Directory.Exists(local))
+            throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
+        if (permanently)
+        {
+            if (Directory.Exists(local)) Directory.Delete(local, true);
+            else File.Delete(local);
+            return;
+        }
+        var bin = Path.Combine(recycle, Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(bin);
+        MoveEntry(local, Path.Combine(bin, Path.GetFileName(local)), path);
+    }
+
+    public (long Total, long Free) Space()
+    {
+        var drive = new DriveInfo(_root);
+        return (drive.TotalSize, drive.AvailableFreeSpace);
+    }
+
+    /// <summary>The file's bytes for a download URL, with Range.</summary>
+    public IResult Download(string path)
+    {
+        var local = Local("/" + path);
+        return File.Exists(local)
+            ? Results.File(local, "application/octet-stream", enableRangeProcessing: true)
+            : Results.NotFound();
+    }
+
+    private static void MoveEntry(string local, string target, string path)
+    {
+        if (File.Exists(target) || Directory.Exists(target))
+            throw new RpcException(new Status(StatusCode.AlreadyExists, $"{Path.GetFileName(target)} already exists"));
+        if (File.Exists(local)) File.Move(local, target);
+        else if (Directory.Exists(local)) Directory.Move(local, target);
+        else throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
+    }
+
+    private static void CopyTree(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (var f in Directory.EnumerateFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+        foreach (var d in Directory.EnumerateDirectories(from)) CopyTree(d, Path.Combine(to, Path.GetFileName(d)));
+    }
+}

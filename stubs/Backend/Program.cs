@@ -1,0 +1,57 @@
+// Stands in for the FenleNo backend process that the native library cloudapi hosts in the app (it commands
+// cloud storage and cannot be had here). Started by stubs/cloudapi as
+//   dotnet FenleNo.Stubs.Backend.dll --workdir <dir> [--root <drive folder>] [--parent-pid <pid>]
+// it reads http_port from <dir>/config.toml, serves gRPC (h2c) and file downloads (HTTP/1.1 with Range) on
+// 127.0.0.1:<http_port>, and writes a fresh device token to <dir>/device_token.txt once it listens.
+using System.Diagnostics;
+using System.Net;
+using System.Security.Cryptography;
+using FenleNo.Stubs.Backend;
+
+var workDir = Arg("--workdir") ?? Directory.GetCurrentDirectory();
+var root = Arg("--root") ?? Path.Combine(workDir, "drive");
+var port = ConfigToml.HttpPort(Path.Combine(workDir, "config.toml"));
+var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+Directory.CreateDirectory(root);
+
+var builder = WebApplication.CreateSlimBuilder();
+builder.Logging.SetMinimumLevel(LogLevel.Warning);
+var h2 = new PriorKnowledgeH2();
+builder.WebHost.ConfigureKestrel(k =>
+{
+    // gRPC comes as HTTP/2 with prior knowledge, downloads as HTTP/1.1: one port serves both.
+    k.Listen(IPAddress.Loopback, port, h2.SharedEndpoint);
+    k.Listen(IPAddress.Loopback, 0, h2.Http2Endpoint);
+});
+builder.Services.AddSingleton(new BackendState(token, workDir, root));
+builder.Services.AddSingleton<DeviceTokenInterceptor>();
+builder.Services.AddGrpc(o => o.Interceptors.Add<DeviceTokenInterceptor>());
+
+var app = builder.Build();
+app.MapGrpcService<StubFileSrv>();
+app.MapGet("/dl/{**path}", (string path, BackendState state) => state.Drive.Download(path));
+
+var tokenPath = Path.Combine(workDir, "device_token.txt");
+app.Lifetime.ApplicationStarted.Register(() => File.WriteAllText(tokenPath, token));
+app.Lifetime.ApplicationStopped.Register(() => File.Delete(tokenPath));
+if (int.TryParse(Arg("--parent-pid"), out var parentPid))
+{
+    // The app hosts the real backend in its own process, so this one ends with the process that started it.
+    _ = Task.Run(async () =>
+    {
+        while (!app.Lifetime.ApplicationStopping.IsCancellationRequested)
+        {
+            try { using var parent = Process.GetProcessById(parentPid); if (parent.HasExited) break; }
+            catch (ArgumentException) { break; }
+            await Task.Delay(500);
+        }
+        app.Lifetime.StopApplication();
+    });
+}
+app.Run();
+
+string? Arg(string name)
+{
+    var i = Array.IndexOf(args, name);
+    return i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+}
