@@ -10,15 +10,15 @@ public class SacdTests
     private const int Sector = 2048;
     private const int AudioStart = 600, AudioSectors = 16, AudioPerSector = 2015;
 
-    /// <summary>A stereo plain-DSD image: master TOC at 510, text at 511, area TOC at 540 with its track lists, two 8-sector tracks.</summary>
-    private static byte[] BuildImage()
+    /// <summary>A stereo plain-DSD image: master TOC at 510, text at 511, area TOC at 540 with its track lists and track text, two 8-sector tracks.</summary>
+    internal static byte[] BuildImage()
     {
         var img = new byte[(AudioStart + AudioSectors) * Sector];
         Span<byte> S(int lsn) => img.AsSpan(lsn * Sector, Sector);
 
         "SACDMTOC"u8.CopyTo(S(510));
         BinaryPrimitives.WriteUInt32BigEndian(S(510)[64..], 540);
-        BinaryPrimitives.WriteUInt16BigEndian(S(510)[80..], 3);
+        BinaryPrimitives.WriteUInt16BigEndian(S(510)[84..], 4);
         "SACDText"u8.CopyTo(S(511));
         BinaryPrimitives.WriteUInt16BigEndian(S(511)[16..], 64);
         BinaryPrimitives.WriteUInt16BigEndian(S(511)[18..], 96);
@@ -32,6 +32,10 @@ public class SacdTests
         toc[69] = 2;
         BinaryPrimitives.WriteUInt32BigEndian(toc[72..], AudioStart);
         BinaryPrimitives.WriteUInt32BigEndian(toc[76..], AudioStart + AudioSectors - 1);
+        "SACDTTxt"u8.CopyTo(S(543));
+        S(543)[11] = 64;
+        S(543)[64] = 1; S(543)[68] = 1; S(543)[69] = 0x20;
+        "Second"u8.CopyTo(S(543)[70..]);
         "SACDTRL1"u8.CopyTo(S(541));
         "SACDTRL2"u8.CopyTo(S(542));
         for (var t = 0; t < 2; t++)
@@ -65,43 +69,8 @@ public class SacdTests
         Assert.Equal([1, 2], area.Tracks.Select(t => t.Index));
         Assert.Equal((uint)AudioStart + 8, area.Tracks[1].StartLsn);
         Assert.Equal(TimeSpan.FromSeconds(6 / 75.0), area.Tracks[1].Start);
+        Assert.Equal((null, "Second"), (area.Tracks[0].Title, area.Tracks[1].Title));
         Assert.Same(area, image.SelectArea(multichannel: true));
-    }
-
-    [Fact]
-    public void TruncatedImageFailsToOpen()
-        => Assert.Throws<InvalidDataException>(() => SacdImage.Open(new MemoryStream(BuildImage()[..(500 * Sector)])));
-
-    [Theory]
-    [InlineData(2)]
-    [InlineData(6)]
-    public void ExtractionKeepsChannelPhaseAcrossBatches(int channels)
-    {
-        var batch = new byte[8 * Sector];
-        var expected = new List<byte>();
-        var next = 0;
-        byte[] Build()
-        {
-            for (var s = 0; s < 8; s++)
-            {
-                batch[s * Sector] = 0x20;
-                batch[s * Sector + 1] = (byte)(0x10 | (AudioPerSector >> 8));
-                batch[s * Sector + 2] = AudioPerSector & 0xFF;
-                for (var i = 0; i < AudioPerSector; i++, next++)
-                {
-                    batch[s * Sector + 3 + i] = (byte)(17 * (next % channels + 1));
-                    expected.Add(batch[s * Sector + 3 + i]);
-                }
-            }
-            return batch;
-        }
-
-        using var extractor = new SacdSectorExtractor(channels);
-        var got = extractor.Extract(Build()).Concat(extractor.Extract(Build())).ToArray();
-
-        Assert.Equal(expected.Count / channels * channels, got.Length);
-        Assert.Equal(expected.Take(got.Length), got);
-        Assert.Equal(16, extractor.RawSectorsSeen);
     }
 
     [Fact]
