@@ -29,6 +29,9 @@ internal sealed class BackendState(string deviceToken, string workDir, string ro
     public DavServerConfig DavConfig { get; set; } = new();
 
     private readonly List<Channel<FenleNoPushMessage>> _subscribers = [];
+    private ulong _lastSession;
+
+    public ulong NextSessionId() => ++_lastSession;
 
     public sealed class Account
     {
@@ -93,7 +96,7 @@ internal sealed class BackendState(string deviceToken, string workDir, string ro
     });
 }
 
-internal sealed record Session(string Id, string Token, DateTime CreatedAt)
+internal sealed record Session(ulong Id, string Token, DateTime CreatedAt)
 {
     public DateTime LastUsedAt { get; set; } = CreatedAt;
 }

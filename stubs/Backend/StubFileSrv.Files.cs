@@ -115,17 +115,6 @@ internal sealed partial class StubFileSrv
     public override Task<CreateFileResult> CreateFile(CreateFileRequest request, ServerCallContext context) =>
         Task.FromResult(new CreateFileResult { FileHandle = state.Drive.CreateFile(request.ParentPath, request.FileName) });
 
-    public override async Task<WriteFileResult> WriteToFileStream(IAsyncStreamReader<WriteFileRequest> requestStream, ServerCallContext context)
-    {
-        ulong written = 0;
-        await foreach (var request in requestStream.ReadAllAsync(context.CancellationToken))
-        {
-            written += state.Drive.Write(request.FileHandle, request.StartPos, request.Buffer.Span);
-            if (request.CloseFile) state.FileSystemChanged(Drive.Parent(state.Drive.Close(request.FileHandle)));
-        }
-        return new WriteFileResult { BytesWritten = written };
-    }
-
     public override Task<FileOperationResult> CloseFile(CloseFileRequest request, ServerCallContext context)
     {
         state.FileSystemChanged(Drive.Parent(state.Drive.Close(request.FileHandle)));

@@ -74,7 +74,7 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
     private JWTToken SignIn(BackendState.Account account)
     {
         state.SignedIn = account;
-        var session = new Session(Guid.NewGuid().ToString("N"), Convert.ToHexString(RandomNumberGenerator.GetBytes(24)), DateTime.UtcNow);
+        var session = new Session(state.NextSessionId(), Convert.ToHexString(RandomNumberGenerator.GetBytes(24)), DateTime.UtcNow);
         account.Sessions.Add(session);
         return new JWTToken { Success = true, Token = session.Token };
     }
@@ -404,7 +404,7 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
         {
             var result = new OnlineDevices();
             if (state.SignedIn != null)
-                result.Devices.Add(new OnlineDevice
+                result.Devices.Add(new OnlineDeviceInfo
                 {
                     DeviceId = state.DeviceId,
                     DeviceName = Environment.MachineName,

@@ -1,0 +1,68 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using FenleNo.Core.Services;
+using FenleNoSrv.Protos;
+using Grpc.Net.Client;
+using Xunit;
+
+namespace FenleNo.Tests.Backend;
+
+internal static class BackendHome
+{
+    /// <summary>
+    /// BackendService.WorkingDirectory follows LocalApplicationData (XDG_DATA_HOME on Linux) when it is
+    /// first touched, so the test process points it at a temp folder before anything else runs.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void UseTempDataHome()
+    {
+        if (OperatingSystem.IsWindows()) return;
+        var home = Path.Combine(Path.GetTempPath(), "fenleno-tests-" + Environment.ProcessId);
+        Directory.CreateDirectory(home);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            try { Directory.Delete(home, true); } catch (IOException) { }
+        };
+    }
+}
+
+/// <summary>
+/// Starts the backend as MainWindow.InitializeAsync does (BackendService.StartAsync through the cloudapi
+/// library, then a channel to localhost on the port it reports) on a free loopback port written to config.toml,
+/// and stops it at the end. Until GrpcClientService is in the build, calls go through the API's generated client.
+/// </summary>
+public sealed class BackendFixture : IAsyncLifetime
+{
+    public BackendService Backend { get; } = new();
+    public FenleNoFileSrv.FenleNoFileSrvClient Grpc { get; private set; }
+    public string Token { get; private set; } = "";
+    private GrpcChannel? _channel;
+
+    public async Task InitializeAsync()
+    {
+        Directory.CreateDirectory(BackendService.WorkingDirectory);
+        File.WriteAllText(Path.Combine(BackendService.WorkingDirectory, "config.toml"),
+            $"[webconfig]\nhttp_port = {FreePort()}\nenable_https = false\n");
+        Token = await Backend.StartAsync(TimeSpan.FromSeconds(30));
+        _channel = GrpcChannel.ForAddress($"http://localhost:{Backend.EffectiveHttpPort}");
+        Grpc = new(_channel);
+    }
+
+    public async Task DisposeAsync()
+    {
+        _channel?.Dispose();
+        await Backend.StopAsync(TimeSpan.FromSeconds(10));
+    }
+
+    private static int FreePort()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+}
+
+[CollectionDefinition("Backend")]
+public sealed class BackendCollection : ICollectionFixture<BackendFixture>;
