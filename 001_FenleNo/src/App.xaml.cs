@@ -1,15 +1,26 @@
 using System.Diagnostics;
+using FenleNo.Core.Services;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
 
 namespace FenleNo
 {
+    /// <summary>What <see cref="App.EnsurePageAsync"/> is asked to bring forward.</summary>
+    public enum PageKind
+    {
+        /// <summary>The signed-in shell, where the account's settings live.</summary>
+        Credentials,
+    }
+
     /// <summary>
     /// The WinUI application: holds the service container, the main window and the start-up
     /// options that Program.Main sets from the command line.
     /// </summary>
     public partial class App : Application
     {
-        public static IServiceProvider Services { get; private set; }
+        /// <summary>The container every page, dialog and view model resolves its services from.</summary>
+        public static IServiceProvider Services { get; private set; } = ConfigureServices();
 
         public static Window? MainWindow { get; private set; }
 
@@ -32,6 +43,98 @@ namespace FenleNo
         public App()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Registers each service the code resolves through <see cref="Services"/>, as one shared
+        /// instance built with the constructor it has.
+        /// </summary>
+        internal static IServiceProvider ConfigureServices()
+        {
+            var services = new ServiceCollection();
+            services.AddSingleton<SettingsStore>();
+            services.AddSingleton<AppState>();
+            services.AddSingleton<ThemeService>();
+            services.AddSingleton<BackendService>();
+            services.AddSingleton<SystemTrayService>();
+            services.AddSingleton<NavigationService>();
+            services.AddSingleton<AppSettingsService>();
+            return services.BuildServiceProvider();
+        }
+
+        protected override void OnLaunched(LaunchActivatedEventArgs args)
+        {
+            // Every Loc.T call needs the shared instance, so it is made before the first window.
+            Loc.Initialize(Services.GetRequiredService<SettingsStore>());
+
+            var window = new FenleNo.MainWindow();
+            MainWindow = window;
+            CurrentWindow = window;
+
+            // A start at sign-in goes straight to the tray; when the tray icon can't be made the
+            // window shows after all.
+            if (!LaunchedAtLogin || !Services.GetRequiredService<SystemTrayService>().HideToTray())
+                window.Activate();
+
+            if (PendingOpenPaths.Count > 0)
+            {
+                var paths = PendingOpenPaths;
+                PendingOpenPaths = [];
+                OpenFiles(paths);
+            }
+        }
+
+        /// <summary>
+        /// Opens files handed over by the shell (first launch or a redirected second one) on the UI
+        /// thread.
+        /// </summary>
+        public static void OpenFiles(IReadOnlyList<string> paths)
+        {
+            if (MainWindow is null)
+            {
+                // Before the window exists the paths wait for OnLaunched.
+                PendingOpenPaths = [.. paths];
+                return;
+            }
+            // Opening through MediaLauncher waits until Media/MediaLauncher.cs is in the build.
+            MainWindow.DispatcherQueue.TryEnqueue(() => MainWindow.Activate());
+        }
+
+        /// <summary>
+        /// Brings the main window forward and returns the page its frame shows, once that page is in
+        /// place.
+        /// </summary>
+        public static async Task<Page?> EnsurePageAsync(PageKind kind)
+        {
+            if (MainWindow is not FenleNo.MainWindow window)
+                return null;
+
+            try { Services.GetRequiredService<SystemTrayService>().ShowMainWindow(); }
+            catch (Exception ex) { LogException(ex); }
+
+            // Credentials live behind the sign-in: the shell is the page that holds them.
+            for (int i = 0; i < 20 && kind == PageKind.Credentials && window._rootFrameCtrl.Content is not Page; i++)
+                await Task.Delay(50);
+            return window._rootFrameCtrl.Content as Page;
+        }
+
+        /// <summary>
+        /// Ends the app: stops the push stream and the local engine, takes the tray icon away and
+        /// exits.
+        /// </summary>
+        public static async Task ShutdownApp()
+        {
+            try
+            {
+                Services.GetRequiredService<AppState>().StopPushMessages();
+                await Services.GetRequiredService<BackendService>().StopAsync(TimeSpan.FromSeconds(5));
+            }
+            catch (Exception ex) { LogException(ex); }
+            finally
+            {
+                Services.GetRequiredService<SystemTrayService>().Dispose();
+                Current.Exit();
+            }
         }
 
         public static void LogException(Exception exception) => DebugLog(exception.ToString());
