@@ -71,9 +71,10 @@ namespace FenleNo
             MainWindow = window;
             CurrentWindow = window;
 
-            // A start at sign-in goes straight to the tray; when the tray icon can't be made the
-            // window shows after all.
-            if (!LaunchedAtLogin || !Services.GetRequiredService<SystemTrayService>().HideToTray())
+            // A start at sign-in goes straight to the tray unless the user turned that off; when the
+            // tray icon can't be made the window shows after all.
+            bool startHidden = LaunchedAtLogin && Services.GetRequiredService<SettingsStore>().GetBool("startHiddenAtLogin", true);
+            if (!startHidden || !Services.GetRequiredService<SystemTrayService>().HideToTray())
                 window.Activate();
 
             if (PendingOpenPaths.Count > 0)

@@ -10,10 +10,28 @@ namespace FenleNo.Pages
         /// <summary>
         /// SecurityPage
         /// </summary>
+        private readonly FenleNo.Core.Services.GrpcClientService _grpc =
+            Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<FenleNo.Core.Services.GrpcClientService>(App.Services);
+
         public SecurityPage()
         {
             this.InitializeComponent();
         }
+
+        protected override async void OnNavigatedTo(global::Microsoft.UI.Xaml.Navigation.NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            SessionsList.ItemsSource = await _grpc.GetSessionsAsync();
+        }
+
+        private global::Microsoft.UI.Xaml.Controls.ContentDialog Message(string title, string content) => new()
+        {
+            Title = title,
+            Content = content,
+            CloseButtonText = "OK",
+            XamlRoot = this.XamlRoot,
+            RequestedTheme = FenleNo.Core.Services.ThemeService.Effective
+        };
 
         private async void Setup2FA_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
@@ -32,7 +50,28 @@ namespace FenleNo.Pages
                 RequestedTheme = FenleNo.Core.Services.ThemeService.Effective,
                 Content = pwdBox
             };
-            await passwordDialog.ShowAsync();
+            if (await passwordDialog.ShowAsync() != global::Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary)
+            {
+                return;
+            }
+            var setup = await _grpc.Setup2FAAsync(pwdBox.Password);
+            if (!setup.Success)
+            {
+                await Message("Setup Two-Factor Authentication", setup.ErrorMessage).ShowAsync();
+                return;
+            }
+            // The setup dialog shows the QR code and turns 2FA on once a code from the app checks
+            // out; the recovery codes it returns are shown once.
+            var setupDialog = new FenleNo.Dialogs.TwoFactorSetupDialog(_grpc, setup.QrCode, setup.ManualEntryKey)
+            {
+                XamlRoot = this.XamlRoot,
+                RequestedTheme = FenleNo.Core.Services.ThemeService.Effective
+            };
+            if (await setupDialog.ShowAsync() == global::Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary
+                && setupDialog.RecoveryCodes.Count > 0)
+            {
+                await Message("Recovery codes", string.Join(global::System.Environment.NewLine, setupDialog.RecoveryCodes)).ShowAsync();
+            }
         }
 
         private async void ChangePassword_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
@@ -63,15 +102,12 @@ namespace FenleNo.Pages
                 await warn.ShowAsync();
                 return;
             }
-            var dialog = new global::Microsoft.UI.Xaml.Controls.ContentDialog
+            var (ok, error) = await _grpc.ChangePasswordAsync(CurrentPasswordBox.Password, NewPasswordBox.Password);
+            if (ok)
             {
-                Title = "Change Password",
-                Content = "Password changed successfully.",
-                CloseButtonText = "OK",
-                XamlRoot = this.XamlRoot,
-                RequestedTheme = FenleNo.Core.Services.ThemeService.Effective
-            };
-            await dialog.ShowAsync();
+                CurrentPasswordBox.Password = NewPasswordBox.Password = ConfirmPasswordBox.Password = "";
+            }
+            await Message("Change Password", ok ? "Password changed successfully." : error).ShowAsync();
         }
     }
 }

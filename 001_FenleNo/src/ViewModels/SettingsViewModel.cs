@@ -102,6 +102,35 @@ public partial class SettingsViewModel : ObservableObject
     [ObservableProperty] private bool _mediaLogEnabled;
     [ObservableProperty] private bool _isLoadingLogFiles;
 
+    public SettingsViewModel()
+    {
+        _grpc = App.Services.GetRequiredService<GrpcClientService>();
+        _theme = App.Services.GetRequiredService<ThemeService>();
+        _store = App.Services.GetRequiredService<SettingsStore>();
+        Membership = new MembershipViewModel();
+        ProcessBlackList.CollectionChanged += OnProcessBlackListCollectionChanged;
+        UploadIgnoredExtensions.CollectionChanged += OnUploadIgnoredExtensionsCollectionChanged;
+
+        // The stored start-up, theme and language choices are shown as they are; the fields are
+        // set directly so the change hooks don't write them back.
+        _startWithWindows = LaunchAtLogin.IsEnabled;
+        _startHiddenAtLogin = _store.GetBool("startHiddenAtLogin", true);
+        _minimizeToTray = _store.GetBool("minimizeToTray", true);
+        _themeIndex = _theme.Current switch
+        {
+            ElementTheme.Light => 1,
+            ElementTheme.Dark => 2,
+            _ => 0
+        };
+        _languageIndex = Loc.I.Language switch
+        {
+            "en-US" => 1,
+            "zh-Hans" => 2,
+            _ => 0
+        };
+        InitializeLocalPreferences();
+    }
+
     // -------- 账户 / 订阅(Settings 页的「账户」分区) --------
 
     /// <summary>套餐/权益/余额/绑定共享的 VM(Settings 与 Account 页共用,见 <see cref="MembershipViewModel"/>)。</summary>
