@@ -59,8 +59,11 @@ namespace FenleNo
             services.AddSingleton<SystemTrayService>();
             services.AddSingleton<NavigationService>();
             services.AddSingleton<AppSettingsService>();
+            AddEngineServices(services);
             return services.BuildServiceProvider();
         }
+
+        static partial void AddEngineServices(IServiceCollection services);
 
         protected override void OnLaunched(LaunchActivatedEventArgs args)
         {

@@ -96,21 +96,21 @@ public partial class BackupsViewModel : ObservableObject
 
     public async Task<(bool Success, string Message)> AddBackupAsync(BackupJob job)
     {
-        var result = await _grpc.BackupAddAsync(job);
-        if (result.Success)
+        var (ok, message) = await _grpc.BackupAddAsync(job);
+        if (ok)
             await LoadAsync();
         else
-            StatusMessage = result.Message;
-        return result;
+            StatusMessage = message;
+        return (ok, message);
     }
 
     public async Task<(bool Success, string Message)> UpdateBackupAsync(BackupJob job)
     {
-        var result = await _grpc.BackupUpdateAsync(job);
-        if (result.Success)
+        var (ok, message) = await _grpc.BackupUpdateAsync(job);
+        if (ok)
             await LoadAsync();
         else
-            StatusMessage = result.Message;
-        return result;
+            StatusMessage = message;
+        return (ok, message);
     }
 }

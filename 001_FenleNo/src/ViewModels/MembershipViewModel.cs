@@ -1,5 +1,6 @@
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
+using FenleNo.Core.Utilities;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;

@@ -79,10 +79,10 @@ public partial class MountsViewModel : ObservableObject
 
     public async Task<(bool Success, string Message)> AddMountAsync(MountPoint mount)
     {
-        var result = await _grpc.AddMountPointAsync(mount);
-        if (result.Success) await LoadAsync();
-        else StatusMessage = result.Message;
-        return result;
+        var (ok, message) = await _grpc.AddMountPointAsync(mount);
+        if (ok) await LoadAsync();
+        else StatusMessage = message;
+        return (ok, message);
     }
 
     /// <summary>
@@ -90,17 +90,17 @@ public partial class MountsViewModel : ObservableObject
     /// </summary>
     public async Task<(bool Success, string Message)> UpdateMountAsync(string originalPath, MountPoint mount)
     {
-        var result = await _grpc.UpdateMountPointAsync(originalPath, mount);
-        if (result.Success) await LoadAsync();
-        else StatusMessage = result.Message;
-        return result;
+        var (ok, message) = await _grpc.UpdateMountPointAsync(originalPath, mount);
+        if (ok) await LoadAsync();
+        else StatusMessage = message;
+        return (ok, message);
     }
 
     public async Task<(bool Success, string Message)> RemoveMountAsync(MountPoint mount)
     {
-        var result = await _grpc.RemoveMountPointAsync(mount.MountPath);
-        if (result.Success) await LoadAsync();
-        else StatusMessage = result.Message;
-        return result;
+        var (ok, message) = await _grpc.RemoveMountPointAsync(mount.MountPath);
+        if (ok) await LoadAsync();
+        else StatusMessage = message;
+        return (ok, message);
     }
 }

@@ -12,7 +12,7 @@ public partial class SecurityViewModel : ObservableObject
     private readonly GrpcClientService _grpc;
 
     public ObservableCollection<DavUser> DavUsers { get; } = [];
-    public ObservableCollection<Session> Sessions { get; } = [];
+    public ObservableCollection<AccountSession> Sessions { get; } = [];
 
     [ObservableProperty] private bool _isBusy;
     [ObservableProperty] private string _statusMessage = "";

@@ -143,3 +143,11 @@ public partial class SystemStatusViewModel : ObservableObject
         }
     }
 }
+
+/// <summary>One sample of the engine's load for the performance chart (speeds in bytes/s).</summary>
+public sealed record PerformanceHistoryPoint(
+    DateTime Timestamp,
+    double CpuUsage,
+    double MemoryUsagePercent,
+    long DownloadSpeed,
+    long UploadSpeed);

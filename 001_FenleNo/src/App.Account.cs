@@ -1,0 +1,83 @@
+using FenleNo.Core.Services;
+using FenleNo.Pages;
+using FenleNo.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.UI.Xaml.Controls;
+
+namespace FenleNo
+{
+    public partial class App
+    {
+        /// <summary>The engine's gRPC client, as the search dialog takes it.</summary>
+        public static GrpcClientService CloudService => Services.GetRequiredService<GrpcClientService>();
+
+        /// <summary>The services that stand on the engine's gRPC client.</summary>
+        static partial void AddEngineServices(IServiceCollection services)
+        {
+            services.AddSingleton<GrpcClientService>();
+            services.AddSingleton<LoginViewModel>();
+            services.AddSingleton<FilesViewModel>();
+            services.AddSingleton<TransfersViewModel>();
+            services.AddSingleton<MountsViewModel>();
+            services.AddSingleton<DevicesViewModel>();
+        }
+
+        /// <summary>
+        /// Asks before signing out; on yes the engine signs out and the main window goes back to the
+        /// login page. A refused sign-out is shown and changes nothing.
+        /// </summary>
+        public static async Task ConfirmAndSignOutAsync()
+        {
+            if (MainWindow is not FenleNo.MainWindow window || window.Content.XamlRoot is not { } root)
+                return;
+
+            var confirm = new ContentDialog
+            {
+                XamlRoot = root,
+                RequestedTheme = ThemeService.Effective,
+                Title = Loc.T("Settings_SignOut"),
+                Content = Loc.T("Settings_SignOutConfirm"),
+                PrimaryButtonText = Loc.T("Settings_SignOut"),
+                CloseButtonText = Loc.T("Common_Cancel"),
+                DefaultButton = ContentDialogButton.Close,
+            };
+            if (await confirm.ShowAsync() != ContentDialogResult.Primary)
+                return;
+
+            var error = await SignOutAsync(
+                Services.GetRequiredService<GrpcClientService>(),
+                Services.GetRequiredService<AppState>(),
+                Services.GetRequiredService<BackendService>());
+            if (error is not null)
+            {
+                await new ContentDialog
+                {
+                    XamlRoot = root,
+                    RequestedTheme = ThemeService.Effective,
+                    Title = Loc.T("Settings_SignOut"),
+                    Content = error,
+                    CloseButtonText = Loc.T("Common_OK"),
+                }.ShowAsync();
+                return;
+            }
+            window._rootFrameCtrl.Navigate(typeof(LoginPage));
+        }
+
+        /// <summary>
+        /// Signs the engine out, then ends the session here: the push stream stops, the shared state
+        /// is reset and the client goes back to the engine's own device token. Returns null on
+        /// success, else the engine's message (and nothing is changed).
+        /// </summary>
+        internal static async Task<string?> SignOutAsync(GrpcClientService grpc, AppState state, BackendService backend)
+        {
+            var (ok, error) = await grpc.LogoutAsync();
+            if (!ok)
+                return string.IsNullOrEmpty(error) ? Loc.T("Common_UnknownError") : error;
+
+            state.StopPushMessages();
+            state.NotifyLoggedOut();
+            grpc.SetToken(backend.DeviceToken);
+            return null;
+        }
+    }
+}
