@@ -15,6 +15,10 @@ namespace FenleNo
         static partial void AddEngineServices(IServiceCollection services)
         {
             services.AddSingleton<GrpcClientService>();
+            services.AddSingleton<UploadQueueService>();
+            services.AddSingleton<DownloadQueueService>();
+            services.AddSingleton<RecentFilesStore>();
+            services.AddSingleton<PreviewImageLoader>();
             services.AddSingleton<LoginViewModel>();
             services.AddSingleton<FilesViewModel>();
             services.AddSingleton<TransfersViewModel>();

@@ -60,10 +60,13 @@ namespace FenleNo
             services.AddSingleton<NavigationService>();
             services.AddSingleton<AppSettingsService>();
             AddEngineServices(services);
+            AddMediaServices(services);
             return services.BuildServiceProvider();
         }
 
         static partial void AddEngineServices(IServiceCollection services);
+
+        static partial void AddMediaServices(IServiceCollection services);
 
         protected override void OnLaunched(LaunchActivatedEventArgs args)
         {
@@ -79,6 +82,9 @@ namespace FenleNo
             bool startHidden = LaunchedAtLogin && Services.GetRequiredService<SettingsStore>().GetBool("startHiddenAtLogin", true);
             if (!startHidden || !Services.GetRequiredService<SystemTrayService>().HideToTray())
                 window.Activate();
+
+            if (MediaSelfTest)
+                RunMediaSelfTest();
 
             if (PendingOpenPaths.Count > 0)
             {
@@ -100,9 +106,17 @@ namespace FenleNo
                 PendingOpenPaths = [.. paths];
                 return;
             }
-            // Opening through MediaLauncher waits until Media/MediaLauncher.cs is in the build.
-            MainWindow.DispatcherQueue.TryEnqueue(() => MainWindow.Activate());
+            var window = MainWindow;
+            window.DispatcherQueue.TryEnqueue(() =>
+            {
+                window.Activate();
+                OpenWithLauncher(paths);
+            });
         }
+
+        static partial void OpenWithLauncher(IReadOnlyList<string> paths);
+
+        static partial void RunMediaSelfTest();
 
         /// <summary>
         /// Brings the main window forward and returns the page its frame shows, once that page is in

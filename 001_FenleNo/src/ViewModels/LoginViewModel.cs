@@ -15,10 +15,10 @@ namespace FenleNo.ViewModels;
 public partial class LoginViewModel : ObservableObject
 {
     /// <summary>
-    /// Text the backend's refusal carries when the account needs a second factor; matched without
-    /// regard to case.
+    /// Words the backend's refusal carries when the account needs a second factor ("2FA required",
+    /// "two-factor code required"); matched without regard to case.
     /// </summary>
-    public const string TwoFactorRequiredMarker = "2FA";
+    private static readonly string[] TwoFactorMarkers = ["2FA", "two-factor"];
 
     private readonly GrpcClientService _grpc;
     private readonly AppState _appState;
@@ -81,7 +81,7 @@ public partial class LoginViewModel : ObservableObject
 
     /// <summary>True when a refused sign-in asks for the second factor rather than failing.</summary>
     public static bool IsTwoFactorRequired(string? error)
-        => error?.Contains(TwoFactorRequiredMarker, StringComparison.OrdinalIgnoreCase) == true;
+        => error is not null && TwoFactorMarkers.Any(m => error.Contains(m, StringComparison.OrdinalIgnoreCase));
 
     private bool CanLogin() => !IsBusy && !string.IsNullOrWhiteSpace(Username) && !string.IsNullOrEmpty(Password);
 
