@@ -34,6 +34,9 @@ namespace FenleNo
 
         public Frame RootFrame => _rootFrameCtrl;
 
+        /// <summary>Opens the shell's Settings section.</summary>
+        public void NavigateToSettings() => _appState.NavigateTo("Settings");
+
         public MainWindow()
         {
             InitializeComponent();

@@ -251,7 +251,9 @@ public partial class TransfersViewModel : ObservableObject
     private static void Merge<T>(ObservableCollection<T> rows, IReadOnlyList<T> fresh, Func<T, string> key)
         where T : IRefreshableRow<T>
     {
-        var existing = rows.ToDictionary(key);
+        var existing = new Dictionary<string, T>();
+        foreach (var row in rows)
+            existing.TryAdd(key(row), row);
         var freshKeys = fresh.Select(key).ToHashSet();
         for (int i = rows.Count - 1; i >= 0; i--)
         {
@@ -260,7 +262,8 @@ public partial class TransfersViewModel : ObservableObject
         }
         for (int i = 0; i < fresh.Count; i++)
         {
-            var row = existing.TryGetValue(key(fresh[i]), out var kept) ? kept : fresh[i];
+            // A key seen twice in one poll keeps its row only once.
+            var row = existing.Remove(key(fresh[i]), out var kept) ? kept : fresh[i];
             if (!ReferenceEquals(row, fresh[i]))
                 row.ApplyFrom(fresh[i]);
             int at = rows.IndexOf(row);
@@ -269,6 +272,9 @@ public partial class TransfersViewModel : ObservableObject
             else if (at != i)
                 rows.Move(at, i);
         }
+        // Rows left past the poll's length are stale doubles of a repeated key.
+        while (rows.Count > fresh.Count)
+            rows.RemoveAt(rows.Count - 1);
     }
 
     // ---------- uploads ----------
@@ -289,7 +295,7 @@ public partial class TransfersViewModel : ObservableObject
     private UploadOperatorType? _uploadOperatorFilter;
 
     [ObservableProperty]
-    private int _uploadTotalFiltered;
+    private int _uploadTotal;
 
     [ObservableProperty]
     private double _uploadOverallProgress;
@@ -300,7 +306,7 @@ public partial class TransfersViewModel : ObservableObject
     // The filter text the last load used; typing alone doesn't count until applied.
     private string _appliedUploadFilter = "";
 
-    public int UploadPageCount => Math.Max(1, (UploadTotalFiltered + UploadItemsPerPage - 1) / UploadItemsPerPage);
+    public int UploadPageCount => Math.Max(1, (UploadTotal + UploadItemsPerPage - 1) / UploadItemsPerPage);
 
     /// <summary>Up to five page numbers around the current page.</summary>
     public IReadOnlyList<int> UploadPageWindow
@@ -328,17 +334,17 @@ public partial class TransfersViewModel : ObservableObject
     public string UploadFilterCountText => string.Format(Loc.T("Transfer_ActiveFiltersCount"), UploadActiveFilterCount);
     public string UploadStatusFilterText => UploadStatusFilter is { } s ? s.DisplayName() : Loc.T("Common_All");
     public string UploadOperatorFilterText => UploadOperatorFilter is { } o ? UploadStatusInfo.DisplayName(o) : Loc.T("Common_All");
-    public string UploadHeaderText => $"{Loc.T("Transfer_Uploads")} ({UploadTotalFiltered})";
+    public string UploadHeaderText => $"{Loc.T("Transfer_Uploads")} ({UploadTotal})";
 
     public string UploadShowingRangeText
     {
         get
         {
-            if (UploadTotalFiltered == 0)
+            if (UploadTotal == 0)
                 return "";
             int from = (UploadPage - 1) * UploadItemsPerPage + 1;
-            int to = Math.Min(UploadTotalFiltered, from + Uploads.Count - 1);
-            return $"{from}-{to} / {UploadTotalFiltered}";
+            int to = Math.Min(UploadTotal, from + Uploads.Count - 1);
+            return $"{from}-{to} / {UploadTotal}";
         }
     }
 
@@ -357,10 +363,11 @@ public partial class TransfersViewModel : ObservableObject
 
     private async Task LoadUploadsAsync()
     {
-        var result = await _grpc.GetUploadFileListAsync(UploadPage, UploadItemsPerPage, _appliedUploadFilter,
+        // The engine counts pages from 0.
+        var result = await _grpc.GetUploadListAsync(UploadPage - 1, UploadItemsPerPage, _appliedUploadFilter,
             UploadStatusFilter, UploadOperatorFilter);
         Merge(Uploads, result.Files, u => u.Key);
-        UploadTotalFiltered = result.TotalCountFiltered;
+        UploadTotal = result.TotalCount;
         UploadOverallProgress = result.OverallProgress;
         UploadBytesSummary = result.BytesSummary;
         UploadSpeed = result.GlobalSpeedFormatted;
