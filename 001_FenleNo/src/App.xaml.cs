@@ -106,12 +106,8 @@ namespace FenleNo
                 PendingOpenPaths = [.. paths];
                 return;
             }
-            var window = MainWindow;
-            window.DispatcherQueue.TryEnqueue(() =>
-            {
-                window.Activate();
-                OpenWithLauncher(paths);
-            });
+            // Each file opens in its own viewer or player window; the main window stays as it is.
+            MainWindow.DispatcherQueue.TryEnqueue(() => OpenWithLauncher(paths));
         }
 
         static partial void OpenWithLauncher(IReadOnlyList<string> paths);
