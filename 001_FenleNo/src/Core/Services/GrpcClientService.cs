@@ -52,11 +52,11 @@ public partial class GrpcClientService : IDisposable
         _deviceToken = "";
     }
 
-    private CallOptions AuthOptions(int timeoutSecs = 30, CancellationToken ct = default)
+    private CallOptions AuthOptions(int timeoutSeconds = 30, CancellationToken ct = default)
     {
         return new CallOptions(
             headers: AuthHeaders(),
-            deadline: DateTime.UtcNow.AddSeconds(timeoutSecs),
+            deadline: DateTime.UtcNow.AddSeconds(timeoutSeconds),
             cancellationToken: ct);
     }
 
@@ -220,6 +220,7 @@ public partial class GrpcClientService : IDisposable
 
     // ==================== File Browser ====================
 
+#if false // duplicate of GetSubFilesAsync in GrpcClientService.7.cs, which maps every field through MapFile
     public async IAsyncEnumerable<FileItem> GetSubFilesAsync(
         string path, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct = default)
     {
@@ -241,6 +242,7 @@ public partial class GrpcClientService : IDisposable
             }
         }
     }
+#endif
 
     public async IAsyncEnumerable<FileItem> SearchAsync(
         string path, string query, bool fuzzyMatch = false,
@@ -259,13 +261,13 @@ public partial class GrpcClientService : IDisposable
             {
                 yield return new FileItem
                 {
-                    FilePath = file.FilePath,
+                    Path = file.FilePath,
                     Name = file.Name,
                     IsDirectory = file.IsDirectory,
                     Size = file.Size,
-                    CreateDate = file.CreateTime?.ToDateTime() ?? DateTime.MinValue,
-                    WriteDate = file.WriteTime?.ToDateTime() ?? DateTime.MinValue,
-                    AccessDate = file.AccessTime?.ToDateTime() ?? DateTime.MinValue,
+                    CreateTime = file.CreateTime?.ToDateTime() ?? DateTime.MinValue,
+                    ModifiedTime = file.WriteTime?.ToDateTime() ?? DateTime.MinValue,
+                    AccessTime = file.AccessTime?.ToDateTime() ?? DateTime.MinValue,
                 };
             }
         }
@@ -439,7 +441,7 @@ public partial class GrpcClientService : IDisposable
                     FileSize = (long)d.FileLength,
                     BufferUsed = (long)d.TotalBufferUsed,
                     ConnectionCount = (int)d.DownloadThreadCount,
-                    Processes = new ReadOnlyArray<string>(d.Process.ToArray()),
+                    Processes = new System.Collections.ObjectModel.ReadOnlyCollection<string>(d.Process.ToArray()),
                     Speed = d.BytesPerSecond,
                     DetailInfo = d.DetailDownloadInfo,
                     ErrorMessage = d.HasLastDownloadError ? d.LastDownloadError : null,
@@ -471,26 +473,26 @@ public partial class GrpcClientService : IDisposable
             // Statistics come from this RPC too
             // (TotalFiles / TotalLength / TotalTransferredLength).
             var result = await Client.GetUploadFileListAsync(req, AuthOptions(60, ct));
-            var total = result.TotalFiles > 0 ? result.TotalFiles : result.UploadFiles.Count;
+            var total = result.TotalFiles > 0 ? (int)result.TotalFiles : result.UploadFiles.Count;
             return new UploadListResult
             {
                 Files = result.UploadFiles.Select(u => new UploadTask
                 {
-                    FilePath = u.DestPath,
+                    DestinationPath = u.DestPath,
                     SourcePath = u.SourcePath,
                     FileSize = u.FileLength,
-                    TransferredBytes = u.TransferredBytes,
-                    Processes = new ReadOnlyArray<string>(u.Process.ToArray()),
+                    UploadedBytes = u.TransferredBytes,
+                    Processes = new System.Collections.ObjectModel.ReadOnlyCollection<string>(u.Process.ToArray()),
                     Speed = u.BytesPerSecond,
                     DetailInfo = u.DetailUploadInfo,
                     ErrorMessage = u.HasErrorMessage ? u.ErrorMessage : null,
-                    AdditionalCloudsProcess = new ReadOnlyArray<string>(u.AdditionalCloudsProcess.ToArray()),
+                    AdditionalCloudsProcess = new System.Collections.ObjectModel.ReadOnlyCollection<string>(u.AdditionalCloudsProcess.ToArray()),
                     OperatorType = (UploadOperatorType)(int)u.OperatorType,
                 }).ToList(),
                 GlobalBytesPerSecond = result.GlobalBytesPerSecond,
-                TotalFiles = total,
-                TotalLength = (long)result.TotalLength,
-                TotalTransferred = (long)result.TotalTransferredLength,
+                TotalCount = total,
+                TotalBytes = (long)result.TotalLength,
+                FinishedBytes = (long)result.TotalTransferredLength,
             };
         }
         catch
@@ -509,10 +511,10 @@ public partial class GrpcClientService : IDisposable
                 SourcePath = c.SourceFile,
                 DestPath = c.DestPath,
                 TotalBytes = c.TotalBytes,
-                TotalTransferedBytes = c.TotalTransferedBytes,
+                ProcessedBytes = c.TotalTransferedBytes,
                 Speed = c.Speed,
                 StartTime = c.StartTime.ToDateTime(),
-                ErrorMessage = c.ErrorMessage,
+                Errors = string.IsNullOrEmpty(c.ErrorMessage) ? [] : [new TaskError { Message = c.ErrorMessage }],
                 Status = (CopyTaskStatus)(int)c.Status,
             }).ToList();
         }
