@@ -392,7 +392,7 @@ public partial class AudioSettingsViewModel : ObservableObject, IDisposable
         if (_loading) return;
         AudioSettings.VolumeControlMode = value == 1
             ? VolumeControlMode.Dac
-            : VolumeControlMode.Application;
+            : VolumeControlMode.App;
         OnPropertyChanged(nameof(VolumeModeDescription));
     }
 }
