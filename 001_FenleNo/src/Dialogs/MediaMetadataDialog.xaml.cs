@@ -36,8 +36,8 @@ public sealed partial class MediaMetadataDialog : ContentDialog
         Add("Type", item.Type);
         Add("Overview", item.Overview);
         Add("ProductionYear", item.ProductionYear?.ToString());
-        Add("PremiereDate", item.PremiereDate);
-        Add("DateCreated", item.DateCreated);
+        Add("PremiereDate", item.PremiereDate?.ToString("o"));
+        Add("DateCreated", item.DateCreated?.ToString("o"));
         // Invariant culture keeps the decimal separator a dot whatever the user's locale, e.g.
         // "7.5" rather than "7,5".
         Add("CommunityRating",
