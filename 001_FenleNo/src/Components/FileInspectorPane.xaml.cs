@@ -1,6 +1,5 @@
 using System.Collections.Specialized;
 using System.Globalization;
-using FenleNo.Controls;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
 using FenleNo.Dialogs;
