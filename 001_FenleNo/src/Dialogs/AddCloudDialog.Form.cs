@@ -344,7 +344,7 @@ public sealed partial class AddCloudDialog
         if (PickerHost.Child != null) return;
         var title = Loc.T("GoogleDrive_ChooseClientFileTitle");
         var picker = new FolderPickerDialog(XamlRoot, title, "/", FolderPickerMode.Cloud,
-            allowFiles: false, extensions: ["json"]);
+            pickFileExtensions: ["json"]);
         var body = picker.DetachForHosting(path => OnCloudClientFilePicked(form, path));
         // The picker takes the form's place while it is open.
         body.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -414,7 +414,7 @@ public sealed partial class AddCloudDialog
     {
         // A single 60-second budget covers the URL lookup, the headers and the body read together.
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
-        var info = await _grpc.GetDownloadUrlInfoAsync(path, timeout.Token, isUi: false, countsAccess: false, allowTransparentCancel: false);
+        var info = await _grpc.GetDownloadUrlInfoAsync(path, timeout.Token);
         // No download template means the file cannot be fetched; this returns null, the same as a
         // failed read.
         if (info is not { UrlPathTemplate: { Length: > 0 } template }) return null;

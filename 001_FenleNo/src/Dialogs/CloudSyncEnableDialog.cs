@@ -1,4 +1,5 @@
 using FenleNo.Core.Services;
+using FenleNo.Core.Utilities;
 using FenleNoSrv.Protos;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;

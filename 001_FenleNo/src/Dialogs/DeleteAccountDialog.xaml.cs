@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using FenleNo.Core.Services;
+using FenleNo.Core.Utilities;
 using FenleNo.Core.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;

@@ -264,7 +264,7 @@ public sealed partial class OfflineDownloadManagerDialog : ContentDialog
     private async Task RemoveAsync(OfflineFile file)
     {
         var (success, error) = await _grpc.RemoveOfflineFilesAsync(
-            _cloudPath, new[] { file.InfoHash }, deleteFile: false);
+            _cloudPath, new[] { file.InfoHash }, deleteFiles: false);
         if (!success)
         {
             ShowError(error);
@@ -362,7 +362,7 @@ public sealed partial class OfflineDownloadManagerDialog : ContentDialog
         // Nothing to remove means no request and no reload.
         if (hashes.Count == 0) return;
 
-        var (ok, message) = await _grpc.RemoveOfflineFilesAsync(_cloudPath, hashes);
+        var (ok, message) = await _grpc.RemoveOfflineFilesAsync(_cloudPath, hashes, deleteFiles: false);
         if (ok) await LoadAsync();
         else ShowError(message);
     }

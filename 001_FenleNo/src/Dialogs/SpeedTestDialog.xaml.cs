@@ -177,7 +177,7 @@ public sealed partial class SpeedTestDialog : ContentDialog
             }
             _configTouched = true;
 
-            var info = await _grpc.GetDownloadUrlInfoAsync(_path, ct, isDirectory: false, preferRedirect: false, preferDirectLink: wantDirect);
+            var info = await _grpc.GetDownloadUrlInfoAsync(_path, ct, getDirectUrl: wantDirect);
             if (info == null)
             {
                 ShowError(Loc.T("Spd_ResolveFailed"));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using FenleNo.Core.Services;
+using FenleNo.Core.Utilities;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
