@@ -63,7 +63,7 @@ namespace FenleNo.Dialogs
         
         /// <summary>
         /// This is rebuilt on every read from the current controls. An unchecked size becomes 0,
-        /// and the All mode drops any extensions still in the list.
+        /// and the FilterDisabled mode drops any extensions still in the list.
         /// </summary>
         public DiskCacheFolderRule Result
         {
@@ -76,20 +76,20 @@ namespace FenleNo.Dialogs
                     MinFileSize = MinSizeCheck.IsChecked == true ? ToBytes(MinSizeBox.Value) : 0,
                     MaxFileSize = MaxSizeCheck.IsChecked == true ? ToBytes(MaxSizeBox.Value) : 0,
                     FilterMode = SelectedFilterMode,
-                    Extensions = SelectedFilterMode == ExtensionFilterMode.All ? new List<string>() : _extensions.ToList(),
+                    Extensions = SelectedFilterMode == ExtensionFilterMode.FilterDisabled ? new List<string>() : _extensions.ToList(),
                 };
                 return edited;
             }
         }
 
         /// <summary>
-        /// An out-of-range index, such as -1 with nothing selected, is read as All, so nothing ever
+        /// An out-of-range index, such as -1 with nothing selected, is read as FilterDisabled, so nothing ever
         /// indexes past the array.
         /// </summary>
         private ExtensionFilterMode SelectedFilterMode =>
             FilterModeBox.SelectedIndex >= 0 && FilterModeBox.SelectedIndex < ExtensionFilterNames.All.Length
                 ? ExtensionFilterNames.All[FilterModeBox.SelectedIndex]
-                : ExtensionFilterMode.All;
+                : ExtensionFilterMode.FilterDisabled;
 
         /// <summary>
         /// NaN (an empty NumberBox) and non-positive values become 0, meaning no limit. The
@@ -114,14 +114,14 @@ namespace FenleNo.Dialogs
             ExtensionsWarning.Visibility = Visibility.Collapsed;
         }
 
-        private void ApplyFilterVisibility() => ExtensionsBody.Visibility = SelectedFilterMode == ExtensionFilterMode.All ? Visibility.Collapsed : Visibility.Visible;
+        private void ApplyFilterVisibility() => ExtensionsBody.Visibility = SelectedFilterMode == ExtensionFilterMode.FilterDisabled ? Visibility.Collapsed : Visibility.Visible;
 
         private void OnSaveClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {
             // Text typed but not yet added counts toward the list before the check, so "mp4" left
             // in the box is still saved.
             AddExtension();
-            if (SelectedFilterMode == ExtensionFilterMode.All || _extensions.Count > 0) return;
+            if (SelectedFilterMode == ExtensionFilterMode.FilterDisabled || _extensions.Count > 0) return;
             // Cancelling keeps the dialog open, since a filter that needs extensions cannot be
             // saved with none.
             args.Cancel = true;
