@@ -142,7 +142,7 @@ public sealed partial class CloudStorageCard : UserControl
 		}
 
 		// Read-only and locked are two different ideas, not two spellings of one.
-		if (cloud.EffectiveReadOnly)
+		if (cloud.IsReadOnly)
 		{
 			AddBadge("Cloud_ReadOnly", "CDAccentAmberBrush");
 		}

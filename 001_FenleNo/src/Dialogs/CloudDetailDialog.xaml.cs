@@ -29,7 +29,7 @@ namespace FenleNo.Dialogs
 
             // 标识
             AddBadge(cloud.IsConnected ? "Cloud_Online" : "Cloud_Offline", cloud.IsConnected ? "CDAccentGreenBrush" : "CDAccentAmberBrush");
-            if (cloud.EffectiveReadOnly) AddBadge("Cloud_ReadOnly", "CDAccentAmberBrush");
+            if (cloud.IsReadOnly) AddBadge("Cloud_ReadOnly", "CDAccentAmberBrush");
             if (cloud.IsLocked) AddBadge("Cloud_Locked", "CDAccentAmberBrush");
 
             // 空间配额
