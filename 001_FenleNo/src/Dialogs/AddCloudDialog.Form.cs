@@ -463,8 +463,8 @@ public sealed partial class AddCloudDialog
     private static ProxyInfo? ProxyOrNull(CloudConfigDialog.ProxyFields? fields)
     {
         var info = fields?.Build();
-        // A proxy of type None is sent as null, the same as leaving it unset.
-        return info == null || info.ProxyType == ProxyType.None ? null : info;
+        // A proxy of type Noproxy is sent as null, the same as leaving it unset.
+        return info == null || info.ProxyType == ProxyType.Noproxy ? null : info;
     }
 
     private async Task StartGoogleSignInAsync(GoogleDriveForm form)

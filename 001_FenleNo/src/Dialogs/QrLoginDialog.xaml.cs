@@ -68,29 +68,29 @@ namespace FenleNo.Dialogs
         {
             switch (message.MessageType)
             {
-                case QRCodeScanMessageType.UrlAvailable:
+                case QRCodeScanMessageType.ShowImage:
                     ShowImage(message.Message);
                     StatusText.Text = Loc.T("Qr_ScanPrompt");
                     break;
 
-                case QRCodeScanMessageType.ContentAvailable:
+                case QRCodeScanMessageType.ShowImageContent:
                     ShowEncoded(message.Message);
                     StatusText.Text = Loc.T("Qr_ScanPrompt");
                     break;
 
-                case QRCodeScanMessageType.QrStatus:
+                case QRCodeScanMessageType.ChangeStatus:
                     // Informational only.
-                    // The LoginSucceeded/LoginFailed messages below are authoritative.
+                    // The Close/Error messages below are authoritative.
                     StatusText.Text = message.Message;
                     break;
 
-                case QRCodeScanMessageType.LoginSucceeded:
+                case QRCodeScanMessageType.Close:
                     Succeeded = true;
                     // Hide fires Closed, which cancels the token and ends the stream loop.
                     Hide();
                     break;
 
-                case QRCodeScanMessageType.LoginFailed:
+                case QRCodeScanMessageType.Error:
                     // A failed login stops the spinner and leaves any QR image that is already
                     // showing.
                     StatusText.Text = string.Format(Loc.T("Qr_Error"), message.Message);
