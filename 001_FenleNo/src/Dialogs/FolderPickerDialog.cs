@@ -196,7 +196,7 @@ public sealed partial class FolderPickerDialog : ContentDialog
             else
             {
                 // Local mode lists folders only, even in a file picker.
-                await foreach (var path in _grpc.LocalGetSubFoldersAsync(_currentPath, cts.Token))
+                await foreach (var path in _grpc.LocalGetSubFilesAsync(_currentPath, cts.Token))
                     folders.Add(NewFolderRow(LocalDisplayName(path), path));
             }
         }

@@ -46,8 +46,8 @@ namespace FenleNo.Dialogs
             try
             {
                 // Messages are handled one at a time in arrival order. A later image replaces an
-                // earlier one, and LoginSucceeded closes the dialog.
-                await foreach (QRCodeScanMessage message in _grpc.ScanQrCodeAsync(_providerKey, _cts.Token))
+                // earlier one, and Close closes the dialog.
+                await foreach (QRCodeScanMessage message in _grpc.APILoginQRCode(_providerKey, _cts.Token))
                 {
                     Handle(message);
                 }
