@@ -13,6 +13,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Windows.System;
@@ -195,7 +196,7 @@ public sealed partial class FolderPickerDialog : ContentDialog
             else
             {
                 // Local mode lists folders only, even in a file picker.
-                await foreach (var path in _grpc.LocalGetSubFoldersAsync(_currentPath, cts.Token))
+                await foreach (var path in _grpc.LocalGetSubFilesAsync(_currentPath, cts.Token))
                     folders.Add(NewFolderRow(LocalDisplayName(path), path));
             }
         }
