@@ -673,7 +673,7 @@ public sealed partial class PlayerEngine
         {
             // A negative MainTitleIndex means the disc did not name a main title; index 0 is used
             // instead.
-            SelectDiscTitle(_disc.MainTitleIndex >= 0 ? _disc.MainTitleIndex : 0, commit: true);
+            SelectDiscTitle(_disc.MainTitleIndex >= 0 ? _disc.MainTitleIndex : 0, reload: true);
             return;
         }
 
@@ -828,6 +828,13 @@ public sealed partial class PlayerEngine
         // The fallback by position assumes mpv lists a disc's streams in the disc's own order;
         // ordinal counts only tracks of the same type.
         return ordinal < discStreams.Count ? NormalizeLanguage(discStreams[ordinal].Language) : null;
+    }
+
+    /// <summary>A disc stream's ISO 639-2 code as mpv tags languages: trimmed, lower case; null when blank.</summary>
+    private static string? NormalizeLanguage(string? code)
+    {
+        var trimmed = code?.Trim().ToLowerInvariant();
+        return string.IsNullOrEmpty(trimmed) ? null : trimmed;
     }
 
     public string? ExternalSubtitleBeforeLoad { get; private set; }

@@ -370,42 +370,42 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
 
     private void ObserveAll(MpvPlayer mpv)
     {
-        mpv.Observe("time-pos", MpvPropertyType.Double);
-        mpv.Observe("duration", MpvPropertyType.Double);
-        mpv.Observe("demuxer-cache-time", MpvPropertyType.Double);
-        mpv.Observe("pause", MpvPropertyType.Flag);
-        mpv.Observe("speed", MpvPropertyType.Double);
-        mpv.Observe("volume", MpvPropertyType.Double);
-        mpv.Observe("mute", MpvPropertyType.Flag);
-        mpv.Observe("seeking", MpvPropertyType.Flag);
-        mpv.Observe("paused-for-cache", MpvPropertyType.Flag);
-        mpv.Observe("eof-reached", MpvPropertyType.Flag);
-        mpv.Observe("width", MpvPropertyType.Int64);
-        mpv.Observe("height", MpvPropertyType.Int64);
-        mpv.Observe("container-fps", MpvPropertyType.Double);
-        mpv.Observe("estimated-vf-fps", MpvPropertyType.Double);
-        mpv.Observe("video-codec", MpvPropertyType.String);
-        mpv.Observe("audio-codec-name", MpvPropertyType.String);
-        mpv.Observe("audio-out-params/format", MpvPropertyType.String);
-        mpv.Observe("hwdec-current", MpvPropertyType.String);
-        mpv.Observe("video-bitrate", MpvPropertyType.Int64);
-        mpv.Observe("audio-bitrate", MpvPropertyType.Int64);
-        mpv.Observe("frame-drop-count", MpvPropertyType.Int64);
-        mpv.Observe("vid", MpvPropertyType.Int64);
-        mpv.Observe("aid", MpvPropertyType.Int64);
-        mpv.Observe("sid", MpvPropertyType.Int64);
-        mpv.Observe("sub-visibility", MpvPropertyType.Flag);
+        mpv.Observe("time-pos", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("duration", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("demuxer-cache-time", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("pause", FenleNo.Core.Native.MpvNative.MpvFormat.Flag);
+        mpv.Observe("speed", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("volume", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("mute", FenleNo.Core.Native.MpvNative.MpvFormat.Flag);
+        mpv.Observe("seeking", FenleNo.Core.Native.MpvNative.MpvFormat.Flag);
+        mpv.Observe("paused-for-cache", FenleNo.Core.Native.MpvNative.MpvFormat.Flag);
+        mpv.Observe("eof-reached", FenleNo.Core.Native.MpvNative.MpvFormat.Flag);
+        mpv.Observe("width", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("height", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("container-fps", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("estimated-vf-fps", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("video-codec", FenleNo.Core.Native.MpvNative.MpvFormat.String);
+        mpv.Observe("audio-codec-name", FenleNo.Core.Native.MpvNative.MpvFormat.String);
+        mpv.Observe("audio-out-params/format", FenleNo.Core.Native.MpvNative.MpvFormat.String);
+        mpv.Observe("hwdec-current", FenleNo.Core.Native.MpvNative.MpvFormat.String);
+        mpv.Observe("video-bitrate", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("audio-bitrate", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("frame-drop-count", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("vid", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("aid", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("sid", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("sub-visibility", FenleNo.Core.Native.MpvNative.MpvFormat.Flag);
         // osd-dimensions is observed with no value format, so only the change notification is
         // used, to restyle subtitles for the new size.
-        mpv.Observe("osd-dimensions", MpvPropertyType.None);
-        mpv.Observe("sub-delay", MpvPropertyType.Double);
-        mpv.Observe("audio-delay", MpvPropertyType.Double);
-        mpv.Observe("track-list/count", MpvPropertyType.Int64);
-        mpv.Observe("chapter-list/count", MpvPropertyType.Int64);
-        mpv.Observe("playlist-count", MpvPropertyType.Int64);
-        mpv.Observe("playlist-pos", MpvPropertyType.Int64);
-        mpv.Observe("video-params/primaries", MpvPropertyType.String);
-        mpv.Observe("video-params/gamma", MpvPropertyType.String);
+        mpv.Observe("osd-dimensions", FenleNo.Core.Native.MpvNative.MpvFormat.None);
+        mpv.Observe("sub-delay", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("audio-delay", FenleNo.Core.Native.MpvNative.MpvFormat.Double);
+        mpv.Observe("track-list/count", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("chapter-list/count", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("playlist-count", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("playlist-pos", FenleNo.Core.Native.MpvNative.MpvFormat.Int64);
+        mpv.Observe("video-params/primaries", FenleNo.Core.Native.MpvNative.MpvFormat.String);
+        mpv.Observe("video-params/gamma", FenleNo.Core.Native.MpvNative.MpvFormat.String);
     }
 
     public void Dispose()
@@ -485,7 +485,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
                 case "volume":
                     // When volume is routed to the device or the DAC, mpv's own volume is held at
                     // full scale and must not overwrite the level shown in the interface.
-                    if (_volumeController is null || _volumeController.Routing == VolumeRouting.Player)
+                    if (_volumeController is null || _volumeController.Routing == VolumeRouting.Software)
                         Volume = change.AsDouble(100);
                     break;
                 case "mute":

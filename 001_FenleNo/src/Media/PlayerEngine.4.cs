@@ -67,7 +67,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         var controller = VolumeController;
         // The volume is applied on load for video and for either disc kind. Audio-only files pass
         // false.
-        controller.ApplyOnLoad(HasVideoTrack || _source?.Kind is FenleNo.Core.Media.MediaSourceKind.DiscMenu or FenleNo.Core.Media.MediaSourceKind.Disc);
+        controller.ApplyOnLoad(HasVideoTrack || _source?.Kind is FenleNo.Core.Media.MediaSourceKind.BlurayDisc or FenleNo.Core.Media.MediaSourceKind.DvdDisc);
         Loaded?.Invoke(this, EventArgs.Empty);
     }
 
@@ -168,7 +168,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         if (_disc != null && _discDuration > 0) { SeekDisc(Position + seconds); return; }
         // A relative plain seek is exact, so a repeated keyboard step of 5 s lands 5 s on each
         // time rather than on the nearest keyframe.
-        _mpv?.Seek(seconds, exact: true);
+        _mpv?.Seek(seconds, relative: true, exact: true);
     }
 
     /// <summary>
@@ -208,7 +208,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     /// True while DSD is played through an output that owns its own sample clock.
     /// </summary>
     public bool SpeedLocked => OutputPlan?.Mode is
-        FenleNo.Core.Media.Dsd.DsdOutputMode.DopOverPcm or FenleNo.Core.Media.Dsd.DsdOutputMode.Native;
+        FenleNo.Core.Media.Dsd.DsdOutputMode.Dop or FenleNo.Core.Media.Dsd.DsdOutputMode.Native;
 
     public FenleNo.Core.Media.Audio.PlayerVolumeController VolumeController =>
         _volumeController ??= CreateVolumeController();
@@ -249,7 +249,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     {
         // With software routing, mute is mpv's own flag and IsMuted is set here directly. Other
         // routings go through the controller.
-        if (VolumeController.Routing == FenleNo.Core.Media.Audio.MpvVolumeCommand.Software)
+        if (VolumeController.Routing == FenleNo.Core.Media.Audio.VolumeRouting.Software)
         {
             bool next = !IsMuted;
             _mpv?.SetFlag("mute", next);

@@ -1,11 +1,9 @@
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Text;
-using FenleNo.Core.Bitstream;
 using FenleNo.Core.Media;
 using FenleNo.Core.Media.Audio;
 using FenleNo.Core.Media.Bluray;
-using FenleNo.Core.Media.Chapters;
 using FenleNo.Core.Media.Diagnostics;
 using FenleNo.Core.Media.Dsd;
 using FenleNo.Core.Media.Sacd;
@@ -479,7 +477,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
                     heard[i] = level < SilentChannelDb
                         ? ChannelContent.Silence
                         : level >= LeastJudgedDb && (entropy < 0.3 || flat > 1.0)
-                            ? ChannelContent.OutOfBand
+                            ? ChannelContent.NotSound
                             : ChannelContent.Sound;
                 }
 

@@ -1,9 +1,7 @@
 using System;
 using System.IO.MemoryMappedFiles;
 using CommunityToolkit.Mvvm.ComponentModel;
-using FenleNo.Core.Logging;
 using FenleNo.Core.Media;
-using FenleNo.Core.Streaming;
 using FenleNo.Core.Media.Bluray;
 using FenleNo.Core.Native;
 using Microsoft.UI.Dispatching;

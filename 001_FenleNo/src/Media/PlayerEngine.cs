@@ -202,7 +202,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     private int _letterboxProbeGeneration;
     private string? _letterboxProbeLastError;
     private (int, int, int, int, int, int)? _letterboxUnion;
-    private (double, double, double, double)? _letterbox;
+    private (double Top, double Bottom, double Left, double Right)? _letterbox;
     private bool _letterboxUnavailable;
 
     private DispatcherQueueTimer? _renderPassTimer;
@@ -249,11 +249,11 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     IReadOnlyList<BlurayStream> _discAudioStreams = Array.Empty<BlurayStream>();
     IReadOnlyList<BlurayStream> _discSubtitleStreams = Array.Empty<BlurayStream>();
     [ObservableProperty] private int discTitleIndex = -1;
-    private (int, int) _menuPlane = (1920, 1080);
+    private (int Width, int Height) _menuPlane = (1920, 1080);
     [ObservableProperty] private bool discMenuOwnsInput = true;
     private readonly Dictionary<string, double> _segmentStarts = new(StringComparer.Ordinal);
     private int _dopContainerBits = 32;
-    private readonly ConcurrentDictionary<string, (AudioSourceProfile, bool)> _probedSources = new();
+    private readonly ConcurrentDictionary<string, (AudioSourceProfile Profile, bool DsdByContent)> _probedSources = new();
     public ObservableCollection<SacdAreaOption> SacdAreas { get; } = new();
     private List<SacdTrack> _sacdTracks = new();
     private long _audioIdPlaying = -1;

@@ -243,11 +243,12 @@ public sealed class MpvPlayer : IDisposable
     public bool LoadFile(string url) => Command("loadfile", url, "replace");
     public bool AppendFile(string url) => Command("loadfile", url, "append");
 
-    /// <summary>Seek by <paramref name="seconds"/>, absolute or relative.</summary>
-    public bool Seek(double seconds, bool relative = false)
+    /// <summary>Seek by <paramref name="seconds"/>, absolute or relative; <paramref name="exact"/>
+    /// asks for the exact frame (true) or the nearest keyframe (false) instead of mpv's default.</summary>
+    public bool Seek(double seconds, bool relative = false, bool? exact = null)
         => Command("seek",
             seconds.ToString("R", CultureInfo.InvariantCulture),
-            relative ? "relative" : "absolute");
+            (relative ? "relative" : "absolute") + exact switch { true => "+exact", false => "+keyframes", null => "" });
 
     public void SetString(string name, string value)
     {

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.IO;
 using System.Runtime.InteropServices;
-using FenleNo.Core.Helpers;
 using FenleNo.Core.Models;
 using FenleNo.Core.Native;
 using Microsoft.UI.Dispatching;
