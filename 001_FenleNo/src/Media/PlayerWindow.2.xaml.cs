@@ -5,7 +5,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 namespace FenleNo.Media;
-public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window, Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window
 {
     void HideSeekPreview()
     {
@@ -53,7 +53,7 @@ public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window, Microsoft.U
         }
         SpeakShowing(Lines(_engine.CurrentSubtitleText));
     }
-    void SpeakPictureSubtitle(global::FenleNo.Core.Media.SubtitleTrackInfo track)
+    void SpeakPictureSubtitle(SubtitleTrackInfo track)
     {
         var start = _engine.CurrentSubtitleStart;
         // NaN means no picture cue is showing; passing an empty list clears what counts as already
@@ -79,7 +79,7 @@ public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window, Microsoft.U
         _speechPictureTriesLeft--;
         ReadPictureSubtitle(track, start);
     }
-    void ReadPictureSubtitle(global::FenleNo.Core.Media.SubtitleTrackInfo track, double cue)
+    void ReadPictureSubtitle(SubtitleTrackInfo track, double cue)
     {
         var ocr = SubtitleSpeechOcr(track.Language);
         if (ocr is null) return;

@@ -19,7 +19,6 @@ using FenleNo.Core.ProgressSync;
 using FenleNo.Core.Services;
 using FenleNo.Core.Media;
 using FenleNo.Core.Media.Subtitles;
-using FenleNo.Core.Diagnostics;
 
 namespace FenleNo.Media;
 

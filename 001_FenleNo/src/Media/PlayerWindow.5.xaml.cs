@@ -1,5 +1,3 @@
-using FenleNo.ViewModels;
-using FenleNo.Core.Http;
 using FenleNo.Core.Media;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;

@@ -1,16 +1,10 @@
 using FenleNo.Core.Media;
 using FenleNo.Core.Media.Diagnostics;
-using FenleNo.Core.Media.Native;
-using FenleNo.Core.Media.Player;
-using FenleNo.Core.Media.Player.Controls;
-using FenleNo.Core.Media.Player.Osd;
-using FenleNo.Core.Media.Player.Subtitles;
 using FenleNo.Core.Media.Subtitles;
 using Microsoft.UI;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Composition.SystemBackdrops;
 using Microsoft.UI.Input;
-using Microsoft.UI.Input.Experimental;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;

@@ -4,7 +4,6 @@ using FenleNo.Core.Media.Live;
 using FenleNo.Core.Models;
 using FenleNo.Core.Native;
 using FenleNo.Core.Services;
-using FenleNo.Core.Theme;
 using Google.Protobuf;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
