@@ -32,6 +32,8 @@ public sealed class CloudApi
     public bool HasSpaceInfo => TotalSpace > 0;
     /// <summary>Used share of the total, 0 to 1.</summary>
     public double UsagePercentage => TotalSpace > 0 ? Math.Clamp((double)UsedSpace / TotalSpace, 0, 1) : 0;
+    /// <summary>More used than the provider grants.</summary>
+    public bool IsOverQuota => TotalSpace > 0 && UsedSpace > TotalSpace;
     public string QuotaText => $"{ByteFormatter.Format(UsedSpace)} / {ByteFormatter.Format(TotalSpace)}";
 }
 
