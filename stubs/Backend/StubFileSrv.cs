@@ -373,12 +373,12 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
             foreach (var s in Current.Sessions)
                 result.Sessions.Add(new SessionInfo
                 {
-                    Id = s.Id,
+                    Id = s.Id.ToString(),
                     DeviceId = state.DeviceId,
                     DeviceName = Environment.MachineName,
                     DeviceOsType = Environment.OSVersion.Platform.ToString(),
-                    CreatedAt = s.CreatedAt.ToString("O"),
-                    LastUsedAt = s.LastUsedAt.ToString("O"),
+                    CreatedAt = new DateTimeOffset(s.CreatedAt).ToUnixTimeSeconds(),
+                    LastUsedAt = new DateTimeOffset(s.LastUsedAt).ToUnixTimeSeconds(),
                     LastIpAddress = "127.0.0.1",
                 });
             return Task.FromResult(result);
