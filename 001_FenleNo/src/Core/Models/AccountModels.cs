@@ -93,11 +93,11 @@ public sealed class DeleteAccountPreflight
 /// <summary>A signed-in session of the account.</summary>
 public sealed class AccountSession
 {
-    public ulong Id { get; set; }
+    public string Id { get; set; } = "";
     public string DeviceId { get; set; } = "";
     public string DeviceName { get; set; } = "";
     public string DeviceOsType { get; set; } = "";
-    public string CreatedAt { get; set; } = "";
-    public string LastUsedAt { get; set; } = "";
+    public long CreatedAt { get; set; }
+    public long LastUsedAt { get; set; }
     public string LastIpAddress { get; set; } = "";
 }
