@@ -27,6 +27,8 @@ internal sealed class BackendState(string deviceToken, string workDir, string ro
     public List<TokenInfo> Tokens { get; } = [];
     public List<DavUser> DavUsers { get; } = [];
     public DavServerConfig DavConfig { get; set; } = new();
+    public Dictionary<string, string> DavPasswords { get; } = [];
+    public List<WebhookFile> Webhooks { get; } = [];
 
     private readonly List<Channel<FenleNoPushMessage>> _subscribers = [];
     private ulong _lastSession;

@@ -103,12 +103,12 @@ internal sealed partial class StubFileSrv
             state.DavUsers.Add(new DavUser
             {
                 UserName = request.UserName,
-                Password = request.Password,
                 RootPath = request.RootPath,
                 ReadOnly = request.ReadOnly,
                 Enabled = request.Enabled,
                 Guest = request.Guest,
             });
+            state.DavPasswords[request.UserName] = request.Password;
             return Task.FromResult(None);
         }
     }
@@ -122,7 +122,7 @@ internal sealed partial class StubFileSrv
             user.ReadOnly = request.ReadOnly;
             user.Enabled = request.Enabled;
             user.Guest = request.Guest;
-            if (request.HasPassword) user.Password = request.Password;
+            if (request.HasPassword) state.DavPasswords[user.UserName] = request.Password;
             return Task.FromResult(None);
         }
     }
@@ -132,6 +132,7 @@ internal sealed partial class StubFileSrv
         lock (state.Gate)
         {
             if (state.DavUsers.RemoveAll(u => u.UserName == request.Value) == 0) throw NotFound(request.Value);
+            state.DavPasswords.Remove(request.Value);
             return Task.FromResult(None);
         }
     }

@@ -23,7 +23,7 @@ internal sealed partial class StubFileSrv
     }
 
     /// <summary>A webhook file is valid when it names a URL.</summary>
-    private static WebhookConfig Webhook(WebhookRequest request) => new()
+    private static WebhookFile Webhook(WebhookRequest request) => new()
     {
         FileName = request.FileName,
         Content = request.Content,
