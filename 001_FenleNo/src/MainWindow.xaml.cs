@@ -414,8 +414,8 @@ namespace FenleNo
                                 DestinationPath = u.DestPath,
                                 FileSize = (long)u.Size,
                                 UploadedBytes = (long)u.TransferedBytes,
-                                Status = u.StatusEnum,
-                                OperatorType = u.OperatorType,
+                                Status = (UploadStatus)(int)u.StatusEnum,
+                                OperatorType = (UploadOperatorType)(int)u.OperatorType,
                                 ErrorMessage = string.IsNullOrEmpty(u.ErrorMessage) ? null : u.ErrorMessage
                             }));
                     }
