@@ -59,6 +59,7 @@ namespace FenleNo
             services.AddSingleton<SystemTrayService>();
             services.AddSingleton<NavigationService>();
             services.AddSingleton<AppSettingsService>();
+            services.AddSingleton<AppUpdateService>();
             AddEngineServices(services);
             AddMediaServices(services);
             return services.BuildServiceProvider();

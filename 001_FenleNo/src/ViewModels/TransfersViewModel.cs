@@ -51,6 +51,9 @@ public partial class TransfersViewModel : ObservableObject
 
     public ObservableCollection<DownloadTask> Downloads { get; } = new();
 
+    /// <summary>Downloads to this machine (the Files page's "download"), as the queue runs them.</summary>
+    public DownloadQueueService LocalDownloads { get; } = App.Services.GetRequiredService<DownloadQueueService>();
+
     /// <summary>Keys of the selected uploads; the page fills it from its list's selection.</summary>
     public HashSet<string> SelectedUploadKeys { get; } = [];
 
