@@ -24,6 +24,7 @@ namespace FenleNo
             services.AddSingleton<TransfersViewModel>();
             services.AddSingleton<MountsViewModel>();
             services.AddSingleton<DevicesViewModel>();
+            services.AddSingleton<DashboardViewModel>();
         }
 
         /// <summary>
