@@ -251,7 +251,7 @@ public sealed class SubtitleGenerationManager : INotifyPropertyChanged
 
             // Disc media can't yield a usable timeline, so a title in a folder-scanned ISO (or a native
             // .iso/.sacd) is skipped at the queue rather than presented to the producer chain to fail on.
-            if (source.IsDisc || source.Kind is MediaSourceKind.NativeIso or MediaSourceKind.SacdIso)
+            if (source.IsDisc || source.Kind is MediaSourceKind.SacdIso)
             {
                 Finish(task, SubtitleTaskStatus.Skipped, "skip.notSupported");
                 return;
