@@ -244,7 +244,7 @@ public sealed partial class PlayerWindow : Window
     private static string? ProFeatureFor(MediaSource? source, PlayerEngine engine)
     {
         if (source is null) return null;
-        if (source.Kind is MediaSourceKind.NetworkDisc or MediaSourceKind.Dvd)
+        if (source.Kind is MediaSourceKind.BlurayDisc or MediaSourceKind.DvdDisc)
             return Loc.T("Media_ProFeatureBluray");
         if (source.Kind == MediaSourceKind.SacdIso) return Loc.T("Media_ProFeatureSacd");
         if (MediaSource.IsDiscImagePath(source.CloudPath) || MediaSource.IsDiscImagePath(source.Url))
