@@ -530,13 +530,13 @@ public sealed partial class PlayerWindow : Window
         var hwnd = _chrome.Hwnd;
         // When a frame rate is wanted the wait is DisplayMatchSettle; when only HDR is wanted it
         // is DisplayMatchFpsWait.
-        int wait = wantFps > 0 ? DisplayMatchSettle : DisplayMatchFpsWait;
+        TimeSpan wait = wantFps > 0 ? DisplayMatchSettle : DisplayMatchFpsWait;
 
         System.Threading.Tasks.Task.Run(async () =>
         {
             try
             {
-                if (wait > 0)
+                if (wait > TimeSpan.Zero)
                 {
                     await System.Threading.Tasks.Task.Delay(wait, pending.Token);
                 }

@@ -287,7 +287,7 @@ public sealed partial class PlayerWindow : Window
         // Repeat All wraps to the first entry only when MoveInQueue(1) failed at the end of a
         // queue with more than one entry.
         if (playedThrough && _repeat == RepeatMode.All && QueueCount > 1) { GoToQueueIndex(0); return; }
-        if (playedThrough && _repeat == RepeatMode.None) { CloseWhenFinished(); return; }
+        if (playedThrough && _repeat == RepeatMode.Off) { CloseWhenFinished(); return; }
         ShowControls();                          // end of list: keep the player open for replay
     }
 

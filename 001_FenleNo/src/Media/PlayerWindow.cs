@@ -355,4 +355,128 @@ public sealed partial class PlayerWindow : Window
     private (int X, int Y, int W, int H) _hostBounds = (-1, -1, -1, -1);
     private bool _hostShown = true;
     private List<(int X, int Y, int W, int H)> _chromeHitRects = new();
+
+    // Set by the constructor.
+    private readonly MediaSourceResolver _resolver;
+    private readonly GrpcClientService _grpc;
+    private readonly LiveTranslationSettings _liveSettings;
+    private readonly MediaWindowChrome _chrome;
+    private readonly PlayerChrome _chromeUi;
+    private readonly PlayerEngine _engine;
+    private readonly LiveTranslationController _live;
+
+    // What is open.
+    private MediaSource? _source;
+    private MediaSource? _pendingSource;
+    private List<MediaSource>? _localQueue;
+    private int _queueIndex;
+    private int _queueBase;
+    private bool _queueingAhead;
+    private int _lastPlaylistPosition;
+    private bool _leftByQueueMove;
+    private bool _finishedOnItsOwn;
+    private CancellationTokenSource? _openCts;
+    private string? _openingTrackPath;
+    private bool _closed;
+    private bool _contentReady;
+    private RepeatMode _repeat = RepeatMode.Off;
+    private bool _pinned;
+
+    // Discs.
+    private FenleNo.Core.Media.Bluray.BlurayDisc? _disc;
+    private bool _pendingDiscMenu;
+    private double? _pendingDiscResume;
+    private long _discResumeStamp;
+    private bool _discResumeAsked;
+    private bool _discRestarting;
+    private string? _discRestartSubtitleFile;
+    private bool _dvdMenuActive;
+
+    // The trial of a Pro feature.
+    private DispatcherQueueTimer? _proDemoTimer;
+    private string? _proDemoFeature;
+    private string? _proDemoSourceKey;
+    private int _proDemoRemaining;
+
+    // Position, resume and progress reports.
+    private string? _progressPath;
+    private long? _progressStartedAt;
+    private DispatcherTimer? _progressTimer;
+    private long _syncOpenStamp;
+    private bool _resumeConsidered;
+    private string? _resumeAppliedFor;
+    private (double Seconds, bool Paused)? _resumeAfterRestart;
+    private bool _userPickedTrack;
+    private MediaSource? _reportedSource;
+    private bool _reportedStart;
+    private DispatcherTimer? _reportTimer;
+
+    // Tracks and subtitles.
+    private bool _updatingFromEngine;
+    private bool _trackRefreshQueued;
+    private FenleNo.Core.ProgressSync.TrackRef? _pendingSubtitleRef;
+    private string? _subtitleChosenFor;
+    private SubtitleTab _subtitleTab = SubtitleTab.Tracks;
+    private bool _subtitleTabChosenForThisOpen;
+    private string? _siblingSubtitlesScannedFor;
+    private bool _sideloadingSubtitles;
+
+    // Chrome, pointer and keyboard.
+    private bool _audioChromeApplied;
+    private DispatcherTimer? _hideTimer;
+    private bool _cursorHidden;
+    private bool _keyAnsweredOnScreen;
+    private bool _scrubbing;
+    private bool _scrubByMouse;
+    private bool _clipWatching;
+    private CancellationTokenSource? _seekPreviewCts;
+    private DispatcherTimer? _seekPreviewPoll;
+    private Microsoft.UI.Xaml.Controls.Border? _jumpBanner;
+    private DispatcherTimer? _jumpBannerTimer;
+    private Windows.Media.SystemMediaTransportControls? _mediaControls;
+    private IdleSleepKeeper.Hold? _idleSleepHold;
+
+    // Display matching.
+    private CancellationTokenSource? _displayMatchPending;
+    private bool _displayHdrWanted;
+    private double _displayFpsWanted;
+    private bool _displayHdrHeld;
+    private bool _displayHoldPaused;
+    private long _displaySettlingUntil;
+
+    // Subtitles read aloud.
+    private DispatcherTimer? _speechTimer;
+    private int _speechTicks;
+    private bool _speechReaderOn;
+    private int _speechPictureTriesLeft;
+    private bool _speechOcrBusy;
+    private bool _speechOcrUnavailable;
+    private FenleNo.Core.Media.Live.Producers.SubtitleOcr.Engine? _speechOcr;
+    private string? _speechOcrLanguage;
+
+    // Lyrics.
+    private LyricsSong? _lyricsSong;
+    private LyricsDocument? _lyricsDoc;
+    private string? _lyricsDocLocation;
+    private string? _lyricsLoadedPath;
+    private LyricsScope _lyricsScope;
+    private bool _lyricsHoldLayout;
+    private int _lyricsGeneration;
+    private double _lyricsAnchor;
+    private long _lyricsAnchorAt;
+    private double _lyricsLastMs;
+    private double _lyricsGapProgress;
+    private int _lyricsWordCount;
+    private DispatcherTimer? _lyricsClockTimer;
+    private DispatcherTimer? _lyricsBrowseTimer;
+    private bool _lyricsBrowsing;
+    private double? _lyricsScrollTarget;
+    private long _lyricsScrollAt;
+    private (double, double) _lyricsLastView;
+    private bool? _lyricsModeWide;
+    private bool _lyricsSplit;
+    private bool _narrowLyricsOn;
+    private Microsoft.UI.Xaml.Media.Animation.Storyboard? _lyricsBreath;
+    private LyricsDots? _lyricsBreathing;
+    private double _lyricLineBottom;
 }
