@@ -373,7 +373,7 @@ public sealed partial class MediaLibraryPage : Page, IMediaServerPage
     {
         await LoadFilterOptionsAsync(full: false);
         var dialog = new MediaFilterDialog(XamlRoot, _filters, _genres, _tags, _ratings, _years,
-            onShowAll: () => _ = LoadFilterOptionsAsync(full: true));
+            requestAllOptions: () => _ = LoadFilterOptionsAsync(full: true));
         await dialog.ShowAsync();
         if (dialog.Result is not { } filters) return;
         _filters = filters;
