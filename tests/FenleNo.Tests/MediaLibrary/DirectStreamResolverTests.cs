@@ -1,0 +1,83 @@
+using FenleNo.Core.Media;
+using FenleNo.Core.MediaClient;
+using FenleNo.Core.Services;
+using FenleNo.Stubs.MediaServer;
+using FenleNo.Tests.Backend;
+using FenleNoSrv.Protos;
+using Google.Protobuf;
+using Grpc.Core;
+using Xunit;
+
+namespace FenleNo.Tests.MediaLibrary;
+
+/// <summary>Direct streaming: a server path mapped to a FenleNo path plays from the local backend.</summary>
+[Collection("Backend")]
+public class DirectStreamResolverTests(BackendFixture fx)
+{
+    private Metadata Auth => new() { { "authorization", "Bearer " + fx.Token } };
+
+    // J73: with direct streaming on, the server's path is mapped through the rule to the file in
+    // FenleNo and played from the local backend; a path no rule maps plays from the server.
+    [Fact]
+    public async Task AMappedServerPathPlaysFromTheLocalBackend()
+    {
+        var folder = "/ds" + Guid.NewGuid().ToString("N")[..8];
+        await Upload(folder, "Harbor.mkv", [1, 2, 3]);
+        await using var stub = await StubMediaServer.StartAsync(new StubLibrary());
+        var client = EmbyJellyfinClient.Create(stub.BaseUrl, MediaServerKind.Jellyfin, "t", "u1")!;
+        var server = new MediaServer
+        {
+            BaseUrl = stub.BaseUrl, DirectStreamEnabled = true,
+            PathMappings = [new PathMappingRule { RemotePrefix = "/media/movies/", LocalPrefix = folder }],
+        };
+        var grpc = new GrpcClientService();
+        grpc.Connect($"http://localhost:{fx.Backend.EffectiveHttpPort}");
+        grpc.SetToken(fx.Token);
+        var resolver = new MediaSourceResolver(grpc, fx.Backend);
+        var item = new BaseItemDto { Id = "m1" };
+
+        var mapped = await DirectStreamResolver.ResolveVideoUrlAsync(server, client, grpc, resolver, item,
+            new MediaSourceInfo { Id = "m1", Path = "/media/movies/Harbor.mkv", Container = "mkv" }, null);
+        var unmapped = await DirectStreamResolver.ResolveVideoUrlAsync(server, client, grpc, resolver, item,
+            new MediaSourceInfo { Id = "m1", Path = "/media/shows/Harbor.mkv", Container = "mkv" }, null);
+
+        Assert.Equal(DirectStreamSource.DirectLocal, mapped.Source);
+        Assert.Equal(folder + "/Harbor.mkv", mapped.LocalPath);
+        Assert.Contains($":{fx.Backend.EffectiveHttpPort}/", mapped.Url);
+        Assert.Equal(DirectStreamSource.ServerFallback, unmapped.Source);
+        Assert.StartsWith(stub.BaseUrl, unmapped.Url);
+    }
+
+    // The longest enabled rule whose prefix ends on a segment boundary maps the path.
+    [Theory]
+    [InlineData("/media/movies/A.mkv", "/films/A.mkv")]
+    [InlineData("/media/movies/4k/A.mkv", "/uhd/A.mkv")]
+    [InlineData("/media/movies2/A.mkv", null)]
+    [InlineData("/media/shows/A.mkv", null)]
+    public void TheLongestEnabledRuleMapsThePath(string path, string? expected)
+    {
+        PathMappingRule[] rules =
+        [
+            new() { RemotePrefix = "/media/movies", LocalPrefix = "/films/" },
+            new() { RemotePrefix = "/media/movies/4k", LocalPrefix = "/uhd" },
+            new() { RemotePrefix = "/media/shows", LocalPrefix = "/tv", Enabled = false },
+        ];
+        Assert.Equal(expected, DirectStreamResolver.ApplyMappings(rules, path));
+    }
+
+    private async Task Upload(string folder, string name, byte[] bytes)
+    {
+        Assert.True((await fx.Grpc.CreateFolderAsync(new CreateFolderRequest { ParentPath = "/", FolderName = folder[1..] }, Auth)).Result.Success);
+        var handle = (await fx.Grpc.CreateFileAsync(new CreateFileRequest { ParentPath = folder, FileName = name }, Auth)).FileHandle;
+        using (var write = fx.Grpc.WriteToFileStream(Auth))
+        {
+            await write.RequestStream.WriteAsync(new WriteFileRequest
+            {
+                FileHandle = handle, StartPos = 0, Length = (ulong)bytes.Length, Buffer = ByteString.CopyFrom(bytes),
+            });
+            await write.RequestStream.CompleteAsync();
+            await write.ResponseAsync;
+        }
+        await fx.Grpc.CloseFileAsync(new CloseFileRequest { FileHandle = handle }, Auth);
+    }
+}
