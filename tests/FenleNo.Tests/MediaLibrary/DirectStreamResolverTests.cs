@@ -48,6 +48,34 @@ public class DirectStreamResolverTests(BackendFixture fx)
         Assert.StartsWith(stub.BaseUrl, unmapped.Url);
     }
 
+    // J69: testing a rule maps a path the server reports under its remote prefix and looks the
+    // result up in FenleNo: found, missing, or no server path under the prefix.
+    [Fact]
+    public async Task TestingARuleChecksAServerPathMappedIntoFenleNo()
+    {
+        var folder = "/mt" + Guid.NewGuid().ToString("N")[..8];
+        await Upload(folder, "Harbor.mkv", [1]);
+        var library = new StubLibrary
+        {
+            Users = { new StubUser { Id = "u1", Name = "anna", Password = "secret" } },
+            Items = { new StubItem { Id = "m1", Name = "Harbor", Type = "Movie", Path = "/media/movies/Harbor.mkv" } },
+        };
+        await using var stub = await StubMediaServer.StartAsync(library);
+        var client = EmbyJellyfinClient.Create(stub.BaseUrl, MediaServerKind.Jellyfin)!;
+        await client.AuthenticateAsync("anna", "secret");
+        var grpc = new GrpcClientService();
+        grpc.Connect($"http://localhost:{fx.Backend.EffectiveHttpPort}");
+        grpc.SetToken(fx.Token);
+
+        Task<MappingTester.Outcome> Test(string remote, string local) =>
+            MappingTester.TestAsync(new PathMappingRule { RemotePrefix = remote, LocalPrefix = local }, client, grpc);
+
+        var found = await Test("/media/movies", folder);
+        Assert.Equal((MappingTester.OutcomeKind.Verified, folder + "/Harbor.mkv"), (found.Kind, found.LocalPath));
+        Assert.Equal(MappingTester.OutcomeKind.LocalMissing, (await Test("/media/movies", folder + "x")).Kind);
+        Assert.Equal(MappingTester.OutcomeKind.NoMatchingRemote, (await Test("/media/shows", folder)).Kind);
+    }
+
     // The longest enabled rule whose prefix ends on a segment boundary maps the path.
     [Theory]
     [InlineData("/media/movies/A.mkv", "/films/A.mkv")]
