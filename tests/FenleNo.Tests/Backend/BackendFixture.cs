@@ -30,12 +30,14 @@ internal static class BackendHome
 
 /// <summary>
 /// Starts the backend as MainWindow.InitializeAsync does (BackendService.StartAsync through the cloudapi
-/// library, then a channel to localhost on the port it reports) on a free loopback port written to config.toml,
-/// and stops it at the end. Until GrpcClientService is in the build, calls go through the API's generated client.
+/// library, then Connect and SetToken on the program's GrpcClientService, <see cref="Client"/>) on a free loopback
+/// port written to config.toml, and stops it at the end. <see cref="Grpc"/> is the API's generated client on the
+/// same port, for tests that set up data below the program's wrappers.
 /// </summary>
 public sealed class BackendFixture : IAsyncLifetime
 {
     public BackendService Backend { get; } = new();
+    public GrpcClientService Client { get; } = new();
     public FenleNoFileSrv.FenleNoFileSrvClient Grpc { get; private set; }
     public string Token { get; private set; } = "";
     private GrpcChannel? _channel;
@@ -46,12 +48,15 @@ public sealed class BackendFixture : IAsyncLifetime
         File.WriteAllText(Path.Combine(BackendService.WorkingDirectory, "config.toml"),
             $"[webconfig]\nhttp_port = {FreePort()}\nenable_https = false\n");
         Token = await Backend.StartAsync(TimeSpan.FromSeconds(30));
+        Client.Connect($"http://localhost:{Backend.EffectiveHttpPort}");
+        Client.SetToken(Token);
         _channel = GrpcChannel.ForAddress($"http://localhost:{Backend.EffectiveHttpPort}");
         Grpc = new(_channel);
     }
 
     public async Task DisposeAsync()
     {
+        Client.Dispose();
         _channel?.Dispose();
         await Backend.StopAsync(TimeSpan.FromSeconds(10));
     }

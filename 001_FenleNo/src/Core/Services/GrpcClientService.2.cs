@@ -227,7 +227,7 @@ namespace FenleNo.Core.Services
             // The call is disposed when enumeration ends, breaks or throws. Cancelling ct ends the
             // wait in MoveNext with an exception that reaches the caller, because there is no
             // catch here. The loop ends normally only when the server closes the stream.
-            using var call = Client.PushMessage(request, AuthOptions(0, ct));
+            using var call = Client.PushMessage(request, headers: AuthHeaders(), cancellationToken: ct);
             // One message is yielded per server push, in arrival order. Nothing is buffered ahead
             // of the consumer.
             while (await call.ResponseStream.MoveNext(ct))
