@@ -77,6 +77,35 @@ public class BackendTests(BackendFixture fx)
         Assert.True((await fx.Client.LoginWith2FAAsync(user, "secret-1", TotpNow(setup.Secret))).Success);
     }
 
+    // J22: a password change needs the old password; afterwards only the new one signs in.
+    [Fact]
+    public async Task PasswordChangeNeedsTheOldPassword()
+    {
+        var user = NewName("pw");
+        await fx.Client.RegisterAsync(user, "secret-1");
+        await fx.Client.LoginAsync(user, "secret-1", false);
+
+        Assert.False((await fx.Client.ChangePasswordAsync("not-it", "secret-2")).Success);
+        Assert.True((await fx.Client.ChangePasswordAsync("secret-1", "secret-2")).Success);
+        await fx.Client.LogoutAsync();
+        Assert.False((await fx.Client.LoginAsync(user, "secret-1", false)).Success);
+        Assert.True((await fx.Client.LoginAsync(user, "secret-2", false)).Success);
+    }
+
+    // J27/§6: a signed-in account without a plan leaves the Pro gate known and closed.
+    [Fact]
+    public async Task AccountWithoutAPlanKeepsTheProGateClosed()
+    {
+        var user = NewName("free");
+        await fx.Client.RegisterAsync(user, "secret-1");
+        await fx.Client.LoginAsync(user, "secret-1", false);
+
+        var gate = new ProFeatureGate();
+        await gate.RefreshAsync(fx.Client);
+        Assert.True(gate.IsKnown);
+        Assert.False(gate.IsProEnabled);
+    }
+
     // J35/J38/J33/J37: a folder is created, a file uploaded into it through the upload queue is listed with
     // its size, and after a delete it is gone from the listing.
     [Fact]
@@ -103,6 +132,29 @@ public class BackendTests(BackendFixture fx)
             Assert.Empty(await List(folder));
         }
         finally { File.Delete(local); }
+    }
+
+    // J37: moving or copying onto a name the folder already holds is reported as a conflict, and the
+    // source stays where it was.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task MoveOrCopyOntoAnExistingNameIsAConflict(bool copy)
+    {
+        var a = NewName("a");
+        var b = NewName("b");
+        await fx.Client.CreateFolderAsync("/", a);
+        await fx.Client.CreateFolderAsync("/", b);
+        await fx.Client.WriteWholeFileAsync("/" + a, "same.txt", [1, 2, 3]);
+        await fx.Client.WriteWholeFileAsync("/" + b, "same.txt", [4]);
+
+        string[] source = [$"/{a}/same.txt"];
+        var (ok, _, conflict) = copy
+            ? await fx.Client.CopyFileAsync(source, "/" + b)
+            : await fx.Client.MoveFileAsync(source, "/" + b);
+        Assert.False(ok);
+        Assert.True(conflict);
+        Assert.Equal(3, Assert.Single(await List("/" + a)).Size);
     }
 
     // J39/J60/J64: a file's bytes come back from the URL GetDownloadUrlPath gives, resolved for this run's
