@@ -24,6 +24,15 @@ public class BackendTests(BackendFixture fx)
         Assert.NotNull(await fx.Client.GetSystemInfoAsync());
     }
 
+    // J12: a second start while a backend already serves the configured port reports the busy port and
+    // starts nothing.
+    [Fact]
+    public async Task StartOnATakenPortReportsItBusy()
+    {
+        var ex = await Assert.ThrowsAsync<BackendPortBusyException>(() => new BackendService().StartAsync(TimeSpan.FromSeconds(5)));
+        Assert.Equal(fx.Backend.EffectiveHttpPort, ex.Port);
+    }
+
     // A call without the device token, or with another, is refused.
     [Theory]
     [InlineData(null)]
