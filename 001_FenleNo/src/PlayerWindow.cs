@@ -80,9 +80,9 @@ public sealed partial class PlayerWindow: Window {
         };
         // Hides the buffering indicator while the dialog is up and restores it after, whatever the
         // answer.
-        ShowBuffering( visible: false );
+        ShowBuffering( active: false );
         ContentDialogResult contentDialogResult = await ShowPlayerDialogAsync( contentDialog );
-        ShowBuffering( visible: true );
+        ShowBuffering( active: true );
         _discResumeAsked = true;
         _discResumeStamp = resumeStamp;
         bool openMenu = contentDialogResult == ContentDialogResult.Primary;

@@ -182,7 +182,7 @@ public sealed partial class PlayerWindow : Window
             RefreshToolBadges();
             RefreshToolStates();
             BuildChapterTicks();
-            RefreshLyricsSong(restart: false);
+            RefreshLyricsSong(engineLoaded: false);
         });
     }
 
@@ -247,7 +247,7 @@ public sealed partial class PlayerWindow : Window
             RefreshVolumeUi();
             // Not awaited: the next track is queued in the background while this one plays.
             QueueNextForGaplessAsync();
-            RefreshLyricsSong(restart: true);
+            RefreshLyricsSong(engineLoaded: true);
         }
         // A restart reopens the same media; carry on from the moment it had reached, paused if it was paused.
         if (_resumeAfterRestart is { } resume)

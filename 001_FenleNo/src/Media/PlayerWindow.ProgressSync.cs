@@ -73,7 +73,7 @@ public sealed partial class PlayerWindow
 
     private List<PlayerTrack> SyncAudioTracks() =>
         _engine.AudioTracks.Select(t => new PlayerTrack(t.Id, false, t.Language,
-            t.Codec, t.Channels, t.Title, false, t.DemuxerId)).ToList();
+            t.Codec, t.Channels, t.Title, false, t.DemuxerId, "")).ToList();
 
     private List<PlayerTrack> SyncSubtitleTracks() =>
         _engine.SubtitleTracks.Select(t => new PlayerTrack(t.Id, t.IsExternal, t.Language,
@@ -109,8 +109,8 @@ public sealed partial class PlayerWindow
         var subRef = subOn ? RefOf(subTracks, _engine.SelectedSubtitleId, transport) : null;
 
         ProgressStore.SaveTracks(path,
-            audioIndex: (int)_engine.SelectedAudioId, audio: audioRef,
-            subtitleIndex: subOn ? (int)_engine.SelectedSubtitleId : -1, subtitle: subRef);
+            audioIndex: (int)_engine.SelectedAudioId, audioRef: audioRef,
+            subtitleIndex: subOn ? (int)_engine.SelectedSubtitleId : -1, subtitleRef: subRef);
 
         // The old per-path entry loses to the list though, so it cannot be
         // left behind to haunt a changed file list.

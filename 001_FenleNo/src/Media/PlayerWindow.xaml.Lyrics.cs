@@ -77,7 +77,7 @@ public sealed partial class PlayerWindow
         RefreshLyricsClock();
         // Force the update because the surfaces just changed. A row or label that has become
         // visible must be styled for the current line even if the active index did not move.
-        if (lyrics || split) UpdateLyricsActive(force: true, moved: false);
+        if (lyrics || split) UpdateLyricsActive(force: true, animate: true);
         if (!lyrics) StopLyricsBreathing();
         LayoutHost();
     }
@@ -302,7 +302,7 @@ public sealed partial class PlayerWindow
         // The lead dots show only when the first synced line starts at 3 seconds or later.
         LyricsLeadDots.Visibility = synced && lines.Count > 0 && lines[0].Time is >= 3000
             ? Visibility.Visible : Visibility.Collapsed;
-        LyricsLeadDots.SetProgress(0, animate: false);
+        LyricsLeadDots.SetProgress(0, shown: true);
         UpdateLyricsSpacers();
         // Items are line indices; each row reads its line from the document when it is prepared.
         LyricsRepeater.ItemsSource = lines.Count == 0 ? null : Enumerable.Range(0, lines.Count).Cast<object>().ToList();
@@ -473,8 +473,8 @@ public sealed partial class PlayerWindow
         // The anchor and its timestamp are set together, because the clock extrapolates from this
         // pair.
         _lyricsAnchorAt = Stopwatch.GetTimestamp();
-        EndLyricsBrowsing(activate: false);              // placement is FollowLyrics' business
-        UpdateLyricsActive(force: true, moved: true);
+        EndLyricsBrowsing(follow: false);              // placement is FollowLyrics' business
+        UpdateLyricsActive(force: true, animate: false);
     }
 
     /// <summary>
@@ -540,7 +540,7 @@ public sealed partial class PlayerWindow
         _lyricsAnchor = _engine.Position;
         _lyricsAnchorAt = Stopwatch.GetTimestamp();
         // A routine tick does not force a restyle; the highlight moves only if the index changed.
-        UpdateLyricsActive(force: false, moved: true);
+        UpdateLyricsActive(force: false, animate: false);
     }
 
     /// <summary>Track changes and other clock changes re-anchor and refresh the clock.</summary>
@@ -549,7 +549,7 @@ public sealed partial class PlayerWindow
         _lyricsAnchor = _engine.Position;
         _lyricsAnchorAt = Stopwatch.GetTimestamp();
         RefreshLyricsClock();
-        UpdateLyricsActive(force: false, moved: true);
+        UpdateLyricsActive(force: false, animate: false);
     }
 
     private void OnLyricsSeeked(double target)
@@ -561,6 +561,6 @@ public sealed partial class PlayerWindow
         // Browsing ends without activating a row, because the jump already sets where the list
         // follows.
         EndLyricsBrowsing(false);                        // a jump is the user's action, so the follower is back
-        UpdateLyricsActive(force: true, moved: true);
+        UpdateLyricsActive(force: true, animate: false);
     }
 }

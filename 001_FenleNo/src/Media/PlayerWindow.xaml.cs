@@ -461,7 +461,7 @@ public sealed partial class PlayerWindow : Window
         HideJumpBanner();
         if (!KeepsProgress(source)) return true;
         SideloadedSubtitlesSync.MergeSynced(path);
-        RestoreFileChoices(source, userChose: false);
+        RestoreFileChoices(source, late: false);
         ProgressSyncService.OnPlaybackStarted(path);
         return true;
     }
