@@ -310,6 +310,12 @@ public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window
             () => Edit(() => _engine.AdjustSubtitleDelay((int)Math.Round(-_engine.SubtitleDelay * 1000)))));
         BuildSubtitleEncodingSection();
     }
+    /// <summary>Applies a change from the subtitle options and rebuilds them, so the shown values follow.</summary>
+    void Edit(Action change)
+    {
+        change();
+        BuildSubtitleList();
+    }
     void BuildSubtitleEncodingSection()
     {
         // The encoding choice is only shown when the selected track is a known text track; picture

@@ -391,4 +391,76 @@ public sealed partial class PlayerWindow : Window
             toggle,
         } };
     }
+
+    /// <summary>A plain menu row: a check mark when selected, the title, and the action, after which its flyout closes.</summary>
+    private static Button MenuItem(string title, Action action, bool selected = false)
+    {
+        var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
+        row.Children.Add(new FontIcon { Glyph = "\uE73E", FontSize = 12, Opacity = selected ? 1 : 0, VerticalAlignment = VerticalAlignment.Center });
+        row.Children.Add(new TextBlock { Text = title, TextTrimming = TextTrimming.CharacterEllipsis });
+        var button = new Button
+        {
+            Content = row, HorizontalAlignment = HorizontalAlignment.Stretch,
+            HorizontalContentAlignment = HorizontalAlignment.Left,
+            Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent),
+            BorderThickness = new Thickness(0), Padding = new Thickness(8, 6, 12, 6),
+        };
+        button.Click += (_, _) => { action(); CloseParentFlyout(button); };
+        AutomationProperties.SetName(button, selected ? $"{title} ({Loc.T("Media_Selected")})" : title);
+        return button;
+    }
+
+    /// <summary>A thin line between groups of menu rows.</summary>
+    private static FrameworkElement Separator() => new Border
+    {
+        Height = 1, Margin = new Thickness(8, 4, 8, 4), Opacity = 0.2,
+        Background = new SolidColorBrush(Microsoft.UI.Colors.White),
+    };
+
+    /// <summary>The title of a group of menu rows, from its resource key.</summary>
+    private static FrameworkElement SectionHeader(string key)
+    {
+        var header = new TextBlock { Text = Loc.T(key), FontSize = 11, Opacity = 0.6, Margin = new Thickness(8, 6, 8, 2) };
+        AutomationProperties.SetHeadingLevel(header, AutomationHeadingLevel.Level2);
+        return header;
+    }
+
+    /// <summary>The line a menu shows when it has nothing to list.</summary>
+    private static FrameworkElement EmptyNote(string key) =>
+        new TextBlock { Text = Loc.T(key), FontSize = 12, Opacity = 0.6, Margin = new Thickness(8, 4, 8, 4), TextWrapping = TextWrapping.Wrap };
+
+    /// <summary>A small glyph button named from its resource key.</summary>
+    private static Button IconAction(string glyph, string nameKey, Action action)
+    {
+        var button = new Button
+        {
+            Content = new FontIcon { Glyph = glyph, FontSize = 12 },
+            Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent),
+            BorderThickness = new Thickness(0), Padding = new Thickness(6), VerticalAlignment = VerticalAlignment.Center,
+        };
+        button.Click += (_, _) => action();
+        AutomationProperties.SetName(button, Loc.T(nameKey));
+        return button;
+    }
+
+    /// <summary>Closes the flyout (popup) the element sits in, if any.</summary>
+    private static void CloseParentFlyout(FrameworkElement element)
+    {
+        if (element.XamlRoot is null) return;
+        foreach (var popup in VisualTreeHelper.GetOpenPopupsForXamlRoot(element.XamlRoot))
+        {
+            if (popup.Child is FlyoutPresenter or MenuFlyoutPresenter && IsInside(element, popup.Child)) popup.IsOpen = false;
+        }
+
+        static bool IsInside(DependencyObject node, DependencyObject root)
+        {
+            for (var at = node; at is not null; at = VisualTreeHelper.GetParent(at))
+                if (ReferenceEquals(at, root)) return true;
+            return false;
+        }
+    }
+
+    /// <summary>A delay in seconds as the menus show it: signed milliseconds.</summary>
+    private static string FormatDelay(double seconds) =>
+        string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0:+0;-0;0} ms", Math.Round(seconds * 1000));
 }

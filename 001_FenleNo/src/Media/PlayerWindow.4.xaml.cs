@@ -823,4 +823,34 @@ public sealed partial class PlayerWindow : Window
         // while "x/y/z" becomes "x/y".
         return slash > 0 ? path.Substring(0, slash) : path;
     }
+
+    // ---- Win32: window and cursor geometry, the mouse buttons, the window's DPI.
+
+    private const int SmSwapButton = 23;
+    private const int VkLButton = 0x01;
+    private const int VkRButton = 0x02;
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct Win32Rect { public int left, top, right, bottom; }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct Win32Point { public int X, Y; }
+
+    [DllImport("user32.dll")]
+    private static extern bool GetWindowRect(nint hwnd, out Win32Rect rect);
+
+    [DllImport("user32.dll")]
+    private static extern bool GetCursorPos(out Win32Point point);
+
+    [DllImport("user32.dll")]
+    private static extern int GetSystemMetrics(int index);
+
+    [DllImport("user32.dll")]
+    private static extern short GetAsyncKeyState(int key);
+
+    [DllImport("user32.dll")]
+    private static extern uint GetDpiForWindow(nint hwnd);
+
+    /// <summary>Physical pixels per layout pixel on the window's display.</summary>
+    private double ChromeScale => _chrome.Hwnd != 0 && GetDpiForWindow(_chrome.Hwnd) is var dpi and > 0 ? dpi / 96.0 : 1.0;
 }
