@@ -463,4 +463,43 @@ public sealed partial class PlayerWindow : Window
     /// <summary>A delay in seconds as the menus show it: signed milliseconds.</summary>
     private static string FormatDelay(double seconds) =>
         string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0:+0;-0;0} ms", Math.Round(seconds * 1000));
+
+    // ---- What the player says: the on-screen line and the screen reader.
+
+    /// <summary>Shows a short line over the picture and says it to a screen reader.</summary>
+    private void ShowOsd(string text)
+    {
+        _engine.ShowOsdText(text);
+        Announce(text, AutomationNotificationKind.Other, AutomationNotificationProcessing.MostRecent, "FenleNo.PlayerOsd");
+    }
+
+    /// <summary>Hands a line to assistive technology through the window's root.</summary>
+    private void Announce(string text, AutomationNotificationKind kind, AutomationNotificationProcessing processing, string activityId)
+    {
+        if (string.IsNullOrWhiteSpace(text)) return;
+        var peer = FrameworkElementAutomationPeer.FromElement(RootGrid) ?? FrameworkElementAutomationPeer.CreatePeerForElement(RootGrid);
+        peer?.RaiseNotificationEvent(kind, processing, text, activityId);
+    }
+
+    private void SayVolume() => ShowOsd($"{Loc.T("Media_Volume")} {_engine.Volume:F0}%");
+
+    /// <summary>A keyboard seek, with where it lands said.</summary>
+    private void SeekAndSay(double seconds)
+    {
+        var target = Math.Max(0, _engine.Position + seconds);
+        _engine.SeekBy(seconds);
+        ShowOsd(PlayerEngine.FormatTime(target));
+    }
+
+    private const uint SpiGetScreenReader = 0x0046;
+
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    private static extern bool SystemParametersInfo(uint action, uint param, out bool value, uint winIni);
+
+    /// <summary>Whether Windows reports a screen reader running.</summary>
+    private static bool IsScreenReaderRunning()
+    {
+        try { return SystemParametersInfo(SpiGetScreenReader, 0, out var on, 0) && on; }
+        catch (DllNotFoundException) { return false; }
+    }
 }
