@@ -313,7 +313,7 @@ public sealed partial class PlayerWindow : Window
     /// </summary>
     private readonly Dictionary<string, CueSheet> _lyricsCueSheets = new(StringComparer.OrdinalIgnoreCase);
     private readonly List<long> _sideloadedSubtitleIds = new();
-    private (Microsoft.UI.Xaml.Controls.Panel, Microsoft.UI.Xaml.Controls.Button[])[] _toolRows = Array.Empty<(Microsoft.UI.Xaml.Controls.Panel, Microsoft.UI.Xaml.Controls.Button[])>();
+    private (Microsoft.UI.Xaml.Controls.Panel Group, Microsoft.UI.Xaml.Controls.Button[] Tools)[] _toolRows = Array.Empty<(Microsoft.UI.Xaml.Controls.Panel, Microsoft.UI.Xaml.Controls.Button[])>();
 
     private readonly List<Microsoft.UI.Xaml.Controls.Button> _overflowed = new();
     private readonly SeekThumbnailService _seekThumbs = new(Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread());
@@ -405,7 +405,7 @@ public sealed partial class PlayerWindow : Window
     private long _syncOpenStamp;
     private bool _resumeConsidered;
     private string? _resumeAppliedFor;
-    private (double Seconds, bool Paused)? _resumeAfterRestart;
+    private (double position, bool wasPaused)? _resumeAfterRestart;
     private bool _userPickedTrack;
     private MediaSource? _reportedSource;
     private bool _reportedStart;
