@@ -282,6 +282,16 @@ public sealed partial class PlayerWindow : Window
         EndProDemo(); RequestProUpgrade();
     }
 
+    /// <summary>Opens the plans where the app keeps them: the main window's settings on the Account tab, brought forward.</summary>
+    private static void RequestProUpgrade()
+    {
+        var state = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AppState>(App.Services);
+        // The tab is set before navigating, so Settings opens on Account.
+        state.SettingsInitialTab = "Account";
+        state.NavigateTo("Settings");
+        App.MainWindow?.Activate();
+    }
+
     // MARK: - Position progress
 
     private static bool KeepsProgress(MediaSource? source)
