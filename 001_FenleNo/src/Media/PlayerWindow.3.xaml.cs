@@ -391,4 +391,115 @@ public sealed partial class PlayerWindow : Window
             toggle,
         } };
     }
+
+    /// <summary>A plain menu row: a check mark when selected, the title, and the action, after which its flyout closes.</summary>
+    private static Button MenuItem(string title, Action action, bool selected = false)
+    {
+        var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
+        row.Children.Add(new FontIcon { Glyph = "\uE73E", FontSize = 12, Opacity = selected ? 1 : 0, VerticalAlignment = VerticalAlignment.Center });
+        row.Children.Add(new TextBlock { Text = title, TextTrimming = TextTrimming.CharacterEllipsis });
+        var button = new Button
+        {
+            Content = row, HorizontalAlignment = HorizontalAlignment.Stretch,
+            HorizontalContentAlignment = HorizontalAlignment.Left,
+            Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent),
+            BorderThickness = new Thickness(0), Padding = new Thickness(8, 6, 12, 6),
+        };
+        button.Click += (_, _) => { action(); CloseParentFlyout(button); };
+        AutomationProperties.SetName(button, selected ? $"{title} ({Loc.T("Media_Selected")})" : title);
+        return button;
+    }
+
+    /// <summary>A thin line between groups of menu rows.</summary>
+    private static FrameworkElement Separator() => new Border
+    {
+        Height = 1, Margin = new Thickness(8, 4, 8, 4), Opacity = 0.2,
+        Background = new SolidColorBrush(Microsoft.UI.Colors.White),
+    };
+
+    /// <summary>The title of a group of menu rows, from its resource key.</summary>
+    private static FrameworkElement SectionHeader(string key)
+    {
+        var header = new TextBlock { Text = Loc.T(key), FontSize = 11, Opacity = 0.6, Margin = new Thickness(8, 6, 8, 2) };
+        AutomationProperties.SetHeadingLevel(header, AutomationHeadingLevel.Level2);
+        return header;
+    }
+
+    /// <summary>The line a menu shows when it has nothing to list.</summary>
+    private static FrameworkElement EmptyNote(string key) =>
+        new TextBlock { Text = Loc.T(key), FontSize = 12, Opacity = 0.6, Margin = new Thickness(8, 4, 8, 4), TextWrapping = TextWrapping.Wrap };
+
+    /// <summary>A small glyph button named from its resource key.</summary>
+    private static Button IconAction(string glyph, string nameKey, Action action)
+    {
+        var button = new Button
+        {
+            Content = new FontIcon { Glyph = glyph, FontSize = 12 },
+            Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent),
+            BorderThickness = new Thickness(0), Padding = new Thickness(6), VerticalAlignment = VerticalAlignment.Center,
+        };
+        button.Click += (_, _) => action();
+        AutomationProperties.SetName(button, Loc.T(nameKey));
+        return button;
+    }
+
+    /// <summary>Closes the flyout (popup) the element sits in, if any.</summary>
+    private static void CloseParentFlyout(FrameworkElement element)
+    {
+        if (element.XamlRoot is null) return;
+        foreach (var popup in VisualTreeHelper.GetOpenPopupsForXamlRoot(element.XamlRoot))
+        {
+            if (popup.Child is FlyoutPresenter or MenuFlyoutPresenter && IsInside(element, popup.Child)) popup.IsOpen = false;
+        }
+
+        static bool IsInside(DependencyObject node, DependencyObject root)
+        {
+            for (var at = node; at is not null; at = VisualTreeHelper.GetParent(at))
+                if (ReferenceEquals(at, root)) return true;
+            return false;
+        }
+    }
+
+    /// <summary>A delay in seconds as the menus show it: signed milliseconds.</summary>
+    private static string FormatDelay(double seconds) =>
+        string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0:+0;-0;0} ms", Math.Round(seconds * 1000));
+
+    // ---- What the player says: the on-screen line and the screen reader.
+
+    /// <summary>Shows a short line over the picture and says it to a screen reader.</summary>
+    private void ShowOsd(string text)
+    {
+        _engine.ShowOsdText(text);
+        Announce(text, AutomationNotificationKind.Other, AutomationNotificationProcessing.MostRecent, "FenleNo.PlayerOsd");
+    }
+
+    /// <summary>Hands a line to assistive technology through the window's root.</summary>
+    private void Announce(string text, AutomationNotificationKind kind, AutomationNotificationProcessing processing, string activityId)
+    {
+        if (string.IsNullOrWhiteSpace(text)) return;
+        var peer = FrameworkElementAutomationPeer.FromElement(RootGrid) ?? FrameworkElementAutomationPeer.CreatePeerForElement(RootGrid);
+        peer?.RaiseNotificationEvent(kind, processing, text, activityId);
+    }
+
+    private void SayVolume() => ShowOsd($"{Loc.T("Media_Volume")} {_engine.Volume:F0}%");
+
+    /// <summary>A keyboard seek, with where it lands said.</summary>
+    private void SeekAndSay(double seconds)
+    {
+        var target = Math.Max(0, _engine.Position + seconds);
+        _engine.SeekBy(seconds);
+        ShowOsd(PlayerEngine.FormatTime(target));
+    }
+
+    private const uint SpiGetScreenReader = 0x0046;
+
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    private static extern bool SystemParametersInfo(uint action, uint param, out bool value, uint winIni);
+
+    /// <summary>Whether Windows reports a screen reader running.</summary>
+    private static bool IsScreenReaderRunning()
+    {
+        try { return SystemParametersInfo(SpiGetScreenReader, 0, out var on, 0) && on; }
+        catch (DllNotFoundException) { return false; }
+    }
 }
