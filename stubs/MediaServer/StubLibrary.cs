@@ -64,6 +64,9 @@ public sealed class StubLibrary
     public List<StubPerson> People { get; init; } = new();
     /// <summary>Emby Connect access keys this server accepts at Connect/Exchange, to the local user id.</summary>
     public Dictionary<string, string> ConnectAccessKeys { get; init; } = new();
+    /// <summary>The FenleNo server plugin's media folders (server prefix, FenleNo cloud path, mounted);
+    /// null when the plugin is not installed.</summary>
+    public List<(string ServerPrefix, string CloudPath, bool IsMounted)>? PluginMounts { get; init; }
 
     private readonly Dictionary<(string User, string Id), StubUserData> _userData = new();
 

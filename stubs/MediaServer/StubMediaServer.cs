@@ -1,8 +1,8 @@
 // Stands in for an Emby/Jellyfin server's HTTP API (none can be had here): Kestrel on 127.0.0.1 answers
 // the public routes the app's EmbyJellyfinClient calls (System/Info/Public, Users/AuthenticateByName,
 // Quick Connect, Connect/Exchange, Users/{id}/Views|Items|FavoriteItems|PlayedItems, Persons,
-// Items/{id}/Images|PlaybackInfo, Library/VirtualFolders, Sessions/Playing*) from the StubLibrary it
-// is given, keeping favorites, played state, positions and issued tokens as real state.
+// Items/{id}/Images|PlaybackInfo, Library/VirtualFolders, Sessions/Playing*, and the FenleNo plugin's
+// FenleNo/Info|PathMappings when the library installs it) from the StubLibrary it is given, keeping favorites, played state, positions and issued tokens as real state.
 using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -201,6 +201,13 @@ public sealed class StubMediaServer : IAsyncDisposable
             ? Results.Unauthorized()
             : Results.Json(_lib.Items.Where(i => i.Type == "CollectionFolder")
                 .Select(i => new { i.Name, ItemId = i.Id, i.CollectionType, i.Locations }).ToList()));
+
+        // ---- the FenleNo server plugin: absent (404) unless the library lists its mounts ----
+        app.MapGet("/FenleNo/Info", (HttpRequest r) => _lib.PluginMounts is null ? Results.NotFound()
+            : UserOf(r) is null ? Results.Unauthorized() : Results.Json(new { Version = "1.0", IsHealthy = true }));
+        app.MapGet("/FenleNo/PathMappings", (HttpRequest r) => _lib.PluginMounts is null ? Results.NotFound()
+            : UserOf(r) is null ? Results.Unauthorized()
+            : Results.Json(new { Mappings = _lib.PluginMounts.Select(m => new { m.ServerPrefix, m.CloudPath, m.IsMounted }) }));
     }
 
     // ---------- queries ----------

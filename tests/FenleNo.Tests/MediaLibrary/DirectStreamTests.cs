@@ -10,9 +10,9 @@ using Xunit;
 
 namespace FenleNo.Tests.MediaLibrary;
 
-/// <summary>Direct streaming: a server path mapped to a FenleNo path plays from the local backend.</summary>
+/// <summary>Direct streaming: server paths mapped to FenleNo paths play from the local backend; the rules are tested and auto-configured.</summary>
 [Collection("Backend")]
-public class DirectStreamResolverTests(BackendFixture fx)
+public class DirectStreamTests(BackendFixture fx)
 {
     private Metadata Auth => new() { { "authorization", "Bearer " + fx.Token } };
 
@@ -30,9 +30,7 @@ public class DirectStreamResolverTests(BackendFixture fx)
             BaseUrl = stub.BaseUrl, DirectStreamEnabled = true,
             PathMappings = [new PathMappingRule { RemotePrefix = "/media/movies/", LocalPrefix = folder }],
         };
-        var grpc = new GrpcClientService();
-        grpc.Connect($"http://localhost:{fx.Backend.EffectiveHttpPort}");
-        grpc.SetToken(fx.Token);
+        var grpc = Grpc();
         var resolver = new MediaSourceResolver(grpc, fx.Backend);
         var item = new BaseItemDto { Id = "m1" };
 
@@ -63,9 +61,7 @@ public class DirectStreamResolverTests(BackendFixture fx)
         await using var stub = await StubMediaServer.StartAsync(library);
         var client = EmbyJellyfinClient.Create(stub.BaseUrl, MediaServerKind.Jellyfin)!;
         await client.AuthenticateAsync("anna", "secret");
-        var grpc = new GrpcClientService();
-        grpc.Connect($"http://localhost:{fx.Backend.EffectiveHttpPort}");
-        grpc.SetToken(fx.Token);
+        var grpc = Grpc();
 
         Task<MappingTester.Outcome> Test(string remote, string local) =>
             MappingTester.TestAsync(new PathMappingRule { RemotePrefix = remote, LocalPrefix = local }, client, grpc);
@@ -74,6 +70,34 @@ public class DirectStreamResolverTests(BackendFixture fx)
         Assert.Equal((MappingTester.OutcomeKind.Verified, folder + "/Harbor.mkv"), (found.Kind, found.LocalPath));
         Assert.Equal(MappingTester.OutcomeKind.LocalMissing, (await Test("/media/movies", folder + "x")).Kind);
         Assert.Equal(MappingTester.OutcomeKind.NoMatchingRemote, (await Test("/media/shows", folder)).Kind);
+    }
+
+    // J69: auto-configuration reads the plugin's mounted folders and merges them into the rules: the
+    // rule for the same server folder is updated and enabled, a new folder adds a rule, an unmounted
+    // one adds none, and the user's other rules stay.
+    [Fact]
+    public async Task AutoConfigurationMergesThePluginsMountedFolders()
+    {
+        var library = new StubLibrary
+        {
+            Users = { new StubUser { Id = "u1", Name = "anna", Password = "secret" } },
+            PluginMounts = [("/mnt/cloud", "/Alice", true), ("/mnt/music", "/Music", true), ("/mnt/off", "/Off", false)],
+        };
+        await using var stub = await StubMediaServer.StartAsync(library);
+        var client = EmbyJellyfinClient.Create(stub.BaseUrl, MediaServerKind.Jellyfin)!;
+        await client.AuthenticateAsync("anna", "secret");
+        PathMappingRule[] existing =
+        [
+            new() { RemotePrefix = "/mnt/cloud/", LocalPrefix = "/old", Enabled = false },
+            new() { RemotePrefix = "/other", LocalPrefix = "/x" },
+        ];
+
+        var outcome = await FenleNoPluginClient.AutoConfigureAsync(client, existing, Grpc());
+
+        var configured = Assert.IsType<PluginAutoConfig.Configured>(outcome);
+        Assert.Equal((1, 1), (configured.Added, configured.Updated));
+        Assert.Equal(["/mnt/cloud/=/Alice:True", "/other=/x:True", "/mnt/music=/Music:True"],
+            configured.Rules.Select(r => $"{r.RemotePrefix}={r.LocalPrefix}:{r.Enabled}"));
     }
 
     // The longest enabled rule whose prefix ends on a segment boundary maps the path.
@@ -91,6 +115,14 @@ public class DirectStreamResolverTests(BackendFixture fx)
             new() { RemotePrefix = "/media/shows", LocalPrefix = "/tv", Enabled = false },
         ];
         Assert.Equal(expected, DirectStreamResolver.ApplyMappings(rules, path));
+    }
+
+    private GrpcClientService Grpc()
+    {
+        var grpc = new GrpcClientService();
+        grpc.Connect($"http://localhost:{fx.Backend.EffectiveHttpPort}");
+        grpc.SetToken(fx.Token);
+        return grpc;
     }
 
     private async Task Upload(string folder, string name, byte[] bytes)
