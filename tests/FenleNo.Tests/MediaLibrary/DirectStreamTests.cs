@@ -117,6 +117,25 @@ public class DirectStreamTests(BackendFixture fx)
         Assert.Equal(expected, DirectStreamResolver.ApplyMappings(rules, path));
     }
 
+    // Auto-configuration splits a library path under its deepest mount at the cloud folder: the
+    // server folder a rule maps, the part probed under a local cloud, and the local suffix.
+    [Theory]
+    [InlineData("/mnt/cloud/Alice/Movies", "/mnt/cloud/Alice|Alice|/Movies|")]
+    [InlineData("/mnt/a/Movies", "/mnt/a|Alice|/Movies|")]
+    [InlineData("/mnt/a/media/Movies", "/mnt/a/media|Alice|/Media/Movies|/Media")]
+    [InlineData("/srv/Movies", null)]
+    public void ALibraryPathSplitsAtItsCloudFolder(string library, string? expected)
+    {
+        FenleNoPluginMapping[] mounts =
+        [
+            new() { ServerPrefix = "/mnt/cloud", CloudPath = "/", IsMounted = true },
+            new() { ServerPrefix = "/mnt/a", CloudPath = "/Alice", IsMounted = true },
+            new() { ServerPrefix = "/mnt/a/media", CloudPath = "/Alice/Media", IsMounted = true },
+        ];
+        var split = FenleNoPluginMapper.SplitLibraryPath(library, mounts);
+        Assert.Equal(expected, split is null ? null : $"{split.ServerFolderPath}|{split.CloudFolder}|{split.Remainder}|{split.LocalSuffix}");
+    }
+
     private GrpcClientService Grpc()
     {
         var grpc = new GrpcClientService();
