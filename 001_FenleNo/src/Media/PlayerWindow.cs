@@ -435,6 +435,9 @@ public sealed partial class PlayerWindow : Window
     private DispatcherTimer? _jumpBannerTimer;
     private Windows.Media.SystemMediaTransportControls? _mediaControls;
     private IdleSleepKeeper.Hold? _idleSleepHold;
+    private ScreenSaverGuard? _screenSaverGuard;
+    // The window mpv draws into; null for audio.
+    private MpvVideoHost? _host;
 
     // Display matching.
     private CancellationTokenSource? _displayMatchPending;
