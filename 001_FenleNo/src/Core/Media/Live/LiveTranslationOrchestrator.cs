@@ -175,10 +175,14 @@ public sealed class LiveTranslationOrchestrator : INotifyPropertyChanged, IDispo
     public void HandleSeek(double time)
     {
         LiveTranslationRequest? request;
+        ILiveSubtitleEngine? engine;
+        int run;
         lock (_gate)
         {
             request = _request;
-            if (!IsActive || IsComplete || request is null || _engine is null) return;
+            engine = _engine;
+            run = _run;
+            if (!IsActive || IsComplete || request is null || engine is null) return;
             if (IsCovered(time) || (time >= RegionStart && time <= _processedTo + SeekReach)) return;
             _producer++;
             _stopProducer?.Invoke();
@@ -186,8 +190,6 @@ public sealed class LiveTranslationOrchestrator : INotifyPropertyChanged, IDispo
             AddCovered(RegionStart, _processedTo);
             SaveLocked(request);
         }
-        var run = _run;
-        var engine = _engine;
         _ = Task.Run(async () =>
         {
             await engine.PrepareForTimelineJumpAsync();
