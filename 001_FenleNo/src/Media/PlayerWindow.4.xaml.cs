@@ -851,6 +851,9 @@ public sealed partial class PlayerWindow : Window
     [DllImport("user32.dll")]
     private static extern uint GetDpiForWindow(nint hwnd);
 
+    [DllImport("user32.dll")]
+    private static extern int ShowCursor(bool show);
+
     /// <summary>Physical pixels per layout pixel on the window's display.</summary>
     private double ChromeScale => _chrome.Hwnd != 0 && GetDpiForWindow(_chrome.Hwnd) is var dpi and > 0 ? dpi / 96.0 : 1.0;
 }

@@ -188,6 +188,32 @@ public sealed partial class PlayerWindow : Window
         else if (tool == DiscMenuButton) ToggleDiscMenu();
     }
 
+    /// <summary>Repeat steps through off, the whole queue, and this file.</summary>
+    internal void Repeat_Click(object sender, RoutedEventArgs e)
+    {
+        _repeat = _repeat switch { RepeatMode.Off => RepeatMode.All, RepeatMode.All => RepeatMode.One, _ => RepeatMode.Off };
+        _engine.SetLoopFile(_repeat == RepeatMode.One);
+        RepeatIcon.Glyph = _repeat == RepeatMode.One ? "\uE8ED" : "\uE8EE";
+        RefreshToolStates();
+    }
+
+    internal void Info_Click(object sender, RoutedEventArgs e) => ToggleInfoPanel();
+
+    internal void InfoPanelClose_Click(object sender, RoutedEventArgs e)
+    {
+        if (InfoPanel.Visibility == Visibility.Visible) ToggleInfoPanel();
+    }
+
+    /// <summary>Opens the Information panel with fresh figures, or closes it.</summary>
+    private void ToggleInfoPanel()
+    {
+        bool show = InfoPanel.Visibility != Visibility.Visible;
+        if (show) BuildInfoPanel();
+        InfoPanel.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+        RefreshToolStates();
+        UpdateChromeHitRegion();
+    }
+
     /// <summary>
     /// Depth-first search for the first FontIcon in a tool's content, used to copy its glyph into
     /// the menu row.
