@@ -222,7 +222,8 @@ public partial class FilesViewModel : ObservableObject
                 }
             }
         }
-        catch (OperationCanceledException) when (cts.IsCancellationRequested) { }
+        // A newer load cancelled this one; gRPC reports that as an RpcException (Cancelled).
+        catch (Exception) when (cts.IsCancellationRequested) { }
         catch (Exception ex)
         {
             App.LogException(ex);
