@@ -1,11 +1,30 @@
+using FenleNo.Tests.Backend;
 using FenleNo.ViewModels;
 using Xunit;
 
 namespace FenleNo.Tests.Shell;
 
 [Collection("Backend")]
-public class TransfersTests
+public class TransfersTests(BackendFixture backend)
 {
+    [Fact]
+    public async Task AnUploadUnderWayIsCountedAndOpensTheUploadsTab()
+    {
+        ShellSession.Connect(backend);
+        var before = (await ShellSession.Grpc.GetAllTasksCountAsync()).UploadCount;
+        var (created, error, handle) = await ShellSession.Grpc.CreateFileAsync("/", $"up{Guid.NewGuid():N}.bin");
+        Assert.True(created, error);
+        var vm = new TransfersViewModel();
+
+        await vm.LoadCommand.ExecuteAsync(null);
+        vm.ResolveInitialTab();
+
+        Assert.Equal(before + 1, vm.UploadCount);
+        Assert.False(vm.UploadIsIdle);
+        Assert.Equal(TransfersViewModel.UploadTab, vm.SelectedTab);
+        await ShellSession.Grpc.CloseFileAsync(handle);
+    }
+
     [Theory]
     [InlineData(1, 400, new[] { 1, 2, 3, 4, 5 })]
     [InlineData(4, 400, new[] { 2, 3, 4, 5, 6 })]
