@@ -1,7 +1,10 @@
+using FenleNo.Core.Media;
+using FenleNo.Core.Media.Live;
 using FenleNo.Core.Services;
 using FenleNo.Pages;
 using FenleNo.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Controls;
 
 namespace FenleNo
@@ -25,6 +28,13 @@ namespace FenleNo
             services.AddSingleton<MountsViewModel>();
             services.AddSingleton<DevicesViewModel>();
             services.AddSingleton<DashboardViewModel>();
+            services.AddSingleton<MediaSourceResolver>();
+            services.AddSingleton<LiveTranslationSettings>();
+            // The AI subtitle queue posts its progress to the UI thread, whose queue the first
+            // resolution (from a page) runs on.
+            services.AddSingleton(sp => new SubtitleGenerationManager(
+                sp.GetRequiredService<GrpcClientService>(), sp.GetRequiredService<MediaSourceResolver>(),
+                sp.GetRequiredService<LiveTranslationSettings>(), DispatcherQueue.GetForCurrentThread()));
         }
 
         /// <summary>

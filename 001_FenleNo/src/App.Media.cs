@@ -1,6 +1,4 @@
-using FenleNo.Core.Media;
 using FenleNo.Core.Media.Diagnostics;
-using FenleNo.Core.Media.Live;
 using FenleNo.Core.MediaClient;
 using FenleNo.Core.Services;
 using FenleNo.Media;
@@ -11,21 +9,16 @@ namespace FenleNo
 {
     public partial class App
     {
-        /// <summary>The media services: sources, thumbnails, previews, AI subtitles and the launcher.</summary>
+        /// <summary>The media services: the media-server session, thumbnails, previews and the launcher.</summary>
         static partial void AddMediaServices(IServiceCollection services)
         {
             services.AddSingleton<MediaClientSession>();
-            services.AddSingleton<MediaSourceResolver>();
             services.AddSingleton<RawPreviewService>();
-            services.AddSingleton<LiveTranslationSettings>();
-            // Both post their results to the UI thread, whose queue the first resolution (from a
-            // page) runs on.
+            // It posts its results to the UI thread, whose queue the first resolution (from a page)
+            // runs on.
             services.AddSingleton(sp => new VideoThumbnailService(
                 sp.GetRequiredService<GrpcClientService>(), sp.GetRequiredService<BackendService>(),
                 sp.GetRequiredService<RawPreviewService>(), DispatcherQueue.GetForCurrentThread()));
-            services.AddSingleton(sp => new SubtitleGenerationManager(
-                sp.GetRequiredService<GrpcClientService>(), sp.GetRequiredService<MediaSourceResolver>(),
-                sp.GetRequiredService<LiveTranslationSettings>(), DispatcherQueue.GetForCurrentThread()));
             services.AddSingleton<MediaLauncher>();
         }
 
