@@ -1,5 +1,6 @@
 using FenleNo.Core.Media;
 using FenleNo.Core.Media.Live;
+using FenleNo.Core.MediaClient;
 using FenleNo.Core.Services;
 using FenleNo.Pages;
 using FenleNo.ViewModels;
@@ -28,6 +29,7 @@ namespace FenleNo
             services.AddSingleton<MountsViewModel>();
             services.AddSingleton<DevicesViewModel>();
             services.AddSingleton<DashboardViewModel>();
+            services.AddSingleton<MediaClientSession>();
             services.AddSingleton<MediaSourceResolver>();
             services.AddSingleton<LiveTranslationSettings>();
             // The AI subtitle queue posts its progress to the UI thread, whose queue the first

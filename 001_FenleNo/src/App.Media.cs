@@ -1,5 +1,4 @@
 using FenleNo.Core.Media.Diagnostics;
-using FenleNo.Core.MediaClient;
 using FenleNo.Core.Services;
 using FenleNo.Media;
 using Microsoft.Extensions.DependencyInjection;
@@ -9,10 +8,9 @@ namespace FenleNo
 {
     public partial class App
     {
-        /// <summary>The media services: the media-server session, thumbnails, previews and the launcher.</summary>
+        /// <summary>The media services: thumbnails, previews and the launcher.</summary>
         static partial void AddMediaServices(IServiceCollection services)
         {
-            services.AddSingleton<MediaClientSession>();
             services.AddSingleton<RawPreviewService>();
             // It posts its results to the UI thread, whose queue the first resolution (from a page)
             // runs on.
