@@ -31,6 +31,12 @@ namespace FenleNo
             services.AddSingleton<DashboardViewModel>();
             services.AddSingleton<MediaClientSession>();
             services.AddSingleton<MediaSourceResolver>();
+            services.AddSingleton<RawPreviewService>();
+            // Thumbnails are posted to the UI thread, whose queue the first resolution (from a page)
+            // runs on.
+            services.AddSingleton(sp => new VideoThumbnailService(
+                sp.GetRequiredService<GrpcClientService>(), sp.GetRequiredService<BackendService>(),
+                sp.GetRequiredService<RawPreviewService>(), DispatcherQueue.GetForCurrentThread()));
             services.AddSingleton<LiveTranslationSettings>();
             // The AI subtitle queue posts its progress to the UI thread, whose queue the first
             // resolution (from a page) runs on.

@@ -1,22 +1,14 @@
 using FenleNo.Core.Media.Diagnostics;
-using FenleNo.Core.Services;
 using FenleNo.Media;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.UI.Dispatching;
 
 namespace FenleNo
 {
     public partial class App
     {
-        /// <summary>The media services: thumbnails, previews and the launcher.</summary>
+        /// <summary>The launcher that opens files in their viewer or player.</summary>
         static partial void AddMediaServices(IServiceCollection services)
         {
-            services.AddSingleton<RawPreviewService>();
-            // It posts its results to the UI thread, whose queue the first resolution (from a page)
-            // runs on.
-            services.AddSingleton(sp => new VideoThumbnailService(
-                sp.GetRequiredService<GrpcClientService>(), sp.GetRequiredService<BackendService>(),
-                sp.GetRequiredService<RawPreviewService>(), DispatcherQueue.GetForCurrentThread()));
             services.AddSingleton<MediaLauncher>();
         }
 
