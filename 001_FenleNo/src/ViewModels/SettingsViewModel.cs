@@ -465,13 +465,13 @@ public partial class SettingsViewModel : ObservableObject
     // (成功直接关,失败保持打开让用户看到错误)。
     public async Task<(bool Ok, string Error)> SaveWebhookAsync(WebhookConfig config, bool isEdit)
     {
-        var res = isEdit
+        var (ok, error) = isEdit
             ? await _grpc.ChangeWebhookConfigAsync(config.FileName, config.Content)
             : await _grpc.AddWebhookConfigAsync(config.FileName, config.Content);
         // The list is reloaded only on success. On failure the dialog stays open with the error,
         // and the list is left as it was.
-        if (res.Ok) await LoadWebhooksAsync();
-        return res;
+        if (ok) await LoadWebhooksAsync();
+        return (ok, error);
     }
 
     [RelayCommand]
@@ -803,9 +803,9 @@ public partial class SettingsViewModel : ObservableObject
     public IReadOnlyList<DefaultSubtitleChoice> DefaultSubtitleChoices { get; } = new[]
     {
         DefaultSubtitleChoice.None,
-        DefaultSubtitleChoice.First,
-        DefaultSubtitleChoice.FirstDefaultFlag,
-        DefaultSubtitleChoice.FollowUi
+        DefaultSubtitleChoice.FirstTrack,
+        DefaultSubtitleChoice.DefaultFlag,
+        DefaultSubtitleChoice.UiLanguage
     };
 
     /// <summary>字幕选项标签;语言部分用 LiveLanguages 的本地化名,每次读取时重新生成。</summary>
@@ -1103,7 +1103,7 @@ public partial class SettingsViewModel : ObservableObject
             if (p is null || !p.IsRunning)
             {
                 IsVacuuming = false;
-                if (p is { Status: VacuumStatus.Error, ErrorMessage.Length: > 0 })
+                if (p is { Status: VacuumStatus.VacuumFailed, ErrorMessage.Length: > 0 })
                     StatusMessage = p.ErrorMessage;
                 // This reloads the size after the task ends, so the reported savings and the new
                 // size stay in step.
