@@ -49,7 +49,7 @@ internal static class BlurayProbe
 
         var watch = System.Diagnostics.Stopwatch.StartNew();
         // The stopwatch wraps only the open, so the reported time excludes the folder walk.
-        using var disc = BlurayDisc.Open(target, forceStream, decodeAvcHeaders: true, files: folder);
+        using var disc = BlurayDisc.Open(target, forceStream, withTitles: true, folder: folder);
         watch.Stop();
         if (disc == null)
         {
