@@ -1,5 +1,6 @@
 using FenleNo.Core.Media;
 using FenleNo.Core.Media.Live;
+using FenleNo.Core.MediaClient;
 using FenleNo.Core.Services;
 using FenleNo.Pages;
 using FenleNo.ViewModels;
@@ -28,7 +29,14 @@ namespace FenleNo
             services.AddSingleton<MountsViewModel>();
             services.AddSingleton<DevicesViewModel>();
             services.AddSingleton<DashboardViewModel>();
+            services.AddSingleton<MediaClientSession>();
             services.AddSingleton<MediaSourceResolver>();
+            services.AddSingleton<RawPreviewService>();
+            // Thumbnails are posted to the UI thread, whose queue the first resolution (from a page)
+            // runs on.
+            services.AddSingleton(sp => new VideoThumbnailService(
+                sp.GetRequiredService<GrpcClientService>(), sp.GetRequiredService<BackendService>(),
+                sp.GetRequiredService<RawPreviewService>(), DispatcherQueue.GetForCurrentThread()));
             services.AddSingleton<LiveTranslationSettings>();
             // The AI subtitle queue posts its progress to the UI thread, whose queue the first
             // resolution (from a page) runs on.
