@@ -22,6 +22,9 @@ namespace FenleNo
             services.AddSingleton<UploadQueueService>();
             services.AddSingleton<DownloadQueueService>();
             services.AddSingleton<RecentFilesStore>();
+            // No provider's authorize address or client id stands in the sources, so none is given.
+            services.AddSingleton(sp => new OAuthLoopbackService(
+                sp.GetRequiredService<GrpcClientService>(), Array.Empty<OAuthProvider>()));
             services.AddSingleton<PreviewImageLoader>();
             services.AddSingleton<LoginViewModel>();
             services.AddSingleton<FilesViewModel>();
