@@ -12,5 +12,8 @@ namespace FenleNo.Pages
 {
     public sealed partial class TransfersPage : Page
     {
+        /// <summary>The theme's danger colour, for the confirmation's warning icon.</summary>
+        private static Windows.UI.Color GetDangerColor()
+            => ((SolidColorBrush)Application.Current.Resources["DangerTextBrush"]).Color;
     }
 }

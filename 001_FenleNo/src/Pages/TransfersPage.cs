@@ -178,6 +178,24 @@ public sealed partial class TransfersPage : Page
         Chl(DownloadCard, "Transfer_Downloads", ViewModel.DownloadCount, 1);
         Chl(UploadCard, "Transfer_Uploads", ViewModel.UploadCount, 2);
         Chl(SubtitleCard, "Transfer_AiSubtitles", ViewModel.SubtitleCount, 3);
+
+        // The selected card takes the surface fill and an accent border.
+        void Chk(Button card, int tab)
+        {
+            var on = ViewModel.SelectedTab == tab;
+            card.Background = on ? surface : new SolidColorBrush(Microsoft.UI.Colors.Transparent);
+            card.BorderBrush = on ? accent : t2;
+        }
+
+        // The card's first line is its queue name and count; screen readers hear it with the
+        // selected state.
+        void Chl(Button card, string key, int count, int tab)
+        {
+            var label = $"{Loc.T(key)} ({count})";
+            if (card.Content is Panel { Children: [TextBlock name, ..] })
+                name.Text = label;
+            AutomationProperties.SetName(card, ViewModel.SelectedTab == tab ? label + ", " + Loc.T("Common_Selected") : label);
+        }
     }
 
     private void Card_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
@@ -276,6 +294,13 @@ public sealed partial class TransfersPage : Page
         MarkSelectedMenu(StatusFilterMenu, ViewModel.UploadStatusFilter is { } s ? (int?)s : null);
         MarkSelectedMenu(OperatorFilterMenu, ViewModel.UploadOperatorFilter is { } o ? (int?)o : null);
         MarkSelectedMenu(PageSizeMenu, ViewModel.UploadItemsPerPage);
+    }
+
+    /// <summary>Checks the menu item whose tag equals the value and unchecks the others.</summary>
+    private static void MarkSelectedMenu(MenuFlyout menu, int? value)
+    {
+        foreach (var item in menu.Items.OfType<ToggleMenuFlyoutItem>())
+            item.IsChecked = Equals(item.Tag, value);
     }
 
     /// <summary>用户在筛选框按下回车时立即应用筛选。</summary>

@@ -2,9 +2,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using FenleNo.Core.Media.Live;
 using FenleNo.Core.Models;
-using FenleNo.Features.Media.Presentation.ViewModels;
-using FenleNo.Features.Media.Presentation.Services.Windows;
 using FenleNo.Core.Services;
+using FenleNo.Dialogs;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -38,6 +38,20 @@ public sealed partial class TransfersPage : Page
             SyncList(CopyList, ViewModel.CopyTasks.Where(t => ViewModel.SelectedCopyTaskKeys.Contains(t.Key)));
         }
         finally { _syncingSelection = false; }
+    }
+
+    /// <summary>Selects exactly the given items in a multi-select list.</summary>
+    private static void SyncList<T>(ListViewBase list, IEnumerable<T> selected)
+    {
+        var keep = selected.Cast<object>().ToHashSet();
+        for (int i = list.SelectedItems.Count - 1; i >= 0; i--)
+        {
+            if (!keep.Contains(list.SelectedItems[i])) list.SelectedItems.RemoveAt(i);
+        }
+        foreach (var item in keep)
+        {
+            if (!list.SelectedItems.Contains(item)) list.SelectedItems.Add(item);
+        }
     }
 
     /// <summary>
@@ -90,8 +104,15 @@ public sealed partial class TransfersPage : Page
     private void SubtitleClearFinished_Click(object sender, RoutedEventArgs e) => ViewModel.Subtitles.ClearFinished();
     private async void SubtitleSettings_Click(object sender, RoutedEventArgs e)
     {
-        var dialog = new SubtitleGenerationSettingsDialog { XamlRoot = XamlRoot };
-        await dialog.ShowAsync();
+        // The queue's settings are the AI wizard's, opened to edit them; the active jobs restart
+        // with what it saved.
+        var dialog = new AiSubtitleWizardDialog(App.Services.GetRequiredService<LiveTranslationSettings>(),
+            Array.Empty<(long, string)>(), AiWizardMode.QueueEdit) { XamlRoot = XamlRoot };
+        if (await dialog.ShowAsync() == ContentDialogResult.Primary)
+        {
+            dialog.Persist();
+            ViewModel.Subtitles.RestartActive();
+        }
         // The toolbar is redrawn once the dialog closes, so it reflects any setting the dialog
         // changed.
         RefreshSubtitleToolbar();

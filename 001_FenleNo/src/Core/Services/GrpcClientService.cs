@@ -482,6 +482,8 @@ public partial class GrpcClientService : IDisposable
             {
                 Files = result.UploadFiles.Select(u => new UploadTask
                 {
+                    Key = u.Key,
+                    Status = (UploadStatus)(int)u.Status,
                     DestinationPath = u.DestPath,
                     SourcePath = u.SourcePath,
                     FileSize = u.FileLength,
