@@ -1,6 +1,6 @@
 // Stands in for the backend's virtual drive (the clouds it mounts under one tree): here the tree is one local
 // folder given to the server. Paths are "/"-rooted, as the app sends them. Files being uploaded stay open under
-// a numeric handle from CreateFile until CloseFile. Deleted items go to a recycle folder outside the tree.
+// a numeric handle from CreateFile until CloseFile (and can be paused meanwhile). Deleted items go to a recycle folder outside the tree.
 using System.Collections.Concurrent;
 using FenleNoSrv.Protos;
 using Google.Protobuf.WellKnownTypes;
@@ -24,6 +24,23 @@ internal sealed class Drive(string root, string recycle)
     }
 
     public int OpenCount => _open.Count;
+
+    private readonly ConcurrentDictionary<ulong, bool> _paused = new();
+
+    /// <summary>The open uploads, oldest first: handle, drive path, bytes written so far, paused.</summary>
+    public IEnumerable<(ulong Handle, string Path, long Written, bool Paused)> Uploads() =>
+        _open.OrderBy(o => o.Key).Select(o => (o.Key, "/" + Path.GetRelativePath(_root, o.Value.Name).Replace('\\', '/'),
+            o.Value.Length, _paused.ContainsKey(o.Key)));
+
+    /// <summary>Pauses or resumes open uploads; a paused one refuses writes. Unknown handles are skipped.</summary>
+    public void SetPaused(IEnumerable<ulong> handles, bool paused)
+    {
+        foreach (var handle in handles.Where(_open.ContainsKey))
+        {
+            if (paused) _paused[handle] = true;
+            else _paused.TryRemove(handle, out _);
+        }
+    }
 
     public static string Join(string parent, string name) => parent.TrimEnd('/') + "/" + name;
 
@@ -96,6 +113,8 @@ internal sealed class Drive(string root, string recycle)
     {
         if (!_open.TryGetValue(handle, out var stream))
             throw new RpcException(new Status(StatusCode.NotFound, $"file handle {handle} is not open"));
+        if (_paused.ContainsKey(handle))
+            throw new RpcException(new Status(StatusCode.FailedPrecondition, $"upload {handle} is paused"));
         lock (stream)
         {
             stream.Position = (long)startPos;
@@ -109,6 +128,7 @@ internal sealed class Drive(string root, string recycle)
     {
         if (!_open.TryRemove(handle, out var stream))
             throw new RpcException(new Status(StatusCode.NotFound, $"file handle {handle} is not open"));
+        _paused.TryRemove(handle, out _);
         var name = stream.Name;
         stream.Dispose();
         return "/" + Path.GetRelativePath(_root, name).Replace('\\', '/');

@@ -25,6 +25,48 @@ public class TransfersTests(BackendFixture backend)
         await ShellSession.Grpc.CloseFileAsync(handle);
     }
 
+    [Fact]
+    public async Task AnUploadIsListedByItsKeyAndPausedFromItsRow()
+    {
+        ShellSession.Connect(backend);
+        var name = $"up{Guid.NewGuid():N}.bin";
+        var (created, error, handle) = await ShellSession.Grpc.CreateFileAsync("/", name);
+        Assert.True(created, error);
+        var vm = new TransfersViewModel { UploadFilter = name };
+
+        await vm.ApplyUploadFilterAsync();
+        var row = Assert.Single(vm.Uploads);
+        Assert.Equal(handle, row.Key);
+        Assert.False(row.IsPaused);
+        await vm.PauseUploadCommand.ExecuteAsync(row);
+
+        Assert.True(Assert.Single(vm.Uploads).IsPaused);
+        await vm.ResumeUploadCommand.ExecuteAsync(vm.Uploads[0]);
+        Assert.False(vm.Uploads[0].IsPaused);
+        await ShellSession.Grpc.CloseFileAsync(handle);
+    }
+
+    [Fact]
+    public async Task ARefreshKeepsTheSelectionOfRowsStillListedAndDropsTheRest()
+    {
+        ShellSession.Connect(backend);
+        var tag = Guid.NewGuid().ToString("N");
+        var (_, _, kept) = await ShellSession.Grpc.CreateFileAsync("/", $"a{tag}.bin");
+        var (_, _, gone) = await ShellSession.Grpc.CreateFileAsync("/", $"b{tag}.bin");
+        var vm = new TransfersViewModel { UploadFilter = tag };
+        await vm.ApplyUploadFilterAsync();
+        vm.ToggleSelectAllUploadsCommand.Execute(null);
+        var keptRow = vm.Uploads.Single(u => u.Key == kept);
+
+        await ShellSession.Grpc.CloseFileAsync(gone);
+        await vm.LoadCommand.ExecuteAsync(null);
+
+        Assert.Equal(new[] { kept }, vm.SelectedUploadKeys);
+        Assert.Same(keptRow, Assert.Single(vm.Uploads));
+        Assert.True(keptRow.IsSelected);
+        await ShellSession.Grpc.CloseFileAsync(kept);
+    }
+
     [Theory]
     [InlineData(1, 400, new[] { 1, 2, 3, 4, 5 })]
     [InlineData(4, 400, new[] { 2, 3, 4, 5, 6 })]
