@@ -231,6 +231,9 @@ public sealed partial class TransfersPage : Page
         };
         // This overrides the dialog's width resource for this instance only, capping it at 430.
         dialog.Resources["ContentDialogMaxWidth"] = 430.0;
-        return await dialog.ShowAsync() == ContentDialogResult.Primary;
+        // Polls leave the rows alone while the user decides.
+        ViewModel.SuppressAutoRefresh = true;
+        try { return await dialog.ShowAsync() == ContentDialogResult.Primary; }
+        finally { ViewModel.SuppressAutoRefresh = false; }
     }
 }

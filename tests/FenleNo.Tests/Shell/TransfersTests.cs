@@ -1,3 +1,4 @@
+using FenleNo.Core.Models;
 using FenleNo.Tests.Backend;
 using FenleNo.ViewModels;
 using Xunit;
@@ -65,6 +66,43 @@ public class TransfersTests(BackendFixture backend)
         Assert.Same(keptRow, Assert.Single(vm.Uploads));
         Assert.True(keptRow.IsSelected);
         await ShellSession.Grpc.CloseFileAsync(kept);
+    }
+
+    [Fact]
+    public async Task TheStatusFilterListsOnlyUploadsInThatState()
+    {
+        ShellSession.Connect(backend);
+        var tag = Guid.NewGuid().ToString("N");
+        var (_, _, paused) = await ShellSession.Grpc.CreateFileAsync("/", $"a{tag}.bin");
+        var (_, _, running) = await ShellSession.Grpc.CreateFileAsync("/", $"b{tag}.bin");
+        await ShellSession.Grpc.PauseUploadsAsync([paused]);
+        var vm = new TransfersViewModel { UploadFilter = tag };
+        await vm.ApplyUploadFilterAsync();
+
+        await vm.SetStatusFilterAsync(UploadStatus.Pause);
+
+        Assert.Equal(paused, Assert.Single(vm.Uploads).Key);
+        Assert.Equal(2, vm.UploadActiveFilterCount);
+        await ShellSession.Grpc.CloseFileAsync(paused);
+        await ShellSession.Grpc.CloseFileAsync(running);
+    }
+
+    [Fact]
+    public async Task APollIsSkippedWhileAConfirmationIsOpen()
+    {
+        ShellSession.Connect(backend);
+        var tag = Guid.NewGuid().ToString("N");
+        var vm = new TransfersViewModel { UploadFilter = tag };
+        await vm.ApplyUploadFilterAsync();
+        var (_, _, handle) = await ShellSession.Grpc.CreateFileAsync("/", $"a{tag}.bin");
+
+        vm.SuppressAutoRefresh = true;
+        await vm.RefreshInBackgroundAsync();
+        Assert.Empty(vm.Uploads);
+        vm.SuppressAutoRefresh = false;
+        await vm.RefreshInBackgroundAsync();
+        Assert.Single(vm.Uploads);
+        await ShellSession.Grpc.CloseFileAsync(handle);
     }
 
     [Theory]
