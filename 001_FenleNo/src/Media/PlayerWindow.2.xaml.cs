@@ -225,8 +225,8 @@ public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window
         AddTrackGroup("Media_SubtitlesEmbedded", external: false);
         if (!HasSubtitleTracks) SubtitleList.Children.Add(EmptyNote("Media_NoSubtitleTracks"));
         SubtitleList.Children.Add(Separator());
-        SubtitleList.Children.Add(MenuItem(Loc.T("Media_SubtitleAddFromCloud"), () => AddSubtitleFromCloudAsync()));
-        SubtitleList.Children.Add(MenuItem(Loc.T("Media_SubtitleAddFile"), () => _ = AddSubtitleFileAsync()));
+        SubtitleList.Children.Add(MenuItem(Loc.T("Media_SubtitleAddFromCloud"), () => _ = PickSubtitleFromCloudAsync()));
+        SubtitleList.Children.Add(MenuItem(Loc.T("Media_SubtitleAddFile"), () => _ = PickSubtitleFileAsync()));
         void AddTrackGroup(string headerKey, bool external)
         {
             var tracks = _engine.SubtitleTracks.Where(t => t.IsExternal == external).ToList();

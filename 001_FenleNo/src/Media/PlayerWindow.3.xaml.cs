@@ -48,7 +48,7 @@ public sealed partial class PlayerWindow : Window
             await ScanSiblingSubtitlesAsync();
             // Side-loaded subtitles are restored after the scan has registered the sidecars, so
             // the two do not race on the engine's track list.
-            await RestoreSideloadedSubtitlesAsync();
+            await AddSideloadedSubtitlesAsync();
             // Restore *after* the scan so the external track already exists.
             ReselectDiscRestartSubtitle();
             // A disc can still walk the playlist after the restart and the selection

@@ -158,7 +158,7 @@ public sealed partial class PlayerWindow : Window
             return;
         }
 
-        var (startInDiscMenu, discResume) = await ResolvePlayModeAsync(source);
+        var (startInDiscMenu, discResume) = await AskDiscPlayModeAsync(source);
         if (ct.IsCancellationRequested)
         {
             return;
@@ -544,12 +544,39 @@ public sealed partial class PlayerWindow : Window
                 // followed.
                 var device = _displayDeviceWanted;
                 var placement = await CaptureWindowPlacementAsync(pending.Token);
-                ScheduleDisplayMatch(wantFps, wantHdr, device, hwnd, placement, pending.Token);
+                await ScheduleDisplayMatch(wantFps, wantHdr, device, hwnd, placement, pending.Token);
             }
             catch (OperationCanceledException)
             {
             }
         });
+    }
+
+    /// <summary>
+    /// Switches <paramref name="device"/> to the wanted rate and HDR with playback paused, keeps the
+    /// window on its display while the mode settles, then resumes. Runs off the UI thread.
+    /// </summary>
+    private async Task ScheduleDisplayMatch(double fps, bool hdr, string device, IntPtr hwnd,
+        Windows.Graphics.RectInt32? placement, CancellationToken token)
+    {
+        bool paused = await PauseForDisplayChangeAsync(token);
+        token.ThrowIfCancellationRequested();
+        SettleWindowMoves(DisplayChangeSettle);
+        bool held = DisplayMatch.Match(this, device, fps, hdr);
+        DispatcherQueue.TryEnqueue(() =>
+        {
+            // Only the newest request clears the pending mark and sets the passthrough.
+            if (_closed || _displayMatchPending?.Token != token) return;
+            _displayMatchPending = null;
+            _displayHdrHeld = held && hdr;
+            _engine.SetHdrPassthrough(DisplayShowsHdr(), true);
+        });
+        if (held)
+        {
+            await RestoreWindowPlacementAsync(placement, device, hwnd, token);
+            GuardWindowPlacement(placement, device, hwnd, token);
+        }
+        if (paused) await ResumeAfterDisplayChangeAsync(token);
     }
 
     /// <summary>True when the display this player chose is unplugged or the desktop's
@@ -794,7 +821,7 @@ public sealed partial class PlayerWindow : Window
         {
             return;
         }
-        var (mode, resume) = await ResolvePlayModeAsync(source);
+        var (mode, resume) = await AskDiscPlayModeAsync(source);
         _pendingDiscResume = resume;
         Start(source, mode);
     }
