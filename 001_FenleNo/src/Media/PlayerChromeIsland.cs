@@ -15,6 +15,7 @@ internal sealed class PlayerChromeIsland : IDisposable
 {
     private readonly MpvVideoHost _window;
     private readonly DesktopWindowXamlSource _source;
+    private (int X, int Y, int W, int H, nint Below) _placed;
 
     public PlayerChromeIsland(nint owner, UIElement content, int x, int y, int width, int height)
     {
@@ -33,7 +34,8 @@ internal sealed class PlayerChromeIsland : IDisposable
     /// <summary>Places the island over the given screen rectangle and above <paramref name="below"/>.</summary>
     public void Place(int x, int y, int width, int height, nint below)
     {
-        if (Handle == 0) return;
+        if (Handle == 0 || (x, y, width, height, below) == _placed) return;
+        _placed = (x, y, width, height, below);
         SetWindowPos(Handle, 0, x, y, Math.Max(1, width), Math.Max(1, height), SwpNoActivate | SwpNoOwnerZOrder);
         // Windows owned by the same owner stack in creation order; a video host made after the
         // island would cover it, so the island goes back on top of it.

@@ -442,6 +442,7 @@ public sealed partial class PlayerWindow
         // window is going away.
         _closed = true;
         DisplayMatch.DisplaysSettled -= OnDisplaysSettled;
+        Core.Media.Audio.AudioSettings.Changed -= OnAudioSettingsChanged;
         StopSubtitleSpeech();
         StopMediaControls();
         UpdateIdleSleepKeep();

@@ -205,15 +205,17 @@ public sealed partial class PlayerWindow
         if (_chromeIsland == null || _chromeUi.XamlRoot == null) return;
         var scale = ChromeScale;
         var rects = new List<(int X, int Y, int W, int H)>();
-        foreach (FrameworkElement part in new FrameworkElement[]
+        // Open flyouts and menus show inside the island too, so they are cut in with the bars.
+        var popups = VisualTreeHelper.GetOpenPopupsForXamlRoot(_chromeUi.XamlRoot).Select(p => p.Child).OfType<FrameworkElement>();
+        foreach (var part in new FrameworkElement[]
                  {
                      TopBar, BottomBar, InfoPanel, ErrorPanel, OsdPill, LyricsPanel, LyricLine, DiscNavigator, ProDemoBanner, SeekPreview,
-                 })
+                 }.Concat(popups))
         {
             if (part.Visibility != Visibility.Visible || part.ActualWidth <= 0 || part.ActualHeight <= 0) continue;
             try
             {
-                var at = part.TransformToVisual(_chromeUi).TransformPoint(new Windows.Foundation.Point(0, 0));
+                var at = part.TransformToVisual(null).TransformPoint(new Windows.Foundation.Point(0, 0));
                 rects.Add(((int)Math.Floor(at.X * scale), (int)Math.Floor(at.Y * scale),
                     (int)Math.Ceiling(part.ActualWidth * scale), (int)Math.Ceiling(part.ActualHeight * scale)));
             }
@@ -222,8 +224,6 @@ public sealed partial class PlayerWindow
                 // Not in the chrome's tree at the moment.
             }
         }
-        // Audio has no picture under the chrome: the island covers all of it.
-        if (_source?.IsAudioOnly == true) rects = [(0, 0, (int)Math.Ceiling(_chromeUi.ActualWidth * scale), (int)Math.Ceiling(_chromeUi.ActualHeight * scale))];
         if (rects.SequenceEqual(_chromeHitRects)) return;
         _chromeHitRects = rects;
         _chromeIsland.SetRegion(rects);
@@ -381,6 +381,12 @@ public sealed partial class PlayerWindow
             }, id == _engine.SelectedAudioId));
         }
         if (_engine.AudioTracks.Count == 0) AudioTrackList.Children.Add(EmptyNote("Media_NoAudioTracks"));
+        // Video carries the audio delay beside the tracks, where a track out of sync is noticed.
+        if (_source?.IsAudioOnly == true) return;
+        AudioTrackList.Children.Add(Separator());
+        AudioTrackList.Children.Add(StepperRow(Loc.T("Media_AudioDelay"), FormatDelay(_engine.AudioDelay),
+            () => NudgeAudioDelay(-50), () => NudgeAudioDelay(50),
+            () => NudgeAudioDelay((int)Math.Round(-_engine.AudioDelay * 1000))));
     }
 
     private void BuildVideoTrackList()
@@ -419,7 +425,7 @@ public sealed partial class PlayerWindow
             for (var i = 0; i < QueueCount; i++)
             {
                 int index = i;
-                PlaylistItems.Children.Add(MenuItem($"{i + 1}. {QueueEntryTitle(i)}", () => GoToQueueIndex(index), i == _queueIndex));
+                PlaylistItems.Children.Add(MenuItem($"{i + 1}. {QueueName(i)}", () => GoToQueueIndex(index), i == _queueIndex));
             }
             return;
         }
@@ -429,13 +435,6 @@ public sealed partial class PlayerWindow
             PlaylistItems.Children.Add(MenuItem(entry.Display, () => _engine.GoToPlaylistEntry(index), entry.IsCurrent));
         }
         if (_engine.Playlist.Count == 0) PlaylistItems.Children.Add(EmptyNote("Media_PlaylistEmpty"));
-    }
-
-    private string QueueEntryTitle(int index)
-    {
-        if (_localQueue is { } local) return local[index].Title;
-        if (index < _queueTitles.Count && !string.IsNullOrEmpty(_queueTitles[index])) return _queueTitles[index];
-        return _queue[index].Name;
     }
 
     private void BuildSpeedList()
@@ -487,23 +486,16 @@ public sealed partial class PlayerWindow
     {
         SyncPanel.Children.Clear();
         SyncPanel.Children.Add(StepperRow(Loc.T("Media_AudioDelay"), FormatDelay(_engine.AudioDelay),
-            () => AdjustSync(audio: true, -50), () => AdjustSync(audio: true, 50),
-            () => { _engine.AudioDelay = 0; _engine.ApplyAudioDelay(); AfterSync(); }));
+            () => NudgeAudioDelay(-50), () => NudgeAudioDelay(50),
+            () => NudgeAudioDelay((int)Math.Round(-_engine.AudioDelay * 1000))));
         SyncPanel.Children.Add(StepperRow(Loc.T("Media_SubtitleDelay"), FormatDelay(_engine.SubtitleDelay),
-            () => AdjustSync(audio: false, -50), () => AdjustSync(audio: false, 50),
-            () => { _engine.SubtitleDelay = 0; _engine.ApplySubtitleDelay(); AfterSync(); }));
+            () => NudgeSubtitleDelay(-50), () => NudgeSubtitleDelay(50),
+            () => NudgeSubtitleDelay((int)Math.Round(-_engine.SubtitleDelay * 1000))));
 
-        void AdjustSync(bool audio, int deltaMs)
+        void NudgeSubtitleDelay(int ms)
         {
-            if (audio) _engine.AdjustAudioDelay(deltaMs);
-            else _engine.AdjustSubtitleDelay(deltaMs);
-            AfterSync();
-        }
-
-        void AfterSync()
-        {
+            ApplySubtitleSetting(() => _engine.AdjustSubtitleDelay(ms));
             BuildSyncPanel();
-            RefreshToolStates();
         }
     }
 
@@ -530,32 +522,22 @@ public sealed partial class PlayerWindow
     private void BuildInfoPanel()
     {
         InfoPanelBody.Children.Clear();
-        void Row(string key, string? value)
+        void Row(string key, string? value, bool mono = false, string? tag = null)
         {
-            if (string.IsNullOrEmpty(value)) return;
-            InfoPanelBody.Children.Add(new StackPanel
-            {
-                Orientation = Orientation.Horizontal, Spacing = 8,
-                Children =
-                {
-                    new TextBlock { Text = Loc.T(key), MinWidth = 120, Style = (Style)Application.Current.Resources["MediaPropertyLabelStyle"] },
-                    new TextBlock { Text = value, TextWrapping = TextWrapping.Wrap, MaxWidth = 260, Style = (Style)Application.Current.Resources["MediaPropertyValueStyle"] },
-                },
-            });
+            if (!string.IsNullOrEmpty(value)) AddInfoRow(key, value, mono, tag);
         }
         Row("Media_InfoTitle", _engine.DisplayTitle(_source));
-        Row("Media_InfoPosition", $"{PlayerEngine.FormatTime(_engine.Position)} / {PlayerEngine.FormatTime(_engine.Duration)}");
+        Row("Media_InfoPosition", $"{PlayerEngine.FormatTime(_engine.Position)} / {PlayerEngine.FormatTime(_engine.Duration)}", mono: true);
         if (_engine.HasVideoTrack)
         {
-            Row("Media_InfoVideo", $"{_engine.VideoCodec} {_engine.VideoWidth}×{_engine.VideoHeight}");
-            Row("Media_InfoFrameRate", _engine.PictureFps > 0 ? $"{_engine.PictureFps:0.###} fps" : null);
-            Row("Media_InfoHdr", _engine.HdrFormat);
-            Row("Media_InfoVideoBitrate", _engine.VideoBitrate > 0 ? $"{_engine.VideoBitrate / 1000} kbps" : null);
+            Row("Media_InfoVideo", $"{_engine.VideoCodec} {_engine.VideoWidth}×{_engine.VideoHeight}", tag: _engine.HdrFormat);
+            Row("Media_InfoFrameRate", _engine.PictureFps > 0 ? $"{_engine.PictureFps:0.###} fps" : null, mono: true);
+            Row("Media_InfoVideoBitrate", _engine.VideoBitrate > 0 ? $"{_engine.VideoBitrate / 1000} kbps" : null, mono: true);
             Row("Media_InfoDecoder", _engine.DecoderName);
-            Row("Media_InfoDroppedFrames", _engine.DroppedFrames.ToString(CultureInfo.CurrentCulture));
+            Row("Media_InfoDroppedFrames", _engine.DroppedFrames.ToString(CultureInfo.CurrentCulture), mono: true);
         }
         Row("Media_InfoAudio", _engine.AudioCodec);
-        Row("Media_InfoAudioBitrate", _engine.AudioBitrate > 0 ? $"{_engine.AudioBitrate / 1000} kbps" : null);
+        Row("Media_InfoAudioBitrate", _engine.AudioBitrate > 0 ? $"{_engine.AudioBitrate / 1000} kbps" : null, mono: true);
         Row("Media_InfoAudioOutput", _engine.OutputSummary);
     }
 
@@ -619,10 +601,8 @@ public sealed partial class PlayerWindow
             AudioTitleText.Text = title;
             TitleText.Text = title;
         }
-        AudioArtistText.Text = _engine.MediaArtist ?? "";
-        AudioArtistText.Visibility = string.IsNullOrEmpty(_engine.MediaArtist) ? Visibility.Collapsed : Visibility.Visible;
-        AudioAlbumText.Text = _engine.MediaAlbum ?? "";
-        AudioAlbumText.Visibility = string.IsNullOrEmpty(_engine.MediaAlbum) ? Visibility.Collapsed : Visibility.Visible;
+        SetOptionalText(AudioArtistText, _engine.MediaArtist);
+        SetOptionalText(AudioAlbumText, _engine.MediaAlbum);
         SyncLyricsHeader();
         RefreshMediaControls();
     }

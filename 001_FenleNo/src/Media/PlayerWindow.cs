@@ -127,6 +127,9 @@ public sealed partial class PlayerWindow : Window
         _engine.Loaded += (_, _) => OnEngineLoaded();
         _engine.Ended += (_, played) => OnEnded(played);
         _engine.Failed += (_, message) => ShowError(message);
+        _engine.OutputDeviceChangeRequested += OnOutputDeviceChangeRequested;
+        _engine.VolumeController.Changed += OnVolumeRoutingChanged;
+        Core.Media.Audio.AudioSettings.Changed += OnAudioSettingsChanged;
         StartSubtitleSpeech();
         StartMediaControls();
         StartProgressTracking();
