@@ -90,6 +90,10 @@ public sealed partial class PlayerWindow : Window
         // The buffered bar and chapter ticks are laid out in pixels against the chrome's width, so
         // both are recomputed whenever the chrome is resized.
         _chromeUi.SizeChanged += (_, _) => { SyncBuffered(); BuildChapterTicks(); };
+        // The window's own root takes the keys and pointer the same way the chrome does.
+        RootGrid.KeyDown += Root_KeyDown;
+        RootGrid.PreviewKeyDown += Root_PreviewKeyDown;
+        RootGrid.PointerMoved += Root_PointerMoved;
 
         // Playback waits until the root grid has loaded. A source handed over earlier is parked in
         // _pendingSource and started here once, then cleared, so a later Loaded cannot start it
