@@ -689,9 +689,32 @@ public sealed partial class PlayerWindow
     {
         var owns = DiscOwnsScreen;
         DiscNavigator.Visibility = owns ? Visibility.Visible : Visibility.Collapsed;
-        DiscKeyHint.Visibility = owns ? Visibility.Visible : Visibility.Collapsed;
-        DiscColourKeys.Visibility = owns ? Visibility.Visible : Visibility.Collapsed;
-        if (podiumOpen) ShowControls();
+        // The colour keys a remote has, for menus that ask for them.
+        if (DiscColourKeys.Children.Count == 0)
+        {
+            foreach (var (name, colour, key) in new[]
+                     {
+                         ("Red", Microsoft.UI.Colors.Red, BdVkRed), ("Green", Microsoft.UI.Colors.Green, BdVkGreen),
+                         ("Yellow", Microsoft.UI.Colors.Yellow, BdVkYellow), ("Blue", Microsoft.UI.Colors.Blue, BdVkBlue),
+                     })
+            {
+                var button = new Button { Width = 28, Height = 18, Padding = new Thickness(0), Background = new SolidColorBrush(colour) };
+                button.Click += (_, _) => _engine.SendMenuKey(key);
+                AutomationProperties.SetName(button, Loc.T("Media_DiscColourKey" + name));
+                DiscColourKeys.Children.Add(button);
+            }
+        }
+        if (podiumOpen && owns)
+        {
+            // The key hint shows for a while when the menu takes over, then leaves the keys alone.
+            DiscKeyHint.Visibility = Visibility.Visible;
+            var hint = DispatcherQueue.CreateTimer();
+            hint.Interval = DiscKeyHintDelay;
+            hint.IsRepeating = false;
+            hint.Tick += (_, _) => DiscKeyHint.Visibility = Visibility.Collapsed;
+            hint.Start();
+            ShowControls();
+        }
         UpdateChromeHitRegion();
     }
 
@@ -740,6 +763,7 @@ public sealed partial class PlayerWindow
 
     // libbluray's BD_VK_* key codes.
     private const uint BdVkUp = 12, BdVkDown = 13, BdVkLeft = 14, BdVkRight = 15, BdVkEnter = 16;
+    private const uint BdVkRed = 403, BdVkGreen = 404, BdVkYellow = 405, BdVkBlue = 406;
 
     // ---- Win32: the host's placement
 
