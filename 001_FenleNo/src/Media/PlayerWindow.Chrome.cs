@@ -63,12 +63,16 @@ public sealed partial class PlayerWindow
         RestartHideTimer();
     }
 
-    private void HideControls()
+    /// <summary>
+    /// Hides the bars. The timer's hide (<paramref name="asked"/> false) also leaves them for a pin
+    /// or a pause; a click or H asks for it and is refused only for what must stay reachable.
+    /// </summary>
+    private void HideControls(bool asked = false)
     {
         _hideTimer?.Stop();
-        // Controls stay while anything needs them: a pin, a pause, a scrub, an error, an open
-        // flyout, audio (its view is the controls) or a disc menu's own screen.
-        if (!_controlsVisible || _pinned || _engine.IsPaused || _scrubbing || _closed
+        // Controls stay while anything needs them: a scrub, an error, an open flyout, audio (its
+        // view is the controls) or a disc menu's own screen.
+        if (!_controlsVisible || (!asked && (_pinned || _engine.IsPaused)) || _scrubbing || _closed
             || ErrorPanel.Visibility == Visibility.Visible || _source?.IsAudioOnly == true
             || DiscOwnsScreen || AnyPopupOpen()) return;
         _controlsVisible = false;
@@ -85,7 +89,7 @@ public sealed partial class PlayerWindow
 
     private void ToggleControls()
     {
-        if (_controlsVisible) HideControls();
+        if (_controlsVisible) HideControls(asked: true);
         else ShowControls();
     }
 
@@ -97,9 +101,7 @@ public sealed partial class PlayerWindow
             ShowControls();
             return;
         }
-        // A pinned bar is unpinned by the keyboard's own hide.
-        _pinned = false;
-        HideControls();
+        HideControls(asked: true);
     }
 
     private void RestartHideTimer()
