@@ -565,8 +565,19 @@ public sealed partial class PlayerWindow : Window
         bool held = DisplayMatch.Match(this, device, fps, hdr);
         DispatcherQueue.TryEnqueue(() =>
         {
-            // Only the newest request clears the pending mark and sets the passthrough.
-            if (_closed || _displayMatchPending?.Token != token) return;
+            // Only the newest request clears the pending mark and sets the passthrough. A match
+            // that finished after its request was dropped gives the display back if nothing
+            // wants it now.
+            if (_closed)
+            {
+                DisplayMatch.Release(this);
+                return;
+            }
+            if (_displayMatchPending?.Token != token)
+            {
+                new DisplayMatchRequest { owner = this }.ReleaseIfIdle();
+                return;
+            }
             _displayMatchPending = null;
             _displayHdrHeld = held && hdr;
             _engine.SetHdrPassthrough(DisplayShowsHdr(), true);
