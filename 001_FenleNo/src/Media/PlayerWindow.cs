@@ -90,6 +90,10 @@ public sealed partial class PlayerWindow : Window
         // The buffered bar and chapter ticks are laid out in pixels against the chrome's width, so
         // both are recomputed whenever the chrome is resized.
         _chromeUi.SizeChanged += (_, _) => { SyncBuffered(); BuildChapterTicks(); };
+        // The window's own root takes the keys and pointer the same way the chrome does.
+        RootGrid.KeyDown += Root_KeyDown;
+        RootGrid.PreviewKeyDown += Root_PreviewKeyDown;
+        RootGrid.PointerMoved += Root_PointerMoved;
 
         // Playback waits until the root grid has loaded. A source handed over earlier is parked in
         // _pendingSource and started here once, then cleared, so a later Loaded cannot start it
@@ -127,6 +131,9 @@ public sealed partial class PlayerWindow : Window
         _engine.Loaded += (_, _) => OnEngineLoaded();
         _engine.Ended += (_, played) => OnEnded(played);
         _engine.Failed += (_, message) => ShowError(message);
+        _engine.OutputDeviceChangeRequested += OnOutputDeviceChangeRequested;
+        _engine.VolumeController.Changed += OnVolumeRoutingChanged;
+        Core.Media.Audio.AudioSettings.Changed += OnAudioSettingsChanged;
         StartSubtitleSpeech();
         StartMediaControls();
         StartProgressTracking();
