@@ -43,6 +43,7 @@ public partial class TransfersViewModel : ObservableObject
         _store = App.Services.GetRequiredService<SettingsStore>();
         _refreshInterval = _store.GetInt(RefreshIntervalKey, 2);
         _appState.PropertyChanged += OnAppStateChanged;
+        LocalDownloads.Changed += (_, _) => OnPropertyChanged(nameof(ShowDownloadsEmptyState));
     }
 
     public ObservableCollection<UploadTask> Uploads { get; } = new();
@@ -702,7 +703,8 @@ public partial class TransfersViewModel : ObservableObject
 
     // ---------- downloads ----------
 
-    public bool ShowDownloadsEmptyState => Downloads.Count == 0;
+    /// <summary>The tab lists the engine's downloads and the local ones; empty only when both are.</summary>
+    public bool ShowDownloadsEmptyState => Downloads.Count == 0 && LocalDownloads.IsEmpty;
 
     private async Task LoadDownloadsAsync()
     {

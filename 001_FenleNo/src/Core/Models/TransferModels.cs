@@ -74,6 +74,12 @@ public class DownloadTask : IRefreshableRow<DownloadTask>, INotifyPropertyChange
 
     /// <summary>Alias of <see cref="BufferUsed"/> for generic progress columns.</summary>
     public long DownloadedBytes => BufferUsed;
+
+    /// <summary>
+    /// Cached share of the file in percent (0 to 100), for the row's progress bar; a zero size
+    /// yields 0.
+    /// </summary>
+    public double Progress => FileSize > 0 ? (double)BufferUsed / FileSize * 100.0 : 0;
 }
 
 /// <summary>
