@@ -71,6 +71,8 @@ public sealed partial class TransfersPage : Page
     protected override async void OnNavigatedTo(NavigationEventArgs e)
     {
         base.OnNavigatedTo(e);
+        // The view model is shared; a page left earlier detached it on unload.
+        ViewModel.Attach();
         ViewModel.ResolveInitialTab();
         RefreshSubtitleToolbar();
         // The timer is started before the load is awaited, so background refresh ticks can run

@@ -249,6 +249,16 @@ public partial class TransfersViewModel : ObservableObject
     public void Detach() => _appState.PropertyChanged -= OnAppStateChanged;
 
     /// <summary>
+    /// A page is shown again: follow the shared state once more (this view model outlives the pages
+    /// that detach it).
+    /// </summary>
+    public void Attach()
+    {
+        _appState.PropertyChanged -= OnAppStateChanged;
+        _appState.PropertyChanged += OnAppStateChanged;
+    }
+
+    /// <summary>
     /// Puts a fresh poll's rows into a bound list: rows with a kept key take the new values in place
     /// (so selection and bindings stay), the others are added or removed, in the poll's order.
     /// </summary>
