@@ -2,7 +2,6 @@ using System.Text.Json;
 using FenleNo.Core;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
-using FenleNo.Core.ViewModels;
 using FenleNo.Media;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Input;

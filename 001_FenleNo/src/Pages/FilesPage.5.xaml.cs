@@ -2,11 +2,8 @@ using System;
 using FenleNo;
 using FenleNo.Components;
 using FenleNo.Dialogs;
-using FenleNo.Models;
-using FenleNo.Core.Enums;
 using FenleNo.Core.Services;
 using FenleNo.Core.Models;
-using FenleNo.Core.Requests;
 using Grpc.Core;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
@@ -17,7 +14,6 @@ using System.ComponentModel;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using WinRT.Interop;
-using static FenleNo.NativeMethods;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI;
@@ -42,7 +38,7 @@ using System.IO.Compression;
 
 namespace FenleNo.Pages;
 
-public sealed partial class FilesPage : Page, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class FilesPage : Page
 {
 
     /// <summary>
@@ -73,6 +69,7 @@ public sealed partial class FilesPage : Page, global::Microsoft.UI.Xaml.Markup.I
         return new UnlockOutcome(prompt.folder.Path, false);
     }
 
+#if false // x:Bind output (GetBindingConnector, XamlBindingSetters, FilesPage_obj3/obj9_Bindings) for a FilesPage.xaml that does not exist: FilesPage.4.xaml.cs builds the tree in code
     /// <summary>
     /// Called by the XAML runtime once per element that carries x:Bind expressions; the connection
     /// id picks which bindings object serves that element, and any id not listed gets null.
@@ -774,4 +771,5 @@ private partial class FilesPage_obj9_Bindings : global::Microsoft.UI.Xaml.IDataT
         }
     }
 }
+#endif
 }

@@ -1,11 +1,7 @@
 using FenleNo.Components;
 using FenleNo.Core.Models;
-using FenleNo.Helpers;
-using FenleNo.PlatformGuard;
-using FenleNo.Services;
 using FenleNo.ViewModels;
 using Microsoft.UI.Input;
-using Microsoft.UI.Input.Experimental;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;

@@ -27,9 +27,11 @@ namespace FenleNo.Pages
         private bool _proStatusRequested; // kick a store-status fetch while the Pro status is unknown, once
 
         // Subtitle extensions whose presence counts toward the "has subtitles" band.
+#if false // duplicate: SubtitleExtensions stands in FilesPage.5.xaml.cs (FileItem.Extension carries no leading dot)
         private static readonly HashSet<string> SubtitleExtensions =
             new(StringComparer.OrdinalIgnoreCase)
             { ".srt", ".ass", ".ssa", ".vtt", ".sub", ".idx" };
+#endif
 
         // AI subtitles apply to folders and video files.
         private static bool CanGenerateAiSubtitles(FileItem file) =>
@@ -46,9 +48,9 @@ namespace FenleNo.Pages
                 _proStatusRequested = true;
                 var grpc = App.Services.GetRequiredService<GrpcClientService>();
                 _ = Task.Run(async () => await gate.RefreshAsync(grpc));
-                // Status unknown at dispatch time: allow the batch.
             }
-            return true;
+            // Status unknown at dispatch time: only a known Pro account passes.
+            return false;
         }
 
         private async Task GenerateAiSubtitlesAsync(IReadOnlyList<FileItem> targets)

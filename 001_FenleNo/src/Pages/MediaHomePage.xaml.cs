@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using FenleNo.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
