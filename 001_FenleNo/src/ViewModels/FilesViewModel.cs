@@ -365,6 +365,7 @@ public partial class FilesViewModel : ObservableObject
         FilteredFiles.Clear();
         foreach (var file in sorted)
             FilteredFiles.Add(file);
+        RefreshGalleryPage();
         OnPropertyChanged(nameof(IsEmpty));
         OnPropertyChanged(nameof(SummaryText));
     }
