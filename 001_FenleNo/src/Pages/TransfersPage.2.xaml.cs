@@ -119,21 +119,21 @@ public sealed partial class TransfersPage : Page
         var connectionText = new TextBlock();
         BindToTask(connectionText, TextBlock.TextProperty, task, nameof(DownloadTask.ConnectionLabel));
 
-        // Runs let size, buffer and speed sit in one TextBlock while each is still bound and
-        // updated on its own.
-        var fileSizeRun = new Run();
-        BindToTask(fileSizeRun, Run.TextProperty, task, nameof(DownloadTask.FileSizeFormatted));
+        // Size, buffer and speed sit in one line while each is still bound and updated on its own
+        // (Run.Text is no dependency property in WinUI, so each is a TextBlock of its own).
+        var fileSizeRun = new TextBlock();
+        BindToTask(fileSizeRun, TextBlock.TextProperty, task, nameof(DownloadTask.FileSizeFormatted));
 
-        var bufferRun = new Run();
-        BindToTask(bufferRun, Run.TextProperty, task, nameof(DownloadTask.BufferLabel));
+        var bufferRun = new TextBlock();
+        BindToTask(bufferRun, TextBlock.TextProperty, task, nameof(DownloadTask.BufferLabel));
 
-        var speedRun = new Run();
-        BindToTask(speedRun, Run.TextProperty, task, nameof(DownloadTask.SpeedFormatted));
+        var speedRun = new TextBlock();
+        BindToTask(speedRun, TextBlock.TextProperty, task, nameof(DownloadTask.SpeedFormatted));
 
-        var statsText = new TextBlock();
-        statsText.Inlines.Add(fileSizeRun);
-        statsText.Inlines.Add(bufferRun);
-        statsText.Inlines.Add(speedRun);
+        var statsText = new StackPanel { Orientation = Orientation.Horizontal };
+        statsText.Children.Add(fileSizeRun);
+        statsText.Children.Add(bufferRun);
+        statsText.Children.Add(speedRun);
 
         var layout = new StackPanel
         {

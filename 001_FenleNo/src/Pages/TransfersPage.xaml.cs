@@ -2,8 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using FenleNo.Core.Media.Live;
 using FenleNo.Core.Models;
-using FenleNo.Features.Media.Presentation.ViewModels;
-using FenleNo.Features.Media.Presentation.Services.Windows;
 using FenleNo.Core.Services;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
@@ -90,8 +88,15 @@ public sealed partial class TransfersPage : Page
     private void SubtitleClearFinished_Click(object sender, RoutedEventArgs e) => ViewModel.Subtitles.ClearFinished();
     private async void SubtitleSettings_Click(object sender, RoutedEventArgs e)
     {
-        var dialog = new SubtitleGenerationSettingsDialog { XamlRoot = XamlRoot };
-        await dialog.ShowAsync();
+        var dialog = new FenleNo.Dialogs.AiSubtitleWizardDialog(
+            Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LiveTranslationSettings>(App.Services),
+            [], FenleNo.Dialogs.AiWizardMode.QueueEdit) { XamlRoot = XamlRoot };
+        // Saved only on Apply; the active jobs then restart with the new settings.
+        if (await dialog.ShowAsync() == ContentDialogResult.Primary)
+        {
+            dialog.Persist();
+            ViewModel.Subtitles.RestartActive();
+        }
         // The toolbar is redrawn once the dialog closes, so it reflects any setting the dialog
         // changed.
         RefreshSubtitleToolbar();
