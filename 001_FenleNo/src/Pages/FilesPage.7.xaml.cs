@@ -11,13 +11,13 @@ public sealed partial class FilesPage : Page
      IReadOnlyList<FenleNo.Core.Models.FileItem> files)
     {
         if (files.Count == 0) return;
-        // The items being moved or copied are excluded from the picker, and an empty current path
+        // The items being moved or copied are the picker's sources, and an empty current path
         // opens the picker at the root "/".
         var dlg = new FolderPickerDialog(Content.XamlRoot,
      Loc.T("FileBrowser_MoveCopyTo"),
      initialPath: ViewModel.CurrentPath.Length == 0 ? "/" : ViewModel.CurrentPath,
-        mode: FolderPickerMode.PersonalFileOnly,
-     excludePaths: [.. files.Select(f => f.Path)]);
+        mode: FolderPickerMode.Cloud,
+     sourcePaths: files.Select(f => f.Path).ToList(), showDualButtons: true);
         await dlg.ShowAsync();
         if (string.IsNullOrEmpty(dlg.Result)) return;
         // Any picker action other than Move or Copy ends the operation without transferring
@@ -25,7 +25,7 @@ public sealed partial class FilesPage : Page
         if (dlg.Action != FolderPickerAction.Move && dlg.Action != FolderPickerAction.Copy) return;
 
         var move = dlg.Action == FolderPickerAction.Move;
-        ConflictOperation op = move ? ConflictOperation.Move : ConflictOperation.Copy;
+        ConflictOperation op = move ? ConflictOperation.Moved : ConflictOperation.Copied;
         // Optimistically attempt with default policy; on conflict, show richer dialog.
         var (_, _, conflict) = await ViewModel.TransferAsync(files, dlg.Result, move);
 

@@ -1,0 +1,25 @@
+using FenleNo.Core.Models;
+
+namespace FenleNo.ViewModels;
+
+public partial class FilesViewModel
+{
+    /// <summary>
+    /// Moves or copies files into a folder; a name collision comes back as Conflict (not an error)
+    /// so the page can ask for a policy and call again with it. The folder is reloaded after a
+    /// transfer that went through.
+    /// </summary>
+    public async Task<(bool Success, string? Error, bool Conflict)> TransferAsync(
+        IReadOnlyList<FileItem> files, string destFolder, bool move,
+        int? policyOverride = null, bool recursive = true)
+    {
+        var paths = files.Select(f => f.Path).ToList();
+        var (success, error, conflict) = move
+            ? await _grpc.MoveFileAsync(paths, destFolder, policyOverride, recursive)
+            : await _grpc.CopyFileAsync(paths, destFolder, policyOverride, recursive);
+        if (conflict) return (false, error, true);
+        if (success) await LoadCurrentFolderAsync();
+        else SetError(error);
+        return (success, success ? null : error, false);
+    }
+}
