@@ -389,7 +389,7 @@ public sealed partial class FilesPage : Page
         }
 
         // A null result means the prompt itself could not run; the column stays put.
-        if (await PromptUnlockAsync(folder) is not { } unlock)
+        if (await PromptUnlockEncryptedFolderAsync(folder) is not { } unlock)
         {
             return null;
         }
@@ -739,7 +739,7 @@ public sealed partial class FilesPage : Page
         }
 
         args.Handled = true;
-        NewFolder_Click(this, new RoutedEventArgs());
+        OnNewFolder(this, new RoutedEventArgs());
     }
 
     private void DeselectAll_Invoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs args)

@@ -253,7 +253,7 @@ public sealed partial class FilesPage : Page
         // resolved path, refreshing first when the unlock changed the folder.
         if (ViewModel.ShouldPromptUnlock(file))
         {
-            var result = await PromptUnlockAsync(file);
+            var result = await PromptUnlockEncryptedFolderAsync(file);
             if (result is not { } unlock) return;
             // Unlocked means the folder changed, so the listing is reloaded before navigation.
             // Otherwise the path is navigated to directly.
@@ -265,6 +265,7 @@ public sealed partial class FilesPage : Page
         await ViewModel.NavigateToFolderAsync(file);
     }
 
+#if false // duplicate: the unlock prompt stands in FilesPage.7.xaml.cs (PromptUnlockEncryptedFolderAsync: UnlockEncryptedFolderDialog)
     /// <summary>
     /// Shows the folder password prompt. Returns null if cancelled. On a failed access
     /// check it shows the error and lets the user retry. `Path` is the folder to
@@ -335,6 +336,7 @@ public sealed partial class FilesPage : Page
             if (retry != ContentDialogResult.Primary) return null;
         }
     }
+#endif
 
     /// <summary>Rename via the host folder's editable name field, committed on Enter/Tab/focus-loss
     /// (no modal dialog).</summary>

@@ -83,6 +83,10 @@ public sealed partial class FilesPage : Page
         };
     }
 
+    /// <summary>"Try without password": the folder is opened as it stands, not unlocked.</summary>
+    private static UnlockOutcome? TryOpenAsPlainFolder(FenleNo.Core.Models.FileItem folder) =>
+        new UnlockOutcome(folder.Path, Unlocked: false);
+
     private async void OnOfflineDownload(object sender, RoutedEventArgs e)
     {
         var dlg = new OfflineDownloadDialog(Content.XamlRoot, ViewModel.CurrentPath);

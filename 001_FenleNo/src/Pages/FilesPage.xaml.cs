@@ -58,12 +58,16 @@ namespace FenleNo.Pages
             if (!MayGenerateAiSubtitles()) { await ShowProRequiredAsync(); return; }
             try
             {
-                var grpc = App.Services.GetRequiredService<GrpcClientService>();
-                try { await LiveAsrRuntime.EnsureReadyAsync(grpc); } catch { }
-                var videos = await CollectVideosAsync(targets, AppState.GetAiSubtitlesRecursive());
+                // The batch wizard readies the speech model and holds the batch's choices
+                // (subfolders, skip videos with subtitles, low priority).
+                var wizard = new AiSubtitleWizardDialog(App.Services.GetRequiredService<LiveTranslationSettings>(),
+                    [], AiWizardMode.Batch) { XamlRoot = Content.XamlRoot };
+                if (await wizard.ShowAsync() != ContentDialogResult.Primary) return;
+                wizard.Persist();
+                var videos = await CollectVideosAsync(targets, wizard.Recursive);
                 if (videos.Count == 0) return;
                 var mgr = App.Services.GetRequiredService<SubtitleGenerationManager>();
-                await mgr.EnqueueAsync(videos);
+                mgr.Enqueue(videos, wizard.SkipWithSubtitles, wizard.LowPriority);
                 await ShowMessageAsync("AI Subtitles", videos.Count == 1
                     ? $"Started generating subtitles for \"{videos[0].Name}\"."
                     : $"Started generating subtitles for {videos.Count} videos. See its dashboard.");
@@ -417,6 +421,7 @@ namespace FenleNo.Pages
         private void AddCloudStorage_Click(object sender, RoutedEventArgs e) =>
             App.Services.GetRequiredService<AppState>().NavigateTo("Clouds");
 
+#if false // duplicates: the new-folder and new-encrypted-folder handlers stand in FilesPage.7.xaml.cs (OnNewFolder, OnCreateEncryptedFolder: NewFolderDialog, CreateEncryptedFolderDialog)
         private async void NewFolder_Click(object sender, RoutedEventArgs e)
         {
             string? name = await NameDialog.ShowAsync(Content.XamlRoot, Lang.NewFolder,
@@ -438,6 +443,7 @@ namespace FenleNo.Pages
                 XamlRoot = Content.XamlRoot,
             }.ShowAsync();
         }
+#endif
 
         private async void UploadFiles_Click(object sender, RoutedEventArgs e)
         {

@@ -22,4 +22,17 @@ public partial class FilesViewModel
         else SetError(error);
         return (success, success ? null : error, false);
     }
+
+    /// <summary>Creates an encrypted folder in the current folder and relists it; a refusal shows as the error.</summary>
+    public async Task<bool> CreateEncryptedFolderAsync(string name, string password, string hint, bool rememberPassword)
+    {
+        var (ok, error) = await _grpc.CreateEncryptedFolderAsync(CurrentPath, name, password, hint, rememberPassword);
+        if (!ok)
+        {
+            SetError(error);
+            return false;
+        }
+        await LoadCurrentFolderAsync();
+        return true;
+    }
 }
