@@ -149,7 +149,7 @@ public sealed partial class FilesPage : Page
 
     private async void MoveCopySelection_Click(object sender, RoutedEventArgs e)
     {
-        await MoveCopyAsync([.. ViewModel.SelectedFiles]);
+        await ResolveTransferConflictAsync([.. ViewModel.SelectedFiles]);
     }
 
     private async void RenameSelection_Click(object sender, RoutedEventArgs e)

@@ -2,6 +2,7 @@ using System.Text.Json;
 using FenleNo.Core;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
+using FenleNo.Dialogs;
 using FenleNo.Media;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Input;
@@ -147,7 +148,7 @@ public sealed partial class FilesPage : Page
         // deleted, but can still be moved or copied.
         if (!file.IsRootLevelItem)
             items.Add(MenuItem("FileBrowser_MoveCopyTo", "\uE8DE",
-                               () => _ = MoveCopyAsync(BatchOrSelf(file))));
+                               () => _ = ResolveTransferConflictAsync(BatchOrSelf(file))));
 
         items.Add(new MenuFlyoutSeparator());
         // Cloud roots aren't real folders — the "delete" affordances mean "disconnect".
@@ -386,6 +387,7 @@ public sealed partial class FilesPage : Page
         }
     }
 
+#if false // duplicate: moving and copying stand in FilesPage.7.xaml.cs (ResolveTransferConflictAsync: the cloud FolderPickerDialog, conflict policy)
     private async Task MoveCopyAsync(IReadOnlyList<FileItem> files)
     {
         var picker = new FolderPicker();
@@ -407,6 +409,7 @@ public sealed partial class FilesPage : Page
         ViewModel.SetSuccess(ok > 0 ? Loc.T("Toast_Done") : Loc.T("Toast_MoveCopyFailed"));
         await ViewModel.LoadCurrentFolderAsync();
     }
+#endif
 
     private async Task DownloadAsync(IReadOnlyList<FileItem> files)
     {
@@ -423,9 +426,8 @@ public sealed partial class FilesPage : Page
         if (destination is null)
         {
             var picker = new FolderPicker();
-            ThemeService.ApplyTo(picker);
             picker.SuggestedStartLocation = PickerLocationId.Downloads;
-            WindowHelper.InitWithWindow(picker);
+            WinRT.Interop.InitializeWithWindow.Initialize(picker, WindowHandle);
             var folder = await picker.PickSingleFolderAsync();
             // Cancelling the picker ends the download before any item is enqueued.
             if (folder is null) return;
@@ -441,43 +443,18 @@ public sealed partial class FilesPage : Page
             }
         }
 
-        var uploadsService = App.Services.GetRequiredService<UploadQueueService>();
-        var grpc = App.Services.GetRequiredService<GrpcClientService>();
+        var downloads = App.Services.GetRequiredService<DownloadQueueService>();
 
         int enqueued = 0, failed = 0;
         var firstError = new List<string>();
         foreach (var file in files)
         {
-            if (file.IsDirectory)
-            {
-                // Enumerate descendant files and enqueue each, flattening the subtree
-                // into the destination. Directories themselves are skipped.
-                try
-                {
-                    // Files found under the folder count one each toward enqueued, so a single
-                    // folder can raise the toast count by many.
-                    foreach (var entry in grpc.EnumerateFolder(file.Path))
-                    {
-                        // Entries with a nonzero ErrorCode are skipped without counting as
-                        // failures. Only an exception from the enumeration counts, and it counts
-                        // once per folder, however many files were already enqueued.
-                        if (entry.ErrorCode != 0) continue; // mid-stream error marker, not a file
-                        await uploadsService.EnqueueDownloadFileAsync(entry.FileSize, destination);
-                        enqueued++;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    App.DebugLog($"DownloadAsync: {file.Path} enumeration failed (ignored): {ex.Message}");
-                    failed++;
-                    if (firstError.Count == 0) firstError.Add(ex.Message);
-                }
-                continue;
-            }
             try
             {
-                await uploadsService.EnqueueDownloadAsync(file.Path, file.FileSize, destination);
-                enqueued++;
+                // The queue lists a folder as not supported (no RPC lists a subtree to flatten).
+                await downloads.EnqueueAsync(file, destination);
+                if (file.IsDirectory) failed++;
+                else enqueued++;
             }
             catch (Exception ex)
             {
@@ -562,34 +539,13 @@ public sealed partial class FilesPage : Page
     }
 
     /// <summary>
-    /// Measure TCP throughput to this file's upstream and to each currently-connected
-    /// media client, shown in a dialog.
+    /// Measure TCP throughput to this file's upstream, shown in a dialog.
     /// </summary>
     private async Task ShowSpeedTestAsync(FileItem file)
     {
-        var grpc = App.Services.GetRequiredService<GrpcClientService>();
-        var info = await grpc.GetDownloadUrlInfoAsync(file.Path);
-        // Empty URLs become null so the dialog and the no-target check treat "missing" and "empty"
-        // alike. info may be null here.
-        var sendUrl = string.IsNullOrEmpty(info?.TcpSpeedtestUrl) ? null : info!.TcpSpeedtestUrl;
-        var receiveUrl = string.IsNullOrEmpty(info?.TcpSpeedtestReceiveUrl) ? null : info!.TcpSpeedtestReceiveUrl;
-        ServedClient[] clientList;
-        try
-        {
-            clientList = await grpc.GetServedClientsAsync();
-        }
-        catch (TaskCanceledException)
-        {
-            clientList = Array.Empty<ServedClient>();
-        }
-        // The dialog opens when at least one target exists, whether a send URL, a receive URL or a
-        // served client.
-        if (sendUrl is null && receiveUrl is null && clientList.Length == 0)
-        {
-            ViewModel.SetError(Loc.T("FileDetails_Throughput_NoTargets"));
-            return;
-        }
-        var dlg = new SpeedTestDialog(file.Name, sendUrl, receiveUrl, clientList) { XamlRoot = XamlRoot };
+        // The dialog finds the file's upstream and runs the measurement itself.
+        var dlg = new SpeedTestDialog(XamlRoot, App.Services.GetRequiredService<GrpcClientService>(),
+            App.Services.GetRequiredService<BackendService>(), file);
         _ = await dlg.ShowAsync();
     }
 
@@ -601,7 +557,7 @@ public sealed partial class FilesPage : Page
     private async void Inspector_OpenRequested(object? sender, FileItem file) => await OpenAsync(file);
     private async void Inspector_RenameRequested(object? sender, FileItem file) => await RenameAsync(file);
     private async void Inspector_OpenAsFolderRequested(object? sender, FileItem file) => await OpenArchiveAsFolderAsync(file);
-    private async void Inspector_MoveCopyRequested(object? sender, IReadOnlyList<FileItem> files) => await MoveCopyAsync(files);
+    private async void Inspector_MoveCopyRequested(object? sender, IReadOnlyList<FileItem> files) => await ResolveTransferConflictAsync(files);
     private async void Inspector_DeleteRequested(object? sender, IReadOnlyList<FileItem> files) => await DeleteAsync(files, preferPermanent: false);
     private async void Inspector_NavigateToPathRequested(object? sender, string path) => await ViewModel.NavigateToPathAsync(path);
     private async void Inspector_FolderChanged(object? sender, EventArgs e) => await ViewModel.AfterUnlockAsync(ViewModel.CurrentPath);
