@@ -13,6 +13,7 @@ using Windows.UI.Core;
 using FenleNo.Components;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
+using FenleNo.Dialogs;
 using FenleNo.ViewModels;
 using GalleryImageSize = FenleNo.ViewModels.GalleryImageSize;
 using Loc = FenleNo.Core.Services.Loc;
@@ -160,12 +161,12 @@ public sealed partial class FilesPage : Page
             return;
         }
 
-        await RenameAsync(ViewModel.SelectedFiles[0]);
+        await RenameFileAsync(ViewModel.SelectedFiles[0]);
     }
 
     private async void DeleteSelection_Click(object sender, RoutedEventArgs e)
     {
-        await DeleteAsync([.. ViewModel.SelectedFiles]);
+        await DeleteAsync([.. ViewModel.SelectedFiles], preferPermanent: false);
     }
 
     private void ListMode_Checked(object sender, RoutedEventArgs e) => SwitchViewMode(FileViewMode.List);
@@ -219,7 +220,7 @@ public sealed partial class FilesPage : Page
         }
 
         _galleryRemeasureQueued = true;
-        DispatcherQueue?.TryEnqueue(DispatcherQueuePriority.Low, () =>
+        DispatcherQueue?.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, () =>
         {
             // Cleared before measuring so a thumbnail opening during or after this pass can queue
             // the next one.
@@ -764,7 +765,7 @@ public sealed partial class FilesPage : Page
         }
 
         args.Handled = true;
-        RenameAsync(target);
+        _ = RenameFileAsync(target);
     }
 
     private void Delete_Invoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs args)
@@ -780,7 +781,7 @@ public sealed partial class FilesPage : Page
         }
 
         args.Handled = true;
-        DeleteAsync([.. ViewModel.SelectedFiles]);
+        _ = DeleteAsync([.. ViewModel.SelectedFiles], preferPermanent: false);
     }
 
     private void DeletePermanent_Invoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs args)
@@ -796,7 +797,7 @@ public sealed partial class FilesPage : Page
         }
 
         args.Handled = true;
-        DeleteAsync([.. ViewModel.SelectedFiles], permanent: true);
+        _ = DeleteAsync([.. ViewModel.SelectedFiles], preferPermanent: true);
     }
 
     private void Escape_Invoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs args)

@@ -143,7 +143,7 @@ public sealed partial class FilesPage : Page
 
         items.Add(new MenuFlyoutSeparator());
         if (!file.ReadOnly)
-            items.Add(MenuItem("FileBrowser_Rename", "\uE8AC", () => _ = RenameAsync(file)));
+            items.Add(MenuItem("FileBrowser_Rename", "\uE8AC", () => _ = RenameFileAsync(file)));
         // Root-level items can be neither moved nor deleted. A read-only item cannot be renamed or
         // deleted, but can still be moved or copied.
         if (!file.IsRootLevelItem)
@@ -339,6 +339,7 @@ public sealed partial class FilesPage : Page
     }
 #endif
 
+#if false // duplicate: renaming stands in FilesPage.7.xaml.cs (RenameFileAsync: RenameDialog)
     /// <summary>Rename via the host folder's editable name field, committed on Enter/Tab/focus-loss
     /// (no modal dialog).</summary>
     private async Task RenameAsync(FileItem file)
@@ -346,6 +347,7 @@ public sealed partial class FilesPage : Page
         var ok = await ViewModel.RenameItemAsync(file);
         ViewModel.SetSuccess(Loc.T(ok ? "Toast_Renamed" : "Toast_RenameFailed"));
     }
+#endif
 
     private async Task DeleteAsync(IReadOnlyList<FileItem> files, bool preferPermanent)
     {
@@ -555,7 +557,7 @@ public sealed partial class FilesPage : Page
 
     private void Inspector_CloseRequested(object? sender, EventArgs e) => ViewModel.ShowInspector = false;
     private async void Inspector_OpenRequested(object? sender, FileItem file) => await OpenAsync(file);
-    private async void Inspector_RenameRequested(object? sender, FileItem file) => await RenameAsync(file);
+    private async void Inspector_RenameRequested(object? sender, FileItem file) => await RenameFileAsync(file);
     private async void Inspector_OpenAsFolderRequested(object? sender, FileItem file) => await OpenArchiveAsFolderAsync(file);
     private async void Inspector_MoveCopyRequested(object? sender, IReadOnlyList<FileItem> files) => await ResolveTransferConflictAsync(files);
     private async void Inspector_DeleteRequested(object? sender, IReadOnlyList<FileItem> files) => await DeleteAsync(files, preferPermanent: false);
@@ -658,8 +660,8 @@ public sealed partial class FilesPage : Page
         if (key >= VirtualKey.A && key <= VirtualKey.Z) return (char)('a' + (key - VirtualKey.A));
         if (key >= VirtualKey.Number0 && key <= VirtualKey.Number9) return (char)('0' + (key - VirtualKey.Number0));
         if (key >= VirtualKey.NumberPad0 && key <= VirtualKey.NumberPad9) return (char)('0' + (key - VirtualKey.NumberPad0));
-        if (key == VirtualKey.OemPeriod) return '.';
-        if (key == VirtualKey.OemMinus) return '-';
+        if (key == (VirtualKey)0xBE) return '.'; // VK_OEM_PERIOD
+        if (key == (VirtualKey)0xBD) return '-'; // VK_OEM_MINUS
         return null;
     }
 }

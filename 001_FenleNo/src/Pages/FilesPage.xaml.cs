@@ -145,7 +145,7 @@ namespace FenleNo.Pages
                 Title = UiText.Pro.UpgradeTitle,
                 Content = UiText.Pro.UpgradeBody,
                 PrimaryButtonText = UiText.Pro.UpgradeButton,
-                CloseButtonText = Lang.Dismiss,
+                CloseButtonText = Loc.T("Common_Close"),
                 DefaultButton = ContentDialogButton.Primary,
                 XamlRoot = xamlRoot,
             };
@@ -162,7 +162,7 @@ namespace FenleNo.Pages
             {
                 Title = title,
                 Content = message,
-                CloseButtonText = Lang.Dismiss,
+                CloseButtonText = Loc.T("Common_Close"),
                 DefaultButton = ContentDialogButton.Close,
                 XamlRoot = root,
             };
@@ -439,7 +439,7 @@ namespace FenleNo.Pages
             {
                 Title = "Could not create encrypted folder",
                 Content = "The encryption key could not be validated against the remote. No folder was created.",
-                CloseButtonText = Lang.Dismiss, DefaultButton = ContentDialogButton.Close,
+                CloseButtonText = Loc.T("Common_Close"), DefaultButton = ContentDialogButton.Close,
                 XamlRoot = Content.XamlRoot,
             }.ShowAsync();
         }

@@ -35,4 +35,18 @@ public partial class FilesViewModel
         await LoadCurrentFolderAsync();
         return true;
     }
+
+    /// <summary>The selection when the row acted on is part of it (a batch), else just that row.</summary>
+    public IReadOnlyList<FileItem> BatchTargets(FileItem file) =>
+        SelectedFiles.Contains(file) ? SelectedFiles.ToList() : [file];
+
+    public bool CanSelectAll => FilteredFiles.Count > 0;
+
+    /// <summary>Re-reads the texts that follow the UI language.</summary>
+    public void RefreshLocalizedText()
+    {
+        OnPropertyChanged(nameof(SummaryText));
+        OnPropertyChanged(nameof(SelectionCountText));
+        OnPropertyChanged(nameof(GalleryPageLabel));
+    }
 }
