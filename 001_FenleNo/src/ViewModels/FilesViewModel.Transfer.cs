@@ -1,4 +1,6 @@
 using FenleNo.Core.Models;
+using FenleNo.Core.Services;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace FenleNo.ViewModels;
 
@@ -48,5 +50,23 @@ public partial class FilesViewModel
         OnPropertyChanged(nameof(SummaryText));
         OnPropertyChanged(nameof(SelectionCountText));
         OnPropertyChanged(nameof(GalleryPageLabel));
+    }
+
+    /// <summary>Queues local files and folders for upload into the current folder.</summary>
+    public async Task EnqueueUploadAsync(IEnumerable<string> localPaths)
+    {
+        var uploads = App.Services.GetRequiredService<UploadQueueService>();
+        foreach (var path in localPaths)
+        {
+            if (Directory.Exists(path)) await uploads.EnqueueFolderAsync(path, CurrentPath);
+            else await uploads.EnqueueFileAsync(path, CurrentPath);
+        }
+    }
+
+    /// <summary>Hands the links to the engine's offline download into the current folder (one link a line).</summary>
+    public async Task AddOfflineDownloadsAsync(IReadOnlyList<string> urls)
+    {
+        var (ok, error) = await _grpc.AddOfflineFileAsync(CurrentPath, string.Join("\n", urls));
+        if (!ok) SetError(error);
     }
 }
