@@ -119,8 +119,8 @@ public sealed partial class TransfersPage : Page
         var connectionText = new TextBlock();
         BindToTask(connectionText, TextBlock.TextProperty, task, nameof(DownloadTask.ConnectionLabel));
 
-        // Size, buffer and speed sit in one line while each is still bound and updated on its own
-        // (Run.Text is no dependency property in WinUI, so each is a TextBlock of its own).
+        // Size, buffer and speed sit in one line while each is still bound and updated on its
+        // own (a Run's Text is no dependency property in WinUI 3, so it can't be bound).
         var fileSizeRun = new TextBlock();
         BindToTask(fileSizeRun, TextBlock.TextProperty, task, nameof(DownloadTask.FileSizeFormatted));
 
@@ -130,10 +130,11 @@ public sealed partial class TransfersPage : Page
         var speedRun = new TextBlock();
         BindToTask(speedRun, TextBlock.TextProperty, task, nameof(DownloadTask.SpeedFormatted));
 
-        var statsText = new StackPanel { Orientation = Orientation.Horizontal };
-        statsText.Children.Add(fileSizeRun);
-        statsText.Children.Add(bufferRun);
-        statsText.Children.Add(speedRun);
+        var statsText = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            Children = { fileSizeRun, bufferRun, speedRun },
+        };
 
         var layout = new StackPanel
         {

@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using FenleNo.Core.Media.Live;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
+using FenleNo.Dialogs;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -36,6 +38,20 @@ public sealed partial class TransfersPage : Page
             SyncList(CopyList, ViewModel.CopyTasks.Where(t => ViewModel.SelectedCopyTaskKeys.Contains(t.Key)));
         }
         finally { _syncingSelection = false; }
+    }
+
+    /// <summary>Selects exactly the given items in a multi-select list.</summary>
+    private static void SyncList<T>(ListViewBase list, IEnumerable<T> selected)
+    {
+        var keep = selected.Cast<object>().ToHashSet();
+        for (int i = list.SelectedItems.Count - 1; i >= 0; i--)
+        {
+            if (!keep.Contains(list.SelectedItems[i])) list.SelectedItems.RemoveAt(i);
+        }
+        foreach (var item in keep)
+        {
+            if (!list.SelectedItems.Contains(item)) list.SelectedItems.Add(item);
+        }
     }
 
     /// <summary>
@@ -88,10 +104,10 @@ public sealed partial class TransfersPage : Page
     private void SubtitleClearFinished_Click(object sender, RoutedEventArgs e) => ViewModel.Subtitles.ClearFinished();
     private async void SubtitleSettings_Click(object sender, RoutedEventArgs e)
     {
-        var dialog = new FenleNo.Dialogs.AiSubtitleWizardDialog(
-            Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LiveTranslationSettings>(App.Services),
-            [], FenleNo.Dialogs.AiWizardMode.QueueEdit) { XamlRoot = XamlRoot };
-        // Saved only on Apply; the active jobs then restart with the new settings.
+        // The queue's settings are the AI wizard's, opened to edit them; the active jobs restart
+        // with what it saved.
+        var dialog = new AiSubtitleWizardDialog(App.Services.GetRequiredService<LiveTranslationSettings>(),
+            Array.Empty<(long, string)>(), AiWizardMode.QueueEdit) { XamlRoot = XamlRoot };
         if (await dialog.ShowAsync() == ContentDialogResult.Primary)
         {
             dialog.Persist();
@@ -215,6 +231,9 @@ public sealed partial class TransfersPage : Page
         };
         // This overrides the dialog's width resource for this instance only, capping it at 430.
         dialog.Resources["ContentDialogMaxWidth"] = 430.0;
-        return await dialog.ShowAsync() == ContentDialogResult.Primary;
+        // Polls leave the rows alone while the user decides.
+        ViewModel.SuppressAutoRefresh = true;
+        try { return await dialog.ShowAsync() == ContentDialogResult.Primary; }
+        finally { ViewModel.SuppressAutoRefresh = false; }
     }
 }
