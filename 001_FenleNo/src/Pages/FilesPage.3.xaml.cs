@@ -130,7 +130,7 @@ public sealed partial class FilesPage : Page
         {
             // The label and the action are fixed when the menu is built. The click applies the
             // opposite of that state to every batch target.
-            var watched = ProgressSync.ProgressViews.IsWatched(file.Path);
+            var watched = Core.ProgressSync.ProgressViews.IsWatched(file.Path);
             items.Add(MenuItem(watched ? "Progress_MarkUnwatched" : "Progress_MarkWatched",
                                watched ? "\uED1A" : "\uE890",
                                () => SetWatched(BatchOrSelf(file), !watched)));
@@ -224,7 +224,7 @@ public sealed partial class FilesPage : Page
         // files.
         foreach (var file in files)
             if (!file.IsDirectory && (file.IsVideo || file.IsDiscImage))
-                ProgressSync.ProgressStore.SetWatched(file.Path, watched);
+                Core.ProgressSync.ProgressStore.SetWatched(file.Path, watched);
     }
 
     /// <summary>The current selection when the row being acted on is part of it (a batch), else just that row.</summary>
