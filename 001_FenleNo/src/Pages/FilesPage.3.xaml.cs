@@ -2,7 +2,7 @@ using System.Text.Json;
 using FenleNo.Core;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
-using FenleNo.Core.ViewModels;
+using FenleNo.Dialogs;
 using FenleNo.Media;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Input;
@@ -130,7 +130,7 @@ public sealed partial class FilesPage : Page
         {
             // The label and the action are fixed when the menu is built. The click applies the
             // opposite of that state to every batch target.
-            var watched = ProgressSync.ProgressViews.IsWatched(file.Path);
+            var watched = Core.ProgressSync.ProgressViews.IsWatched(file.Path);
             items.Add(MenuItem(watched ? "Progress_MarkUnwatched" : "Progress_MarkWatched",
                                watched ? "\uED1A" : "\uE890",
                                () => SetWatched(BatchOrSelf(file), !watched)));
@@ -143,12 +143,12 @@ public sealed partial class FilesPage : Page
 
         items.Add(new MenuFlyoutSeparator());
         if (!file.ReadOnly)
-            items.Add(MenuItem("FileBrowser_Rename", "\uE8AC", () => _ = RenameAsync(file)));
+            items.Add(MenuItem("FileBrowser_Rename", "\uE8AC", () => _ = RenameFileAsync(file)));
         // Root-level items can be neither moved nor deleted. A read-only item cannot be renamed or
         // deleted, but can still be moved or copied.
         if (!file.IsRootLevelItem)
             items.Add(MenuItem("FileBrowser_MoveCopyTo", "\uE8DE",
-                               () => _ = MoveCopyAsync(BatchOrSelf(file))));
+                               () => _ = ResolveTransferConflictAsync(BatchOrSelf(file))));
 
         items.Add(new MenuFlyoutSeparator());
         // Cloud roots aren't real folders — the "delete" affordances mean "disconnect".
@@ -224,7 +224,7 @@ public sealed partial class FilesPage : Page
         // files.
         foreach (var file in files)
             if (!file.IsDirectory && (file.IsVideo || file.IsDiscImage))
-                ProgressSync.ProgressStore.SetWatched(file.Path, watched);
+                Core.ProgressSync.ProgressStore.SetWatched(file.Path, watched);
     }
 
     /// <summary>The current selection when the row being acted on is part of it (a batch), else just that row.</summary>
@@ -254,7 +254,7 @@ public sealed partial class FilesPage : Page
         // resolved path, refreshing first when the unlock changed the folder.
         if (ViewModel.ShouldPromptUnlock(file))
         {
-            var result = await PromptUnlockAsync(file);
+            var result = await PromptUnlockEncryptedFolderAsync(file);
             if (result is not { } unlock) return;
             // Unlocked means the folder changed, so the listing is reloaded before navigation.
             // Otherwise the path is navigated to directly.
@@ -266,6 +266,7 @@ public sealed partial class FilesPage : Page
         await ViewModel.NavigateToFolderAsync(file);
     }
 
+#if false // duplicate: the unlock prompt stands in FilesPage.7.xaml.cs (PromptUnlockEncryptedFolderAsync: UnlockEncryptedFolderDialog)
     /// <summary>
     /// Shows the folder password prompt. Returns null if cancelled. On a failed access
     /// check it shows the error and lets the user retry. `Path` is the folder to
@@ -336,7 +337,9 @@ public sealed partial class FilesPage : Page
             if (retry != ContentDialogResult.Primary) return null;
         }
     }
+#endif
 
+#if false // duplicate: renaming stands in FilesPage.7.xaml.cs (RenameFileAsync: RenameDialog)
     /// <summary>Rename via the host folder's editable name field, committed on Enter/Tab/focus-loss
     /// (no modal dialog).</summary>
     private async Task RenameAsync(FileItem file)
@@ -344,6 +347,7 @@ public sealed partial class FilesPage : Page
         var ok = await ViewModel.RenameItemAsync(file);
         ViewModel.SetSuccess(Loc.T(ok ? "Toast_Renamed" : "Toast_RenameFailed"));
     }
+#endif
 
     private async Task DeleteAsync(IReadOnlyList<FileItem> files, bool preferPermanent)
     {
@@ -385,6 +389,7 @@ public sealed partial class FilesPage : Page
         }
     }
 
+#if false // duplicate: moving and copying stand in FilesPage.7.xaml.cs (ResolveTransferConflictAsync: the cloud FolderPickerDialog, conflict policy)
     private async Task MoveCopyAsync(IReadOnlyList<FileItem> files)
     {
         var picker = new FolderPicker();
@@ -406,6 +411,7 @@ public sealed partial class FilesPage : Page
         ViewModel.SetSuccess(ok > 0 ? Loc.T("Toast_Done") : Loc.T("Toast_MoveCopyFailed"));
         await ViewModel.LoadCurrentFolderAsync();
     }
+#endif
 
     private async Task DownloadAsync(IReadOnlyList<FileItem> files)
     {
@@ -422,9 +428,8 @@ public sealed partial class FilesPage : Page
         if (destination is null)
         {
             var picker = new FolderPicker();
-            ThemeService.ApplyTo(picker);
             picker.SuggestedStartLocation = PickerLocationId.Downloads;
-            WindowHelper.InitWithWindow(picker);
+            WinRT.Interop.InitializeWithWindow.Initialize(picker, WindowHandle);
             var folder = await picker.PickSingleFolderAsync();
             // Cancelling the picker ends the download before any item is enqueued.
             if (folder is null) return;
@@ -440,43 +445,18 @@ public sealed partial class FilesPage : Page
             }
         }
 
-        var uploadsService = App.Services.GetRequiredService<UploadQueueService>();
-        var grpc = App.Services.GetRequiredService<GrpcClientService>();
+        var downloads = App.Services.GetRequiredService<DownloadQueueService>();
 
         int enqueued = 0, failed = 0;
         var firstError = new List<string>();
         foreach (var file in files)
         {
-            if (file.IsDirectory)
-            {
-                // Enumerate descendant files and enqueue each, flattening the subtree
-                // into the destination. Directories themselves are skipped.
-                try
-                {
-                    // Files found under the folder count one each toward enqueued, so a single
-                    // folder can raise the toast count by many.
-                    foreach (var entry in grpc.EnumerateFolder(file.Path))
-                    {
-                        // Entries with a nonzero ErrorCode are skipped without counting as
-                        // failures. Only an exception from the enumeration counts, and it counts
-                        // once per folder, however many files were already enqueued.
-                        if (entry.ErrorCode != 0) continue; // mid-stream error marker, not a file
-                        await uploadsService.EnqueueDownloadFileAsync(entry.FileSize, destination);
-                        enqueued++;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    App.DebugLog($"DownloadAsync: {file.Path} enumeration failed (ignored): {ex.Message}");
-                    failed++;
-                    if (firstError.Count == 0) firstError.Add(ex.Message);
-                }
-                continue;
-            }
             try
             {
-                await uploadsService.EnqueueDownloadAsync(file.Path, file.FileSize, destination);
-                enqueued++;
+                // The queue lists a folder as not supported (no RPC lists a subtree to flatten).
+                await downloads.EnqueueAsync(file, destination);
+                if (file.IsDirectory) failed++;
+                else enqueued++;
             }
             catch (Exception ex)
             {
@@ -561,34 +541,13 @@ public sealed partial class FilesPage : Page
     }
 
     /// <summary>
-    /// Measure TCP throughput to this file's upstream and to each currently-connected
-    /// media client, shown in a dialog.
+    /// Measure TCP throughput to this file's upstream, shown in a dialog.
     /// </summary>
     private async Task ShowSpeedTestAsync(FileItem file)
     {
-        var grpc = App.Services.GetRequiredService<GrpcClientService>();
-        var info = await grpc.GetDownloadUrlInfoAsync(file.Path);
-        // Empty URLs become null so the dialog and the no-target check treat "missing" and "empty"
-        // alike. info may be null here.
-        var sendUrl = string.IsNullOrEmpty(info?.TcpSpeedtestUrl) ? null : info!.TcpSpeedtestUrl;
-        var receiveUrl = string.IsNullOrEmpty(info?.TcpSpeedtestReceiveUrl) ? null : info!.TcpSpeedtestReceiveUrl;
-        ServedClient[] clientList;
-        try
-        {
-            clientList = await grpc.GetServedClientsAsync();
-        }
-        catch (TaskCanceledException)
-        {
-            clientList = Array.Empty<ServedClient>();
-        }
-        // The dialog opens when at least one target exists, whether a send URL, a receive URL or a
-        // served client.
-        if (sendUrl is null && receiveUrl is null && clientList.Length == 0)
-        {
-            ViewModel.SetError(Loc.T("FileDetails_Throughput_NoTargets"));
-            return;
-        }
-        var dlg = new SpeedTestDialog(file.Name, sendUrl, receiveUrl, clientList) { XamlRoot = XamlRoot };
+        // The dialog finds the file's upstream and runs the measurement itself.
+        var dlg = new SpeedTestDialog(XamlRoot, App.Services.GetRequiredService<GrpcClientService>(),
+            App.Services.GetRequiredService<BackendService>(), file);
         _ = await dlg.ShowAsync();
     }
 
@@ -598,9 +557,9 @@ public sealed partial class FilesPage : Page
 
     private void Inspector_CloseRequested(object? sender, EventArgs e) => ViewModel.ShowInspector = false;
     private async void Inspector_OpenRequested(object? sender, FileItem file) => await OpenAsync(file);
-    private async void Inspector_RenameRequested(object? sender, FileItem file) => await RenameAsync(file);
+    private async void Inspector_RenameRequested(object? sender, FileItem file) => await RenameFileAsync(file);
     private async void Inspector_OpenAsFolderRequested(object? sender, FileItem file) => await OpenArchiveAsFolderAsync(file);
-    private async void Inspector_MoveCopyRequested(object? sender, IReadOnlyList<FileItem> files) => await MoveCopyAsync(files);
+    private async void Inspector_MoveCopyRequested(object? sender, IReadOnlyList<FileItem> files) => await ResolveTransferConflictAsync(files);
     private async void Inspector_DeleteRequested(object? sender, IReadOnlyList<FileItem> files) => await DeleteAsync(files, preferPermanent: false);
     private async void Inspector_NavigateToPathRequested(object? sender, string path) => await ViewModel.NavigateToPathAsync(path);
     private async void Inspector_FolderChanged(object? sender, EventArgs e) => await ViewModel.AfterUnlockAsync(ViewModel.CurrentPath);
@@ -701,8 +660,8 @@ public sealed partial class FilesPage : Page
         if (key >= VirtualKey.A && key <= VirtualKey.Z) return (char)('a' + (key - VirtualKey.A));
         if (key >= VirtualKey.Number0 && key <= VirtualKey.Number9) return (char)('0' + (key - VirtualKey.Number0));
         if (key >= VirtualKey.NumberPad0 && key <= VirtualKey.NumberPad9) return (char)('0' + (key - VirtualKey.NumberPad0));
-        if (key == VirtualKey.OemPeriod) return '.';
-        if (key == VirtualKey.OemMinus) return '-';
+        if (key == (VirtualKey)0xBE) return '.'; // VK_OEM_PERIOD
+        if (key == (VirtualKey)0xBD) return '-'; // VK_OEM_MINUS
         return null;
     }
 }

@@ -27,9 +27,11 @@ namespace FenleNo.Pages
         private bool _proStatusRequested; // kick a store-status fetch while the Pro status is unknown, once
 
         // Subtitle extensions whose presence counts toward the "has subtitles" band.
+#if false // duplicate: SubtitleExtensions stands in FilesPage.5.xaml.cs (FileItem.Extension carries no leading dot)
         private static readonly HashSet<string> SubtitleExtensions =
             new(StringComparer.OrdinalIgnoreCase)
             { ".srt", ".ass", ".ssa", ".vtt", ".sub", ".idx" };
+#endif
 
         // AI subtitles apply to folders and video files.
         private static bool CanGenerateAiSubtitles(FileItem file) =>
@@ -46,9 +48,9 @@ namespace FenleNo.Pages
                 _proStatusRequested = true;
                 var grpc = App.Services.GetRequiredService<GrpcClientService>();
                 _ = Task.Run(async () => await gate.RefreshAsync(grpc));
-                // Status unknown at dispatch time: allow the batch.
             }
-            return true;
+            // Status unknown at dispatch time: only a known Pro account passes.
+            return false;
         }
 
         private async Task GenerateAiSubtitlesAsync(IReadOnlyList<FileItem> targets)
@@ -56,12 +58,16 @@ namespace FenleNo.Pages
             if (!MayGenerateAiSubtitles()) { await ShowProRequiredAsync(); return; }
             try
             {
-                var grpc = App.Services.GetRequiredService<GrpcClientService>();
-                try { await LiveAsrRuntime.EnsureReadyAsync(grpc); } catch { }
-                var videos = await CollectVideosAsync(targets, AppState.GetAiSubtitlesRecursive());
+                // The batch wizard readies the speech model and holds the batch's choices
+                // (subfolders, skip videos with subtitles, low priority).
+                var wizard = new AiSubtitleWizardDialog(App.Services.GetRequiredService<LiveTranslationSettings>(),
+                    [], AiWizardMode.Batch) { XamlRoot = Content.XamlRoot };
+                if (await wizard.ShowAsync() != ContentDialogResult.Primary) return;
+                wizard.Persist();
+                var videos = await CollectVideosAsync(targets, wizard.Recursive);
                 if (videos.Count == 0) return;
                 var mgr = App.Services.GetRequiredService<SubtitleGenerationManager>();
-                await mgr.EnqueueAsync(videos);
+                mgr.Enqueue(videos, wizard.SkipWithSubtitles, wizard.LowPriority);
                 await ShowMessageAsync("AI Subtitles", videos.Count == 1
                     ? $"Started generating subtitles for \"{videos[0].Name}\"."
                     : $"Started generating subtitles for {videos.Count} videos. See its dashboard.");
@@ -139,7 +145,7 @@ namespace FenleNo.Pages
                 Title = UiText.Pro.UpgradeTitle,
                 Content = UiText.Pro.UpgradeBody,
                 PrimaryButtonText = UiText.Pro.UpgradeButton,
-                CloseButtonText = Lang.Dismiss,
+                CloseButtonText = Loc.T("Common_Close"),
                 DefaultButton = ContentDialogButton.Primary,
                 XamlRoot = xamlRoot,
             };
@@ -156,7 +162,7 @@ namespace FenleNo.Pages
             {
                 Title = title,
                 Content = message,
-                CloseButtonText = Lang.Dismiss,
+                CloseButtonText = Loc.T("Common_Close"),
                 DefaultButton = ContentDialogButton.Close,
                 XamlRoot = root,
             };
@@ -415,6 +421,7 @@ namespace FenleNo.Pages
         private void AddCloudStorage_Click(object sender, RoutedEventArgs e) =>
             App.Services.GetRequiredService<AppState>().NavigateTo("Clouds");
 
+#if false // duplicates: the new-folder and new-encrypted-folder handlers stand in FilesPage.7.xaml.cs (OnNewFolder, OnCreateEncryptedFolder: NewFolderDialog, CreateEncryptedFolderDialog)
         private async void NewFolder_Click(object sender, RoutedEventArgs e)
         {
             string? name = await NameDialog.ShowAsync(Content.XamlRoot, Lang.NewFolder,
@@ -432,10 +439,11 @@ namespace FenleNo.Pages
             {
                 Title = "Could not create encrypted folder",
                 Content = "The encryption key could not be validated against the remote. No folder was created.",
-                CloseButtonText = Lang.Dismiss, DefaultButton = ContentDialogButton.Close,
+                CloseButtonText = Loc.T("Common_Close"), DefaultButton = ContentDialogButton.Close,
                 XamlRoot = Content.XamlRoot,
             }.ShowAsync();
         }
+#endif
 
         private async void UploadFiles_Click(object sender, RoutedEventArgs e)
         {
