@@ -611,7 +611,7 @@ namespace FenleNo.FenleNo_XamlTypeInfo
         }
         private object get_422_TabViewItem_TabViewTemplateSettings(object instance)
         {
-            return (global::Microsoft.UI.Xaml.Controls.TabViewTemplateSettings)((global::Microsoft.UI.Xaml.Controls.TabViewItem)instance).TabViewTemplateSettings;
+            return (global::Microsoft.UI.Xaml.Controls.TabViewItemTemplateSettings)((global::Microsoft.UI.Xaml.Controls.TabViewItem)instance).TabViewTemplateSettings;
         }
         private object get_423_SystemStatusPage_ViewModel(object instance)
         {

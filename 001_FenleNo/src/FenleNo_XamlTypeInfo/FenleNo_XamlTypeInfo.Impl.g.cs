@@ -234,7 +234,7 @@ namespace FenleNo.FenleNo_XamlTypeInfo
         }
         private void StaticInitializer_156_MainWindow()
         {
-             global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::MainWindow).TypeHandle); 
+             global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::FenleNo.MainWindow).TypeHandle); 
         }
         private void StaticInitializer_158_ImageStageSurface()
         {

@@ -2,8 +2,10 @@
 
 namespace FenleNo.FenleNo_XamlTypeInfo
 {
+#if false // the same two attributes stand on this partial class in FenleNo_XamlTypeInfo.g.cs, which keeps them
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2607")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+#endif
     internal partial class XamlTypeInfoProvider
     {
         private int LookupTypeIndexByName(string typeName)
