@@ -1,10 +1,11 @@
 #pragma warning disable 1591
 #nullable disable
 // The classes the XAML compiler writes beside its type info (XamlSystemBaseType, XamlUserType, XamlMember and
-// their delegates), under Microsoft.UI.Xaml.Markup, where FenleNo_XamlTypeInfo.g.cs names them. They reach the provider
-// (FenleNo.FenleNo_XamlTypeInfo.XamlTypeInfoProvider, which implements IXamlTypeInfoLookup) through that interface.
+// their delegates). The three classes stand under Microsoft.UI.Xaml.Markup, where FenleNo_XamlTypeInfo.g.cs names them; the
+// delegates stay in the provider's namespace. The classes reach the provider (XamlTypeInfoProvider, which implements
+// IXamlTypeInfoLookup) through that interface.
 
-namespace Microsoft.UI.Xaml.Markup
+namespace FenleNo.FenleNo_XamlTypeInfo
 {
     internal delegate object Activator();
     internal delegate void StaticInitializer();
@@ -20,7 +21,10 @@ namespace Microsoft.UI.Xaml.Markup
         global::Microsoft.UI.Xaml.Markup.IXamlType GetXamlTypeByName(string typeName);
         global::Microsoft.UI.Xaml.Markup.IXamlMember GetMemberByLongName(string longMemberName);
     }
+}
 
+namespace Microsoft.UI.Xaml.Markup
+{
     internal class XamlSystemBaseType : global::Microsoft.UI.Xaml.Markup.IXamlType
     {
         string _fullName;
@@ -59,7 +63,7 @@ namespace Microsoft.UI.Xaml.Markup
 
     internal class XamlUserType : global::Microsoft.UI.Xaml.Markup.XamlSystemBaseType, global::Microsoft.UI.Xaml.Markup.IXamlType
     {
-        global::Microsoft.UI.Xaml.Markup.IXamlTypeInfoLookup _provider;
+        global::FenleNo.FenleNo_XamlTypeInfo.IXamlTypeInfoLookup _provider;
         global::Microsoft.UI.Xaml.Markup.IXamlType _baseType;
         global::Microsoft.UI.Xaml.Markup.IXamlType _boxedType;
         bool _isArray;
@@ -74,7 +78,7 @@ namespace Microsoft.UI.Xaml.Markup
         global::System.Collections.Generic.Dictionary<string, string> _memberNames;
         global::System.Collections.Generic.Dictionary<string, object> _enumValues;
 
-        public XamlUserType(global::Microsoft.UI.Xaml.Markup.IXamlTypeInfoLookup provider, string fullName,
+        public XamlUserType(global::FenleNo.FenleNo_XamlTypeInfo.IXamlTypeInfoLookup provider, string fullName,
             global::System.Type fullType, global::Microsoft.UI.Xaml.Markup.IXamlType baseType)
             : base(fullName, fullType)
         {
@@ -207,12 +211,12 @@ namespace Microsoft.UI.Xaml.Markup
 
         // --- End of Interface methods
 
-        public global::Microsoft.UI.Xaml.Markup.Activator Activator { get; set; }
-        public global::Microsoft.UI.Xaml.Markup.StaticInitializer StaticInitializer { get; set; }
-        public global::Microsoft.UI.Xaml.Markup.AddToCollection CollectionAdd { get; set; }
-        public global::Microsoft.UI.Xaml.Markup.AddToDictionary DictionaryAdd { get; set; }
-        public global::Microsoft.UI.Xaml.Markup.CreateFromStringMethod CreateFromStringMethod { get; set; }
-        public global::Microsoft.UI.Xaml.Markup.BoxInstanceMethod BoxInstance { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.Activator Activator { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.StaticInitializer StaticInitializer { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.AddToCollection CollectionAdd { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.AddToDictionary DictionaryAdd { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.CreateFromStringMethod CreateFromStringMethod { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.BoxInstanceMethod BoxInstance { get; set; }
 
         public void SetContentPropertyName(string contentPropertyName)
         {
@@ -286,7 +290,7 @@ namespace Microsoft.UI.Xaml.Markup
 
     internal class XamlMember : global::Microsoft.UI.Xaml.Markup.IXamlMember
     {
-        global::Microsoft.UI.Xaml.Markup.IXamlTypeInfoLookup _provider;
+        global::FenleNo.FenleNo_XamlTypeInfo.IXamlTypeInfoLookup _provider;
         string _name;
         bool _isAttachable;
         bool _isDependencyProperty;
@@ -295,7 +299,7 @@ namespace Microsoft.UI.Xaml.Markup
         string _typeName;
         string _targetTypeName;
 
-        public XamlMember(global::Microsoft.UI.Xaml.Markup.IXamlTypeInfoLookup provider, string name, string typeName)
+        public XamlMember(global::FenleNo.FenleNo_XamlTypeInfo.IXamlTypeInfoLookup provider, string name, string typeName)
         {
             _name = name;
             _typeName = typeName;
@@ -327,7 +331,7 @@ namespace Microsoft.UI.Xaml.Markup
         public void SetIsReadOnly() { _isReadOnly = true; }
         public bool IsReadOnly { get { return _isReadOnly; } }
 
-        public global::Microsoft.UI.Xaml.Markup.Getter Getter { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.Getter Getter { get; set; }
         public object GetValue(object instance)
         {
             if (Getter != null)
@@ -336,7 +340,7 @@ namespace Microsoft.UI.Xaml.Markup
                 throw new global::System.InvalidOperationException("GetValue");
         }
 
-        public global::Microsoft.UI.Xaml.Markup.Setter Setter { get; set; }
+        public global::FenleNo.FenleNo_XamlTypeInfo.Setter Setter { get; set; }
         public void SetValue(object instance, object value)
         {
             if (Setter != null)

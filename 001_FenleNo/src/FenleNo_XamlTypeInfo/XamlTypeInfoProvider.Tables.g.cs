@@ -9,7 +9,7 @@
 
 namespace FenleNo.FenleNo_XamlTypeInfo
 {
-    internal partial class XamlTypeInfoProvider : global::Microsoft.UI.Xaml.Markup.IXamlTypeInfoLookup
+    internal partial class XamlTypeInfoProvider : global::FenleNo.FenleNo_XamlTypeInfo.IXamlTypeInfoLookup
     {
         public global::Microsoft.UI.Xaml.Markup.IXamlType GetXamlTypeByType(global::System.Type type)
         {
