@@ -23,6 +23,7 @@ namespace FenleNo.Pages;
 
 public sealed partial class FilesPage : Page
 {
+#if false // duplicate: the offline download into the current folder stands in FilesPage.7.xaml.cs (OnOfflineDownload: OfflineDownloadDialog)
     private async void OfflineDownload_Click(object sender, RoutedEventArgs e)
     {
         if (ViewModel.ActionTarget is { } folder && await ViewModel.StartOfflineDownloadAsync(folder))
@@ -30,6 +31,7 @@ public sealed partial class FilesPage : Page
             ViewModel.ShowInfo(Loc.T("State_OfflineDownloadStarted"));
         }
     }
+#endif
 
     private async void SharedLink_Click(object sender, RoutedEventArgs e)
     {
@@ -587,7 +589,7 @@ public sealed partial class FilesPage : Page
 
             case VirtualKey.Space when !ctrl && !alt:
                 e.Handled = true;
-                ViewModel.QuickPreview();
+                ViewModel.ToggleInspector();
                 return;
 
             // Escape only clears a pending type-ahead; with an empty buffer it falls through to
