@@ -142,14 +142,16 @@ namespace FenleNo.Pages
             if (xamlRoot == null) return;
             var dialog = new ContentDialog
             {
-                Title = UiText.Pro.UpgradeTitle,
-                Content = UiText.Pro.UpgradeBody,
-                PrimaryButtonText = UiText.Pro.UpgradeButton,
+                Title = Loc.T("Pro_UpgradeTitle"),
+                Content = Loc.T("Pro_UpgradeBody"),
+                PrimaryButtonText = Loc.T("Pro_UpgradeButton"),
                 CloseButtonText = Loc.T("Common_Close"),
                 DefaultButton = ContentDialogButton.Primary,
                 XamlRoot = xamlRoot,
             };
-            await UpgradeDialogService.DownloadOptionAsync(dialog); // shows the dialog
+            // The membership (and its purchase) is a section of Settings.
+            if (await dialog.ShowAsync() == ContentDialogResult.Primary)
+                App.Services.GetRequiredService<AppState>().NavigateTo("Settings");
         }
 
         // Modal alert. Picks whichever window's tree is live so the dialog can pop up even when the

@@ -24,4 +24,14 @@ public partial class FilesViewModel
         PendingRevealName = item.Name;
         await NavigateToPathAsync(ParentOf(item.Path));
     }
+
+    /// <summary>The root lists the clouds (added from the Clouds page); files and folders go inside one.</summary>
+    public bool CanModifyCurrentFolder => CanGoUp;
+
+    /// <summary>The file's direct link at its cloud, for sharing; null when the cloud gives none.</summary>
+    public async Task<string?> CreateDownloadLinkAsync(FileItem file)
+    {
+        var info = await _grpc.GetDownloadUrlInfoAsync(file.Path, getDirectUrl: true);
+        return string.IsNullOrEmpty(info?.DirectUrl) ? null : info.DirectUrl;
+    }
 }
