@@ -43,6 +43,7 @@ public partial class TransfersViewModel : ObservableObject
         _store = App.Services.GetRequiredService<SettingsStore>();
         _refreshInterval = _store.GetInt(RefreshIntervalKey, 2);
         _appState.PropertyChanged += OnAppStateChanged;
+        LocalDownloads.Changed += (_, _) => OnPropertyChanged(nameof(ShowDownloadsEmptyState));
     }
 
     public ObservableCollection<UploadTask> Uploads { get; } = new();
@@ -246,6 +247,16 @@ public partial class TransfersViewModel : ObservableObject
 
     /// <summary>The page is gone: stop following the shared state.</summary>
     public void Detach() => _appState.PropertyChanged -= OnAppStateChanged;
+
+    /// <summary>
+    /// A page is shown again: follow the shared state once more (this view model outlives the pages
+    /// that detach it).
+    /// </summary>
+    public void Attach()
+    {
+        _appState.PropertyChanged -= OnAppStateChanged;
+        _appState.PropertyChanged += OnAppStateChanged;
+    }
 
     /// <summary>
     /// Puts a fresh poll's rows into a bound list: rows with a kept key take the new values in place
@@ -702,7 +713,8 @@ public partial class TransfersViewModel : ObservableObject
 
     // ---------- downloads ----------
 
-    public bool ShowDownloadsEmptyState => Downloads.Count == 0;
+    /// <summary>The tab lists the engine's downloads and the local ones; empty only when both are.</summary>
+    public bool ShowDownloadsEmptyState => Downloads.Count == 0 && LocalDownloads.IsEmpty;
 
     private async Task LoadDownloadsAsync()
     {
