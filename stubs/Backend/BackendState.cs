@@ -8,7 +8,7 @@ using FenleNoSrv.Protos;
 
 namespace FenleNo.Stubs.Backend;
 
-internal sealed class BackendState(string deviceToken, string workDir, string root)
+internal sealed partial class BackendState(string deviceToken, string workDir, string root)
 {
     public string DeviceToken { get; } = deviceToken;
     public string DeviceId { get; } = Guid.NewGuid().ToString("N");
@@ -35,7 +35,7 @@ internal sealed class BackendState(string deviceToken, string workDir, string ro
 
     public ulong NextSessionId() => ++_lastSession;
 
-    public sealed class Account
+    public sealed partial class Account
     {
         public string UserName = "";
         public string Password = "";
@@ -46,6 +46,8 @@ internal sealed class BackendState(string deviceToken, string workDir, string ro
         public List<string> RecoveryCodes = [];
         public List<Session> Sessions = [];
         public string? PendingEmail;
+        /// <summary>The plan held, by id; null while unpaid. Only the test hook (Program.cs) sets it.</summary>
+        public AccountPlan? Plan;
     }
 
     public string Mail(string purpose, string address)

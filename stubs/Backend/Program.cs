@@ -30,6 +30,19 @@ builder.Services.AddGrpc(o => o.Interceptors.Add<DeviceTokenInterceptor>());
 var app = builder.Build();
 app.MapGrpcService<StubFileSrv>();
 app.MapGet("/dl/{**path}", (string path, BackendState state) => state.Drive.Download(path));
+// Test hook, only when the test run sets FENLENO_BACKEND_TEST_HOOKS=1 in the stand-in's environment: a test's own
+// call gives an account a plan (POST /test/plan?user=<name>&plan=<id>, with the device token). Nothing in the app calls it.
+if (Environment.GetEnvironmentVariable("FENLENO_BACKEND_TEST_HOOKS") == "1")
+    app.MapPost("/test/plan", (string user, string plan, HttpRequest request, BackendState state) =>
+    {
+        if (request.Headers.Authorization != "Bearer " + state.DeviceToken) return Results.Unauthorized();
+        lock (state.Gate)
+        {
+            if (!state.Accounts.TryGetValue(user, out var account)) return Results.NotFound();
+            account.Plan = new FenleNoSrv.Protos.AccountPlan { PlanId = plan, PlanName = plan };
+        }
+        return Results.Ok();
+    });
 
 var tokenPath = Path.Combine(workDir, "device_token.txt");
 app.Lifetime.ApplicationStarted.Register(() => File.WriteAllText(tokenPath, token));

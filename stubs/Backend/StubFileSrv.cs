@@ -127,13 +127,19 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
         lock (state.Gate)
         {
             var account = Current;
-            // No plan: the stand-in sells none, so the account stays unpaid.
-            return Task.FromResult(new AccountStatusResult
+            // Unpaid unless a test's own call (the test hook in Program.cs) gave the account a plan.
+            var result = new AccountStatusResult
             {
                 UserName = account.UserName,
                 EmailConfirmed = account.EmailConfirmed ? "true" : "false",
                 TrustedDevice = true,
-            });
+            };
+            if (account.Plan != null)
+            {
+                result.AccountPlan = account.Plan;
+                result.AccountRoles.Add(new AccountRole { RoleName = "enable_app_pro_features", Value = 1 });
+            }
+            return Task.FromResult(result);
         }
     }
 

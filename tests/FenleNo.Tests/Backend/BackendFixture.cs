@@ -47,11 +47,22 @@ public sealed class BackendFixture : IAsyncLifetime
         Directory.CreateDirectory(BackendService.WorkingDirectory);
         File.WriteAllText(Path.Combine(BackendService.WorkingDirectory, "config.toml"),
             $"[webconfig]\nhttp_port = {FreePort()}\nenable_https = false\n");
+        Environment.SetEnvironmentVariable("FENLENO_BACKEND_TEST_HOOKS", "1");
         Token = await Backend.StartAsync(TimeSpan.FromSeconds(30));
         Client.Connect($"http://localhost:{Backend.EffectiveHttpPort}");
         Client.SetToken(Token);
         _channel = GrpcChannel.ForAddress($"http://localhost:{Backend.EffectiveHttpPort}");
         Grpc = new(_channel);
+    }
+
+    /// <summary>The stand-in's test hook: only a test's own call makes an account paid.</summary>
+    public async Task GrantPlanAsync(string user, string plan = "pro")
+    {
+        using var http = new HttpClient();
+        using var request = new HttpRequestMessage(HttpMethod.Post,
+            $"http://localhost:{Backend.EffectiveHttpPort}/test/plan?user={Uri.EscapeDataString(user)}&plan={plan}");
+        request.Headers.Authorization = new("Bearer", Token);
+        (await http.SendAsync(request)).EnsureSuccessStatusCode();
     }
 
     public async Task DisposeAsync()
