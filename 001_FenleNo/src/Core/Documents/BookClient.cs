@@ -15,11 +15,12 @@ public sealed class BookClient : IDisposable
 	private readonly SemaphoreSlim _turn = new(1, 1);
 	private bool _disposed;
 
-	public async Task<Book> OpenAsync(string path, string url, string name, long size, CancellationToken ct = default)
-		=> (await CallAsync(new Request { Open = new() { Path = path, Url = url, Name = name, Size = (ulong)Math.Max(0, size) } }, Response.KindOneofCase.Book, ct)).Book;
+	/// <summary>Opens the file at path, or else the one at url; callers pass the one they have.</summary>
+	public async Task<Book> OpenAsync(string? path, string? url, string name, long size, CancellationToken ct = default)
+		=> (await CallAsync(new Request { Open = new() { Path = path ?? "", Url = url ?? "", Name = name, Size = (ulong)Math.Max(0, size) } }, Response.KindOneofCase.Book, ct)).Book;
 
-	public async Task<PdfInfo> OpenPdfAsync(string path, string url, string name, CancellationToken ct = default)
-		=> (await CallAsync(new Request { Open = new() { Path = path, Url = url, Name = name, Pdf = true } }, Response.KindOneofCase.Pdf, ct)).Pdf;
+	public async Task<PdfInfo> OpenPdfAsync(string? path, string? url, string name, CancellationToken ct = default)
+		=> (await CallAsync(new Request { Open = new() { Path = path ?? "", Url = url ?? "", Name = name, Pdf = true } }, Response.KindOneofCase.Pdf, ct)).Pdf;
 
 	public async Task<Chunk> ChunkAsync(int sec, ulong byteOffset, CancellationToken ct = default)
 		=> (await CallAsync(new Request { Chunk = new() { Sec = (uint)sec, Byte = byteOffset } }, Response.KindOneofCase.Chunk, ct)).Chunk;
