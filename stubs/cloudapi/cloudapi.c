@@ -6,9 +6,7 @@
  *    The assembly is taken from FENLENO_BACKEND_DLL, else from next to this library; the dotnet
  *    host from DOTNET_HOST_PATH, else "dotnet" on PATH. The server reads http_port from
  *    <dir>/config.toml and writes <dir>/device_token.txt once it is listening.
- *  - cdbook_* keep handles but answer every call with the book protocol's error reply
- *    (fenleno.books.Response { error { kind: KIND_UNSUPPORTED, message } }), since no book engine
- *    stands here.
+ *  - the book engine's cdbook_* calls are answered by book.c (CBZ and EPUB; PDF text through PDFium).
  * Linux only (fork/exec); built by stubs/cloudapi/cloudapi.targets with the machine's gcc.
  */
 #define _GNU_SOURCE
@@ -105,59 +103,3 @@ void shutdown_and_unmount_c(void)
     waitpid(backend_pid, NULL, 0);
     backend_pid = 0;
 }
-
-/* ---- book service ---- */
-
-typedef struct {
-    uint8_t *data;
-    size_t len;
-} cdbook_buffer;
-
-static uint64_t next_book_handle;
-
-uint64_t cdbook_new(void)
-{
-    return __atomic_add_fetch(&next_book_handle, 1, __ATOMIC_SEQ_CST);
-}
-
-static size_t put_varint(uint8_t *p, uint64_t v)
-{
-    size_t n = 0;
-    do {
-        uint8_t b = v & 0x7f;
-        v >>= 7;
-        p[n++] = b | (v ? 0x80 : 0);
-    } while (v);
-    return n;
-}
-
-/* Response { error (1) = Error { kind (1) = KIND_UNSUPPORTED (8), message (2) } } */
-cdbook_buffer cdbook_call(uint64_t handle, const uint8_t *request, size_t len)
-{
-    (void)handle; (void)request; (void)len;
-    static const char message[] = "no book engine in the cloudapi stand-in";
-    size_t mlen = sizeof message - 1;
-    uint8_t inner[16 + sizeof message];
-    size_t n = 0;
-    inner[n++] = 0x08;
-    n += put_varint(inner + n, 8);
-    inner[n++] = 0x12;
-    n += put_varint(inner + n, mlen);
-    memcpy(inner + n, message, mlen);
-    n += mlen;
-
-    cdbook_buffer out = { malloc(n + 11), 0 };
-    if (!out.data)
-        return out;
-    out.data[out.len++] = 0x0a;
-    out.len += put_varint(out.data + out.len, n);
-    memcpy(out.data + out.len, inner, n);
-    out.len += n;
-    return out;
-}
-
-void cdbook_cancel(uint64_t handle) { (void)handle; }
-
-void cdbook_close(uint64_t handle) { (void)handle; }
-
-void cdbook_free(cdbook_buffer buffer) { free(buffer.data); }
