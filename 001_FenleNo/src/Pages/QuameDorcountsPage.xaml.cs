@@ -1,21 +1,32 @@
+using System.ComponentModel;
+using FenleNo.Components;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
 using FenleNo.Dialogs;
 using FenleNo.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 
 namespace FenleNo.Pages;
 
-/// <summary>The cloud storage accounts ("Clouds"): list with space, add, details, remove.</summary>
+/// <summary>
+/// The cloud storage accounts ("Clouds"): each as a card with its space and membership, the
+/// space of all together; add, details, open in Files, per-cloud configuration, remove.
+/// </summary>
 public sealed partial class QuameDorcountsPage : Page
 {
+    private readonly GrpcClientService _grpc = App.Services.GetRequiredService<GrpcClientService>();
+
     public QuameDorcountsViewModel ViewModel { get; } = new();
 
     public QuameDorcountsPage()
     {
         InitializeComponent();
+        ViewModel.PropertyChanged += OnViewModelChanged;
+        ViewModel.MembershipsChanged += (_, _) => ShowMemberships();
+        ShowTotals();
     }
 
     protected override async void OnNavigatedTo(NavigationEventArgs e)
@@ -23,6 +34,40 @@ public sealed partial class QuameDorcountsPage : Page
         base.OnNavigatedTo(e);
         await ViewModel.LoadCommand.ExecuteAsync(null);
     }
+
+    private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(QuameDorcountsViewModel.TotalStorageText))
+            ShowTotals();
+    }
+
+    private void ShowTotals()
+    {
+        StorageCard.Value = ViewModel.TotalStorageText;
+        StorageCard.Sub = string.Format(Loc.T("Cloud_Free"),
+            ByteFormatter.Format(Math.Max(0, ViewModel.TotalStorageAvailable - ViewModel.TotalStorageUsed)));
+        // No bar until some cloud has reported its capacity.
+        StorageCard.Fraction = ViewModel.TotalStorageAvailable > 0 ? ViewModel.TotalUsageFraction : null;
+    }
+
+    /// <summary>Memberships arrive after the list; the cards already shown get theirs here.</summary>
+    private void ShowMemberships()
+    {
+        foreach (var cloud in ViewModel.CloudApis)
+        {
+            if (CloudList.ContainerFromItem(cloud) is ListViewItem { ContentTemplateRoot: CloudStorageCard card })
+                card.Membership = MembershipOf(cloud);
+        }
+    }
+
+    private void CloudList_ContainerContentChanging(ListViewBase sender, ContainerContentChangingEventArgs args)
+    {
+        if (args.ItemContainer.ContentTemplateRoot is CloudStorageCard card && args.Item is CloudApi cloud)
+            card.Membership = MembershipOf(cloud);
+    }
+
+    private CloudMembership? MembershipOf(CloudApi cloud)
+        => ViewModel.MembershipsByCloud.TryGetValue(cloud.Id, out var membership) ? membership : null;
 
     private async void Add_Click(object sender, RoutedEventArgs e)
     {
@@ -37,18 +82,41 @@ public sealed partial class QuameDorcountsPage : Page
         await ViewModel.LoadCommand.ExecuteAsync(null);
     }
 
-    private async void Details_Click(object sender, RoutedEventArgs e)
+    private async void Card_DetailRequested(object? sender, CloudApi cloud)
+        => await new CloudDetailDialog(XamlRoot, cloud, MembershipOf(cloud)).ShowAsync();
+
+    /// <summary>The cloud's root opens on the Files page.</summary>
+    private void Card_OpenRequested(object? sender, CloudApi cloud)
     {
-        if (sender is not FrameworkElement { Tag: CloudApi cloud })
-            return;
-        ViewModel.MembershipsByCloud.TryGetValue(cloud.Id, out var membership);
-        await new CloudDetailDialog(XamlRoot, cloud, membership).ShowAsync();
+        var appState = App.Services.GetRequiredService<AppState>();
+        appState.FilesInitialPath = cloud.Path ?? "";
+        appState.NavigateTo("Files");
     }
 
-    private async void Remove_Click(object sender, RoutedEventArgs e)
+    /// <summary>The cloud's threads, read sizes, QPS and proxies, as the service holds them.</summary>
+    private async void Card_ConfigureRequested(object? sender, CloudApi cloud)
     {
-        if (sender is not FrameworkElement { Tag: CloudApi cloud })
+        var config = await _grpc.GetCloudApiConfigAsync(cloud.CloudName, cloud.UserName);
+        if (config == null)
+        {
+            ViewModel.StatusMessage = Loc.T("Common_UnknownError");
             return;
+        }
+        var dialog = new CloudConfigDialog(XamlRoot, cloud, config)
+        {
+            PrimaryButtonText = Loc.T("Common_Save"),
+            CloseButtonText = Loc.T("Common_Cancel"),
+            DefaultButton = ContentDialogButton.Primary,
+        };
+        if (await dialog.ShowAsync() != ContentDialogResult.Primary)
+            return;
+        var (ok, error) = await _grpc.SetCloudApiConfigAsync(cloud.CloudName, cloud.UserName, dialog.Result);
+        if (!ok)
+            ViewModel.StatusMessage = error;
+    }
+
+    private async void Card_RemoveRequested(object? sender, CloudApi cloud)
+    {
         var confirm = new ContentDialog
         {
             XamlRoot = XamlRoot,
