@@ -1,6 +1,5 @@
 using FenleNo.ViewModels;
 using Microsoft.UI.Xaml.Controls;
-using Microsoft.UI.Xaml.Navigation;
 
 namespace FenleNo.Pages;
 
@@ -16,17 +15,15 @@ public sealed partial class PerformancePage : Page
     {
         InitializeComponent();
         ViewModel.History.CollectionChanged += (_, _) => Chart.Redraw([.. ViewModel.History]);
-    }
-
-    protected override void OnNavigatedTo(NavigationEventArgs e)
-    {
-        base.OnNavigatedTo(e);
-        _ = ViewModel.StartPollingCommand.ExecuteAsync(null);
-    }
-
-    protected override void OnNavigatedFrom(NavigationEventArgs e)
-    {
-        base.OnNavigatedFrom(e);
-        ViewModel.StopPolling();
+        // The page sits in a Settings tab whose frame is never navigated away from, so sampling
+        // follows the page onto and off the screen.
+        Loaded += (_, _) =>
+        {
+            // Nothing was sampled while the page was off screen; a fresh window keeps the chart
+            // from drawing across the gap.
+            ViewModel.ClearHistory();
+            _ = ViewModel.StartPollingCommand.ExecuteAsync(null);
+        };
+        Unloaded += (_, _) => ViewModel.StopPolling();
     }
 }

@@ -1,12 +1,16 @@
 using System.ComponentModel;
 using FenleNo.Core.Models;
 using FenleNo.ViewModels;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 
 namespace FenleNo.Pages;
 
-/// <summary>The engine's state: CPU, memory, speeds, caches; open file handles; online devices.</summary>
+/// <summary>
+/// The engine's state: CPU, memory, speeds, caches, sampled every second while the page is shown;
+/// open file handles; online devices.
+/// </summary>
 public sealed partial class SystemStatusPage : Page
 {
     public SystemStatusViewModel ViewModel { get; } = new();
@@ -14,6 +18,10 @@ public sealed partial class SystemStatusPage : Page
     public SystemStatusPage()
     {
         InitializeComponent();
+        // The page sits in a Settings tab whose frame is never navigated away from, so sampling
+        // follows the page onto and off the screen.
+        Loaded += (_, _) => _ = ViewModel.StartPollingAsync();
+        Unloaded += (_, _) => ViewModel.StopPollingCommand.Execute(null);
     }
 
     protected override async void OnNavigatedTo(NavigationEventArgs e)
@@ -30,6 +38,14 @@ public sealed partial class SystemStatusPage : Page
         ViewModel.PropertyChanged -= OnViewModelChanged;
     }
 
+    private void Live_Click(object sender, RoutedEventArgs e)
+    {
+        if (ViewModel.IsPolling)
+            ViewModel.StopPollingCommand.Execute(null);
+        else
+            _ = ViewModel.StartPollingAsync();
+    }
+
     private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e)
     {
         if (e.PropertyName is nameof(SystemStatusViewModel.RunInfo) or nameof(SystemStatusViewModel.DiskCache))
@@ -40,13 +56,23 @@ public sealed partial class SystemStatusPage : Page
     {
         if (ViewModel.RunInfo is { } info)
         {
-            CpuText.Text = $"CPU {info.CpuUsage:0.0}%";
-            MemoryText.Text = $"Memory {ByteFormatter.Format(info.MemoryUsageKb * 1024)} ({info.MemoryUsagePercent:0}%)";
-            SpeedText.Text = $"↓ {ByteFormatter.Format(info.DownloadSpeed)}/s   ↑ {ByteFormatter.Format(info.UploadSpeed)}/s";
-            CountsText.Text = $"Handles {info.FileHandleCount}   Dir cache {info.DirCacheCount}   Temp files {info.TempFileCount}";
+            CpuCard.Value = $"{info.CpuUsage:0.0}";
+            CpuCard.Fraction = info.CpuUsage / 100;
+            MemoryCard.Value = ByteFormatter.Format(info.MemoryUsageKb * 1024);
+            MemoryCard.Sub = $"{info.MemoryUsagePercent:0}%";
+            MemoryCard.Fraction = info.MemoryUsagePercent / 100;
+            DownloadCard.Value = ByteFormatter.FormatSpeed(info.DownloadSpeed);
+            UploadCard.Value = ByteFormatter.FormatSpeed(info.UploadSpeed);
+            HandlesCard.Value = $"{info.FileHandleCount}";
+            HandlesCard.Sub = $"Dir cache {info.DirCacheCount}   Temp files {info.TempFileCount}";
         }
-        DiskCacheText.Text = ViewModel.DiskCache is { } cache
-            ? $"Disk cache {ByteFormatter.Format((long)cache.TotalBytes)} / {ByteFormatter.Format((long)cache.MaxBytes)}, {cache.EntryCount} entries"
-            : "";
+        if (ViewModel.DiskCache is { } cache)
+        {
+            DiskCacheCard.Value = ByteFormatter.Format((long)cache.TotalBytes);
+            DiskCacheCard.Sub = cache.HasLimit
+                ? $"of {ByteFormatter.Format((long)cache.MaxBytes)}, {cache.EntryCount} entries"
+                : $"{cache.EntryCount} entries";
+            DiskCacheCard.Fraction = cache.HasLimit ? (double)cache.TotalBytes / cache.MaxBytes : null;
+        }
     }
 }
