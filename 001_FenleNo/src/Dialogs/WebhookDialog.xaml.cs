@@ -26,6 +26,8 @@ public sealed partial class WebhookDialog : ContentDialog
         _isEdit = existing is not null;
 
         Title = Loc.T(_isEdit ? "Webhook_Edit" : "Webhook_Add");
+        PrimaryButtonText = Loc.T("Common_Save");
+        CloseButtonText = Loc.T("Common_Cancel");
 
         if (existing is not null)
         {

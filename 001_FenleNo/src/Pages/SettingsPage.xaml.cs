@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using FenleNo.Core.Media.Live;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
 using FenleNo.Dialogs;
@@ -27,6 +29,12 @@ public sealed partial class SettingsPage : Page
     public SettingsPage()
     {
         InitializeComponent();
+        // The pickers whose options the code holds: index i is All[i] and TargetRates[i - 1]
+        // (0 = automatic).
+        EvictionCombo.ItemsSource = EvictionStrategyNames.Labels().ToList();
+        TargetRateCombo.ItemsSource = AudioSettingsViewModel.TargetRates
+            .Select(r => $"{r / 1000.0:0.#} kHz").Prepend("Automatic").ToList();
+        ProgressSyncPanel.OpenPlans = () => Tabs.SelectedItem = AccountTab;
     }
 
     protected override async void OnNavigatedTo(NavigationEventArgs e)
@@ -41,6 +49,7 @@ public sealed partial class SettingsPage : Page
         await ViewModel.LoadCommand.ExecuteAsync(null);
         await ViewModel.Load2FAStatusAsync();
         await ViewModel.Membership.LoadCommand.ExecuteAsync(null);
+        await LoadCachesAndLogsAsync();
     }
 
     protected override void OnNavigatedFrom(NavigationEventArgs e)
@@ -72,6 +81,8 @@ public sealed partial class SettingsPage : Page
             AboutFrame.Navigate(typeof(AboutPage));
         else if (Tabs.SelectedItem == IntegrationTab)
             Integration.Refresh();
+        else if (Tabs.SelectedItem == GeneralTab)
+            ProgressSyncPanel.OnShown();
     }
 
     private void PlanList_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -99,4 +110,105 @@ public sealed partial class SettingsPage : Page
     }
 
     private void OfflineDownloads_Click(object sender, RoutedEventArgs e) => ShowOfflineDownloads();
+
+    // -------- Caches, logs, webhooks, AI subtitles (General and Transfers tabs) --------
+
+    /// <summary>The sizes and lists the backend and the local caches report; a vacuum already
+    /// running is followed to its end.</summary>
+    private async Task LoadCachesAndLogsAsync()
+    {
+        await ViewModel.LoadDirCacheDbSizeAsync();
+        if (ViewModel.IsVacuuming)
+            _ = ViewModel.CheckVacuumProgressCommand.ExecuteAsync(null);
+        await ViewModel.LoadDiskCacheAsync();
+        await ViewModel.RefreshCacheSizeAsync();
+        await ViewModel.RefreshPreviewCacheUsageAsync();
+        await ViewModel.RefreshSeekThumbnailUsageAsync();
+        await ViewModel.LoadLogFilesAsync();
+    }
+
+    private async void DiskCacheLocation_Click(object sender, RoutedEventArgs e)
+        => await ViewModel.SaveDiskCacheLocationAsync();
+
+    private async void DiskCacheMax_ValueChanged(NumberBox sender, NumberBoxValueChangedEventArgs args)
+        => await ViewModel.SaveDiskCacheMaxAsync(args.NewValue);
+
+    private async void EditDiskCacheFolder_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is not FrameworkElement { Tag: DiskCacheFolderRule rule }) return;
+        var dialog = new DiskCacheFolderDialog(XamlRoot, rule);
+        var result = await dialog.ShowAsync();
+        // The dialog's remove button hides it, so a removal closes with no button result.
+        if (dialog.RemoveRequested)
+            await ViewModel.RemoveDiskCacheFolderAsync(rule.Path);
+        else if (result == ContentDialogResult.Primary)
+            await ViewModel.SaveDiskCacheFolderAsync(dialog.Result);
+    }
+
+    private void RemoveBlacklistProcess_Click(object sender, RoutedEventArgs e)
+        => ViewModel.RemoveBlacklistProcessCommand.Execute((sender as FrameworkElement)?.Tag as string);
+
+    private void RemoveIgnoredExtension_Click(object sender, RoutedEventArgs e)
+        => ViewModel.RemoveIgnoredExtensionCommand.Execute((sender as FrameworkElement)?.Tag as string);
+
+    private void OpenLogFile_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is not FrameworkElement { Tag: LogFileInfo file }) return;
+        try { Process.Start(new ProcessStartInfo(file.LocalPath) { UseShellExecute = true }); }
+        catch (Exception ex) { App.LogException(ex); }
+    }
+
+    private async void AddWebhook_Click(object sender, RoutedEventArgs e) => await ShowWebhookDialogAsync(null);
+
+    private async void EditWebhook_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is FrameworkElement { Tag: WebhookConfig config })
+            await ShowWebhookDialogAsync(config);
+    }
+
+    /// <summary>Add (no rule) or edit; the dialog saves through the view model and stays open on
+    /// a refused save.</summary>
+    private async Task ShowWebhookDialogAsync(WebhookConfig? existing)
+        => await new WebhookDialog(XamlRoot, existing, ViewModel.WebhookTemplate,
+            async (config, isEdit) => await ViewModel.SaveWebhookAsync(config, isEdit)).ShowAsync();
+
+    private async void RemoveWebhook_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is FrameworkElement { Tag: WebhookConfig config })
+            await ViewModel.RemoveWebhookCommand.ExecuteAsync(config);
+    }
+
+    /// <summary>The AI subtitle settings are the wizard's, opened here to edit them.</summary>
+    private async void AiSubtitleSettings_Click(object sender, RoutedEventArgs e)
+    {
+        var dialog = new AiSubtitleWizardDialog(App.Services.GetRequiredService<LiveTranslationSettings>(),
+            Array.Empty<(long, string)>(), AiWizardMode.QueueEdit) { XamlRoot = XamlRoot };
+        if (await dialog.ShowAsync() == ContentDialogResult.Primary)
+            dialog.Persist();
+    }
+
+    /// <summary>Runs both probes of <see cref="LiveTranslationSelfTest"/> on the saved settings.</summary>
+    private async void AiSelfTest_Click(object sender, RoutedEventArgs e)
+    {
+        var settings = App.Services.GetRequiredService<LiveTranslationSettings>();
+        AiSelfTestButton.IsEnabled = false;
+        AiSelfTestRing.IsActive = true;
+        try
+        {
+            Show(AiTranscribeResult, await LiveTranslationSelfTest.RunTranscribeAsync(settings, CancellationToken.None));
+            Show(AiTranslateResult, await LiveTranslationSelfTest.RunTranslateAsync(settings, CancellationToken.None));
+        }
+        finally
+        {
+            AiSelfTestRing.IsActive = false;
+            AiSelfTestButton.IsEnabled = true;
+        }
+
+        static void Show(InfoBar bar, (bool Ok, string Message) result)
+        {
+            bar.Severity = result.Ok ? InfoBarSeverity.Success : InfoBarSeverity.Error;
+            bar.Message = result.Message;
+            bar.IsOpen = true;
+        }
+    }
 }

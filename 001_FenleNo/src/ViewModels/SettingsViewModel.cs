@@ -806,7 +806,7 @@ public partial class SettingsViewModel : ObservableObject
         DefaultSubtitleChoice.FirstTrack,
         DefaultSubtitleChoice.DefaultFlag,
         DefaultSubtitleChoice.UiLanguage
-    };
+    }.Concat(FenleNo.Core.Media.Live.LiveLanguages.All.Select(DefaultSubtitleChoice.Language)).ToArray();
 
     /// <summary>字幕选项标签;语言部分用 LiveLanguages 的本地化名,每次读取时重新生成。</summary>
     public IReadOnlyList<string> DefaultSubtitleLabels => new List<string>
@@ -901,9 +901,8 @@ public partial class SettingsViewModel : ObservableObject
     partial void OnDefaultSubtitleIndexChanged(int value)
     {
         if (_loadingLocal) return;
-        // The index doubles as the position in DefaultSubtitleChoices. The longer label list,
-        // which includes the language entries, goes past this range, and those entries are ignored
-        // here.
+        // The index doubles as the position in DefaultSubtitleChoices, which follows
+        // DefaultSubtitleLabels: the fixed modes, then one entry per language.
         if (value < 0 || value >= DefaultSubtitleChoices.Count) return;
         PlayerPreferences.DefaultSubtitle = DefaultSubtitleChoices[value];
     }
