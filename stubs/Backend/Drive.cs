@@ -141,19 +141,6 @@ internal sealed class Drive(string root, string recycle)
         MoveEntry(local, target, path);
     }
 
-    public void Move(string path, string destFolder) => MoveEntry(Local(path), Local(Join(destFolder, Path.GetFileName(path.TrimEnd('/')))), path);
-
-    public void Copy(string path, string destFolder)
-    {
-        var local = Local(path);
-        var target = Local(Join(destFolder, Path.GetFileName(path.TrimEnd('/'))));
-        if (File.Exists(target) || Directory.Exists(target))
-            throw new RpcException(new Status(StatusCode.AlreadyExists, $"{Path.GetFileName(target)} already exists"));
-        if (File.Exists(local)) File.Copy(local, target);
-        else if (Directory.Exists(local)) CopyTree(local, target);
-        else throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
-    }
-
     /// <summary>Deletes to the recycle folder, or for good.</summary>
     public void Delete(string path, bool permanently)
     {
@@ -196,7 +183,7 @@ internal sealed class Drive(string root, string recycle)
         else throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
     }
 
-    private static void CopyTree(string from, string to)
+    internal static void CopyTree(string from, string to)
     {
         Directory.CreateDirectory(to);
         foreach (var f in Directory.EnumerateFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));

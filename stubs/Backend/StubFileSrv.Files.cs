@@ -13,7 +13,7 @@ internal sealed partial class StubFileSrv
 
     public override async Task GetSubFiles(ListSubFileRequest request, IServerStreamWriter<SubFilesReply> responseStream, ServerCallContext context)
     {
-        foreach (var batch in state.Drive.List(request.Path).Chunk(ListBatch))
+        foreach (var batch in Listing(request.Path).Chunk(ListBatch))
         {
             var reply = new SubFilesReply();
             reply.SubFiles.Add(batch);
@@ -23,7 +23,7 @@ internal sealed partial class StubFileSrv
 
     public override async Task GetSearchResults(SearchRequest request, IServerStreamWriter<SubFilesReply> responseStream, ServerCallContext context)
     {
-        foreach (var batch in state.Drive.Search(request.Path, request.SearchFor).Chunk(ListBatch))
+        foreach (var batch in state.Drive.Search(request.Path, request.SearchFor).Where(f => f.Name != KeyFile).Chunk(ListBatch))
         {
             var reply = new SubFilesReply();
             reply.SubFiles.Add(batch);
@@ -32,7 +32,22 @@ internal sealed partial class StubFileSrv
     }
 
     public override Task<FenleNoFile> FindFileByPath(FindFileByPathRequest request, ServerCallContext context) =>
-        Task.FromResult(state.Drive.Describe(string.IsNullOrEmpty(request.ParentPath) ? request.Path : Drive.Join(request.ParentPath, request.Path)));
+        Task.FromResult(Shown(state.Drive.Describe(string.IsNullOrEmpty(request.ParentPath) ? request.Path : Drive.Join(request.ParentPath, request.Path))));
+
+    /// <summary>
+    /// A folder's entries as the app sees them: an archive folder's from its archive; any other's from the
+    /// drive (refused under a locked encrypted folder), with the archive folders opened in it.
+    /// </summary>
+    private IEnumerable<FenleNoFile> Listing(string path) =>
+        ArchiveEntries(path)
+        ?? state.Drive.List(Unlocked(path)).Where(f => f.Name != KeyFile).Select(Shown).Concat(ArchiveFoldersIn(path));
+
+    /// <summary>A drive entry with its encryption state; folders have detail properties.</summary>
+    private FenleNoFile Shown(FenleNoFile file)
+    {
+        file.HasDetailProperties = file.IsDirectory;
+        return WithEncryption(file);
+    }
 
     public override Task<CreateFolderResult> CreateFolder(CreateFolderRequest request, ServerCallContext context)
     {
@@ -58,7 +73,8 @@ internal sealed partial class StubFileSrv
     {
         foreach (var path in request.TheFilePaths)
         {
-            state.Drive.Move(path, request.DestPath);
+            Transfer(path, request.DestPath, move: true,
+                request.HasConflictPolicy ? (int)request.ConflictPolicy : null, request.HandleConflictRecursively);
             state.FileSystemChanged(Drive.Parent(path));
         }
         state.FileSystemChanged(request.DestPath);
@@ -67,7 +83,8 @@ internal sealed partial class StubFileSrv
 
     public override Task<FileOperationResult> CopyFile(CopyFileRequest request, ServerCallContext context)
     {
-        foreach (var path in request.TheFilePaths) state.Drive.Copy(path, request.DestPath);
+        foreach (var path in request.TheFilePaths)
+            CopyAsTask(path, request.DestPath, request.HasConflictPolicy ? (int)request.ConflictPolicy : null, request.HandleConflictRecursively);
         state.FileSystemChanged(request.DestPath);
         return Task.FromResult(Ok());
     }
@@ -101,13 +118,18 @@ internal sealed partial class StubFileSrv
         return Task.FromResult(new SpaceInfo { TotalSpace = total, FreeSpace = free, UsedSpace = total - free });
     }
 
-    /// <summary>A URL template for the file's bytes; {SCHEME} and {HOST} are the app's to fill.</summary>
+    /// <summary>
+    /// The path of the file's bytes on this server ("/dl/..."), which the app puts after its address; asked for a
+    /// direct URL, the whole address the call came to.
+    /// </summary>
     public override Task<DownloadUrlPathInfo> GetDownloadUrlPath(GetDownloadUrlPathRequest request, ServerCallContext context)
     {
         var file = state.Drive.Describe(request.Path);
         if (file.IsDirectory) throw new RpcException(new Status(StatusCode.InvalidArgument, $"{request.Path} is a folder"));
         var escaped = string.Join('/', file.FullPathName.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.EscapeDataString));
-        return Task.FromResult(new DownloadUrlPathInfo { DownloadUrlPath = "{SCHEME}://{HOST}/dl/" + escaped });
+        var info = new DownloadUrlPathInfo { DownloadUrlPath = "/dl/" + escaped };
+        if (request.GetDirectUrl) info.DirectUrl = $"http://{context.Host}/dl/{escaped}";
+        return Task.FromResult(info);
     }
 
     // ---- upload ----
@@ -117,7 +139,9 @@ internal sealed partial class StubFileSrv
 
     public override Task<FileOperationResult> CloseFile(CloseFileRequest request, ServerCallContext context)
     {
-        state.FileSystemChanged(Drive.Parent(state.Drive.Close(request.FileHandle)));
+        var path = state.Drive.Close(request.FileHandle);
+        UploadEnded(request.FileHandle, path, UploadStatus.Finish);
+        state.FileSystemChanged(Drive.Parent(path));
         return Task.FromResult(Ok());
     }
 

@@ -1,6 +1,6 @@
 // Stands in for the backend's gRPC service FenleNoFileSrv: settings, mount points and backups, kept in
-// memory as the messages the app sends. Nothing is mounted or
-// copied for real: a mount point only records that it is mounted.
+// memory as the messages the app sends. Nothing is mounted for real: a mount point only records that it is
+// mounted. Backups run in StubFileSrv.Backups.cs.
 using FenleNoSrv.Protos;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
@@ -115,7 +115,13 @@ internal sealed partial class StubFileSrv
         lock (state.Gate)
         {
             var result = new BackupList();
-            foreach (var b in state.Backups) result.Backups.Add(new BackupItem { Backup = b.Clone() });
+            foreach (var b in state.Backups)
+                result.Backups.Add(new BackupItem
+                {
+                    Backup = b.Clone(),
+                    Status = RunOf(b.SourcePath).Status,
+                    OpenSyncIssues = (uint)RunOf(b.SourcePath).Issues.Count(i => !i.Resolved),
+                });
             return Task.FromResult(result);
         }
     }

@@ -15,7 +15,10 @@ internal sealed partial class StubFileSrv
         await foreach (var request in requestStream.ReadAllAsync(context.CancellationToken))
         {
             written += state.Drive.Write(request.FileHandle, request.StartPos, request.Buffer.Span);
-            if (request.CloseFile) state.FileSystemChanged(Drive.Parent(state.Drive.Close(request.FileHandle)));
+            if (!request.CloseFile) continue;
+            var path = state.Drive.Close(request.FileHandle);
+            UploadEnded(request.FileHandle, path, UploadStatus.Finish);
+            state.FileSystemChanged(Drive.Parent(path));
         }
         return new WriteFileResult { BytesWritten = written };
     }

@@ -23,11 +23,17 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
     public override Task<FenleNoSystemInfo> GetSystemInfo(Empty request, ServerCallContext context)
     {
         lock (state.Gate)
-            return Task.FromResult(new FenleNoSystemInfo
+        {
+            var info = new FenleNoSystemInfo
             {
                 IsLogin = state.SignedIn != null,
                 UserName = state.SignedIn?.UserName ?? "",
-            });
+                // Backups filter by path (StubFileSrv.Backups.cs).
+                SupportsPathFilterRules = true,
+            };
+            if (state.SignedIn != null) info.FullUserName = state.SignedIn.UserName;
+            return Task.FromResult(info);
+        }
     }
 
     public override Task<StringResult> GetMachineId(Empty request, ServerCallContext context) =>
