@@ -48,6 +48,9 @@ public sealed class BackendFixture : IAsyncLifetime
         File.WriteAllText(Path.Combine(BackendService.WorkingDirectory, "config.toml"),
             $"[webconfig]\nhttp_port = {FreePort()}\nenable_https = false\n");
         Environment.SetEnvironmentVariable("FENLENO_BACKEND_TEST_HOOKS", "1");
+        // The cloudapi stand-in starts the backend by fork/exec, which passes the native environment; on
+        // Unix .NET keeps its own copy, so the variable is set there too.
+        if (!OperatingSystem.IsWindows()) setenv("FENLENO_BACKEND_TEST_HOOKS", "1", 1);
         Token = await Backend.StartAsync(TimeSpan.FromSeconds(30));
         Client.Connect($"http://localhost:{Backend.EffectiveHttpPort}");
         Client.SetToken(Token);
@@ -71,6 +74,9 @@ public sealed class BackendFixture : IAsyncLifetime
         _channel?.Dispose();
         await Backend.StopAsync(TimeSpan.FromSeconds(10));
     }
+
+    [System.Runtime.InteropServices.DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
 
     private static int FreePort()
     {
