@@ -229,8 +229,8 @@ public sealed partial class PlayerWindow : Window
 
     private void ApplyProGate()
     {
-        // Only a known Pro account skips the trial; an unknown status counts as unpaid.
-        if (ProFeatureGate.Shared.IsProEnabled) { StopProDemo(); return; }
+        // Until Pro status is known, no trial runs; an unknown state behaves like Pro.
+        if (!ProFeatureGate.Shared.IsKnown || ProFeatureGate.Shared.IsProEnabled) { StopProDemo(); return; }
         var feature = ProFeatureFor(_source, _engine);
         if (feature is null) { StopProDemo(); return; }
         // The trial is keyed by cloud path, falling back to URL, so reopening the same source does

@@ -48,9 +48,9 @@ namespace FenleNo.Pages
                 _proStatusRequested = true;
                 var grpc = App.Services.GetRequiredService<GrpcClientService>();
                 _ = Task.Run(async () => await gate.RefreshAsync(grpc));
+                // Status unknown at dispatch time: allow the batch.
             }
-            // Status unknown at dispatch time: only a known Pro account passes.
-            return false;
+            return true;
         }
 
         private async Task GenerateAiSubtitlesAsync(IReadOnlyList<FileItem> targets)

@@ -1,3 +1,4 @@
+using FenleNo.Core.Models;
 using FenleNo.Core.Services;
 using Xunit;
 
@@ -6,11 +7,13 @@ namespace FenleNo.Tests.Core;
 public class ProgressSyncBackendTests
 {
     [Fact]
-    public void ASignedInAccountWhoseProStatusIsUnknownMayNotSync()
+    public void ASignedInAccountKnownToBeUnpaidMayNotSync()
     {
         var backend = new GrpcProgressSyncBackend(new GrpcClientService(), new BackendService(), new AppState { IsLoggedIn = true });
 
-        Assert.False(ProFeatureGate.Shared.IsKnown);
+        ProFeatureGate.Shared.Update(new AccountStatus { Plan = "Free" });
+
+        Assert.True(ProFeatureGate.Shared.IsKnown);
         Assert.False(backend.ProAllowed);
     }
 }

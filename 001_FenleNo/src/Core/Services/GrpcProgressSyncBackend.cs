@@ -133,11 +133,11 @@ public sealed class GrpcProgressSyncBackend : IProgressSyncBackend
     }
 
     /// <summary>
-    /// A logged-in user whose Pro status is known and enabled; while the status is not known (its
-    /// read failed) the account is not let through.
+    /// While the Pro status is not yet known, a logged-in user is allowed; ProEnabled, by contrast,
+    /// needs a known, enabled status.
     /// </summary>
     public bool ProAllowed =>
-        _appState.IsLoggedIn && ProFeatureGate.Shared.IsKnown && ProFeatureGate.Shared.IsProEnabled;
+        _appState.IsLoggedIn && (!ProFeatureGate.Shared.IsKnown || ProFeatureGate.Shared.IsProEnabled);
 
     public bool ProEnabled => ProFeatureGate.Shared.IsKnown && ProFeatureGate.Shared.IsProEnabled;
     public bool IsOnline => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
