@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using FenleNo.Core.Media.Audio;
+using FenleNo.Core.Media.Bluray;
 using FenleNo.Core.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
@@ -73,6 +75,7 @@ namespace FenleNo
         {
             // Every Loc.T call needs the shared instance, so it is made before the first window.
             Loc.Initialize(Services.GetRequiredService<SettingsStore>());
+            InitializePreferences(Services.GetRequiredService<SettingsStore>());
 
             var window = new FenleNo.MainWindow();
             MainWindow = window;
@@ -93,6 +96,20 @@ namespace FenleNo
                 PendingOpenPaths = [];
                 OpenFiles(paths);
             }
+        }
+
+        /// <summary>
+        /// Hands the settings store to the static preference classes; until then their setters keep
+        /// nothing and their getters give the defaults.
+        /// </summary>
+        internal static void InitializePreferences(SettingsStore settings)
+        {
+            PlayerPreferences.Initialize(settings);
+            GallerySettings.Initialize(settings);
+            BlurayPlaySettings.Initialize(settings);
+            AudioSettings.Initialize(settings);
+            RecentFilesPreferences.Initialize(settings);
+            ProgressSyncSetup.InitializeStore(settings);
         }
 
         /// <summary>
