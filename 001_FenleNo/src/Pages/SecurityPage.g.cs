@@ -22,6 +22,10 @@ namespace FenleNo.Pages
         {
             base.OnNavigatedTo(e);
             SessionsList.ItemsSource = await _grpc.GetSessionsAsync();
+            // An account with two-step verification changes its password with a current code.
+            TotpBox.Visibility = await _grpc.Check2FAStatusAsync() == true
+                ? global::Microsoft.UI.Xaml.Visibility.Visible
+                : global::Microsoft.UI.Xaml.Visibility.Collapsed;
         }
 
         private global::Microsoft.UI.Xaml.Controls.ContentDialog Message(string title, string content) => new()
@@ -102,10 +106,11 @@ namespace FenleNo.Pages
                 await warn.ShowAsync();
                 return;
             }
-            var (ok, error) = await _grpc.ChangePasswordAsync(CurrentPasswordBox.Password, NewPasswordBox.Password);
+            var (ok, error) = await _grpc.ChangePasswordAsync(CurrentPasswordBox.Password, NewPasswordBox.Password, TotpBox.Text.Trim());
             if (ok)
             {
                 CurrentPasswordBox.Password = NewPasswordBox.Password = ConfirmPasswordBox.Password = "";
+                TotpBox.Text = "";
             }
             await Message("Change Password", ok ? "Password changed successfully." : error).ShowAsync();
         }
