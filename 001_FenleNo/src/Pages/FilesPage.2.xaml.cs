@@ -171,6 +171,15 @@ public sealed partial class FilesPage : Page
         await DeleteAsync([.. ViewModel.SelectedFiles], preferPermanent: false);
     }
 
+    private void SelectionActions_Click(object sender, RoutedEventArgs e)
+    {
+        // The context menu of the selection: its actions apply to every selected item (BatchOrSelf).
+        if (ViewModel.SelectedFiles.FirstOrDefault() is { } file)
+        {
+            BuildContextMenu(file).ShowAt((FrameworkElement)sender);
+        }
+    }
+
     private void ListMode_Checked(object sender, RoutedEventArgs e) => SwitchViewMode(FileViewMode.List);
 
     private void GridMode_Checked(object sender, RoutedEventArgs e) => SwitchViewMode(FileViewMode.Grid);

@@ -350,7 +350,8 @@ namespace FenleNo.Pages
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+            BindViewModel(ViewModel);
+            ViewModel.PropertyChanged += OnPageStateChanged;
             ViewModel.RevealRequested += OnRevealRequested;
             Loc.I.LanguageChanged += OnLanguageChanged;
             App.Services.GetRequiredService<MediaLauncher>().PlayerClosed += OnPlayerClosed;
@@ -363,7 +364,8 @@ namespace FenleNo.Pages
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            ViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+            BindViewModel(null);
+            ViewModel.PropertyChanged -= OnPageStateChanged;
             ViewModel.RevealRequested -= OnRevealRequested;
             Loc.I.LanguageChanged -= OnLanguageChanged;
             App.Services.GetRequiredService<MediaLauncher>().PlayerClosed -= OnPlayerClosed;
@@ -379,7 +381,9 @@ namespace FenleNo.Pages
 
         private void OnLanguageChanged(object? sender, EventArgs e) => ViewModel.RefreshLocalizedText();
 
-        private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        // What the page itself follows (selection mode, gallery width, the path published); the
+        // controls follow the view model through the binder's OnViewModelPropertyChanged.
+        private void OnPageStateChanged(object? sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(FilesViewModel.IsSelectionMode)) ApplySelectionMode();
             if (e.PropertyName == nameof(FilesViewModel.GalleryColumnWidthValue)) ApplyGalleryColumnWidth();

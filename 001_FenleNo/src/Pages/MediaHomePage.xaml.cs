@@ -103,8 +103,8 @@ namespace FenleNo.Pages
         private ResourceDictionary? _converterResources;
 
         /// <summary>
-        /// Receives every name the switch does not handle, such as CanGoUp or HasCloudContext. With
-        /// no implementation in another part of the class, calls to it do nothing.
+        /// Receives every name the switch does not handle, such as CanGoUp or HasCloudContext. Its
+        /// body stands in FilesPage.4.xaml.cs, beside the buttons it enables; other names are ignored.
         /// </summary>
         partial void ApplyNavigationState(FilesViewModel viewModel, string propertyName);
 
@@ -128,14 +128,14 @@ namespace FenleNo.Pages
             viewModel.PropertyChanged += OnViewModelPropertyChanged;
 
             // Collections and commands are bound once; everything else follows the view model.
-            InspectorPane.Selection = viewModel.InspectorSelection;
+            Inspector.Selection = viewModel.InspectorSelection;
             // The list and grid share one collection. Because ItemsSource is set only here, a view
             // model that swaps in a new FilteredFiles instance is not picked up until the next
             // bind.
-            FileListView.ItemsSource = viewModel.FilteredFiles;
-            FileGridView.ItemsSource = viewModel.FilteredFiles;
+            FileList.ItemsSource = viewModel.FilteredFiles;
+            FileGrid.ItemsSource = viewModel.FilteredFiles;
             ErrorState.RetryCommand = viewModel.RefreshCommand;
-            GalleryPageList.ItemsSource = viewModel.GalleryPageItems;
+            GalleryList.ItemsSource = viewModel.GalleryPageItems;
             ClearSearchButton.Command = viewModel.ClearServerSearchCommand;
 
             // This runs after subscribing, so a change raised in between is applied twice rather
@@ -188,7 +188,7 @@ namespace FenleNo.Pages
                 // The inspector's visibility and its toggle move together, so the toggle always
                 // mirrors the view model.
                 case nameof(FilesViewModel.ShowInspector):
-                    InspectorPaneHost.Visibility = ToVisibility(viewModel.ShowInspector);
+                    Inspector.Visibility = ToVisibility(viewModel.ShowInspector);
                     InspectorToggle.IsChecked = viewModel.ShowInspector;
                     break;
                 case nameof(FilesViewModel.StatusText):
@@ -205,22 +205,22 @@ namespace FenleNo.Pages
                 // Each mode flag drives only its own view and toggle. Showing exactly one view
                 // depends on the view model raising a change for every flag that flips.
                 case nameof(FilesViewModel.IsListMode):
-                    ListHeader.Visibility = ToVisibility(viewModel.IsListMode);
-                    FileListView.Visibility = ToVisibility(viewModel.IsListMode);
-                    ListModeToggle.IsChecked = viewModel.IsListMode;
+                    ColumnHeader.Visibility = ToVisibility(viewModel.IsListMode);
+                    FileList.Visibility = ToVisibility(viewModel.IsListMode);
+                    ListModeChip.IsChecked = viewModel.IsListMode;
                     break;
                 case nameof(FilesViewModel.IsGridMode):
-                    FileGridView.Visibility = ToVisibility(viewModel.IsGridMode);
-                    GridModeToggle.IsChecked = viewModel.IsGridMode;
+                    FileGrid.Visibility = ToVisibility(viewModel.IsGridMode);
+                    GridModeChip.IsChecked = viewModel.IsGridMode;
                     break;
                 case nameof(FilesViewModel.IsGalleryMode):
-                    GalleryView.Visibility = ToVisibility(viewModel.IsGalleryMode);
-                    GalleryToolbar.Visibility = ToVisibility(viewModel.IsGalleryMode);
-                    GalleryModeToggle.IsChecked = viewModel.IsGalleryMode;
+                    GalleryScroller.Visibility = ToVisibility(viewModel.IsGalleryMode);
+                    GallerySizeGroup.Visibility = ToVisibility(viewModel.IsGalleryMode);
+                    GalleryModeChip.IsChecked = viewModel.IsGalleryMode;
                     break;
                 case nameof(FilesViewModel.IsColumnMode):
-                    ColumnView.Visibility = ToVisibility(viewModel.IsColumnMode);
-                    ColumnModeToggle.IsChecked = viewModel.IsColumnMode;
+                    Columns.Visibility = ToVisibility(viewModel.IsColumnMode);
+                    ColumnModeChip.IsChecked = viewModel.IsColumnMode;
                     break;
                 case nameof(FilesViewModel.IsBusy):
                     BusyIndicator.Visibility = ToVisibility(viewModel.IsBusy);
@@ -299,7 +299,7 @@ namespace FenleNo.Pages
                     SearchBannerTextBlock.Text = viewModel.SearchBannerText ?? string.Empty;
                     break;
                 case nameof(FilesViewModel.CurrentPath):
-                    FolderPathBar.CurrentPath = viewModel.CurrentPath;
+                    Breadcrumbs.CurrentPath = viewModel.CurrentPath;
                     break;
                 case nameof(FilesViewModel.SummaryText):
                     SummaryTextBlock.Text = viewModel.SummaryText ?? string.Empty;
@@ -330,7 +330,7 @@ namespace FenleNo.Pages
                     SortDescendingItem.IsChecked = viewModel.IsSortDescending;
                     break;
                 case nameof(FilesViewModel.FilterText):
-                    FilterTextBox.Text = viewModel.FilterText ?? string.Empty;
+                    FilterBox.Text = viewModel.FilterText ?? string.Empty;
                     break;
                 case nameof(FilesViewModel.StickyFilter):
                     StickyFilterToggle.IsChecked = viewModel.StickyFilter;
@@ -380,7 +380,7 @@ namespace FenleNo.Pages
                     SelectAllButton.IsEnabled = viewModel.CanSelectAll;
                     break;
                 case nameof(FilesViewModel.CanUseAddMenu):
-                    AddMenuButton.IsEnabled = viewModel.CanUseAddMenu;
+                    AddButton.IsEnabled = viewModel.CanUseAddMenu;
                     break;
                 // Unknown names, including ones not in OneWayViewModelProperties, are handed on
                 // rather than ignored here.

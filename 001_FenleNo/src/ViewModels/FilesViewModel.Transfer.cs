@@ -50,6 +50,8 @@ public partial class FilesViewModel
         OnPropertyChanged(nameof(SummaryText));
         OnPropertyChanged(nameof(SelectionCountText));
         OnPropertyChanged(nameof(GalleryPageLabel));
+        OnPropertyChanged(nameof(AvailableText));
+        OnPropertyChanged(nameof(StatusText));
     }
 
     /// <summary>Queues local files and folders for upload into the current folder.</summary>

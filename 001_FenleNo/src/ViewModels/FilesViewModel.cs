@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
 
@@ -182,6 +183,7 @@ public partial class FilesViewModel : ObservableObject
 
     public Task GoToRootAsync() => NavigateToPathAsync(RootPath);
 
+    [RelayCommand]
     public Task RefreshAsync() => LoadCurrentFolderAsync();
 
     partial void OnCurrentPathChanged(string value)
@@ -189,6 +191,9 @@ public partial class FilesViewModel : ObservableObject
         OnPropertyChanged(nameof(CanGoUp));
         OnPropertyChanged(nameof(AtRootVisibility));
         OnPropertyChanged(nameof(NotAtRootVisibility));
+        OnPropertyChanged(nameof(HasCloudContext));
+        if (!StickyFilter)
+            FilterText = "";
     }
 
     /// <summary>Lists the current folder; a newer load cancels an older one still streaming.</summary>
@@ -210,6 +215,8 @@ public partial class FilesViewModel : ObservableObject
                 Files.Add(file);
             ClearSelection();
             ApplyFilterAndSort();
+
+            await RefreshAvailableTextAsync(CurrentPath);
 
             if (PendingRevealName.Length > 0)
             {
@@ -320,7 +327,9 @@ public partial class FilesViewModel : ObservableObject
     {
         foreach (var name in new[] { nameof(IsSortName), nameof(IsSortDate), nameof(IsSortSize), nameof(IsSortType),
                                      nameof(IsSortAscending), nameof(IsSortDescending), nameof(NameSortGlyph),
-                                     nameof(DateSortGlyph), nameof(SizeSortGlyph), nameof(TypeSortGlyph) })
+                                     nameof(DateSortGlyph), nameof(SizeSortGlyph), nameof(TypeSortGlyph),
+                                     nameof(NameColumnA11y), nameof(TypeColumnA11y), nameof(SizeColumnA11y),
+                                     nameof(ModifiedColumnA11y), nameof(SortLabel) })
             OnPropertyChanged(name);
         ApplyFilterAndSort();
     }
@@ -366,15 +375,15 @@ public partial class FilesViewModel : ObservableObject
         foreach (var file in sorted)
             FilteredFiles.Add(file);
         RefreshGalleryPage();
-        OnPropertyChanged(nameof(IsEmpty));
-        OnPropertyChanged(nameof(SummaryText));
+        NotifyListingState();
     }
 
-    public bool IsEmpty => !IsBusy && FilteredFiles.Count == 0;
+    /// <summary>A listed folder that shows nothing (an error shows instead of it).</summary>
+    public bool IsEmpty => !IsBusy && !HasError && FilteredFiles.Count == 0;
 
     public string SummaryText => string.Format(Loc.T("Files_ItemCount"), FilteredFiles.Count);
 
-    partial void OnIsBusyChanged(bool value) => OnPropertyChanged(nameof(IsEmpty));
+    partial void OnIsBusyChanged(bool value) => NotifyEmptyState();
 
     // ---------- view mode ----------
 
@@ -438,6 +447,9 @@ public partial class FilesViewModel : ObservableObject
         OnPropertyChanged(nameof(HasSingleSelection));
         OnPropertyChanged(nameof(SelectionCountText));
         OnPropertyChanged(nameof(ActionTarget));
+        OnPropertyChanged(nameof(CanDownloadSelection));
+        OnPropertyChanged(nameof(StatusText));
+        SyncInspectorSelection();
     }
 
     // ---------- messages ----------
