@@ -446,17 +446,43 @@ public sealed partial class FilesPage : Page
         }
 
         var downloads = App.Services.GetRequiredService<DownloadQueueService>();
+        var grpc = App.Services.GetRequiredService<GrpcClientService>();
 
         int enqueued = 0, failed = 0;
         var firstError = new List<string>();
         foreach (var file in files)
         {
+            if (file.IsDirectory)
+            {
+                // Enumerate descendant files and enqueue each, flattening the subtree
+                // into the destination. Directories themselves are skipped.
+                try
+                {
+                    // Files found under the folder count one each toward enqueued, so a single
+                    // folder can raise the toast count by many.
+                    await foreach (var entry in grpc.EnumerateFolder(file.Path))
+                    {
+                        // Entries with a nonzero ErrorCode are skipped without counting as
+                        // failures. Only an exception from the enumeration counts, and it counts
+                        // once per folder, however many files were already enqueued.
+                        if (entry.ErrorCode != 0) continue; // mid-stream error marker, not a file
+                        await downloads.EnqueueAsync(entry.File, destination);
+                        enqueued++;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    App.DebugLog($"DownloadAsync: {file.Path} enumeration failed (ignored): {ex.Message}");
+                    failed++;
+                    if (firstError.Count == 0) firstError.Add(ex.Message);
+                }
+                continue;
+            }
+
             try
             {
-                // The queue lists a folder as not supported (no RPC lists a subtree to flatten).
                 await downloads.EnqueueAsync(file, destination);
-                if (file.IsDirectory) failed++;
-                else enqueued++;
+                enqueued++;
             }
             catch (Exception ex)
             {

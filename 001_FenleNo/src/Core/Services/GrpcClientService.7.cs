@@ -143,5 +143,43 @@ public partial class GrpcClientService : IDisposable
             }
         }
     }
+
+    /// <summary>
+    /// Every file under a folder, its subfolders walked through GetSubFiles; folders themselves are
+    /// not yielded. The folder's own listing failing throws; a subfolder that cannot be listed
+    /// yields one entry carrying the error's status code, and the walk goes on.
+    /// </summary>
+    public async IAsyncEnumerable<FolderEntry> EnumerateFolder(
+        string path, [EnumeratorCancellation] CancellationToken ct = default)
+    {
+        var folders = new Queue<string>([path]);
+        while (folders.TryDequeue(out var folder))
+        {
+            var listed = new List<Models.FileItem>();
+            var errorCode = 0;
+            try
+            {
+                await foreach (var file in GetSubFilesAsync(folder, ct))
+                    listed.Add(file);
+            }
+            catch (RpcException ex) when (folder != path && ex.StatusCode != StatusCode.Cancelled)
+            {
+                errorCode = (int)ex.StatusCode;
+            }
+            if (errorCode != 0)
+            {
+                yield return new FolderEntry(new Models.FileItem { Path = folder, IsDirectory = true }, errorCode);
+                continue;
+            }
+            foreach (var file in listed)
+            {
+                if (file.IsDirectory) folders.Enqueue(file.Path);
+                else yield return new FolderEntry(file, 0);
+            }
+        }
+    }
     #endregion
 }
+
+/// <summary>One entry of <see cref="GrpcClientService.EnumerateFolder"/>: a file, or (ErrorCode not 0) a subfolder that could not be listed.</summary>
+public sealed record FolderEntry(Models.FileItem File, int ErrorCode);
