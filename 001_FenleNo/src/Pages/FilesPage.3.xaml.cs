@@ -266,7 +266,7 @@ public sealed partial class FilesPage : Page
         await ViewModel.NavigateToFolderAsync(file);
     }
 
-#if false // duplicate: the unlock prompt stands in FilesPage.7.xaml.cs (PromptUnlockEncryptedFolderAsync: UnlockEncryptedFolderDialog)
+#if false // duplicate: the unlock prompt stands in FilesPage.7.xaml.cs (PromptUnlockEncryptedFolderAsync: UnlockEncryptedFolderDialog, which keeps asking after a wrong password; a folder inside an archive opens at its own path)
     /// <summary>
     /// Shows the folder password prompt. Returns null if cancelled. On a failed access
     /// check it shows the error and lets the user retry. `Path` is the folder to

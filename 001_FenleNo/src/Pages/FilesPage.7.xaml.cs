@@ -74,10 +74,13 @@ public sealed partial class FilesPage : Page
         // The checkbox state is saved even when the dialog is cancelled, so the next prompt opens
         // with the last choice.
         ViewModel.PermanentUnlockPreference = dlg.PermanentUnlock;
+        // A wrong password keeps the dialog open with its error, so the user retries there.
         return result switch
         {
+            // An archive folder's children are resolved relative to the archive root, not to a
+            // decrypted path, so a folder inside an archive opens at its own path.
             ContentDialogResult.Primary => new UnlockOutcome(
-             dlg.DecryptedPath.Length > 0 ? dlg.DecryptedPath : folder.Path, true),
+             dlg.DecryptedPath.Length > 0 && !folder.IsInArchiveFolder ? dlg.DecryptedPath : folder.Path, true),
            ContentDialogResult.Secondary => TryOpenAsPlainFolder(folder), // "Try without password"
            _ => null,
         };
