@@ -1,5 +1,5 @@
 // Stands in for the backend's virtual drive (the clouds it mounts under one tree): here the tree is one local
-// folder given to the server. Paths are "/"-rooted, as the app sends them. Files being uploaded stay open under
+// folder given to the server, with each local folder added as a cloud listed at its top. Paths are "/"-rooted, as the app sends them. Files being uploaded stay open under
 // a numeric handle from CreateFile until CloseFile (and can be paused meanwhile). Deleted items go to a recycle folder outside the tree.
 using System.Collections.Concurrent;
 using FenleNoSrv.Protos;
@@ -14,13 +14,32 @@ internal sealed class Drive(string root, string recycle)
     private readonly ConcurrentDictionary<ulong, FileStream> _open = new();
     private long _nextHandle;
 
+    /// <summary>Local folders added as clouds (APIAddLocalFolder): the name each lists under at the top of the tree, and the folder.</summary>
+    public ConcurrentDictionary<string, string> Folders { get; } = new();
+
     /// <summary>The local path for a drive path; one that leaves the tree is NotFound.</summary>
     public string Local(string path)
     {
-        var full = Path.GetFullPath(Path.Combine(_root, path.Replace('\\', '/').TrimStart('/')));
-        if (full != _root && !full.StartsWith(_root + Path.DirectorySeparatorChar))
+        var relative = path.Replace('\\', '/').TrimStart('/');
+        var top = relative.Split('/')[0];
+        var baseDir = Folders.TryGetValue(top, out var folder) ? folder : _root;
+        if (folder != null) relative = relative[top.Length..].TrimStart('/');
+        var full = Path.GetFullPath(Path.Combine(baseDir, relative));
+        if (full != baseDir && !full.StartsWith(baseDir + Path.DirectorySeparatorChar))
             throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
         return full;
+    }
+
+    /// <summary>The drive path of a local path in the tree.</summary>
+    private string DrivePath(string local)
+    {
+        foreach (var (name, folder) in Folders)
+        {
+            if (local == folder) return "/" + name;
+            if (local.StartsWith(folder + Path.DirectorySeparatorChar))
+                return Join("/" + name, Path.GetRelativePath(folder, local).Replace('\\', '/'));
+        }
+        return "/" + Path.GetRelativePath(_root, local).Replace('\\', '/');
     }
 
     public int OpenCount => _open.Count;
@@ -29,7 +48,7 @@ internal sealed class Drive(string root, string recycle)
 
     /// <summary>The open uploads, oldest first: handle, drive path, bytes written so far, paused.</summary>
     public IEnumerable<(ulong Handle, string Path, long Written, bool Paused)> Uploads() =>
-        _open.OrderBy(o => o.Key).Select(o => (o.Key, "/" + Path.GetRelativePath(_root, o.Value.Name).Replace('\\', '/'),
+        _open.OrderBy(o => o.Key).Select(o => (o.Key, DrivePath(o.Value.Name),
             o.Value.Length, _paused.ContainsKey(o.Key)));
 
     /// <summary>Pauses or resumes open uploads; a paused one refuses writes. Unknown handles are skipped.</summary>
@@ -60,7 +79,7 @@ internal sealed class Drive(string root, string recycle)
         return new FenleNoFile
         {
             Name = isRoot ? "/" : info.Name,
-            FullPathName = isRoot ? "/" : "/" + Path.GetRelativePath(_root, local).Replace('\\', '/'),
+            FullPathName = isRoot ? "/" : DrivePath(local),
             IsDirectory = info is DirectoryInfo,
             IsRoot = isRoot,
             IsLocal = true,
@@ -77,9 +96,9 @@ internal sealed class Drive(string root, string recycle)
     {
         var local = Local(path);
         if (!Directory.Exists(local)) throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
-        return new DirectoryInfo(local).EnumerateFileSystemInfos()
-            .OrderBy(i => i.Name, StringComparer.Ordinal)
-            .Select(i => Describe(Join(path, i.Name)));
+        var names = new DirectoryInfo(local).EnumerateFileSystemInfos().Select(i => i.Name);
+        if (local == _root) names = names.Concat(Folders.Keys);
+        return names.Order(StringComparer.Ordinal).Select(name => Describe(Join(path, name)));
     }
 
     public IEnumerable<FenleNoFile> Search(string path, string text)
@@ -88,7 +107,7 @@ internal sealed class Drive(string root, string recycle)
         if (!Directory.Exists(local)) throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
         return Directory.EnumerateFileSystemEntries(local, "*", SearchOption.AllDirectories)
             .Where(p => Path.GetFileName(p).Contains(text, StringComparison.OrdinalIgnoreCase))
-            .Select(p => Describe("/" + Path.GetRelativePath(_root, p).Replace('\\', '/')));
+            .Select(p => Describe(DrivePath(p)));
     }
 
     public void CreateFolder(string parent, string name)
@@ -131,17 +150,17 @@ internal sealed class Drive(string root, string recycle)
         _paused.TryRemove(handle, out _);
         var name = stream.Name;
         stream.Dispose();
-        return "/" + Path.GetRelativePath(_root, name).Replace('\\', '/');
+        return DrivePath(name);
     }
 
     public void Rename(string path, string newName)
     {
-        var local = Local(path);
+        var local = Movable(path);
         var target = Local(Join(Parent(path), newName));
         MoveEntry(local, target, path);
     }
 
-    public void Move(string path, string destFolder) => MoveEntry(Local(path), Local(Join(destFolder, Path.GetFileName(path.TrimEnd('/')))), path);
+    public void Move(string path, string destFolder) => MoveEntry(Movable(path), Local(Join(destFolder, Path.GetFileName(path.TrimEnd('/')))), path);
 
     public void Copy(string path, string destFolder)
     {
@@ -157,8 +176,7 @@ internal sealed class Drive(string root, string recycle)
     /// <summary>Deletes to the recycle folder, or for good.</summary>
     public void Delete(string path, bool permanently)
     {
-        var local = Local(path);
-        if (local == _root) throw new RpcException(new Status(StatusCode.PermissionDenied, "the root can't be deleted"));
+        var local = Movable(path);
         if (!File.Exists(local) && !Directory.Exists(local))
             throw new RpcException(new Status(StatusCode.NotFound, $"{path} not found"));
         if (permanently)
@@ -172,9 +190,18 @@ internal sealed class Drive(string root, string recycle)
         MoveEntry(local, Path.Combine(bin, Path.GetFileName(local)), path);
     }
 
-    public (long Total, long Free) Space()
+    /// <summary>The local path of an entry that may be moved or deleted: neither the tree's root nor a local folder added as a cloud.</summary>
+    private string Movable(string path)
     {
-        var drive = new DriveInfo(_root);
+        var local = Local(path);
+        if (local == _root || Folders.Values.Contains(local))
+            throw new RpcException(new Status(StatusCode.PermissionDenied, $"{path} is a root and can't be moved or deleted"));
+        return local;
+    }
+
+    public (long Total, long Free) Space(string path)
+    {
+        var drive = new DriveInfo(Local(path));
         return (drive.TotalSize, drive.AvailableFreeSpace);
     }
 

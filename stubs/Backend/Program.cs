@@ -16,6 +16,8 @@ Directory.CreateDirectory(root);
 
 var builder = WebApplication.CreateSlimBuilder();
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
+builder.Logging.AddProvider(new FileLog(Path.Combine(workDir, "logs")));
+builder.Logging.AddFilter<FileLog>("Microsoft.Hosting.Lifetime", LogLevel.Information);
 var h2 = new PriorKnowledgeH2();
 builder.WebHost.ConfigureKestrel(k =>
 {
@@ -25,14 +27,21 @@ builder.WebHost.ConfigureKestrel(k =>
 });
 builder.Services.AddSingleton(new BackendState(token, workDir, root));
 builder.Services.AddSingleton<DeviceTokenInterceptor>();
-builder.Services.AddGrpc(o => o.Interceptors.Add<DeviceTokenInterceptor>());
+builder.Services.AddSingleton<DirCacheRecorder>();
+builder.Services.AddGrpc(o =>
+{
+    o.Interceptors.Add<DeviceTokenInterceptor>();
+    o.Interceptors.Add<DirCacheRecorder>();
+});
 
 var app = builder.Build();
 app.MapGrpcService<StubFileSrv>();
-app.MapGet("/dl/{**path}", (string path, BackendState state) => state.Drive.Download(path));
-// Test hook, only when the test run sets FENLENO_BACKEND_TEST_HOOKS=1 in the stand-in's environment: a test's own
-// call gives an account a plan (POST /test/plan?user=<name>&plan=<id>, with the device token). Nothing in the app calls it.
+app.MapGet("/dl/{**path}", (string path, BackendState state, HttpContext http) => state.ServeAsync(path, http));
+// Test hooks, only when the test run sets FENLENO_BACKEND_TEST_HOOKS=1 in the stand-in's environment: a test's own
+// call gives an account a plan (POST /test/plan?user=<name>&plan=<id>), or gives the billing an activation code for
+// a plan (POST /test/code?code=<code>&plan=<id>), with the device token. Nothing in the app calls them.
 if (Environment.GetEnvironmentVariable("FENLENO_BACKEND_TEST_HOOKS") == "1")
+{
     app.MapPost("/test/plan", (string user, string plan, HttpRequest request, BackendState state) =>
     {
         if (request.Headers.Authorization != "Bearer " + state.DeviceToken) return Results.Unauthorized();
@@ -43,6 +52,13 @@ if (Environment.GetEnvironmentVariable("FENLENO_BACKEND_TEST_HOOKS") == "1")
         }
         return Results.Ok();
     });
+    app.MapPost("/test/code", (string code, string plan, HttpRequest request, BackendState state) =>
+    {
+        if (request.Headers.Authorization != "Bearer " + state.DeviceToken) return Results.Unauthorized();
+        lock (state.Gate) state.ActivationCodes[code] = plan;
+        return Results.Ok();
+    });
+}
 
 var tokenPath = Path.Combine(workDir, "device_token.txt");
 app.Lifetime.ApplicationStarted.Register(() => File.WriteAllText(tokenPath, token));

@@ -97,7 +97,7 @@ internal sealed partial class StubFileSrv
     public override Task<SpaceInfo> GetSpaceInfo(FileRequest request, ServerCallContext context)
     {
         state.Drive.Describe(request.Path);
-        var (total, free) = state.Drive.Space();
+        var (total, free) = state.Drive.Space(request.Path);
         return Task.FromResult(new SpaceInfo { TotalSpace = total, FreeSpace = free, UsedSpace = total - free });
     }
 

@@ -48,6 +48,7 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
                 UserName = request.UserName,
                 Password = request.Password,
                 Email = request.UserName.Contains('@') ? request.UserName : "",
+                BoundDevices = { [state.DeviceId] = DateTime.UtcNow },
             };
             return Task.FromResult(Ok());
         }
@@ -132,8 +133,15 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
             {
                 UserName = account.UserName,
                 EmailConfirmed = account.EmailConfirmed ? "true" : "false",
-                TrustedDevice = true,
+                TrustedDevice = account.BoundDevices.ContainsKey(state.DeviceId),
+                AccountBalance = account.Balance,
             };
+            result.BoundDevices.Add(account.BoundDevices.Select(d => new BoundDeviceInfo
+            {
+                DeviceId = d.Key,
+                CreateTime = d.Value.ToString("yyyy-MM-dd HH:mm:ss"),
+                Status = "bound",
+            }));
             if (account.Plan != null)
             {
                 result.AccountPlan = account.Plan;
@@ -233,6 +241,7 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
         lock (state.Gate)
         {
             var account = Current;
+            if (!account.BoundDevices.ContainsKey(state.DeviceId)) throw Refused("this device is not bound to the account");
             account.Email = request.NewEmail;
             account.EmailConfirmed = false;
             account.Password = request.NewPassword;
@@ -381,11 +390,11 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
                 {
                     Id = s.Id.ToString(),
                     DeviceId = state.DeviceId,
-                    DeviceName = Environment.MachineName,
-                    DeviceOsType = Environment.OSVersion.Platform.ToString(),
+                    DeviceName = state.DeviceName,
+                    DeviceOsType = OsType,
                     CreatedAt = new DateTimeOffset(s.CreatedAt).ToUnixTimeSeconds(),
                     LastUsedAt = new DateTimeOffset(s.LastUsedAt).ToUnixTimeSeconds(),
-                    LastIpAddress = "127.0.0.1",
+                    LastIpAddress = PeerAddress(context),
                 });
             return Task.FromResult(result);
         }
@@ -398,6 +407,7 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
             var account = Current;
             if (account.Password != request.Password) throw Refused("invalid password");
             if (!CheckSecondFactor(account, request.TotpCode)) throw Refused("invalid two-factor code");
+            account.BoundDevices.Remove(state.DeviceId);
             account.Sessions.Clear();
             state.SignedIn = null;
             return Task.FromResult(None);
@@ -413,9 +423,9 @@ internal sealed partial class StubFileSrv(BackendState state) : FenleNoFileSrv.F
                 result.Devices.Add(new OnlineDeviceInfo
                 {
                     DeviceId = state.DeviceId,
-                    DeviceName = Environment.MachineName,
-                    OsType = Environment.OSVersion.Platform.ToString(),
-                    IpAddress = "127.0.0.1",
+                    DeviceName = state.DeviceName,
+                    OsType = OsType,
+                    IpAddress = PeerAddress(context),
                 });
             return Task.FromResult(result);
         }
