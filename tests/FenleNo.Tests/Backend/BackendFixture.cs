@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using FenleNo.Core.Services;
 using FenleNoSrv.Protos;
 using Grpc.Net.Client;
@@ -47,7 +48,9 @@ public sealed class BackendFixture : IAsyncLifetime
         Directory.CreateDirectory(BackendService.WorkingDirectory);
         File.WriteAllText(Path.Combine(BackendService.WorkingDirectory, "config.toml"),
             $"[webconfig]\nhttp_port = {FreePort()}\nenable_https = false\n");
-        Environment.SetEnvironmentVariable("FENLENO_BACKEND_TEST_HOOKS", "1");
+        // The cloudapi stand-in starts the backend with this process's native environment, which
+        // Environment.SetEnvironmentVariable leaves alone on Linux.
+        SetEnv("FENLENO_BACKEND_TEST_HOOKS", "1", 1);
         Token = await Backend.StartAsync(TimeSpan.FromSeconds(30));
         Client.Connect($"http://localhost:{Backend.EffectiveHttpPort}");
         Client.SetToken(Token);
@@ -65,12 +68,25 @@ public sealed class BackendFixture : IAsyncLifetime
         (await http.SendAsync(request)).EnsureSuccessStatusCode();
     }
 
+    /// <summary>The stand-in's test hook: the billing holds an activation code for a plan.</summary>
+    public async Task AddActivationCodeAsync(string code, string plan)
+    {
+        using var http = new HttpClient();
+        using var request = new HttpRequestMessage(HttpMethod.Post,
+            $"http://localhost:{Backend.EffectiveHttpPort}/test/code?code={Uri.EscapeDataString(code)}&plan={plan}");
+        request.Headers.Authorization = new("Bearer", Token);
+        (await http.SendAsync(request)).EnsureSuccessStatusCode();
+    }
+
     public async Task DisposeAsync()
     {
         Client.Dispose();
         _channel?.Dispose();
         await Backend.StopAsync(TimeSpan.FromSeconds(10));
     }
+
+    [DllImport("libc", EntryPoint = "setenv")]
+    private static extern int SetEnv(string name, string value, int overwrite);
 
     private static int FreePort()
     {
