@@ -32,7 +32,7 @@ internal sealed partial class StubFileSrv
     /// </summary>
     private Tally Transfer(string path, string destFolder, bool move, int? policy, bool recursive)
     {
-        var source = state.Drive.Local(path);
+        var source = move ? state.Drive.Movable(path) : state.Drive.Local(path);
         var target = state.Drive.Local(Drive.Join(destFolder, Path.GetFileName(path.TrimEnd('/'))));
         if (!File.Exists(source) && !Directory.Exists(source)) throw NotFound(path);
         if (!Directory.Exists(state.Drive.Local(destFolder))) throw NotFound(destFolder);

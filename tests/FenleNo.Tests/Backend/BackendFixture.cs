@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using FenleNo.Core.Services;
 using FenleNoSrv.Protos;
 using Grpc.Net.Client;
@@ -47,10 +48,9 @@ public sealed class BackendFixture : IAsyncLifetime
         Directory.CreateDirectory(BackendService.WorkingDirectory);
         File.WriteAllText(Path.Combine(BackendService.WorkingDirectory, "config.toml"),
             $"[webconfig]\nhttp_port = {FreePort()}\nenable_https = false\n");
-        Environment.SetEnvironmentVariable("FENLENO_BACKEND_TEST_HOOKS", "1");
-        // The cloudapi stand-in starts the backend by fork/exec, which passes the native environment; on
-        // Unix .NET keeps its own copy, so the variable is set there too.
-        if (!OperatingSystem.IsWindows()) setenv("FENLENO_BACKEND_TEST_HOOKS", "1", 1);
+        // The cloudapi stand-in starts the backend with this process's native environment, which
+        // Environment.SetEnvironmentVariable leaves alone on Linux.
+        SetEnv("FENLENO_BACKEND_TEST_HOOKS", "1", 1);
         Token = await Backend.StartAsync(TimeSpan.FromSeconds(30));
         Client.Connect($"http://localhost:{Backend.EffectiveHttpPort}");
         Client.SetToken(Token);
@@ -68,6 +68,16 @@ public sealed class BackendFixture : IAsyncLifetime
         (await http.SendAsync(request)).EnsureSuccessStatusCode();
     }
 
+    /// <summary>The stand-in's test hook: the billing holds an activation code for a plan.</summary>
+    public async Task AddActivationCodeAsync(string code, string plan)
+    {
+        using var http = new HttpClient();
+        using var request = new HttpRequestMessage(HttpMethod.Post,
+            $"http://localhost:{Backend.EffectiveHttpPort}/test/code?code={Uri.EscapeDataString(code)}&plan={plan}");
+        request.Headers.Authorization = new("Bearer", Token);
+        (await http.SendAsync(request)).EnsureSuccessStatusCode();
+    }
+
     public async Task DisposeAsync()
     {
         Client.Dispose();
@@ -75,8 +85,8 @@ public sealed class BackendFixture : IAsyncLifetime
         await Backend.StopAsync(TimeSpan.FromSeconds(10));
     }
 
-    [System.Runtime.InteropServices.DllImport("libc")]
-    private static extern int setenv(string name, string value, int overwrite);
+    [DllImport("libc", EntryPoint = "setenv")]
+    private static extern int SetEnv(string name, string value, int overwrite);
 
     private static int FreePort()
     {
