@@ -386,6 +386,9 @@ public static class DsdSelfTest
             MpvNative.mpv_set_option_string(mpv, "vo", "null");
             MpvNative.mpv_set_option_string(mpv, "terminal", "no");
             MpvNative.mpv_set_option_string(mpv, "pause", openDevice ? "no" : "yes");
+            // Paused with nothing draining it, the engine still ends a stream it has buffered whole
+            // and drops its parameters with it; keep-open holds the file, ended or not.
+            MpvNative.mpv_set_option_string(mpv, "keep-open", "yes");
 
             if (openDevice)
             {

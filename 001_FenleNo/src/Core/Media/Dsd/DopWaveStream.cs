@@ -52,7 +52,9 @@ public sealed class DopWaveStream : Stream
         BinaryPrimitives.WriteUInt16LittleEndian(s[32..], (ushort)FrameBytes);
         BinaryPrimitives.WriteUInt16LittleEndian(s[34..], (ushort)(_wordBytes * 8));
         BinaryPrimitives.WriteUInt16LittleEndian(s[36..], 22);
-        BinaryPrimitives.WriteUInt16LittleEndian(s[38..], 24);                // valid bits
+        // Valid bits fill the container: 24 valid in 32 is read by the engine's WAVE demuxer as
+        // 24-bit float, which would destroy the DoP words.
+        BinaryPrimitives.WriteUInt16LittleEndian(s[38..], (ushort)(_wordBytes * 8));
         BinaryPrimitives.WriteUInt32LittleEndian(s[40..], ChannelMask(channels));
         // KSDATAFORMAT_SUBTYPE_PCM 00000001-0000-0010-8000-00aa00389b71
         new Guid("00000001-0000-0010-8000-00aa00389b71").TryWriteBytes(s[44..]);
