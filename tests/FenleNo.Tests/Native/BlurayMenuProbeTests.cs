@@ -79,7 +79,7 @@ public class BlurayMenuProbeTests : IDisposable
 
         var report = BlurayProbe.Run(_root, readSample: false, menuSeconds: 2, forceStream: false, inProcess: true);
 
-        Assert.Contains("titles (2):", report);
+        Assert.Contains("[ 0] playlist 00000  00:10:00    1 chapters   <- main", report);
         Assert.Contains("menus    : yes  (HDMV)", report);
         Assert.Contains("verdict   : navigation is running", report);
     }
