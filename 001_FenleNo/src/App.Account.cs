@@ -86,7 +86,7 @@ namespace FenleNo
                 }.ShowAsync();
                 return;
             }
-            window._rootFrameCtrl.Navigate(typeof(LoginPage));
+            window.RootFrame.Navigate(typeof(LoginPage));
         }
 
         /// <summary>

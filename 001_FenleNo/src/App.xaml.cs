@@ -145,9 +145,9 @@ namespace FenleNo
             catch (Exception ex) { LogException(ex); }
 
             // Credentials live behind the sign-in: the shell is the page that holds them.
-            for (int i = 0; i < 20 && kind == PageKind.Credentials && window._rootFrameCtrl.Content is not Page; i++)
+            for (int i = 0; i < 20 && kind == PageKind.Credentials && window.RootFrame.Content is not Page; i++)
                 await Task.Delay(50);
-            return window._rootFrameCtrl.Content as Page;
+            return window.RootFrame.Content as Page;
         }
 
         /// <summary>
