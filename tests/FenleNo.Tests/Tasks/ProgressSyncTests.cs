@@ -45,10 +45,8 @@ public class ProgressSyncTests(BackendFixture backend)
         {
             pushes.Cancel();
             ProgressSyncService.ResetForTests();
-            // The gate is process-wide and stays known once read; it is put back as the process started it,
-            // so that tests of an unknown status don't depend on running before this one.
-            foreach (var name in new[] { nameof(ProFeatureGate.IsKnown), nameof(ProFeatureGate.IsProEnabled) })
-                typeof(ProFeatureGate).GetProperty(name)!.SetValue(ProFeatureGate.Shared, false);
+            // The gate is process-wide: closed again as a sign-out closes it.
+            ProFeatureGate.Shared.Update(null);
             ShellSession.State.IsLoggedIn = false;
             await ShellSession.Grpc.LogoutAsync();
         }
