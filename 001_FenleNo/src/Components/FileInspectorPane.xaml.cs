@@ -998,9 +998,9 @@ public sealed partial class FileInspectorPane : UserControl
         HideCaption(DiskCacheError);
         var dialog = new DiskCacheFolderDialog(XamlRoot, rule);
         var result = await dialog.ShowAsync();
-        // Secondary counts as removal only when the dialog set RemoveRequested. Any other close,
-        // including Secondary without that flag, changes nothing and skips the reload.
-        if (result == ContentDialogResult.Secondary && dialog.RemoveRequested)
+        // The dialog's remove button sets RemoveRequested and hides it, so a removal closes with no
+        // button result. Any other close but Save changes nothing and skips the reload.
+        if (dialog.RemoveRequested)
         {
             var (ok, error) = await Grpc.RemoveFolderDiskCacheAsync(item.Path);
             if (!ok)
