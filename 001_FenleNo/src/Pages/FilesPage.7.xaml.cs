@@ -86,9 +86,13 @@ public sealed partial class FilesPage : Page
         };
     }
 
-    /// <summary>"Try without password": the folder is opened as it stands, not unlocked.</summary>
-    private static UnlockOutcome? TryOpenAsPlainFolder(FenleNo.Core.Models.FileItem folder) =>
-        new UnlockOutcome(folder.Path, Unlocked: false);
+    /// <summary>"Try without password": the folder is opened as it stands, not unlocked, and its
+    /// prompt is declined (SkipMarkingCancelled), so it is not asked for again.</summary>
+    private UnlockOutcome? TryOpenAsPlainFolder(FenleNo.Core.Models.FileItem folder)
+    {
+        var prompt = new UnlockPromptScope(folder);
+        return SkipMarkingCancelled(ref prompt);
+    }
 
     private async void OnOfflineDownload(object sender, RoutedEventArgs e)
     {
