@@ -201,6 +201,14 @@ namespace FenleNo.Pages
                 await ViewModel.NavigateToPathAsync("/");
         }
 
+        // Every archive folder, a hidden one too (no listing shows it), and the feature's switch and
+        // cache cap; the listing is read again after, as what it shows may have changed.
+        private async void ManageArchiveFolders_Click(object sender, RoutedEventArgs e)
+        {
+            await FenleNo.Dialogs.ArchiveFolderDialogs.ManageAsync(Content.XamlRoot);
+            await ViewModel.RefreshAsync();
+        }
+
         private const double MinTileCell      = 200;  // width of one grid cell
         private const double MaxTileCell      = 250;  // beyond this an extra column is added
         private const double TileVerticalExtra = 40;  // cell height = width + this
