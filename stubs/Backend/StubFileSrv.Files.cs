@@ -23,7 +23,7 @@ internal sealed partial class StubFileSrv
 
     public override async Task GetSearchResults(SearchRequest request, IServerStreamWriter<SubFilesReply> responseStream, ServerCallContext context)
     {
-        foreach (var batch in state.Drive.Search(request.Path, request.SearchFor).Where(f => f.Name != KeyFile).Chunk(ListBatch))
+        foreach (var batch in state.Drive.Search(request.Path, request.SearchFor).Where(f => f.Name != KeyFile).Select(Shown).Chunk(ListBatch))
         {
             var reply = new SubFilesReply();
             reply.SubFiles.Add(batch);

@@ -30,4 +30,24 @@ public class FilesSearchTests(BackendFixture backend)
         Assert.Equal("b.txt", revealed?.Name);
         await ShellSession.Grpc.LogoutAsync();
     }
+
+    /// <summary>
+    /// J34: the search dialog's name search (the SearchFiles stream) looks under the whole drive and
+    /// gives a locked encrypted folder as locked, so the dialog asks to unlock it before opening it.
+    /// </summary>
+    [Fact]
+    public async Task ANameSearchFindsALockedFolderAsLocked()
+    {
+        ShellSession.Connect(backend);
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        await ShellSession.Grpc.CreateFolderAsync("/", "s" + tag);
+        var (created, error) = await ShellSession.Grpc.CreateEncryptedFolderAsync("/s" + tag, "vault" + tag, "pw", "", false);
+        Assert.True(created, error);
+
+        var found = new List<FileItem>();
+        await foreach (var file in ShellSession.Grpc.SearchFilesAsync("/", "vault" + tag))
+            found.Add(file);
+
+        Assert.True(Assert.Single(found).IsLocked);
+    }
 }
