@@ -418,7 +418,7 @@ public partial class FilesViewModel : ObservableObject
 
     public void SelectSingle(FileItem file) => SyncSelection([file]);
 
-    /// <summary>Takes the list's selection over.</summary>
+    /// <summary>Takes the list's selection over; the inspector follows it again (a Get info file is let go).</summary>
     public void SyncSelection(IEnumerable<FileItem> files)
     {
         var list = files.ToList();
@@ -427,6 +427,7 @@ public partial class FilesViewModel : ObservableObject
             SelectedFiles.Add(file);
         if (list.Count == 1)
             LastClickedFile = list[0];
+        InspectedFile = null;
         NotifySelection();
     }
 
@@ -434,6 +435,7 @@ public partial class FilesViewModel : ObservableObject
     {
         SelectedFiles.Clear();
         IsSelectionMode = false;
+        InspectedFile = null;
         NotifySelection();
     }
 

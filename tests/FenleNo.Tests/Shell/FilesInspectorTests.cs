@@ -34,4 +34,18 @@ public class FilesInspectorTests(BackendFixture backend)
         Assert.True((await ShellSession.Grpc.RemoveFolderDiskCacheAsync(root)).Success);
         Assert.DoesNotContain(await ShellSession.Grpc.ListDiskCacheFolderRulesAsync(), r => r.Path == root);
     }
+
+    /// <summary>J42: Get info shows the file asked about until the selection changes; the inspector then follows the selection.</summary>
+    [Fact]
+    public void GetInfoShowsItsFileUntilTheSelectionChanges()
+    {
+        ShellSession.Connect(backend);
+        var vm = new FilesViewModel();
+        FileItem a = new() { Name = "a", Path = "/a" }, b = new() { Name = "b", Path = "/b" };
+
+        vm.InspectedFile = b;
+        Assert.Equal([b], vm.InspectorSelection);
+        vm.SyncSelection([a]);
+        Assert.Equal([a], vm.InspectorSelection);
+    }
 }
