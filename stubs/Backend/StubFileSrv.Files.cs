@@ -42,10 +42,14 @@ internal sealed partial class StubFileSrv
         ArchiveEntries(path)
         ?? state.Drive.List(Unlocked(path)).Where(f => f.Name != KeyFile).Select(Shown).Concat(ArchiveFoldersIn(path));
 
-    /// <summary>A drive entry with its encryption state; folders have detail properties.</summary>
+    /// <summary>A drive entry with its encryption state and, for a cloud's root, its account; folders have detail properties.</summary>
     private FenleNoFile Shown(FenleNoFile file)
     {
         file.HasDetailProperties = file.IsDirectory;
+        // A local folder added as a cloud is a cloud's root: it carries its account.
+        lock (state.Gate)
+            if (file.IsDirectory && state.Clouds.Find(c => c.Path == file.FullPathName) is { } cloud)
+                file.CloudAPI = new CloudAPI { Name = cloud.Name, UserName = cloud.UserName, NickName = cloud.NickName };
         return WithEncryption(file);
     }
 
