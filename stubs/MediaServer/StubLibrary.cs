@@ -29,15 +29,26 @@ public sealed class StubItem
     public string? Container { get; init; }
     public long? Size { get; init; }
     public int? ProductionYear { get; init; }
+    public string? OfficialRating { get; init; }
+    /// <summary>A season's or episode's number.</summary>
+    public int? IndexNumber { get; init; }
+    public long? RunTimeTicks { get; init; }
     public DateTime DateCreated { get; init; } = DateTime.UtcNow;
     public List<string> Genres { get; init; } = new();
     public List<string> Tags { get; init; } = new();
+    public List<string> Studios { get; init; } = new();
     /// <summary>Ids of the credited people (<see cref="StubLibrary.People"/>).</summary>
     public List<string> PersonIds { get; init; } = new();
     /// <summary>Images by type ("Primary", "Backdrop"...).</summary>
     public Dictionary<string, byte[]> Images { get; init; } = new();
     /// <summary>Library folders: the server paths they scan.</summary>
     public List<string> Locations { get; init; } = new();
+    /// <summary>For an extra ("Trailer", "ThemeSong" or "Part"): the item it belongs to. Extras stay out of
+    /// listings and are served by their owner's routes.</summary>
+    public string? ExtraOf { get; init; }
+    public string? ExtraType { get; init; }
+    /// <summary>The media bytes the stream routes serve.</summary>
+    public byte[]? Content { get; init; }
 
     public bool IsFolder => Type is "CollectionFolder" or "Folder" or "Series" or "Season" or "BoxSet";
 }
@@ -67,6 +78,10 @@ public sealed class StubLibrary
     /// <summary>The FenleNo server plugin's media folders (server prefix, FenleNo cloud path, mounted);
     /// null when the plugin is not installed.</summary>
     public List<(string ServerPrefix, string CloudPath, bool IsMounted)>? PluginMounts { get; init; }
+    /// <summary>The cloud accounts the plugin's FenleNo holds (server path of the cloud folder, kind, user).</summary>
+    public List<(string ServerPath, string CloudApiName, string UserName)> PluginClouds { get; init; } = new();
+    /// <summary>Server paths the plugin was told are played directly.</summary>
+    public HashSet<string> DirectPlayback { get; } = new();
 
     private readonly Dictionary<(string User, string Id), StubUserData> _userData = new();
 

@@ -1,8 +1,10 @@
 // Stands in for an Emby/Jellyfin server's HTTP API (none can be had here): Kestrel on 127.0.0.1 answers
 // the public routes the app's EmbyJellyfinClient calls (System/Info/Public, Users/AuthenticateByName,
-// Quick Connect, Connect/Exchange, Users/{id}/Views|Items|FavoriteItems|PlayedItems, Persons,
-// Items/{id}/Images|PlaybackInfo, Library/VirtualFolders, Sessions/Playing*, and the FenleNo plugin's
-// FenleNo/Info|PathMappings when the library installs it) from the StubLibrary it is given, keeping favorites, played state, positions and issued tokens as real state.
+// Quick Connect, Connect/Exchange, Users/{id}/Views|Items|FavoriteItems|PlayedItems, Persons, Shows/NextUp,
+// Shows/{id}/Seasons|Episodes, Items/Filters, an item's trailers, parts and theme songs, Items/{id}/Images|
+// PlaybackInfo, Videos|Audio/{id}/stream, Library/VirtualFolders, Sessions/Playing*, and the FenleNo plugin's
+// FenleNo/Info|PathMappings|Clouds|Resolve|PlaybackDirect|NotifyFolderChanged when the library installs it)
+// from the StubLibrary it is given, keeping favorites, played state, positions and issued tokens as real state.
 using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -129,7 +131,7 @@ public sealed class StubMediaServer : IAsyncDisposable
 
         app.MapGet("/Users/{userId}/Items/Resume", (string userId, HttpRequest r) => Authed(r, userId, () =>
         {
-            var items = Playable(null).Where(i =>
+            var items = Playable(r.Query["ParentId"].ToString()).Where(i =>
             {
                 var d = _lib.UserData(userId, i.Id);
                 return d.PlaybackPositionTicks > 0 && !d.Played;
@@ -158,6 +160,56 @@ public sealed class StubMediaServer : IAsyncDisposable
                 .OrderBy(p => p.Name, StringComparer.OrdinalIgnoreCase);
             return Page(people.Select(p => PersonDto(p, userId)).ToList(), null, Int(r.Query, "Limit"));
         });
+
+        // ---- series ----
+        app.MapGet("/Shows/NextUp", (HttpRequest r) => AsUser(r, userId =>
+        {
+            var seriesId = r.Query["SeriesId"].ToString();
+            var next = Listed.Where(i => i.Type == "Series" && (seriesId.Length == 0 || i.Id == seriesId))
+                .Select(s => NextUp(userId, s.Id)).Where(n => n != null).Select(n => n!.Value)
+                .OrderByDescending(n => n.At).Select(n => Dto(n.Episode, userId)).ToList();
+            return Page(next, null, Int(r.Query, "Limit"));
+        }));
+        app.MapGet("/Shows/{seriesId}/Seasons", (string seriesId, HttpRequest r) => AsUser(r, userId =>
+            Page(Listed.Where(i => i.Type == "Season" && i.ParentId == seriesId).OrderBy(i => i.IndexNumber ?? 0)
+                .Select(i => Dto(i, userId)).ToList(), null, null)));
+        app.MapGet("/Shows/{seriesId}/Episodes", (string seriesId, HttpRequest r) => AsUser(r, userId =>
+        {
+            var seasonId = r.Query["SeasonId"].ToString();
+            var episodes = Episodes(seriesId).Where(e => seasonId.Length == 0 || e.ParentId == seasonId).ToList();
+            var start = episodes.FindIndex(e => e.Id == r.Query["StartItemId"].ToString());
+            return Page(episodes.Skip(Math.Max(0, start)).Select(e => Dto(e, userId)).ToList(), null, Int(r.Query, "Limit"));
+        }));
+
+        // ---- a library's filter values ----
+        app.MapGet("/Items/Filters", (HttpRequest r) => AsUser(r, _ =>
+        {
+            var parentId = r.Query["ParentId"].ToString();
+            var types = List(r.Query, "IncludeItemTypes", ',');
+            var items = (parentId.Length > 0 ? Descendants(parentId) : Listed)
+                .Where(i => types.Count == 0 || types.Contains(i.Type, StringComparer.OrdinalIgnoreCase)).ToList();
+            return Results.Json(new
+            {
+                Genres = items.SelectMany(i => i.Genres).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList(),
+                Tags = items.SelectMany(i => i.Tags).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList(),
+                OfficialRatings = items.Select(i => i.OfficialRating).OfType<string>().Distinct().Order().ToList(),
+                Years = items.Select(i => i.ProductionYear).OfType<int>().Distinct().Order().ToList(),
+            });
+        }));
+
+        // ---- an item's extras ----
+        app.MapGet("/Users/{userId}/Items/{id}/LocalTrailers", (string userId, string id, HttpRequest r) => Authed(r, userId, () =>
+            Results.Json(Extras(id, "Trailer").Select(i => Dto(i, userId)).ToList())));
+        app.MapGet("/Videos/{id}/AdditionalParts", (string id, HttpRequest r) => AsUser(r, userId =>
+            Page(Extras(id, "Part").Select(i => Dto(i, userId)).ToList(), null, null)));
+        app.MapGet("/Items/{id}/ThemeSongs", (string id, HttpRequest r) => AsUser(r, userId =>
+        {
+            // InheritFromParent: an item without theme songs of its own takes its nearest ancestor's.
+            var songs = Extras(id, "ThemeSong").ToList();
+            for (var owner = Find(id); songs.Count == 0 && r.Query["InheritFromParent"] == "true" && owner?.ParentId != null; owner = Find(owner.ParentId))
+                songs = Extras(owner.ParentId, "ThemeSong").ToList();
+            return Page(songs.Select(i => Dto(i, userId)).ToList(), null, null);
+        }));
 
         // ---- per-user state ----
         app.MapPost("/Users/{userId}/FavoriteItems/{id}", (string userId, string id, HttpRequest r) => Authed(r, userId, () => SetState(userId, id, d => d.IsFavorite = true)));
@@ -193,6 +245,9 @@ public sealed class StubMediaServer : IAsyncDisposable
             if (item == null) return Results.NotFound();
             return Results.Json(new { MediaSources = Sources(item), PlaySessionId = Guid.NewGuid().ToString("N") });
         });
+        // The item's bytes with Range; the file part (stream.mkv, stream.iso...) names the container asked for.
+        app.MapGet("/Videos/{id}/{file}", (string id, string file, HttpRequest r) => Stream(r, id, file));
+        app.MapGet("/Audio/{id}/{file}", (string id, string file, HttpRequest r) => Stream(r, id, file));
         app.MapPost("/Sessions/Playing", (HttpRequest r) => Report(r, null));
         app.MapPost("/Sessions/Playing/Progress", (HttpRequest r) => Report(r, null));
         app.MapPost("/Sessions/Playing/Stopped", (HttpRequest r) => Report(r, true));
@@ -203,11 +258,26 @@ public sealed class StubMediaServer : IAsyncDisposable
                 .Select(i => new { i.Name, ItemId = i.Id, i.CollectionType, i.Locations }).ToList()));
 
         // ---- the FenleNo server plugin: absent (404) unless the library lists its mounts ----
-        app.MapGet("/FenleNo/Info", (HttpRequest r) => _lib.PluginMounts is null ? Results.NotFound()
-            : UserOf(r) is null ? Results.Unauthorized() : Results.Json(new { Version = "1.0", IsHealthy = true }));
-        app.MapGet("/FenleNo/PathMappings", (HttpRequest r) => _lib.PluginMounts is null ? Results.NotFound()
-            : UserOf(r) is null ? Results.Unauthorized()
-            : Results.Json(new { Mappings = _lib.PluginMounts.Select(m => new { m.ServerPrefix, m.CloudPath, m.IsMounted }) }));
+        app.MapGet("/FenleNo/Info", (HttpRequest r) => Plugin(r, () => Results.Json(new { Version = "1.0", IsHealthy = true })));
+        app.MapGet("/FenleNo/PathMappings", (HttpRequest r) => Plugin(r, () =>
+            Results.Json(new { Mappings = _lib.PluginMounts!.Select(m => new { m.ServerPrefix, m.CloudPath, m.IsMounted }) })));
+        app.MapGet("/FenleNo/Clouds", (HttpRequest r) => Plugin(r, () =>
+            Results.Json(new { Clouds = _lib.PluginClouds.Select(c => new { c.ServerPath, c.CloudApiName, c.UserName }) })));
+        app.MapGet("/FenleNo/Resolve", (HttpRequest r) => Plugin(r, () => CloudPathOf(r.Query["Path"].ToString()) is { } cloud
+            ? Results.Json(new { Found = true, CloudPath = cloud })
+            : Results.Json(new { Found = false, Error = "not under a mounted folder" })));
+        app.MapPost("/FenleNo/PlaybackDirect", (HttpRequest r) => Plugin(r, () =>
+        {
+            var path = r.Query["Path"].ToString();
+            if (CloudPathOf(path) is null) return Results.Json(new { Accepted = false, Error = "not under a mounted folder" });
+            lock (_lib.DirectPlayback)
+                if (r.Query["Direct"] == "true") _lib.DirectPlayback.Add(path); else _lib.DirectPlayback.Remove(path);
+            return Results.Json(new { Accepted = true });
+        }));
+        app.MapPost("/FenleNo/NotifyFolderChanged", (HttpRequest r) => Plugin(r, () =>
+            _lib.Items.Any(i => i.Locations.Any(l => Under(r.Query["Path"].ToString(), l)))
+                ? Results.Json(new { Refreshed = true })
+                : Results.Json(new { Refreshed = false, Error = "not in a library" })));
     }
 
     // ---------- queries ----------
@@ -219,8 +289,8 @@ public sealed class StubMediaServer : IAsyncDisposable
         var parentId = q["ParentId"].ToString();
         var recursive = q["Recursive"] == "true";
         if (ids.Count > 0) items = _lib.Items.Where(i => ids.Contains(i.Id));
-        else if (parentId.Length > 0) items = recursive ? Descendants(parentId) : _lib.Items.Where(i => i.ParentId == parentId);
-        else items = recursive ? _lib.Items.Where(i => i.Type != "CollectionFolder") : _lib.Items.Where(i => i.ParentId == null);
+        else if (parentId.Length > 0) items = recursive ? Descendants(parentId) : Listed.Where(i => i.ParentId == parentId);
+        else items = recursive ? Listed.Where(i => i.Type != "CollectionFolder") : Listed.Where(i => i.ParentId == null);
 
         var types = List(q, "IncludeItemTypes", ',');
         if (types.Count > 0) items = items.Where(i => types.Contains(i.Type, StringComparer.OrdinalIgnoreCase));
@@ -236,12 +306,20 @@ public sealed class StubMediaServer : IAsyncDisposable
         if (genres.Count > 0) items = items.Where(i => i.Genres.Any(g => genres.Contains(g, StringComparer.OrdinalIgnoreCase)));
         var tags = List(q, "Tags", '|');
         if (tags.Count > 0) items = items.Where(i => i.Tags.Any(t => tags.Contains(t, StringComparer.OrdinalIgnoreCase)));
+        var studios = List(q, "Studios", '|');
+        if (studios.Count > 0) items = items.Where(i => i.Studios.Any(t => studios.Contains(t, StringComparer.OrdinalIgnoreCase)));
+        var ratings = List(q, "OfficialRatings", '|');
+        if (ratings.Count > 0) items = items.Where(i => i.OfficialRating != null && ratings.Contains(i.OfficialRating));
         var years = List(q, "Years", ',');
         if (years.Count > 0) items = items.Where(i => i.ProductionYear is { } y && years.Contains(y.ToString()));
         if (q["IsFolder"].ToString() is "true" or "false") items = items.Where(i => i.IsFolder == (q["IsFolder"] == "true"));
 
-        var descending = q["SortOrder"].ToString().StartsWith("Descending");
-        var sort = List(q, "SortBy", ',').FirstOrDefault(s => s != "IsFolder") ?? "SortName";
+        // Each SortBy key takes the SortOrder at its place; a leading IsFolder lists folders first.
+        var keys = List(q, "SortBy", ',');
+        var orders = List(q, "SortOrder", ',');
+        var at = keys.FindIndex(s => s != "IsFolder");
+        var sort = at >= 0 ? keys[at] : "SortName";
+        var descending = (at >= 0 && at < orders.Count ? orders[at] : orders.FirstOrDefault() ?? "") == "Descending";
         Func<StubItem, object?> key = sort switch
         {
             "DateCreated" => i => i.DateCreated,
@@ -250,21 +328,70 @@ public sealed class StubMediaServer : IAsyncDisposable
             "PlayCount" => i => _lib.UserData(userId, i.Id).PlayCount,
             _ => i => i.Name.ToLowerInvariant(),
         };
-        var sorted = (descending ? items.OrderByDescending(key) : items.OrderBy(key)).ToList();
+        var folders = items.OrderBy(i => keys.FirstOrDefault() == "IsFolder" && !i.IsFolder);
+        var sorted = (descending ? folders.ThenByDescending(key) : folders.ThenBy(key)).ToList();
         return Page(sorted.Select(i => Dto(i, userId)).ToList(), Int(q, "StartIndex"), Int(q, "Limit"));
     }
 
+    /// <summary>The library's items without the extras (trailers, theme songs, parts).</summary>
+    private IEnumerable<StubItem> Listed => _lib.Items.Where(i => i.ExtraOf == null);
+
+    private StubItem? Find(string? id) => id == null ? null : _lib.Items.FirstOrDefault(i => i.Id == id);
+
     private IEnumerable<StubItem> Descendants(string parentId)
     {
-        foreach (var child in _lib.Items.Where(i => i.ParentId == parentId).ToList())
+        foreach (var child in Listed.Where(i => i.ParentId == parentId).ToList())
         {
             yield return child;
             foreach (var grandchild in Descendants(child.Id)) yield return grandchild;
         }
     }
 
+    private IEnumerable<StubItem> Extras(string id, string type) => _lib.Items.Where(i => i.ExtraOf == id && i.ExtraType == type);
+
+    private StubItem? SeasonOf(StubItem item) => item.Type == "Episode" && Find(item.ParentId) is { Type: "Season" } season ? season : null;
+
+    private string? SeriesOf(StubItem item) => item.Type switch
+    {
+        "Episode" => SeasonOf(item)?.ParentId ?? item.ParentId,
+        "Season" => item.ParentId,
+        _ => null,
+    };
+
+    /// <summary>A series' episodes in season and episode order.</summary>
+    private IEnumerable<StubItem> Episodes(string seriesId) => Listed
+        .Where(i => i.Type == "Episode" && SeriesOf(i) == seriesId)
+        .OrderBy(i => SeasonOf(i)?.IndexNumber ?? 0).ThenBy(i => i.IndexNumber ?? 0);
+
+    /// <summary>The first unplayed episode after the series' last played one, with when that one was played;
+    /// null for a series not started or watched to its end.</summary>
+    private (StubItem Episode, DateTime? At)? NextUp(string userId, string seriesId)
+    {
+        var episodes = Episodes(seriesId).ToList();
+        var last = episodes.FindLastIndex(e => _lib.UserData(userId, e.Id).Played);
+        if (last < 0) return null;
+        var next = episodes.Skip(last + 1).FirstOrDefault(e => !_lib.UserData(userId, e.Id).Played);
+        return next == null ? null : (next, _lib.UserData(userId, episodes[last].Id).LastPlayedDate);
+    }
+
+    private static bool Under(string path, string folder)
+    {
+        var prefix = folder.TrimEnd('/');
+        return path == prefix || path.StartsWith(prefix + "/", StringComparison.Ordinal);
+    }
+
+    /// <summary>The FenleNo path of a server path under the deepest mounted plugin folder, or null.</summary>
+    private string? CloudPathOf(string serverPath)
+    {
+        var mount = _lib.PluginMounts?.Where(m => m.IsMounted && Under(serverPath, m.ServerPrefix))
+            .OrderByDescending(m => m.ServerPrefix.TrimEnd('/').Length).FirstOrDefault();
+        if (mount is not { } m || m.ServerPrefix == null) return null;
+        var path = m.CloudPath.TrimEnd('/') + serverPath[m.ServerPrefix.TrimEnd('/').Length..];
+        return path.Length == 0 ? "/" : path;
+    }
+
     private IEnumerable<StubItem> Playable(string? parentId)
-        => (string.IsNullOrEmpty(parentId) ? _lib.Items : Descendants(parentId)).Where(i => !i.IsFolder);
+        => (string.IsNullOrEmpty(parentId) ? Listed : Descendants(parentId)).Where(i => !i.IsFolder);
 
     private IResult SetState(string userId, string id, Action<StubUserData> change)
     {
@@ -272,6 +399,14 @@ public sealed class StubMediaServer : IAsyncDisposable
         var data = _lib.UserData(userId, id);
         change(data);
         return Results.Json(UserDataDto(data));
+    }
+
+    private IResult Stream(HttpRequest r, string id, string file)
+    {
+        if (UserOf(r) is null) return Results.Unauthorized();
+        return file.StartsWith("stream", StringComparison.OrdinalIgnoreCase) && Find(id)?.Content is { } bytes
+            ? Results.Bytes(bytes, "application/octet-stream", enableRangeProcessing: true)
+            : Results.NotFound();
     }
 
     private async Task<IResult> Report(HttpRequest r, bool? stopped)
@@ -317,6 +452,18 @@ public sealed class StubMediaServer : IAsyncDisposable
         lock (_tokens) return _tokens.GetValueOrDefault(token);
     }
 
+    /// <summary>Answers as the token's user; a UserId in the query must be that user.</summary>
+    private IResult AsUser(HttpRequest r, Func<string, IResult> answer)
+    {
+        var user = UserOf(r);
+        if (user == null) return Results.Unauthorized();
+        var asked = r.Query["UserId"].ToString();
+        return asked.Length == 0 || asked == user ? answer(user) : Results.StatusCode(StatusCodes.Status403Forbidden);
+    }
+
+    private IResult Plugin(HttpRequest r, Func<IResult> answer)
+        => _lib.PluginMounts is null ? Results.NotFound() : UserOf(r) is null ? Results.Unauthorized() : answer();
+
     private IResult Authed(HttpRequest r, string userId, Func<IResult> answer)
     {
         var user = UserOf(r);
@@ -342,6 +489,15 @@ public sealed class StubMediaServer : IAsyncDisposable
         ["Path"] = item.Path,
         ["Container"] = item.Container,
         ["ProductionYear"] = item.ProductionYear,
+        ["OfficialRating"] = item.OfficialRating,
+        ["RunTimeTicks"] = item.RunTimeTicks,
+        ["IndexNumber"] = item.IndexNumber,
+        ["ParentIndexNumber"] = SeasonOf(item)?.IndexNumber,
+        ["SeasonId"] = SeasonOf(item)?.Id,
+        ["SeasonName"] = SeasonOf(item)?.Name,
+        ["SeriesId"] = SeriesOf(item),
+        ["SeriesName"] = Find(SeriesOf(item))?.Name,
+        ["Studios"] = item.Studios.Select(name => new { Name = name }).ToList(),
         ["DateCreated"] = item.DateCreated,
         ["Genres"] = item.Genres,
         ["Tags"] = item.Tags,
@@ -372,7 +528,7 @@ public sealed class StubMediaServer : IAsyncDisposable
     {
         new
         {
-            Id = item.Id, Name = item.Name, item.Path, Protocol = "File", item.Container, item.Size,
+            Id = item.Id, Name = item.Name, item.Path, Protocol = "File", item.Container, Size = item.Size ?? item.Content?.Length,
             SupportsDirectStream = true, MediaStreams = Array.Empty<object>(),
         },
     };
