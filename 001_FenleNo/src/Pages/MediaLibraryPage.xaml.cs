@@ -235,8 +235,7 @@ public sealed partial class MediaLibraryPage : Page, IMediaServerPage
                 videoTypes: _filters.VideoTypes.Count > 0 ? _filters.VideoTypes : null,
                 hasSubtitles: _filters.HasSubtitles ? true : null,
                 isHd: _filters.IsHd ? true : null,
-                is4K: _filters.Is4K ? true : null,
-                isFolder: _folderView ? false : null, ct: ct);
+                is4K: _filters.Is4K ? true : null, ct: ct);
             // Checked after every await so a superseded request cannot change the count, the items
             // or the visible state.
             if (ct.IsCancellationRequested) return;
