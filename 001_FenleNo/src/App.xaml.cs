@@ -110,6 +110,9 @@ namespace FenleNo
             AudioSettings.Initialize(settings);
             RecentFilesPreferences.Initialize(settings);
             ProgressSyncSetup.InitializeStore(settings);
+            Core.MediaClient.LibraryPrefsStore.Initialize(settings);
+            Core.MediaClient.MediaClientPrefs.Initialize(settings);
+            Core.MediaClient.ActorPrefsStore.Initialize(settings);
         }
 
         /// <summary>
