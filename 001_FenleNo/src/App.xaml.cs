@@ -113,6 +113,7 @@ namespace FenleNo
             Core.MediaClient.LibraryPrefsStore.Initialize(settings);
             Core.MediaClient.MediaClientPrefs.Initialize(settings);
             Core.MediaClient.ActorPrefsStore.Initialize(settings);
+            Core.MediaClient.MediaClientFeature.Initialize(settings);
         }
 
         /// <summary>
