@@ -110,6 +110,10 @@ namespace FenleNo
             AudioSettings.Initialize(settings);
             RecentFilesPreferences.Initialize(settings);
             ProgressSyncSetup.InitializeStore(settings);
+            Core.MediaClient.LibraryPrefsStore.Initialize(settings);
+            Core.MediaClient.MediaClientPrefs.Initialize(settings);
+            Core.MediaClient.ActorPrefsStore.Initialize(settings);
+            Core.MediaClient.MediaClientFeature.Initialize(settings);
         }
 
         /// <summary>
