@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using FenleNo.Core.Media.Audio;
 using FenleNo.Core.Media.Bluray;
+using FenleNo.Core.MediaClient;
 using FenleNo.Core.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
@@ -109,6 +110,12 @@ namespace FenleNo
             BlurayPlaySettings.Initialize(settings);
             AudioSettings.Initialize(settings);
             RecentFilesPreferences.Initialize(settings);
+            NotificationPreferences.Initialize(settings);
+            TextPreferences.Initialize(settings);
+            MediaClientPrefs.Initialize(settings);
+            ActorPrefsStore.Initialize(settings);
+            LibraryPrefsStore.Initialize(settings);
+            MediaClientFeature.Initialize(settings);
             ProgressSyncSetup.InitializeStore(settings);
         }
 

@@ -1,5 +1,6 @@
 using FenleNo.Core.Media.Audio;
 using FenleNo.Core.Media.Bluray;
+using FenleNo.Core.MediaClient;
 using FenleNo.Core.Services;
 using Xunit;
 
@@ -12,6 +13,7 @@ public class StartupPreferencesTests
     {
         App.InitializePreferences(new SettingsStore());
         Set(remember: false, previews: false, BlurayPlayMode.Movie, exclusive: true, recent: false);
+        LibraryPrefsStore.Save(new LibraryViewPrefs { LastPage = 3 }, "startup", "library");
         try
         {
             App.InitializePreferences(new SettingsStore());
@@ -21,6 +23,9 @@ public class StartupPreferencesTests
             Assert.Equal(BlurayPlayMode.Movie, BlurayPlaySettings.PlayMode);
             Assert.True(AudioSettings.ExclusiveMode);
             Assert.False(RecentFilesPreferences.Enabled);
+            Assert.False(NotificationPreferences.ShowTransferActivityBadge);
+            Assert.Equal("gbk", TextPreferences.DefaultEncoding);
+            Assert.Equal(3, LibraryPrefsStore.Load("startup", "library")?.LastPage);
         }
         finally
         {
@@ -36,5 +41,7 @@ public class StartupPreferencesTests
         BlurayPlaySettings.PlayMode = mode;
         AudioSettings.ExclusiveMode = exclusive;
         RecentFilesPreferences.Enabled = recent;
+        NotificationPreferences.ShowTransferActivityBadge = recent;
+        TextPreferences.DefaultEncoding = recent ? "auto" : "gbk";
     }
 }
