@@ -596,7 +596,7 @@ public partial class SettingsViewModel : ObservableObject
     public string PlanDisplay =>
         Account?.Plan is { Length: > 0 } plan ? plan : Loc.T("Account_NoSubscription");
 
-    /// <summary>后端返回的是最小单位(分),这里转成"¥12.34"便于侧边栏直接展示;
+    /// <summary>后端返回的是元,这里转成"¥12.34"便于侧边栏直接展示;
     /// 账户未加载时返回空串,避免在余额行出现一个格式化后的 ¥0.00(会误导成确实没有余额)。</summary>
     public string BalanceDisplay
     {
@@ -604,9 +604,9 @@ public partial class SettingsViewModel : ObservableObject
         {
             var a = Account;
             if (a == null) return "";
-            // Amounts are in cents, so 1234 becomes "¥12.34". The invariant culture fixes '.' as
-            // the decimal separator whatever the UI language.
-            return "¥" + (a.Balance / 100d).ToString("0.00", CultureInfo.InvariantCulture);
+            // Amounts are in yuan, as plan prices are, so 12.34 becomes "¥12.34". The invariant
+            // culture fixes '.' as the decimal separator whatever the UI language.
+            return "¥" + a.Balance.ToString("0.00", CultureInfo.InvariantCulture);
         }
     }
 

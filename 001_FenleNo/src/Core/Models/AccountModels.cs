@@ -26,8 +26,8 @@ public sealed class AccountStatus
     public string SecondPlanId { get; set; } = "";
     public bool IsTrustedDevice { get; set; }
     public bool UserNameIsDeviceId { get; set; }
-    /// <summary>In cents.</summary>
-    public long Balance { get; set; }
+    /// <summary>In yuan, as plan prices and the balance log are.</summary>
+    public double Balance { get; set; }
     public List<string> Roles { get; set; } = [];
     /// <summary>Role name to its value; null when the role carries no value.</summary>
     public Dictionary<string, int?> RoleValues { get; set; } = [];

@@ -196,7 +196,7 @@ public partial class GrpcClientService : IDisposable
                 SecondPlanId = result.SecondPlan?.PlanId ?? "",
                 IsTrustedDevice = result.TrustedDevice,
                 UserNameIsDeviceId = result.UserNameIsDeviceId,
-                Balance = (long)result.AccountBalance,
+                Balance = result.AccountBalance,
                 Roles = result.AccountRoles.Select(r => r.RoleName).ToList(),
                 // Highest value per role name; null when any entry of that
                 // role carries no value.
