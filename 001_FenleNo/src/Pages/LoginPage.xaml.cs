@@ -15,31 +15,44 @@ public sealed partial class LoginPage : Page
     public LoginViewModel ViewModel { get; } = App.Services.GetRequiredService<LoginViewModel>();
     bool _dialogOpen;
 
+    readonly AppState _appState = App.Services.GetRequiredService<AppState>();
+
     public LoginPage()
     {
         InitializeComponent();
-        var appState = App.Services.GetRequiredService<AppState>();
-        appState.PropertyChanged += (s, e) =>
-        {
-            // Navigation is queued on the page's dispatcher rather than run inside the AppState
-            // notification.
-            if (e.PropertyName == nameof(AppState.IsLoggedIn) && appState.IsLoggedIn)
-                DispatcherQueue.TryEnqueue(() => Frame.Navigate(typeof(ShellPage)));
-        };
+    }
 
-        ViewModel.PropertyChanged += (s, e) =>
-        {
-            // Reacts only when Show2FA becomes true. The dialog is queued so it opens after this
-            // change notification has finished.
-            if (e.PropertyName == nameof(LoginViewModel.Show2FA) && ViewModel.Show2FA)
-                DispatcherQueue.TryEnqueue(async () => await Show2FADialogAsync());
-        };
+    void OnAppStateChanged(object? s, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        // Navigation is queued on the page's dispatcher rather than run inside the AppState
+        // notification.
+        if (e.PropertyName == nameof(AppState.IsLoggedIn) && _appState.IsLoggedIn)
+            DispatcherQueue.TryEnqueue(() => Frame.Navigate(typeof(ShellPage)));
+    }
+
+    void OnViewModelChanged(object? s, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        // Reacts only when Show2FA becomes true. The dialog is queued so it opens after this
+        // change notification has finished.
+        if (e.PropertyName == nameof(LoginViewModel.Show2FA) && ViewModel.Show2FA)
+            DispatcherQueue.TryEnqueue(async () => await Show2FADialogAsync());
     }
 
     protected override void OnNavigatedTo(NavigationEventArgs e)
     {
         base.OnNavigatedTo(e);
+        // The state and the view model outlive the page (a sign-out opens a new one), so the page
+        // answers them only while it is shown.
+        _appState.PropertyChanged += OnAppStateChanged;
+        ViewModel.PropertyChanged += OnViewModelChanged;
         UsernameBox.Focus(FocusState.Programmatic);
+    }
+
+    protected override void OnNavigatedFrom(NavigationEventArgs e)
+    {
+        base.OnNavigatedFrom(e);
+        _appState.PropertyChanged -= OnAppStateChanged;
+        ViewModel.PropertyChanged -= OnViewModelChanged;
     }
 
     async Task Show2FADialogAsync()
