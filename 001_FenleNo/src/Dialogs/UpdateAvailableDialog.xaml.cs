@@ -55,8 +55,9 @@ public sealed partial class UpdateAvailableDialog : ContentDialog
         if (_updates.Phase == AppUpdatePhase.Downloading)
         {
             DownloadProgress.IsIndeterminate = false;
-            // Progress is a 0 to 1 fraction; 0.375 shows as 37 percent after rounding.
-            DownloadProgress.Value = _updates.Progress;
+            // Progress is a 0 to 1 fraction and the bar runs to 100; 0.375 shows as 37 percent
+            // after rounding.
+            DownloadProgress.Value = _updates.Progress * 100;
             StatusText.Text = string.Format(Loc.T("Update_DownloadingPercent"),
                 (int)Math.Round(_updates.Progress * 100));
         }

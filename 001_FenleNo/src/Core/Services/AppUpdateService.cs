@@ -138,7 +138,8 @@ public sealed class AppUpdateService
     }
 
     /// <summary>Downloads the available installer and checks its signature. The outcome is told
-    /// through Phase (Ready or Failed) and Error, never by throwing.</summary>
+    /// through Phase (Ready or Failed) and Error, never by throwing. StateChanged is raised on the
+    /// caller's context, as the update dialog that calls this shows the progress in its controls.</summary>
     public async Task DownloadAndVerifyAsync()
     {
         if (AvailableUpdate is not { } release) return;
@@ -152,24 +153,24 @@ public sealed class AppUpdateService
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-            using (var response = await _http.GetAsync(release.InstallerUrl, HttpCompletionOption.ResponseHeadersRead, ct).ConfigureAwait(false))
+            using (var response = await _http.GetAsync(release.InstallerUrl, HttpCompletionOption.ResponseHeadersRead, ct))
             {
                 response.EnsureSuccessStatusCode();
                 var total = response.Content.Headers.ContentLength ?? 0;
-                await using var source = await response.Content.ReadAsStreamAsync(ct).ConfigureAwait(false);
+                await using var source = await response.Content.ReadAsStreamAsync(ct);
                 await using var target = File.Create(path);
                 var buffer = new byte[81920];
                 long done = 0;
                 int read;
-                while ((read = await source.ReadAsync(buffer, ct).ConfigureAwait(false)) > 0)
+                while ((read = await source.ReadAsync(buffer, ct)) > 0)
                 {
-                    await target.WriteAsync(buffer.AsMemory(0, read), ct).ConfigureAwait(false);
+                    await target.WriteAsync(buffer.AsMemory(0, read), ct);
                     done += read;
                     if (total > 0) { Progress = (double)done / total; StateChanged?.Invoke(this, EventArgs.Empty); }
                 }
             }
             SetPhase(AppUpdatePhase.Verifying);
-            var problem = await Task.Run(() => Authenticode.Verify(path), ct).ConfigureAwait(false);
+            var problem = await Task.Run(() => Authenticode.Verify(path), ct);
             if (problem != null)
             {
                 File.Delete(path);
