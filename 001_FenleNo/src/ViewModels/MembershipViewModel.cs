@@ -97,7 +97,10 @@ public partial class MembershipViewModel : ObservableObject
 
     public bool CouponIsReferral => HasReferralCode && CouponCode == PartnerReferralCode;
 
-    public double CouponDiscount => CouponResult?.CouponDiscountAmount ?? 0d;
+    /// <summary>The coupon's amount in yuan; a percentage coupon takes its share of the plan's price.</summary>
+    public double CouponDiscount => CouponResult is not { } coupon ? 0d
+        : coupon.IsPercentage ? (SelectedPlan?.Price ?? 0d) * coupon.CouponDiscountAmount / 100d
+        : coupon.CouponDiscountAmount;
 
     public string FormattedCouponDiscount =>
         CouponDiscount > 0d
