@@ -117,10 +117,6 @@ namespace FenleNo
             LibraryPrefsStore.Initialize(settings);
             MediaClientFeature.Initialize(settings);
             ProgressSyncSetup.InitializeStore(settings);
-            Core.MediaClient.LibraryPrefsStore.Initialize(settings);
-            Core.MediaClient.MediaClientPrefs.Initialize(settings);
-            Core.MediaClient.ActorPrefsStore.Initialize(settings);
-            Core.MediaClient.MediaClientFeature.Initialize(settings);
         }
 
         /// <summary>
