@@ -1,6 +1,6 @@
 // Stands in for the backend's gRPC service FenleNoFileSrv: settings, mount points and backups, kept in
-// memory as the messages the app sends. Nothing is mounted for real: a mount point only records that it is
-// mounted. Backups run in StubFileSrv.Backups.cs.
+// memory as the messages the app sends (settings merged from the partial ones). Nothing is mounted for
+// real: a mount point only records that it is mounted. Backups run in StubFileSrv.Backups.cs.
 using FenleNoSrv.Protos;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
@@ -19,7 +19,14 @@ internal sealed partial class StubFileSrv
 
     public override Task<Empty> SetSystemSettings(SystemSettings request, ServerCallContext context)
     {
-        lock (state.Gate) state.Settings = request.Clone();
+        // The app sends only what it changes: fields with presence count when set, the location when not
+        // empty, and a list sent replaces the stored one (MergeFrom would append to it).
+        lock (state.Gate)
+        {
+            if (request.ProcessBlackList != null) state.Settings.ProcessBlackList = null;
+            if (request.UploadIgnoredExtensions != null) state.Settings.UploadIgnoredExtensions = null;
+            state.Settings.MergeFrom(request);
+        }
         return Task.FromResult(None);
     }
 

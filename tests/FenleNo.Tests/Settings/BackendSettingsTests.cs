@@ -14,9 +14,10 @@ namespace FenleNo.Tests.Settings;
 public class BackendSettingsTests(BackendFixture backend)
 {
     [Fact]
-    public async Task TransferAndCacheSettingsSavedAreReadBack()
+    public async Task SettingsSavedAreReadBackAndAPartialSaveKeepsTheRest()
     {
         ShellSession.Connect(backend);
+        var grpc = ShellSession.Grpc;
         var saved = new SystemSettings
         {
             DirCacheTimeToLiveSecs = 90,
@@ -26,10 +27,22 @@ public class BackendSettingsTests(BackendFixture backend)
             ProcessBlackList = new StringList { Values = { "indexer.exe" } },
             UploadIgnoredExtensions = new StringList { Values = { "tmp" } },
         };
+        Assert.True(await grpc.SetSystemSettingsAsync(saved));
 
-        Assert.True(await ShellSession.Grpc.SetSystemSettingsAsync(saved));
+        // What SaveDiskCacheMaxAsync (0 is no limit) and the archive folder dialogs send alone.
+        Assert.True(await grpc.SetSystemSettingsAsync(new SystemSettings { FileBufferDiskCacheMaxBytes = 1 << 30 }));
+        Assert.True(await grpc.SetSystemSettingsAsync(new SystemSettings { FileBufferDiskCacheMaxBytes = 0 }));
+        Assert.True(await grpc.SetSystemSettingsAsync(new SystemSettings { ArchiveFoldersEnabled = true }));
+        Assert.True(await grpc.SetSystemSettingsAsync(new SystemSettings { ArchiveFoldersEnabled = false, ArchiveCacheMaxBytes = 5 }));
 
-        Assert.Equal(saved, await backend.Client.GetSystemSettingsAsync());
+        var read = await backend.Client.GetSystemSettingsAsync();
+        Assert.Equal(saved.DirCacheTimeToLiveSecs, read!.DirCacheTimeToLiveSecs);
+        Assert.Equal(saved.MaxDownloadSpeedKBytesPerSecond, read.MaxDownloadSpeedKBytesPerSecond);
+        Assert.Equal(saved.MaxPreProcessTasks, read.MaxPreProcessTasks);
+        Assert.True(read.UseTempFileForCrossCloudCopy);
+        Assert.Equal(saved.ProcessBlackList, read.ProcessBlackList);
+        Assert.Equal(saved.UploadIgnoredExtensions, read.UploadIgnoredExtensions);
+        Assert.Equal((0UL, false, 5UL), (read.FileBufferDiskCacheMaxBytes, read.ArchiveFoldersEnabled, read.ArchiveCacheMaxBytes));
     }
 
     [Fact]
