@@ -21,6 +21,8 @@ public sealed partial class WebhookDialog : ContentDialog
     {
         _save = save;
         InitializeComponent();
+        // The field labels bind T.WH_File and T.WH_Content against the dialog itself.
+        DataContext = this;
         XamlRoot = xamlRoot;
         RequestedTheme = ThemeService.Effective;
         _isEdit = existing is not null;
@@ -47,6 +49,15 @@ public sealed partial class WebhookDialog : ContentDialog
         Validate();
 
         PrimaryButtonClick += OnSave;
+    }
+
+    /// <summary>The field labels the XAML binds.</summary>
+    public Labels T { get; } = new();
+
+    public sealed class Labels
+    {
+        public string WH_File => Loc.T("Webhook_File");
+        public string WH_Content => Loc.T("Webhook_Content");
     }
 
     private WebhookConfig Result => new()
