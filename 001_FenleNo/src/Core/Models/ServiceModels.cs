@@ -60,6 +60,8 @@ public sealed class MountPoint
     public bool IsLocalMount { get; set; }
     public string Permissions { get; set; } = "";
     public string ErrorMessage { get; set; } = "";
+    /// <summary>The mounts page shows the row's error line only when there is one.</summary>
+    public bool HasError => ErrorMessage.Length > 0;
 }
 
 /// <summary>A folder backed up to its destinations, with its rules and state.</summary>
