@@ -528,6 +528,7 @@ public partial class GrpcClientService : IDisposable
                 ProcessedBytes = (long)c.UploadedBytes,
                 IsPaused = c.Paused,
                 StartTime = c.StartTime?.ToDateTime() ?? default,
+                EndTime = c.EndTime?.ToDateTime(),
                 Errors = [.. c.Errors.Select(e => new Models.TaskError { Message = e.Message, Time = e.Time?.ToDateTime() ?? default })],
                 Status = (CopyTaskStatus)(int)c.Status,
             }).ToList();
