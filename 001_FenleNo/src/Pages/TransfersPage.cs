@@ -104,7 +104,11 @@ public sealed partial class TransfersPage : Page
     }
 
     private void OnSubtitleQueueChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
-        => DispatcherQueue?.TryEnqueue(RefreshSubtitleToolbar);
+        => DispatcherQueue?.TryEnqueue(() =>
+        {
+            ViewModel.NotifySubtitleCounts();
+            RefreshSubtitleToolbar();
+        });
 
     private void OnViewModelPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {

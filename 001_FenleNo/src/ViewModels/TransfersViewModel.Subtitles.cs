@@ -10,4 +10,11 @@ public partial class TransfersViewModel
 
     /// <summary>The subtitle card counts the jobs still running.</summary>
     partial void CountSubtitles(ref int count) => count = Subtitles.ActiveCount;
+
+    /// <summary>The page calls this as the queue's jobs start and end, so the subtitle card and tab follow.</summary>
+    public void NotifySubtitleCounts()
+    {
+        foreach (var name in new[] { nameof(SubtitleCount), nameof(SubtitleIsIdle), nameof(SubtitleStateText), nameof(SubtitleCountText) })
+            OnPropertyChanged(name);
+    }
 }
