@@ -27,7 +27,15 @@ public sealed partial class WebDavPage : Page
     {
         var dialog = new DavUserDialog(XamlRoot);
         if (await dialog.ShowAsync() == ContentDialogResult.Primary)
-            await ViewModel.AddUserAsync(dialog.Result);
+            ShowFailure(await ViewModel.AddUserAsync(dialog.Result));
+    }
+
+    /// <summary>The view model hands a refused add or edit back with the service's message.</summary>
+    private void ShowFailure((bool ok, string msg) result)
+    {
+        if (result.ok) return;
+        ViewModel.StatusMessage = result.msg;
+        ViewModel.HasError = true;
     }
 
     private async void EditUser_Click(object sender, RoutedEventArgs e)
@@ -36,7 +44,7 @@ public sealed partial class WebDavPage : Page
             return;
         var dialog = new DavUserDialog(XamlRoot, user);
         if (await dialog.ShowAsync() == ContentDialogResult.Primary)
-            await ViewModel.UpdateUserAsync(dialog.Result, dialog.Password);
+            ShowFailure(await ViewModel.UpdateUserAsync(dialog.Result, dialog.Password));
     }
 
     private async void UserEnabled_Toggled(object sender, RoutedEventArgs e)
