@@ -257,7 +257,8 @@ internal sealed partial class StubFileSrv
         if (Directory.Exists(state.LogFolder))
             result.LogFiles.Add(new DirectoryInfo(state.LogFolder).GetFiles("*.log").OrderBy(f => f.Name).Select(f => new LogFile
             {
-                FileName = f.Name,
+                // A path under the working directory, where the app opens it (LogFileInfo.LocalPath).
+                FileName = Path.Combine(Path.GetFileName(state.LogFolder), f.Name),
                 FileSize = (ulong)f.Length,
                 ModifiedTime = Timestamp.FromDateTime(f.LastWriteTimeUtc),
             }));
