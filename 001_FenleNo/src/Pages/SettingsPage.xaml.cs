@@ -35,7 +35,18 @@ public sealed partial class SettingsPage : Page
         TargetRateCombo.ItemsSource = AudioSettingsViewModel.TargetRates
             .Select(r => $"{r / 1000.0:0.#} kHz").Prepend("Automatic").ToList();
         ProgressSyncPanel.OpenPlans = () => Tabs.SelectedItem = AccountTab;
+        Loc.I.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.I.LanguageChanged -= OnLanguageChanged;
     }
+
+    /// <summary>A language picked on the General tab re-reads every text the tabs' view models give.</summary>
+    private void OnLanguageChanged(object? sender, EventArgs e) => DispatcherQueue?.TryEnqueue(() =>
+    {
+        ViewModel.RefreshLocalizedText();
+        ViewModel.Relocalize();
+        Audio.RefreshLocalizedText();
+        Integration.RefreshLocalizedText();
+    });
 
     protected override async void OnNavigatedTo(NavigationEventArgs e)
     {
