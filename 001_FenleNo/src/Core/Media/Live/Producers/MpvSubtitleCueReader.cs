@@ -86,6 +86,10 @@ namespace FenleNo.Core.Media.Live.Producers
                     new System.Collections.Generic.KeyValuePair<string, string>("keep-open", "always"),
                     new System.Collections.Generic.KeyValuePair<string, string>("sub-visibility", "yes"),
                     new System.Collections.Generic.KeyValuePair<string, string>("sub-auto", "no"),
+                    // sub-seek finds only cues already demuxed; mpv caches network streams on its
+                    // own but reads a local file just a second ahead, so the walk stopped at the
+                    // first longer gap between cues.
+                    new System.Collections.Generic.KeyValuePair<string, string>("cache", "yes"),
                 });
                 if (!string.IsNullOrEmpty(_externalSubtitleUrl))
                     options.Add(new("sub-files", _externalSubtitleUrl));
