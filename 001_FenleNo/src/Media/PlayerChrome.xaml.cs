@@ -71,8 +71,8 @@ public sealed partial class PlayerChrome : UserControl
     /// </summary>
     private void ScrubberArea_PointerCaptureLost(object sender, PointerRoutedEventArgs e) => Owner.ScrubberArea_PointerCaptureLost(sender, e);
     /// <summary>
-    /// The Scrubber range is 0 to 1 with a 0.0001 step, so the value passed on is a fraction of the
-    /// duration, for example 0.25 is a quarter of the way in.
+    /// The Scrubber range is 0 to 1000 with a 0.1 step, so the value passed on is thousandths of the
+    /// duration, for example 250 is a quarter of the way in.
     /// </summary>
     private void Scrubber_ValueChanged(object sender, Microsoft.UI.Xaml.Controls.Primitives.RangeBaseValueChangedEventArgs e) => Owner.Scrubber_ValueChanged(sender, e);
 
