@@ -63,6 +63,7 @@ namespace FenleNo
                             StartPushMessages();
                         // Start the progress sync loops.
                         ProgressSyncSetup.Start();
+                        ResumeSubtitleQueue();
                     });
                 }
             };
@@ -351,7 +352,12 @@ namespace FenleNo
             if (!_appState.PushMessagesRunning)
                 StartPushMessages();
             ProgressSyncSetup.Start();
+            ResumeSubtitleQueue();
         }
+
+        /// <summary>The AI subtitle queue left from the last session goes on once the backend is signed in.</summary>
+        private static void ResumeSubtitleQueue() =>
+            App.Services.GetRequiredService<Core.Media.Live.SubtitleGenerationManager>().ResumeIfNeeded();
 
         private void StartPushMessages()
         {
