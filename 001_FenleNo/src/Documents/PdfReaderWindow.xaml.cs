@@ -2,6 +2,7 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using FenleNo.Core.Documents;
 using FenleNo.Core.Media;
 using FenleNo.Core.Models;
+using FenleNo.Core.ProgressSync;
 using FenleNo.Core.Services;
 using FenleNo.Media;
 using Microsoft.UI.Input;
@@ -18,7 +19,8 @@ namespace FenleNo.Documents;
 
 /// <summary>
 /// Reads a PDF page by page through <see cref="StreamingPdfDocument"/>: a local file directly, a
-/// cloud file by range reads of its download URL. The last page read is kept per file. The
+/// cloud file by range reads of its download URL. The last page read is kept per file (and with the
+/// reading positions progress sync carries to other devices). The
 /// document's bookmarks open from the top bar, its links follow a tap, and each page's text
 /// (<see cref="PdfTextLoader"/>: the book engine's, or OCR of the page) lies over the page for
 /// selection, screen readers and the search.
@@ -125,7 +127,11 @@ public sealed partial class PdfReaderWindow : Window
             _text = new PdfTextLoader(url ?? "", path ?? "", file.Name,
                 document.RenderPageAsync, document.PageAspect, DispatcherQueue);
             _text.Changed += Text_Changed;
-            _page = Math.Clamp(_prefs.LoadLastPage(file.Path), 0, document.PageCount - 1);
+            // A write this app made to the synced positions is waited out before the page is read.
+            await ProgressSyncService.AwaitFreshReadAsync(file.Path);
+            if (ct.IsCancellationRequested) return;
+            var saved = ProgressStore.GetPdfPosition(file.Path)?.Page ?? _prefs.LoadLastPage(file.Path);
+            _page = Math.Clamp(saved, 0, document.PageCount - 1);
             await ShowPageAsync();
             await ShowOutlineAsync(document);
         }
@@ -153,6 +159,7 @@ public sealed partial class PdfReaderWindow : Window
         PreviousButton.IsEnabled = page > 0;
         NextButton.IsEnabled = page < document.PageCount - 1;
         _prefs.SaveLastPage(_file.Path, page);
+        ProgressStore.SavePdfPosition(_file.Path, page, null, document.PageCount);
         WantText();
 
         var scale = RootGrid.XamlRoot?.RasterizationScale ?? 1.0;
@@ -424,6 +431,7 @@ public sealed partial class PdfReaderWindow : Window
         HitLayer.Children.Clear();
         OutlinePanel.Children.Clear();
         OutlineButton.Visibility = Visibility.Collapsed;
+        if (_document is not null) ProgressSyncService.OnReaderClosed();
         _document?.Dispose();
         _document = null;
     }
