@@ -512,12 +512,29 @@ public sealed partial class PlayerWindow
         if (_live.IsActive)
             panel.Children.Add(MenuItem(Loc.T("Media_AiSubtitlesStop"), _live.Stop));
         else
-            panel.Children.Add(MenuItem(Loc.T("Media_AiSubtitlesStart"), _live.Start));
+            panel.Children.Add(MenuItem(Loc.T("Media_AiSubtitlesStart"), () => _ = OpenAiWizardAsync(Dialogs.AiWizardMode.Player)));
         if (_live.CanEdit)
         {
+            panel.Children.Add(MenuItem(Loc.T("Live_EditSettingsTitle"), () => _ = OpenAiWizardAsync(Dialogs.AiWizardMode.PlayerEdit)));
             panel.Children.Add(MenuItem(Loc.T("Media_AiSubtitlesRegenerate"), _live.Regenerate));
             panel.Children.Add(MenuItem(Loc.T("Media_AiSubtitlesRemove"), _live.RemoveTranslation));
         }
+    }
+
+    /// <summary>
+    /// The AI subtitle wizard over the player, on this video's tracks and choices: what it keeps goes
+    /// into the settings and becomes this video's choice; the Player mode starts the run, the edit
+    /// mode restarts one that is running.
+    /// </summary>
+    private async Task OpenAiWizardAsync(Dialogs.AiWizardMode mode)
+    {
+        var wizard = new Dialogs.AiSubtitleWizardDialog(_liveSettings,
+            _engine.SubtitleTracks.Select(t => (t.Id, t.Display)).ToList(), mode,
+            new Dialogs.AiWizardVideoChoices(_live.SpokenLanguage, _live.TargetLanguage, _live.SourceMode, _live.SubtitleSourceTrackId));
+        if (await ShowPlayerDialogAsync(wizard) != ContentDialogResult.Primary) return;
+        wizard.Persist();
+        _live.ApplyPanelChoices(_liveSettings.SpokenLanguage, _liveSettings.TargetLanguage,
+            _liveSettings.SourceMode, _liveSettings.SubtitleSourceTrackId, start: mode == Dialogs.AiWizardMode.Player);
     }
 
     /// <summary>The Information panel: what is playing and how.</summary>
