@@ -86,6 +86,8 @@ namespace FenleNo
                 }.ShowAsync();
                 return;
             }
+            // The account's players and viewers go with it.
+            Services.GetRequiredService<FenleNo.Media.MediaLauncher>().CloseAll();
             window.RootFrame.Navigate(typeof(LoginPage));
         }
 
