@@ -110,6 +110,7 @@ namespace FenleNo
             AudioSettings.Initialize(settings);
             RecentFilesPreferences.Initialize(settings);
             ProgressSyncSetup.InitializeStore(settings);
+            Core.Media.SideloadedSubtitles.UseStorage(key => settings.Get(key), settings.Set);
         }
 
         /// <summary>
