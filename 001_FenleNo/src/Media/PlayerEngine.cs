@@ -309,6 +309,12 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
 
     public void Start(MediaSource source, nint videoHostHandle, BlurayDisc? disc = null, bool startInDiscMenu = false)
     {
+        // The window ends the previous session with Dispose, which also lets these go, so each
+        // session takes them again (removed first, so they are never held twice).
+        PlayerPreferences.GlobalAudioDelayChanged -= ApplyAudioDelay;
+        PlayerPreferences.GlobalAudioDelayChanged += ApplyAudioDelay;
+        PlayerPreferences.DeinterlaceChanged -= ApplyDeinterlace;
+        PlayerPreferences.DeinterlaceChanged += ApplyDeinterlace;
         _source = source;
         _disc = disc;
         DiscMenuFailure = null;
