@@ -282,9 +282,11 @@ public sealed class SeekThumbnailService : IDisposable
             {
                 MpvNative.TerminateDestroy(mpv); _unsupported = true; return false;
             }
-            if (MpvNative.Command(mpv, "loadfile", _url) < 0)
+            // loadfile only queues the file: a seek before it has loaded is refused, and the first
+            // picture is written as it shows, so both are waited out before the first capture.
+            if (MpvNative.Command(mpv, "loadfile", _url) < 0 || !WaitForFirstPicture(mpv))
             {
-                MpvNative.TerminateDestroy(mpv); _unsupported = true; return false;
+                MpvNative.TerminateDestroy(mpv); TryDelete(scratch); _unsupported = true; return false;
             }
 
             _mpv = mpv;
@@ -299,6 +301,22 @@ public sealed class SeekThumbnailService : IDisposable
             _unsupported = true;
             return false;
         }
+    }
+
+    /// <summary>Pumps events until the loaded file shows its first picture; false when it ends or mpv
+    /// shuts down first, or the capture timeout passes.</summary>
+    static bool WaitForFirstPicture(nint mpv)
+    {
+        var deadline = DateTime.UtcNow + CaptureTimeout;
+        while (DateTime.UtcNow < deadline)
+        {
+            var ev = MpvNative.mpv_wait_event(mpv, 0.05);
+            if (ev == 0) continue;
+            var id = Marshal.PtrToStructure<MpvNative.MpvEvent>(ev).EventId;
+            if (id == MpvNative.MpvEventId.PlaybackRestart) return true;
+            if (id is MpvNative.MpvEventId.Shutdown or MpvNative.MpvEventId.EndFile) return false;
+        }
+        return false;
     }
 
     void Teardown()
