@@ -117,6 +117,7 @@ namespace FenleNo
             LibraryPrefsStore.Initialize(settings);
             MediaClientFeature.Initialize(settings);
             ProgressSyncSetup.InitializeStore(settings);
+            Core.Media.SideloadedSubtitles.UseStorage(key => settings.Get(key), settings.Set);
         }
 
         /// <summary>
