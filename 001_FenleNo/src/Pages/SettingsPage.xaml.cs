@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using FenleNo.Core.Media.Live;
 using FenleNo.Core.Models;
 using FenleNo.Core.Services;
@@ -164,9 +163,9 @@ public sealed partial class SettingsPage : Page
 
     private void OpenLogFile_Click(object sender, RoutedEventArgs e)
     {
-        if (sender is not FrameworkElement { Tag: LogFileInfo file }) return;
-        try { Process.Start(new ProcessStartInfo(file.LocalPath) { UseShellExecute = true }); }
-        catch (Exception ex) { App.LogException(ex); }
+        // A log is a machine-local text file: it opens in the app's own text reader.
+        if (sender is FrameworkElement { Tag: LogFileInfo file })
+            App.Services.GetRequiredService<FenleNo.Media.MediaLauncher>().OpenLocalText(file.LocalPath);
     }
 
     private async void AddWebhook_Click(object sender, RoutedEventArgs e) => await ShowWebhookDialogAsync(null);
