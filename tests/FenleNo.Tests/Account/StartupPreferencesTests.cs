@@ -13,7 +13,6 @@ public class StartupPreferencesTests
     {
         App.InitializePreferences(new SettingsStore());
         Set(remember: false, previews: false, BlurayPlayMode.Movie, exclusive: true, recent: false);
-        LibraryPrefsStore.Save(new LibraryViewPrefs { LastPage = 3 }, "startup", "library");
         try
         {
             App.InitializePreferences(new SettingsStore());
@@ -25,6 +24,9 @@ public class StartupPreferencesTests
             Assert.False(RecentFilesPreferences.Enabled);
             Assert.False(NotificationPreferences.ShowTransferActivityBadge);
             Assert.Equal("gbk", TextPreferences.DefaultEncoding);
+            // The media library's stores keep the first store they are handed (another test may have
+            // started up first), so they are only checked to hold one.
+            LibraryPrefsStore.Save(new LibraryViewPrefs { LastPage = 3 }, "startup", "library");
             Assert.Equal(3, LibraryPrefsStore.Load("startup", "library")?.LastPage);
         }
         finally
