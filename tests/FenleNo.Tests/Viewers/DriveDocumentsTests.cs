@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using System.Text;
 using FenleNo.Core.Documents;
 using FenleNo.Core.Media;
 using FenleNo.Core.Models;
@@ -36,16 +35,10 @@ public class DriveDocumentsTests(BackendFixture fx)
     [Fact]
     public async Task A_pdf_in_the_drive_opens_by_range_reads_of_its_stream_url()
     {
-        const string objects = "1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n2 0 obj\n<< /Type /Pages /Kids [3 0 R] /Count 1 >>\nendobj\n3 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 200] >>\nendobj\n";
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        foreach (var at in new[] { 0, objects.IndexOf("2 0 obj"), objects.IndexOf("3 0 obj") })
-            offsets.Add(pdf.Length + at);
-        pdf.Append(objects);
-        var xref = pdf.Length;
-        pdf.Append("xref\n0 4\n0000000000 65535 f \n").Append(string.Concat(offsets.Select(o => $"{o:D10} 00000 n \n")));
-        pdf.Append($"trailer\n<< /Size 4 /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        var url = await UploadAndResolveAsync("Manual.pdf", Encoding.ASCII.GetBytes(pdf.ToString()));
+        var url = await UploadAndResolveAsync("Manual.pdf", TestPdf.Of(
+            "<< /Type /Catalog /Pages 2 0 R >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 200] >>"));
 
         var opened = await StreamingPdfDocument.OpenRemoteAsync(url);
         using var document = opened.Document;

@@ -26,19 +26,7 @@ public class StreamingPdfDocumentTests : IDisposable
             "<< /Title (Chapter Two) /Parent 5 0 R /Dest [4 0 R /Fit] >>",
             "<< /Type /Annot /Subtype /Link /Rect [20 340 100 380] /Border [0 0 0] /A << /S /URI /URI (https://example.org/) >> >>",
         ];
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (var i = 0; i < objects.Length; i++)
-        {
-            offsets.Add(pdf.Length);
-            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-        var xref = pdf.Length;
-        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
-        foreach (var offset in offsets)
-            pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        return Encoding.ASCII.GetBytes(pdf.ToString());
+        return TestPdf.Of(objects);
     }
 
     [Fact]
