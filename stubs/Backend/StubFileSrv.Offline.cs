@@ -36,7 +36,7 @@ internal sealed partial class StubFileSrv
     private static string NameOf(string url)
     {
         if (Regex.Match(url, @"[?&]dn=([^&]+)") is { Success: true } dn) return Uri.UnescapeDataString(dn.Groups[1].Value.Replace('+', ' '));
-        var name = Uri.TryCreate(url, UriKind.Absolute, out var uri) ? Uri.UnescapeDataString(uri.Segments[^1]) : "";
+        var name = Uri.TryCreate(url, UriKind.Absolute, out var uri) ? Uri.UnescapeDataString(uri.Segments.LastOrDefault() ?? "") : "";
         return Path.GetFileName(name.Trim('/')) is { Length: > 0 } n ? n : "download";
     }
 
