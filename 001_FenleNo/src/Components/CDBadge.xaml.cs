@@ -73,7 +73,7 @@ public sealed partial class CDBadge : UserControl
     private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var badge = (CDBadge)d;
-        var value = (string)e.NewValue;
+        var value = (string)e.NewValue ?? string.Empty;
         // Design: the badge text is rendered uppercase.
         badge.TextPart.Text = value.ToUpperInvariant();
         // Screen readers get the text in its original casing; only the visible copy is uppercased.
