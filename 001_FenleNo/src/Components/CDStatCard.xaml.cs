@@ -21,10 +21,10 @@ public sealed partial class CDStatCard : UserControl
             new PropertyMetadata(string.Empty, OnValueChanged));
     public static readonly DependencyProperty SuffixProperty =
         DependencyProperty.Register(nameof(Suffix), typeof(string), typeof(CDStatCard),
-            new PropertyMetadata(string.Empty, (d, e) => ((CDStatCard)d).SuffixPart.Text = (string)e.NewValue));
+            new PropertyMetadata(string.Empty, (d, e) => { var c = (CDStatCard)d; c.SuffixPart.Text = (string)e.NewValue; c.UpdateAutomationName(); }));
     public static readonly DependencyProperty SubProperty =
         DependencyProperty.Register(nameof(Sub), typeof(string), typeof(CDStatCard),
-            new PropertyMetadata(string.Empty, (d, e) => ((CDStatCard)d).SubPart.Text = (string)e.NewValue));
+            new PropertyMetadata(string.Empty, (d, e) => { var c = (CDStatCard)d; c.SubPart.Text = (string)e.NewValue; c.UpdateAutomationName(); }));
     public static readonly DependencyProperty AccentProperty =
         DependencyProperty.Register(nameof(Accent), typeof(Brush), typeof(CDStatCard),
             new PropertyMetadata(null, OnAccentChanged));
@@ -92,7 +92,7 @@ public sealed partial class CDStatCard : UserControl
     {
         var control = (CDStatCard)d;
         // Only the visible text is upper-cased; the accessible name keeps the Label as given.
-        control.LabelPart.Text = ((string)e.NewValue).ToUpperInvariant();
+        control.LabelPart.Text = ((string)e.NewValue)?.ToUpperInvariant() ?? string.Empty;
         control.UpdateAutomationName();
     }
 
