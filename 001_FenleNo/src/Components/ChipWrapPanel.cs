@@ -14,9 +14,9 @@ public sealed class ChipWrapPanel : Panel
 
 	protected override Size MeasureOverride(Size available)
 	{
-		// Unbounded width is treated as zero, so every child after the first starts its own row
-		// and the reported width is zero.
-		double width = double.IsInfinity(available.Width) ? 0 : available.Width;
+		// Unbounded width never wraps, so every child stays on one row and the reported width
+		// is that row's width.
+		double width = available.Width;
 		double x = 0, y = 0, rowHeight = 0, widest = 0;
 		foreach (UIElement child in Children)
 		{
