@@ -147,6 +147,7 @@ public sealed partial class InspectorPreviewPane : UserControl
             // Server-generated thumbnail when there is one — far smaller than the full frame.
             var bitmap = await FetchAsync(item.PreviewSourceUrl, ct);
             if (bitmap is not null) { Show(bitmap, item, ct); return; }
+            if (ct.IsCancellationRequested || item.Path != _targetPath) return;
 
             // RAW with no preview: wait for a generated frame instead of decoding the RAW bytes.
             // Only the frame's arrival clears <c>Busy</c>, so the spinner keeps spinning meanwhile.
