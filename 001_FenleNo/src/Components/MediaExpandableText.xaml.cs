@@ -42,10 +42,10 @@ public sealed partial class MediaExpandableText : UserControl
     {
         var c = (MediaExpandableText)d;
         c.Body.Text = e.NewValue as string ?? "";
-        // New text starts collapsed and untrimmed; the trimmed flag is set again only when the
-        // TextBlock reports trimming.
+        // New text starts collapsed; the trimmed flag follows the TextBlock's current trimming
+        // state, which reports a change if the new text trims differently.
         c._expanded = false;
-        c._trimmed = false;
+        c._trimmed = c.Body.IsTextTrimmed;
         c.ApplyState();
     }
 
