@@ -273,8 +273,9 @@ public sealed partial class MillerColumnsView : UserControl
             if (result.Length == 0) return;
             target = result;
         }
-        // The column may have been trimmed while the resolver was awaited.
+        // The column may have been trimmed, expanded or reselected while the resolver was awaited.
         if (!_columns.Contains(column)) return;
+        if (_columns[^1] != column || !ReferenceEquals(column.List.SelectedItem, folder)) return;
         // The navigation token lets a later NavigateToAsync cancel this append.
         await AppendColumnAsync(target, _navigateCts.Token);
     }
