@@ -297,6 +297,8 @@ namespace FenleNo.Core.Documents
                 return _outline;
             }
             var items = new List<PdfBookmarkInfo>();
+            // Each bookmark is read once; a node met again ends its chain.
+            var visited = new HashSet<IntPtr>();
             // These limits guard against deep or cyclic bookmark trees: recursion stops at depth
             // 32, and each sibling chain stops at 10,000 entries.
             const int MAX_DEPTH = 32;
@@ -313,6 +315,10 @@ namespace FenleNo.Core.Documents
                     // Copied to a new local each pass so the lambdas capture this node and not the
                     // loop variable that changes.
                     var current = node;
+                    if (!visited.Add(current))
+                    {
+                        break;
+                    }
                     var title = Guarded(() => Pdfium.Utf16(
                         (buffer, length) => Pdfium.FPDFBookmark_GetTitle(current, buffer, length)), "")!.Trim();
                     var pageIndex = BookmarkPage(current);
