@@ -123,7 +123,13 @@ public sealed class NativeDsdSession : System.IDisposable
             session._feeder.Start();
 
             if (!view.Start())
+            {
+                // Stops the feeder before the output and source it reads are torn down.
+                session._running = false;
+                session._wake.Set();
+                session._feeder.Join(1000);
                 return Fail(driver, view, source, log, "driver would not start");
+            }
 
             log?.Invoke($"[asio] native DSD started: {DsdFormat.DisplayName(source.Rate)} × {source.Channels}ch " +
                         $"via {capability.DriverName}");
