@@ -661,8 +661,8 @@ public sealed class AudioDeviceManager : IDisposable
         {
             Marshal.StructureToPtr(waveFormat, buffer, false);
 
-            // Because an endpoint in use counts as accepting, one held by another process lists
-            // every candidate rate at 32 bits.
+            // An endpoint held by another process accepts nothing here, so it lists only the
+            // engine-format fallback.
             int hr = client.IsFormatSupported(
                 (int)WasapiNative.AudioClientShareMode.Exclusive,
                 buffer,
@@ -675,10 +675,9 @@ public sealed class AudioDeviceManager : IDisposable
                 WasapiNative.CoTaskMemFree(closest);
             }
 
-            // S_OK, or an endpoint held by another process, which says nothing against the
-            // format. S_FALSE means the endpoint substituted something, which would silently
-            // alter playback.
-            return hr == 0 || hr == unchecked((int)WasapiNative.AUDCLNT_E_DEVICE_IN_USE);
+            // Only S_OK counts. S_FALSE means the endpoint substituted something, which would
+            // silently alter playback.
+            return hr == 0;
         }
         catch
         {
