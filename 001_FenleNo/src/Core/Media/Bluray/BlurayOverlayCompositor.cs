@@ -359,10 +359,12 @@ internal sealed class BlurayOverlayCompositor
         // Example: alpha 128 over an opaque dst gives inv=127 and ao = 128 + 255*127/255 = 255.
         // Over a fully transparent dst, ao = 128.
         uint inv = 0xFF - alpha, da = dst >> 24;
-        uint ao = alpha + da * inv / 255;
-        uint r = ((src >> 16 & 0xFF) * alpha + (dst >> 16 & 0xFF) * inv) / 255;
-        uint g = ((src >> 8 & 0xFF) * alpha + (dst >> 8 & 0xFF) * inv) / 255;
-        uint b = ((src & 0xFF) * alpha + (dst & 0xFF) * inv) / 255;
+        uint dw = da * inv / 255;
+        uint ao = alpha + dw;
+        if (ao == 0) return 0;
+        uint r = ((src >> 16 & 0xFF) * alpha + (dst >> 16 & 0xFF) * dw) / ao;
+        uint g = ((src >> 8 & 0xFF) * alpha + (dst >> 8 & 0xFF) * dw) / ao;
+        uint b = ((src & 0xFF) * alpha + (dst & 0xFF) * dw) / ao;
         return (Math.Min(ao, 0xFF) << 24) | (r << 16) | (g << 8) | b;
     }
 
