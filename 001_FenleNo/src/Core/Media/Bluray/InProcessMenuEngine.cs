@@ -23,6 +23,8 @@ internal sealed class InProcessMenuEngine : IBlurayMenuEngine
     private readonly byte[] _buffer = new byte[ReadChunk];
     private volatile bool _stopped;
     private bool _idle;
+    private readonly object _offLock = new();
+    private Task _offTail = Task.CompletedTask;
 
     public string Description => "in-process";
     public bool Starting => false;
@@ -165,9 +167,12 @@ internal sealed class InProcessMenuEngine : IBlurayMenuEngine
         {
             return;
         }
-        // Each action runs on its own task with its result discarded. Successive keys or seeks are
-        // therefore not guaranteed to reach the disc in the order they were sent.
-        _ = Task.Run(() => _disc.WithHandle(action, 0));
+        // Each action runs on a task chained after the previous one, with its result discarded, so
+        // successive keys or seeks reach the disc in the order they were sent.
+        lock (_offLock)
+        {
+            _offTail = _offTail.ContinueWith(_ => _disc.WithHandle(action, 0), TaskScheduler.Default);
+        }
     }
 
     public void Dispose()
