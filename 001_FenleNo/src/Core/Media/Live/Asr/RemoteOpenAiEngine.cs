@@ -159,13 +159,17 @@ public sealed class RemoteOpenAiEngine : ILiveSubtitleEngine
 
     public async Task FlushAsync()
     {
-        // Sending the partial tail first means the awaited set includes the last audio fed.
-        Dispatch(true);
-        Task[] all;
-        lock (_lock) all = _pending.ToArray();
-        if (all.Length == 0) return;
-        // SendWindowAsync already catches and reports its own errors, so nothing is rethrown here.
-        try { await Task.WhenAll(all); } catch { /* already reported */ }
+        // Sending the partial tail first means the awaited set includes the last audio fed. This
+        // repeats until nothing is left, because a full set of windows in flight holds the tail back.
+        while (true)
+        {
+            Dispatch(true);
+            Task[] all;
+            lock (_lock) all = _pending.Where(t => !t.IsCompleted).ToArray();
+            if (all.Length == 0) return;
+            // SendWindowAsync already catches and reports its own errors, so nothing is rethrown here.
+            try { await Task.WhenAll(all); } catch { /* already reported */ }
+        }
     }
 
     public Task PrepareForTimelineJumpAsync()
