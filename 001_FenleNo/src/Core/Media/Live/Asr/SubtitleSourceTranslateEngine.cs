@@ -120,7 +120,7 @@ public sealed class SubtitleSourceTranslateEngine : ILiveSubtitleEngine, IDispos
                                 (int)translator.Timeout.TotalSeconds));
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
                     {
                         failed = true;
                         MediaLog.Write("[live] translate failed: " + ex.Message);
