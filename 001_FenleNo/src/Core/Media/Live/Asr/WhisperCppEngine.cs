@@ -232,7 +232,7 @@ public sealed class WhisperCppEngine : ILiveSubtitleEngine, IDisposable
         try
         {
             // The wait is bounded because a native transcription cannot be interrupted; the model
-            // is unloaded only after this wait.
+            // is unloaded only once the worker has ended.
             _worker.Wait(TimeSpan.FromSeconds(30));
         }
         catch
@@ -242,7 +242,15 @@ public sealed class WhisperCppEngine : ILiveSubtitleEngine, IDisposable
 
         if (_model != nint.Zero)
         {
-            WhisperNative.Unload(_model);
+            if (_worker.IsCompleted)
+            {
+                WhisperNative.Unload(_model);
+            }
+            else
+            {
+                var model = _model;
+                _worker.ContinueWith(_ => WhisperNative.Unload(model), TaskScheduler.Default);
+            }
             _model = nint.Zero;
         }
 
