@@ -20,7 +20,7 @@ public static class LiveTiming
 
     /// <summary>Offset choices, in milliseconds: −500 … +500 at 50-ms steps (negative =
     /// early). Kept under the native picker's 1-second wheel range (SPEC §6.11).</summary>
-    public static readonly IReadOnlyList<int> ChoicesMs = Enumerable.Range(0, 41).Select(i => -500 + (i * 50)).ToArray();
+    public static readonly IReadOnlyList<int> ChoicesMs = Enumerable.Range(0, 21).Select(i => -500 + (i * 50)).ToArray();
 
     /// <summary>Normalize a custom endpoint as the preset picker keeps it: trimmed,
     /// trailing slashes removed, lowercased (Rust side reads the keyring account under
