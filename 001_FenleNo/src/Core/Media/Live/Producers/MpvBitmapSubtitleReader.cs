@@ -65,7 +65,7 @@ namespace FenleNo.Core.Media.Live.Producers
         /// <param name="subtitleTrackId">mpv's sid for the track; 0 leaves the
         /// choice to mpv</param>
         /// <param name="externalSubtitleUrl">a subtitle URL mpv opens through
-        /// sub-files; it is then selected as sid 1</param>
+        /// sub-files; its external track is then selected</param>
         /// <param name="playheadCap">the reader waits while it is ahead of this
         /// position</param>
         public MpvBitmapSubtitleReader(string url, int subtitleTrackId, string? externalSubtitleUrl,
@@ -169,10 +169,21 @@ namespace FenleNo.Core.Media.Live.Producers
                     return;
                 }
 
-                // With sub-files the external track is selected as sid 1;
+                // With sub-files the external track is selected by its id;
                 // otherwise the sid option already chose the track.
                 if (!string.IsNullOrEmpty(_externalSubtitleUrl))
-                    mpv.Command("set", "sid", "1");
+                {
+                    var trackCount = (int)mpv.GetInt("track-list/count", 0);
+                    for (var i = 0; i < trackCount; i++)
+                        if (mpv.GetString($"track-list/{i}/type") == "sub" &&
+                            mpv.GetString($"track-list/{i}/external") == "yes")
+                        {
+                            var externalSid = (int)mpv.GetInt($"track-list/{i}/id", -1);
+                            if (externalSid > 0)
+                                mpv.Command("set", "sid", externalSid.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            break;
+                        }
+                }
 
                 var duration = mpv.GetDouble("duration", 0);
                 // The clock has to be added after the load, since its length comes from the file's
