@@ -111,7 +111,7 @@ public sealed class RemoteChatTranslator : TextTranslatorBase
                      "original characters rather than inventing new ones. Reply with the SAME numbers in the " +
                      "SAME order, one translation per line as 'N. <translation>'. No quotes, labels, or " +
                      "commentary. Preserve meaning and tone; keep each line concise.";
-        var user = string.Join('\n', trimmed.Select((t, i) => $"{i + 1}. {t}"));
+        var user = string.Join('\n', trimmed.Select((t, i) => $"{i + 1}. {t.Replace('\n', ' ').Trim()}"));
 
         // Stays null only when the content filter refused the batch, which selects the split path
         // below.
