@@ -22,6 +22,7 @@ public sealed class SubtitleGenerationManager : INotifyPropertyChanged
     private LiveTranslationOrchestrator? _current;
     private SubtitleGenerationTask? _active;
     private CancellationTokenSource? _watchdog;
+    private int _runId;
     private bool _processing;
     private bool _isPaused;
     private bool _lowPriority;
@@ -238,11 +239,14 @@ public sealed class SubtitleGenerationManager : INotifyPropertyChanged
     /// <summary>Resolves the media and inspects its tracks off the UI thread, then hands off to <see cref="StartGeneration" />.</summary>
     private async Task RunAsync(SubtitleGenerationTask task)
     {
+        var run = _runId;
         try
         {
             // MediaSourceResolver is shared with the video page; hand it a throwaway item keyed on the path.
             var file = new FileItem { Path = task.VideoPath, Name = task.Name, Size = task.Size };
             var (source, error) = await _resolver.ResolveAsync(file, null);
+            if (run != _runId)
+                return;
             if (source is null)
             {
                 Finish(task, SubtitleTaskStatus.Failed, error ?? "fail.noUrl");
@@ -258,6 +262,8 @@ public sealed class SubtitleGenerationManager : INotifyPropertyChanged
             }
 
             var probe = await Task.Run(() => MediaProbe.Inspect(source.Url));
+            if (run != _runId)
+                return;
             var ocrPossible = probe is not null && probe.BitmapSubtitleTrackId >= 0 && SubtitleOcr.IsAvailable;
             // The task fails only when there is no audio, no text track and no bitmap track that
             // OCR can read.
@@ -285,7 +291,8 @@ public sealed class SubtitleGenerationManager : INotifyPropertyChanged
         catch (Exception ex)
         {
             MediaLog.Write($"[live] batch job failed: {ex.Message}");
-            Finish(task, SubtitleTaskStatus.Failed, ex.Message);
+            if (run == _runId)
+                Finish(task, SubtitleTaskStatus.Failed, ex.Message);
         }
     }
 
@@ -476,6 +483,7 @@ public sealed class SubtitleGenerationManager : INotifyPropertyChanged
         _current?.Dispose();
         _current = null;
         _active = null;
+        _runId++;
         // Clearing both `_current` and `_processing` is what lets `ProcessNext` start another job.
         _processing = false;
     }
