@@ -87,8 +87,8 @@ public static class SideloadedSubtitles
             return;
         // A name matching no carried entry is stored as none, so a stored selection names an
         // entry.
-        var note = name is { Length: > 0 } n && entries.Any(e => string.Equals(e.Name, n, StringComparison.OrdinalIgnoreCase))
-            ? name : null;
+        var note = name is { Length: > 0 } n
+            ? entries.FirstOrDefault(e => string.Equals(e.Name, n, StringComparison.OrdinalIgnoreCase))?.Name : null;
         // Skip the write, and so the Changed event, when the selection is unchanged; this check is
         // ordinal, while the match above ignores case.
         if (string.Equals(note, Showing(video), StringComparison.Ordinal))
