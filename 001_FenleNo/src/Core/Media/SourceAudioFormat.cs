@@ -93,7 +93,7 @@ public static class SourceAudioFormat
                 return BinaryPrimitives.ReadUInt16LittleEndian(fmt[14..]);
             }
             // For example, a 25-byte chunk at offset 12 puts the next header at 12 + 8 + 26 = 46.
-            offset += 8 + size + (size & 1); // chunks are word-aligned
+            offset += 8L + size + (size & 1); // chunks are word-aligned
         }
         return 0;
     }
@@ -118,7 +118,7 @@ public static class SourceAudioFormat
                     return 0;
                 return BinaryPrimitives.ReadUInt16BigEndian(comm[6..]); // channels(2) frames(4) bits(2)
             }
-            offset += 8 + size + (size & 1);
+            offset += 8L + size + (size & 1);
         }
         return 0;
     }
