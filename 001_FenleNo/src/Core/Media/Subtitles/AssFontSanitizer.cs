@@ -329,7 +329,7 @@ public static class AssFontSanitizer
                 // Skips empty glyphs, glyphs that run past glyf, and glyphs shorter than their
                 // 10-byte header. Each glyph is checked against glyf's own length, so a corrupt
                 // loca cannot write outside the table.
-                if (end <= begin || end > glyf.Length || end - begin < 10) continue;
+                if (begin < 0 || end <= begin || end > glyf.Length || end - begin < 10) continue;
                 var contours = (short)Be16(glyf, begin);
                 // Composite glyphs have a negative contour count and a different layout, so they
                 // are left untouched.
