@@ -331,6 +331,7 @@ namespace FenleNo.Core.Models
 				Notify(nameof(HasPreviewImage));
 				Notify(nameof(ShowsPreviewCard));
 				Notify(nameof(ShowsPendingIcon));
+				Notify(nameof(ShowsPlayOverlay));
 			}
 		}
 		public bool HasPreviewImage => PreviewImage != null;
