@@ -135,6 +135,7 @@ public sealed class AccountFeature
             {
                 case "max_cloud_apis":
                 case "max_local_mounts":
+                case "max_backups":
                     yield return new AccountFeature
                     {
                         RoleName = key,
