@@ -58,6 +58,9 @@ public static class ProgressStore
     private static string _dir;
     private static Account _account;
 
+    // (set when the last LoadAccount could not read the account file)
+    private static bool _accountUnread;
+
     // (debounced write of the account file)
     private static System.Threading.Timer _pendingWrite;
 
@@ -1493,6 +1496,9 @@ public static class ProgressStore
         System.IO.Directory.CreateDirectory(folder);
         var acct = new Account(key, System.IO.Path.Combine(folder, "state.json"));
         LoadAccount(acct);
+        // An account whose file could not be read is not kept, so no flush overwrites that file
+        // and the next call tries to open it again.
+        if (_accountUnread) return acct;
         _account = acct;
         // one claim per installation, ever - a user who logs out and back in
         // under another name must not find old progress still unclaimed.
@@ -1514,11 +1520,12 @@ public static class ProgressStore
 
     private static void LoadAccount(Account acct)
     {
+        _accountUnread = false;
         if (!System.IO.File.Exists(acct.File)) return;
         try
         {
-            // An unreadable or malformed file leaves the account empty rather than failing the
-            // caller. The next flush then overwrites that file.
+            // A malformed file leaves the account empty rather than failing the caller. The next
+            // flush then overwrites that file. A file that cannot be read right now is retried.
             if (SyncJson.Parse(System.IO.File.ReadAllText(acct.File)) is not JsonObject root) return;
             acct.State = SyncState.FromTree(root.Get("state"));
             if (root.GetObject("local") is { } local)
@@ -1530,6 +1537,8 @@ public static class ProgressStore
             acct.PendingChanges = root.GetLong("pendingChanges") ?? 0;
             acct.Urgent = root.GetBool("urgent") ?? false;
         }
+        catch (System.IO.IOException) { _accountUnread = true; }
+        catch (System.UnauthorizedAccessException) { _accountUnread = true; }
         catch (System.Exception) { }
     }
 
