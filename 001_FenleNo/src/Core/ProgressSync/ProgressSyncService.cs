@@ -752,7 +752,16 @@ public static class ProgressSyncService
 
         // An urgent change made during the upload gets its own follow-up upload, because
         // RequestUpload ignored requests while this one ran.
-        if (HasPending() && ProgressStore.WithAccount(a => a.Urgent)) RequestUpload(ListActionUploadDelayMs, "after upload");
+        if (HasPending() && ProgressStore.WithAccount(a => a.Urgent))
+        {
+            Task? current;
+            lock (Gate) current = _uploadTask;
+            Launch(async () =>
+            {
+                if (current is not null) await current.ConfigureAwait(false);
+                RequestUpload(ListActionUploadDelayMs, "after upload");
+            });
+        }
     }
 
     private static SyncState UploadView(ProgressStore.Account acct)
