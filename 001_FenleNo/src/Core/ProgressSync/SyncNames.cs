@@ -41,7 +41,7 @@ public static class SyncNames
     {
         // A name that is empty after sanitizing and trimming falls back, and the fallback may
         // itself come out empty.
-        string label = Cut(TrimDotsAndSpaces(Sanitize(Nfc(name))));
+        string label = Cut(TrimDotsAndSpaces(Sanitize(Nfc(name ?? string.Empty))));
         if (label.Length > 0)
         {
             return label;
