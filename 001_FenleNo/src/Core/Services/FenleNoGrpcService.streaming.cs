@@ -19,7 +19,7 @@ public partial class GrpcClientService
         // The call carries the auth headers and ct but no deadline, so the stream stays open for
         // as long as the server keeps it; only cancellation or the server ending it stops the
         // loop.
-        var stream = Client.PushMessage(new Empty(), headers: AuthHeaders(), cancellationToken: ct);
+        using var stream = Client.PushMessage(new Empty(), headers: AuthHeaders(), cancellationToken: ct);
         // Passing ct to ReadAllAsync as well lets a cancel break out of a pending read instead of
         // waiting for the next message.
         await foreach (var msg in stream.ResponseStream.ReadAllAsync(ct))
