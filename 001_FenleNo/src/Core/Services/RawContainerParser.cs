@@ -424,7 +424,7 @@ namespace FenleNo.Core.Services
             int unit = bytes / (int)entry.Count;
             if (unit != 2 && unit != 4) return [];
             // Out-of-line arrays are capped at 16 KB, which is 4096 LONG values.
-            byte[] raw = bytes <= 4 ? entry.Field : await _reader.BytesAsync(@base + entry.Offset, Math.Min(bytes, 0x4000));
+            byte[] raw = bytes <= 4 ? entry.Field[..bytes] : await _reader.BytesAsync(@base + entry.Offset, Math.Min(bytes, 0x4000));
             var values = new List<long>();
             for (int i = 0; i + unit <= raw.Length; i += unit)
                 values.Add(unit == 2 ? RawBytes.Rd16(raw, i, entry.Le) : RawBytes.Rd32(raw, i, entry.Le));
