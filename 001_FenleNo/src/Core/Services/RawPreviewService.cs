@@ -45,9 +45,11 @@ public sealed class RawPreviewService
             var preview = await RawPreviewExtractor.ExtractAsync(
                 source, RawPreviewExtractor.Output.Full, EncodeRgbAsync, ct);
             Directory.CreateDirectory(_cacheDirectory);
-            // The file is written straight to its final name, so a reader arriving mid-write that
-            // passes File.Exists may see partial data.
-            await File.WriteAllBytesAsync(path, preview.Data, ct);
+            // The file is written under a temporary name and moved into place once complete, so a
+            // reader that passes File.Exists sees only whole data.
+            var temp = path + ".tmp";
+            await File.WriteAllBytesAsync(temp, preview.Data, ct);
+            File.Move(temp, path, true);
             return path;
         }
         catch (OperationCanceledException) { throw; }
