@@ -47,6 +47,7 @@ public sealed class SeekThumbnailService : IDisposable
     double _interval = MinInterval;
     bool _unsupported;
     int _failures;
+    int _generation, _instanceGeneration;
 
     /// <summary>Slot granularity in seconds; the view multiplies by this.</summary>
     public double Interval => _interval;
@@ -96,7 +97,7 @@ public sealed class SeekThumbnailService : IDisposable
     {
         // The memory cache is cleared at once; the mpv teardown waits on the gate so it never runs
         // while a capture is using the instance.
-        lock (_memory) _memory.Clear();
+        lock (_memory) { _memory.Clear(); _generation++; }
         _duration = 0;
         _url = "";
         _ = Task.Run(async () =>
@@ -112,6 +113,7 @@ public sealed class SeekThumbnailService : IDisposable
 
     public async Task<BitmapImage?> RequestAsync(double time, CancellationToken ct)
     {
+        var generation = _generation;
         if (!IsAvailable) return null;
         // Both the memory key and the seek position come from this slot, so nearby hover times
         // share one frame.
@@ -143,7 +145,7 @@ public sealed class SeekThumbnailService : IDisposable
 
             var image = await DecodeAsync(bytes).ConfigureAwait(false);
             if (image is null) return null;
-            lock (_memory) _memory[slot] = image;
+            lock (_memory) { if (generation != _generation) return null; _memory[slot] = image; }
             return image;
         }
         catch (OperationCanceledException) { return null; }
@@ -240,7 +242,7 @@ public sealed class SeekThumbnailService : IDisposable
 
     bool EnsureInstance()
     {
-        if (_mpv != 0) return true;
+        if (_mpv != 0) { if (_instanceGeneration == _generation) return true; Teardown(); }
         if (_unsupported || _url.Length == 0) return false;
 
         var mpv = MpvNative.mpv_create();
@@ -290,6 +292,7 @@ public sealed class SeekThumbnailService : IDisposable
             }
 
             _mpv = mpv;
+            _instanceGeneration = _generation;
             _scratch = scratch;
             return true;
         }
