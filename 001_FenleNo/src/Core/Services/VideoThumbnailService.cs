@@ -88,7 +88,7 @@ public sealed class VideoThumbnailService
                 // Always cleared, including on failure and cancellation.
                 Post(() => file.IsPreviewLoading = false);
             }
-        }, ct);
+        }, CancellationToken.None);
     }
 
     /// <summary>Drops pending work and starts a fresh session. A file skipped
