@@ -535,7 +535,8 @@ public static class ArchiveFolderDialogs
                 var req = new SystemSettings {
                     ArchiveFoldersEnabled = enabled.IsOn,
                     ArchiveCacheMaxBytes = (ulong)(Math.Max(0, gib) * 1024 * 1024 * 1024) };
-                await Grpc.SetSystemSettingsAsync(req);
+                try { await Grpc.SetSystemSettingsAsync(req); }
+                catch (RpcException ex) { await MessageAsync(root, Loc.T("Archive_Folders"), ErrorText(ex)); }
                 return;
             }
             // Reaching this point without a Primary result means the dialog either closed through
