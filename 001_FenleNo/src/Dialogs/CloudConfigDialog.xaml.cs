@@ -65,7 +65,8 @@ public sealed partial class CloudConfigDialog : ContentDialog {
     public CloudAPIConfig Result {
         get {
             // NumberBox values are doubles; casting truncates, so 3.7 threads becomes 3.
-            _config.MaxDownloadThreads = (uint)MaxDownloadThreads.Value;
+            if (!double.IsNaN(MaxDownloadThreads.Value))
+                _config.MaxDownloadThreads = (uint)MaxDownloadThreads.Value;
             if (MaxUploadThreads.Visibility == Visibility.Visible)
                 _config.MaxUploadThreads = (uint)MaxUploadThreads.Value;
             _config.MinReadLengthKB = (ulong)MinReadLength.Value;
