@@ -110,6 +110,11 @@ namespace FenleNo.Dialogs
                     ShowError(message);
                 }
             }
+            catch (Exception ex)
+            {
+                App.LogException(ex);
+                ShowError(Loc.T("Login_RequestFailed"));
+            }
             finally
             {
                 SetBusy(false);
