@@ -113,7 +113,7 @@ public sealed class TwoWayPreviewDialog : ContentDialog
         // The deletion choice only blocks Enable once it is shown; until then a missing selection
         // counts as made.
         var choiceMade = _deletionChoice.Visibility != Visibility.Visible || _deletionChoice.SelectedIndex >= 0;
-        IsPrimaryButtonEnabled = !_running && choiceMade;
+        IsPrimaryButtonEnabled = !_running && _preview is { State: not 2 } && choiceMade;
         // Skip stays available while comparing and after a failed preview (state 2), so the user
         // is never stuck; a finished or cancelled preview only offers Enable or Cancel.
         IsSecondaryButtonEnabled = _running || _preview?.State == 2;
