@@ -122,6 +122,8 @@ internal sealed class BookFlow
         foreach (var segment in Segments)
         {
             if (segment.Start == int.MinValue || segment.Synthetic || segment.Block != block) continue;
+            // Once the run has been found, its block's terminator ends the scan.
+            if (segment.Run < 0 && best is not null) break;
             // A terminator on either side matches the block's first readable segment of any run.
             if (run < 0 || segment.Run < 0) return segment.Start;
             if (segment.Run != run) continue;
