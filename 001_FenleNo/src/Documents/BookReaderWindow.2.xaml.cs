@@ -22,12 +22,12 @@ namespace FenleNo.Documents;
 public sealed partial class BookReaderWindow : Window
 {
     /// <summary>
-    /// Only a BookException of kind Transient, RateLimited, TooLarge or Disconnected hides the
-    /// retry button; every other exception, including non-book ones, offers it.
+    /// A BookException offers the retry button only when its kind is Transient, RateLimited or
+    /// Disconnected; non-book exceptions also offer it.
     /// </summary>
     private static bool CanRetry(Exception ex) =>
-        ex is not BookException be || be.Kind is not (ErrorKind.Transient or ErrorKind.RateLimited
-            or ErrorKind.TooLarge or ErrorKind.Disconnected);
+        ex is not BookException be || be.Kind is ErrorKind.Transient or ErrorKind.RateLimited
+            or ErrorKind.Disconnected;
 
     private void ShowError(string message, bool retry)
     {
