@@ -68,7 +68,11 @@ public sealed partial class BookReaderWindow
         if (next < 0 || next >= FixedPageCount)
             return Task.CompletedTask;
         _fixedPage = next;
-        ScrollColumnTo(next, null);
+        // A page no taller than half the viewport is centred, the point FixedColumnPlace reads the
+        // current page from; a taller one keeps its top at the top.
+        var centred = _column is { } column && next < column.RowCount
+            && column.SlotHeight(next) * 2 <= FixedScroller.ViewportHeight;
+        ScrollColumnTo(next, centred ? 0.5 : null);
         return Task.CompletedTask;
     }
 
