@@ -471,6 +471,16 @@ public sealed partial class BookReaderWindow
         {
             await ShowPagedAtAsync(chunk, place, false, seq);
         }
-        catch (Exception ex) when (ex is BookException or OperationCanceledException) { }
+        catch (Exception ex) when (ex is BookException or OperationCanceledException)
+        {
+            // The facing page could not be fetched: the page being read is shown alone.
+            if (!_closed && seq == _navSeq && _mode == ViewMode.Paged)
+            {
+                SetBusy(false);
+                var layout = _layouts.FirstOrDefault(l => l.Chunk.Sec == chunk.Sec && l.Chunk.First == chunk.First);
+                if (layout is { PageCount: > 0 })
+                    ShowSpread(new PageRef(layout, place is { } p ? layout.PageOf(p) : 0), null, place);
+            }
+        }
     }
 }
