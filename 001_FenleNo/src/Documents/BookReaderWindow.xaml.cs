@@ -182,7 +182,8 @@ public sealed partial class BookReaderWindow : Window
     /// </summary>
     public void OpenResolved(string pathOrUrl)
     {
-        var stream = pathOrUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase);
+        var stream = pathOrUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
+            || pathOrUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
 
         string name;
         if (stream)
