@@ -230,6 +230,8 @@ public sealed partial class TextReaderWindow : Window
             _truncated = data.Length >= MaxBytes;
 
             await ShowFirstChunkAsync();
+            if (ct.IsCancellationRequested)
+                return;
             _ready = true;
             Busy.IsActive = false;
             Busy.Visibility = Visibility.Collapsed;
@@ -284,6 +286,7 @@ public sealed partial class TextReaderWindow : Window
         // The key is taken on the UI thread; the background work sets `start`, which is read only
         // after the await.
         var key = _encodingKey;
+        var ct = _loadCts?.Token ?? CancellationToken.None;
         int start = 0;
         var decoded = await Task.Run(() =>
         {
@@ -291,6 +294,8 @@ public sealed partial class TextReaderWindow : Window
             start = BomOffset(resolved);
             return DecodeChunk(start, resolved);
         });
+        if (ct.IsCancellationRequested)
+            return;
 
         // Nothing decoded from a non-empty file shows the error. Marking every byte decoded stops
         // LoadMoreAsync, and the window stays empty, so SavePlace records nothing.
@@ -402,7 +407,11 @@ public sealed partial class TextReaderWindow : Window
             {
                 var from = _decodedBytes;
                 var detected = _detectedKey;
+                var decoder = _decoder;
                 var chunk = await Task.Run(() => DecodeChunk(from, detected));
+                // A decode restarted from the start while this slice was read leaves it stale.
+                if (_decodedBytes != from || !ReferenceEquals(decoder, _decoder))
+                    break;
                 // No bytes consumed means no progress; stopping here keeps a read to the end from
                 // spinning forever.
                 if (chunk.EndOffset <= from)
