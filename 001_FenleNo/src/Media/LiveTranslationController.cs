@@ -565,6 +565,8 @@ internal sealed class MpvGeneratedSubtitleSink : ILiveCueSink, IDisposable
     private bool _dual;
     private string _trackTitle;
     private DateTime _lastReload;
+    private readonly System.Threading.Timer _flushTimer;
+    private bool _pending;
 
     public MpvGeneratedSubtitleSink(PlayerEngine engine, Func<string> targetLanguage)
     {
@@ -575,6 +577,7 @@ internal sealed class MpvGeneratedSubtitleSink : ILiveCueSink, IDisposable
         _trackId = -1;
         _trackTitle = "";
         _lastReload = DateTime.MinValue;
+        _flushTimer = new System.Threading.Timer(_ => FlushPending());
     }
 
     public long GeneratedTrackId => _trackId;
@@ -631,8 +634,15 @@ internal sealed class MpvGeneratedSubtitleSink : ILiveCueSink, IDisposable
 
             // A cue the playhead is about to reach refreshes regardless of the throttle.
             var nearPlayhead = Math.Abs(cue.Start - _engine.Position) < 20;
-            if (!nearPlayhead && DateTime.UtcNow - _lastReload < MinReloadInterval)
+            var sinceReload = DateTime.UtcNow - _lastReload;
+            if (!nearPlayhead && sinceReload < MinReloadInterval)
+            {
+                // Written once the throttle window closes.
+                _pending = true;
+                _flushTimer.Change(MinReloadInterval - sinceReload, System.Threading.Timeout.InfiniteTimeSpan);
                 return;
+            }
+            _pending = false;
             WriteFileLocked();
             if (_trackId >= 0)
                 _engine.ReloadSubtitleTrack(_trackId);
@@ -657,9 +667,24 @@ internal sealed class MpvGeneratedSubtitleSink : ILiveCueSink, IDisposable
 
     public void Dispose()
     {
+        _flushTimer.Dispose();
         lock (_gate)
         {
             TryDelete();
+        }
+    }
+
+    private void FlushPending()
+    {
+        lock (_gate)
+        {
+            if (!_pending || _path is null)
+                return;
+            _pending = false;
+            WriteFileLocked();
+            if (_trackId >= 0)
+                _engine.ReloadSubtitleTrack(_trackId);
+            _lastReload = DateTime.UtcNow;
         }
     }
 
