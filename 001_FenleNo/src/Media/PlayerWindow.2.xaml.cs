@@ -165,7 +165,9 @@ public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window
     bool AiSubtitleTabAvailable => _live!.IsAvailable;
     bool HasSelectableSubtitles => _source?.IsAudioOnly != true;
     global::System.Collections.Generic.IReadOnlyList<SubtitleTab> AvailableSubtitleTabs =>
-        [SubtitleTab.Tracks, SubtitleTab.Ai, SubtitleTab.Options];
+        HasSelectableSubtitles && AiSubtitleTabAvailable
+            ? new[] { SubtitleTab.Tracks, SubtitleTab.Ai, SubtitleTab.Options }
+            : new[] { SubtitleTab.Tracks, SubtitleTab.Options };
     /// <summary>
     /// Falls back to the first listed tab when the stored tab is not offered.
     /// </summary>
