@@ -21,6 +21,7 @@ public sealed partial class DashboardPage : Page
     private readonly AppState _appState;
     private readonly RecentFilesStore _recentFiles = App.Services.GetRequiredService<RecentFilesStore>();
     private readonly DispatcherTimer _statsTimer = new() { Interval = TimeSpan.FromSeconds(5) };
+    private bool _isActive;
 
     public DashboardViewModel ViewModel { get; } = App.Services.GetRequiredService<DashboardViewModel>();
 
@@ -37,6 +38,7 @@ public sealed partial class DashboardPage : Page
     protected override async void OnNavigatedTo(Microsoft.UI.Xaml.Navigation.NavigationEventArgs e)
     {
         base.OnNavigatedTo(e);
+        _isActive = true;
         // Each handler added here is removed in OnNavigatedFrom. Keep the two lists paired, or
         // handlers pile up on every visit and keep this page alive.
         ViewModel.PropertyChanged += OnViewModelChanged;
@@ -52,12 +54,13 @@ public sealed partial class DashboardPage : Page
         UpdateRecentFiles();
         // The timer starts only after the first load has finished, so stats refreshes do not run
         // alongside it.
-        _statsTimer.Start();
+        if (_isActive) _statsTimer.Start();
     }
 
     protected override void OnNavigatedFrom(Microsoft.UI.Xaml.Navigation.NavigationEventArgs e)
     {
         base.OnNavigatedFrom(e);
+        _isActive = false;
         _statsTimer.Stop();
         ViewModel.PropertyChanged -= OnViewModelChanged;
         ViewModel.CloudApis.CollectionChanged -= OnCloudsChanged;
