@@ -663,7 +663,7 @@ namespace FenleNo.Pages
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2607")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IDataTemplateExtension")]
-        [global::WinRT.WinRTExposedType(typeof(global::WinRT.FenleNoVtableClasses.FenleNo_Pages_SecurityPage_SecurityPage_obj4_BindingsWinRTTypeDetails))]
+        [global::WinRT.WinRTExposedType(typeof(global::WinRT.FenleNoVtableClasses.FenleNo_Pages_FilesPage_FilesPage_obj112_BindingsWinRTTypeDetails))]
         private partial class FilesPage_obj112_Bindings : global::Microsoft.UI.Xaml.IDataTemplateExtension, global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent, global::Microsoft.UI.Xaml.Markup.IComponentConnector, global::FenleNo.Pages.FilesPage.IFilesPage_Bindings
         {
             /// <summary>
