@@ -313,10 +313,11 @@ public sealed partial class MediaDetailPage
             // a special; the queue then starts at the starter and runs forward.
             episodes = OrderedRegularEpisodes(await MediaHomePage.SafeAsync(() =>
                 client.EpisodesAsync(seriesId, startItemId: starter.Id, limit: EpisodeQueueSpan, ct: ct)));
+            episodes.RemoveAll(e => e.Id == starter.Id);
+            episodes.Insert(0, starter);
             startIndex = 0;
         }
-        // Guards against an empty queue, including a fallback fetch whose first entry is not the
-        // starter.
+        // Guards against an empty queue.
         if (episodes.Count == 0 || startIndex >= episodes.Count)
         {
             ShowFailure(Loc.T("Media_ErrorNotPlayable"));
