@@ -32,7 +32,7 @@ public sealed partial class MediaFilterDialog : ContentDialog
     private const int HardCap = 600;
 
     private readonly LibraryFilterState _working;
-    private readonly Action _requestAllOptions;
+    private readonly Func<Task> _requestAllOptions;
 
     public LibraryFilterState Result { get; private set; }
 
@@ -45,7 +45,7 @@ public sealed partial class MediaFilterDialog : ContentDialog
         IReadOnlyList<string> tags,
         IReadOnlyList<string> ratings,
         IReadOnlyList<int> years,
-        Action requestAllOptions)
+        Func<Task> requestAllOptions)
     {
         InitializeComponent();
         XamlRoot = xamlRoot;
@@ -166,27 +166,27 @@ public sealed partial class MediaFilterDialog : ContentDialog
 
         // The only closed vocabulary, so it is always shown.
         AddSection(Loc.T("Media_FilterVideoTypes"),
-            LibraryVideoTypes.All.Select(v => (v.Item1, v.Item2)).ToList(),
+            () => LibraryVideoTypes.All.Select(v => (v.Item1, v.Item2)).ToList(),
             _working.VideoTypes);
 
         if (genres.Count > 0)
             AddSection(Loc.T("Media_FilterGenre"),
-                genres.Select(g => (g, g)).ToList(), _working.Genres);
+                () => genres.Select(g => (g, g)).ToList(), _working.Genres);
 
         if (tags.Count > 0)
             AddSection(Loc.T("Media_FilterTags"),
-                tags.Select(t => (t, t)).ToList(), _working.Tags);
+                () => tags.Select(t => (t, t)).ToList(), _working.Tags);
 
         if (ratings.Count > 0)
             AddSection(Loc.T("Media_FilterParentalRating"),
-                ratings.Select(r => (r, r)).ToList(), _working.Ratings);
+                () => ratings.Select(r => (r, r)).ToList(), _working.Ratings);
 
         if (years.Count > 0)
         {
             // Years are ints server-side; carry them as strings in the selection set.
             var asStrings = new HashSet<string>(_working.Years.Select(y => y.ToString()));
             AddSection(Loc.T("Media_FilterYear"),
-                years.Select(y => (y.ToString(), y.ToString())).ToList(),
+                () => years.Select(y => (y.ToString(), y.ToString())).ToList(),
                 asStrings,
                 onChanged: () =>
                 {
@@ -201,10 +201,11 @@ public sealed partial class MediaFilterDialog : ContentDialog
 
     private void AddSection(
         string title,
-        List<(string Value, string Label)> options,
+        Func<List<(string Value, string Label)>> source,
         HashSet<string> selected,
         Action? onChanged = null)
     {
+        var options = source();
         // Per-section state is captured by the local functions and handlers below. Each AddSection
         // call gets its own copy.
         var query = "";
@@ -337,10 +338,10 @@ public sealed partial class MediaFilterDialog : ContentDialog
             onChanged?.Invoke();
             Refresh();
         };
-        expand.Click += (_, _) =>
+        expand.Click += async (_, _) =>
         {
-            // Expanding asks for the full vocabulary.
-            if (!expanded) _requestAllOptions();
+            // Expanding asks for the full vocabulary and lists it once it has arrived.
+            if (!expanded) { await _requestAllOptions(); options = source(); }
             expanded = !expanded;
             Refresh();
         };

@@ -288,11 +288,16 @@ public sealed partial class MediaLibraryPage : Page, IMediaServerPage
         {
             var options = await _client.ItemFiltersAsync(_library.Id,
                 _library.LibraryIncludeItemTypes, limit: full ? 100_000 : PreviewLimit);
-            _genres = options.Genres ?? [];
-            _tags = options.Tags ?? [];
-            _ratings = options.OfficialRatings ?? [];
+            // The lists are refilled in place so an open dialog holding them sees the new values.
+            var genres = options.Genres ?? [];
+            var tags = options.Tags ?? [];
+            var ratings = options.OfficialRatings ?? [];
             // Years are offered newest first.
-            _years = (options.Years ?? []).OrderByDescending(y => y).ToList();
+            var years = (options.Years ?? []).OrderByDescending(y => y).ToList();
+            _genres.Clear(); _genres.AddRange(genres);
+            _tags.Clear(); _tags.AddRange(tags);
+            _ratings.Clear(); _ratings.AddRange(ratings);
+            _years.Clear(); _years.AddRange(years);
             _previewLoaded = true;
             if (full) _fullLoaded = true;
         }
@@ -372,7 +377,7 @@ public sealed partial class MediaLibraryPage : Page, IMediaServerPage
     {
         await LoadFilterOptionsAsync(full: false);
         var dialog = new MediaFilterDialog(XamlRoot, _filters, _genres, _tags, _ratings, _years,
-            requestAllOptions: () => _ = LoadFilterOptionsAsync(full: true));
+            requestAllOptions: () => LoadFilterOptionsAsync(full: true));
         await dialog.ShowAsync();
         if (dialog.Result is not { } filters) return;
         _filters = filters;
