@@ -49,7 +49,7 @@ public sealed partial class TransfersPage : Page
 
         var errorText = new TextBlock();
         BindToTask(errorText, TextBlock.TextProperty, task, nameof(UploadTask.ErrorMessage));
-        BindToTask(errorText, UIElement.VisibilityProperty, task, nameof(UploadTask.HasError), BindingMode.OneTime, "BoolToVisibilityConverter");
+        BindToTask(errorText, UIElement.VisibilityProperty, task, nameof(UploadTask.HasError), BindingMode.OneWay, "BoolToVisibilityConverter");
 
         var summaryText = new TextBlock();
         BindToTask(summaryText, TextBlock.TextProperty, task, nameof(UploadTask.TransferSummary));
@@ -114,7 +114,7 @@ public sealed partial class TransfersPage : Page
         BindToTask(processesPanel, UIElement.VisibilityProperty, task, nameof(DownloadTask.HasProcesses), BindingMode.OneTime, "BoolToVisibilityConverter");
 
         var errorPanel = new StackPanel { Children = { errorText } };
-        BindToTask(errorPanel, UIElement.VisibilityProperty, task, nameof(DownloadTask.HasError), BindingMode.OneTime, "BoolToVisibilityConverter");
+        BindToTask(errorPanel, UIElement.VisibilityProperty, task, nameof(DownloadTask.HasError), BindingMode.OneWay, "BoolToVisibilityConverter");
 
         var connectionText = new TextBlock();
         BindToTask(connectionText, TextBlock.TextProperty, task, nameof(DownloadTask.ConnectionLabel));
