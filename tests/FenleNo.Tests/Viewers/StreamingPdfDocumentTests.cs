@@ -48,6 +48,21 @@ public class StreamingPdfDocumentTests : IDisposable
         Assert.Equal((80, 40, 80 * 40 * 4), (page!.Width, page.Height, page.Pixels.Length));
     }
 
+    /// <summary>A corrupt outline entry that names itself as its first child and next sibling is listed once.</summary>
+    [Fact]
+    public async Task SelfReferencingBookmarkIsListedOnce()
+    {
+        File.WriteAllBytes(_path, TestPdf.Of(
+            "<< /Type /Catalog /Pages 2 0 R /Outlines 4 0 R >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >>",
+            "<< /Type /Outlines /First 5 0 R /Last 5 0 R /Count 1 >>",
+            "<< /Title (Loop) /Parent 4 0 R /First 5 0 R /Last 5 0 R /Next 5 0 R /Dest [3 0 R /Fit] >>"));
+        using var document = await StreamingPdfDocument.OpenLocalAsync(_path);
+
+        Assert.Equal([new PdfBookmarkInfo("Loop", 0, 0)], document!.Outline());
+    }
+
     [Fact]
     public async Task RemotePdfOpensThroughRangeReads()
     {
