@@ -32,7 +32,7 @@ namespace FenleNo.Core.Media.Live.Producers
         /// <param name="subtitleTrackId">mpv's sid for the track; 0 leaves the
         /// choice to mpv</param>
         /// <param name="externalSubtitleUrl">a subtitle URL mpv opens through
-        /// sub-files; it is then selected as sid 1</param>
+        /// sub-files; its external track is then selected</param>
         /// <param name="untilPts">stop once a cue starts at or past this
         /// position</param>
         /// <param name="playheadCap">when supplied, the reader waits before the
@@ -110,10 +110,19 @@ namespace FenleNo.Core.Media.Live.Producers
                     return;
                 }
 
-                // With sub-files the external track is selected as sid 1; the
-                // caller's subtitleTrackId is not used in that mode.
+                // With sub-files the external track is selected by its id, which follows the
+                // embedded ones; the caller's subtitleTrackId is not used in that mode.
                 if (!string.IsNullOrEmpty(_externalSubtitleUrl))
-                    mpv.Command("set", "sid", "1");
+                {
+                    var trackCount = (int)mpv.GetInt("track-list/count", 0);
+                    for (var i = 0; i < trackCount; i++)
+                        if (mpv.GetString($"track-list/{i}/type") == "sub" &&
+                            mpv.GetString($"track-list/{i}/external") == "yes")
+                        {
+                            mpv.Command("set", "sid", mpv.GetInt($"track-list/{i}/id", 1).ToString());
+                            break;
+                        }
+                }
 
                 var duration = mpv.GetDouble("duration", 0);
                 // If Walk throws, reached stays at the start time.
