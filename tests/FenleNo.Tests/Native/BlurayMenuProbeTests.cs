@@ -1,4 +1,5 @@
 using System.Buffers.Binary;
+using FenleNo.Core.Media.Bluray;
 using FenleNo.Core.Media.Diagnostics;
 using Xunit;
 
@@ -82,5 +83,19 @@ public class BlurayMenuProbeTests : IDisposable
         Assert.Contains("[ 0] playlist 00000  00:10:00    1 chapters   <- main", report);
         Assert.Contains("menus    : yes  (HDMV)", report);
         Assert.Contains("verdict   : navigation is running", report);
+    }
+
+    [Fact]
+    public void A_translucent_menu_pixel_keeps_its_colour()
+    {
+        var compositor = new BlurayOverlayCompositor();
+        uint[]? shown = null;
+        compositor.FrameReady += frame => shown = frame.Pixels;
+        compositor.Apply(new BlurayOverlayMessage(1, BlurayOverlayOp.Init, 0, 0, 1, 1, []));
+        compositor.Apply(new BlurayOverlayMessage(1, BlurayOverlayOp.Draw, 0, 0, 1, 1, [0x80FF8040]));
+        compositor.Apply(new BlurayOverlayMessage(1, BlurayOverlayOp.Flush, 0, 0, 0, 0, []));
+
+        // Straight alpha, as the presenter expects: the colour is not scaled by the alpha here.
+        Assert.Equal(0x80FF8040u, shown![0]);
     }
 }
