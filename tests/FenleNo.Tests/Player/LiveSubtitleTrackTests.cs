@@ -47,6 +47,31 @@ public class LiveSubtitleTrackTests
         Directory.Delete(folder, true);
     }
 
+    [Fact]
+    public async Task A_chosen_subtitle_file_is_read_rather_than_the_videos_own_track()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var video = Path.Combine(folder, "Film.mkv");
+        File.WriteAllBytes(video, Matroska(5000, (1000, 1500, "Hello there")));
+        var external = Path.Combine(folder, "Film.ja.srt");
+        File.WriteAllText(external, "1\n00:00:01,000 --> 00:00:02,500\nOutside line\n\n");
+        using var orchestrator = new LiveTranslationOrchestrator(null, new NoSink(), () => 0, () => 5,
+            (_, _, _, _) => Task.CompletedTask, (_, _, _) => Task.FromResult<byte[]?>(null));
+        orchestrator.Start(new LiveTranslationRequest
+        {
+            TargetLanguage = "en", SourceLanguageHint = "en", SourceUrl = video, BaseName = "Film",
+            CacheKey = video, ValidationToken = "5|extsub:Film.ja.srt", LocalFolder = folder,
+            WriteSidecarToSourceFolder = true, Duration = 5, InputKind = LiveInputKind.TextSubtitle,
+            ExternalSubtitleUrl = external, SourceKey = "extsub:Film.ja.srt", ChunkedTranslation = true,
+        });
+        for (int i = 0; i < 200 && !orchestrator.IsComplete && orchestrator.Failure is null; i++) await Task.Delay(50);
+
+        Assert.True(orchestrator.IsComplete, orchestrator.Failure);
+        Assert.Equal("1\n00:00:01,000 --> 00:00:02,500\nOutside line\n\n", File.ReadAllText(Path.Combine(folder, "Film.en.srt")));
+        SidecarSubtitleStore.ClearCache(video, true);
+        Directory.Delete(folder, true);
+    }
+
     /// <summary>A Matroska file of the given length (ms): 8 kHz PCM silence and a UTF-8 text track.</summary>
     private static byte[] Matroska(double durationMs, params (short At, int Length, string Text)[] cues)
     {
