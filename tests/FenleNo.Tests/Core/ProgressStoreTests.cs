@@ -50,4 +50,21 @@ public class ProgressStoreTests
 
         Assert.Equal(600_000L, ProgressStore.Video(path)!.PositionMs);
     }
+
+    [Fact]
+    public void AStateFileLockedWhileTheAccountOpensKeepsItsProgress()
+    {
+        FreshAccount();
+        var user = "user-" + Guid.NewGuid().ToString("N");
+        ProgressStore.SwitchAccount(user);
+        ProgressStore.BeginVideo("/films/c.mkv", 0, 0);
+        ProgressStore.SaveVideo("/films/c.mkv", 90_000, 3_600_000);
+        FreshAccount();
+
+        var file = Path.Combine(ProgressStore.StoreDirectory, SyncNames.AccountFolder(user), "state.json");
+        using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None))
+            ProgressStore.SwitchAccount(user);
+
+        Assert.Equal(90_000L, ProgressStore.Video("/films/c.mkv")?.PositionMs);
+    }
 }
