@@ -24,4 +24,15 @@ public class SideloadedSubtitlesTests
         SideloadedSubtitles.Forget(video);
         Assert.Empty(SideloadedSubtitles.For(video));
     }
+
+    [Fact]
+    public void A_showing_name_reported_in_other_letter_case_keeps_the_selection()
+    {
+        var video = "/films/" + Guid.NewGuid().ToString("N") + ".mkv";
+        App.InitializePreferences(new SettingsStore());
+        SideloadedSubtitles.Remember(video, "Film.en.srt", "/films/Film.en.srt", true);
+        SideloadedSubtitles.NoteShowing(video, "film.EN.srt");
+
+        Assert.Equal("Film.en.srt", SideloadedSubtitles.Showing(video));
+    }
 }
