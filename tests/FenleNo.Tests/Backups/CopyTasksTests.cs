@@ -1,4 +1,7 @@
+using FenleNo.Core.Media;
+using FenleNo.Core.Media.Live;
 using FenleNo.Core.Models;
+using FenleNo.Core.Services;
 using FenleNo.Tests.Backend;
 using FenleNo.Tests.Shell;
 using FenleNo.ViewModels;
@@ -34,5 +37,19 @@ public class CopyTasksTests(BackendFixture backend)
         transfers.SelectedCopyTaskKeys.Add(task.Key);
         await transfers.RemoveSelectedCopyTasksAsync();
         Assert.DoesNotContain(transfers.CopyTasks, t => t.SourcePath == path + "/a.txt");
+    }
+
+    [Fact]
+    public async Task ASubtitleTaskPausedWhileItResolvesStaysQueued()
+    {
+        ShellSession.Connect(backend);
+        var manager = new SubtitleGenerationManager(ShellSession.Grpc, new MediaSourceResolver(ShellSession.Grpc, backend.Backend),
+            new LiveTranslationSettings(new SettingsStore()), null!);
+        manager.Enqueue([new("/s" + Guid.NewGuid().ToString("N")[..8] + "/a.mkv", "a.mkv", 1, false)], false, false);
+        manager.Pause();
+
+        await Task.Delay(2000);
+        Assert.Equal(SubtitleTaskStatus.Queued, Assert.Single(manager.Tasks).Status);
+        manager.CancelAll();
     }
 }
