@@ -136,7 +136,10 @@ public sealed class VideoThumbnailService
             if (frame is null || ct.IsCancellationRequested) return null;
 
             Directory.CreateDirectory(_cacheDirectory);
-            await File.WriteAllBytesAsync(cached, frame, ct);
+            // Moved into place once whole, so a cut-off write never passes the File.Exists check.
+            var temp = cached + ".tmp";
+            await File.WriteAllBytesAsync(temp, frame, ct);
+            File.Move(temp, cached, true);
             TrimToLimit();
             return cached;
         }
