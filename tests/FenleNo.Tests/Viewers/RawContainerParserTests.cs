@@ -59,6 +59,23 @@ public class RawContainerParserTests : IDisposable
         Assert.Equal(Jpeg[2..], preview.Data[^(Jpeg.Length - 2)..]);
     }
 
+    // An uncompressed 64x64 RGB strip whose BitsPerSample is one SHORT held inline.
+    [Fact]
+    public async Task RgbStripWithOneInlineBitsPerSampleIsEncoded()
+    {
+        var b = new List<byte> { (byte)'I', (byte)'I', 42, 0, 8, 0, 0, 0, 8, 0 };
+        foreach (var (tag, type, value) in new (ushort, ushort, uint)[] { (0x0100, 3, 64), (0x0101, 3, 64), (0x0102, 3, 8),
+            (0x0103, 3, 1), (0x0106, 3, 2), (0x0111, 4, 8 + 2 + 8 * 12 + 4), (0x0115, 3, 3), (0x0117, 4, 64 * 64 * 3) })
+            b.AddRange([.. BitConverter.GetBytes(tag), .. BitConverter.GetBytes(type), 1, 0, 0, 0, .. BitConverter.GetBytes(value)]);
+        b.AddRange(new byte[4 + 64 * 64 * 3]);
+        File.WriteAllBytes(_path, [.. b]);
+
+        var preview = await RawPreviewExtractor.ExtractAsync(new RawFileByteSource(_path), RawPreviewExtractor.Output.Full,
+            (_, _, _) => Task.FromResult(Jpeg));
+
+        Assert.Equal((64, 64), (preview.Width, preview.Height));
+    }
+
     [Theory]
     [InlineData(30)]  // cut inside IFD0
     [InlineData(70)]  // cut inside the preview, before its scan
