@@ -61,4 +61,14 @@ public class BookMathTests
         Assert.Equal("llo wörld Next", BookMath.TextFrom(Sample(), 0, 1, 2));
         Assert.Equal("héllo", BookMath.TextFrom(Sample(), 0, 1, 0, max: 5));
     }
+
+    // Block 0 shows run 0 ("hello", flow offsets 10-15) and then its terminator at 15.
+    [Fact]
+    public void OffsetOfRunPlaceIsNotTheBlockEnd()
+    {
+        var flow = new BookFlow { FirstBlock = 0, EndBlock = 1 };
+        flow.Segments.Add(new BookSegment { Element = null!, Block = 0, Run = 0, Length = 5, Start = 10, End = 15 });
+        flow.Segments.Add(new BookSegment { Element = null!, Block = 0, Run = -1, Start = 15, End = 16 });
+        Assert.Equal(13, flow.OffsetOf(0, 0, 3));
+    }
 }
