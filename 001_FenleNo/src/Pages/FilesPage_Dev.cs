@@ -419,7 +419,7 @@ namespace FenleNo.Pages
         }
 
         [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IDataTemplateExtension")]
-        [global::WinRT.WinRTExposedType(typeof(global::WinRT.FenleNoVtableClasses.FenleNo_Pages_SecurityPage_SecurityPage_obj4_BindingsWinRTTypeDetails))]
+        [global::WinRT.WinRTExposedType(typeof(global::WinRT.FenleNoVtableClasses.FenleNo_Pages_FilesPage_FilesPage_obj127_BindingsWinRTTypeDetails))]
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2607")]
         [global::System.Diagnostics.DebuggerNonUserCode]
         private partial class FilesPage_obj127_Bindings : global::Microsoft.UI.Xaml.IDataTemplateExtension, global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent, global::Microsoft.UI.Xaml.Markup.IComponentConnector, global::FenleNo.Pages.FilesPage.IFilesPage_Bindings
