@@ -482,7 +482,7 @@ namespace FenleNo.Pages
         /// </summary>
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2607")]
         [global::System.Diagnostics.DebuggerNonUserCode]
-        [global::WinRT.WinRTExposedType(typeof(global::WinRT.FenleNoVtableClasses.FenleNo_Pages_PerformancePage_PerformancePage_obj1_BindingsWinRTTypeDetails))]
+        [global::WinRT.WinRTExposedType(typeof(global::WinRT.FenleNoVtableClasses.FenleNo_Pages_TransfersPage_TransfersPage_obj1_BindingsWinRTTypeDetails))]
         [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.Markup.IComponentConnector")]
         private partial class TransfersPage_obj1_Bindings :  global::Microsoft.UI.Xaml.Markup.IComponentConnector, global::FenleNo.Pages.TransfersPage.ITransfersPage_Bindings
         {
