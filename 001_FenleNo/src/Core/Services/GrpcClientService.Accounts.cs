@@ -145,7 +145,7 @@ public partial class GrpcClientService
         catch (Grpc.Core.RpcException rex) { return (false, rex.Status.Detail); }
     }
 
-#if false // duplicate of APILoginQRCode in GrpcClientService.8.cs, which calls the provider's own QR login RPC
+#if false // duplicate of APILoginQRCode in GrpcClientService.SyncPreviewAndUploads.cs, which calls the provider's own QR login RPC
     /// <summary>
     /// Passes on each scan status message as the server sends it; cancelling ct stops both the read
     /// and the call.

@@ -144,7 +144,7 @@ namespace FenleNo.Core.Services
             };
         }
 
-#if false // duplicate of LocalGetSubFilesAsync in GrpcClientService.8.cs, which calls LocalGetSubFiles with FolderOnly
+#if false // duplicate of LocalGetSubFilesAsync in GrpcClientService.SyncPreviewAndUploads.cs, which calls LocalGetSubFiles with FolderOnly
         /// <summary>
         /// Lazily streams sub-folder paths; the call is disposed when enumeration ends or is
         /// abandoned, and cancelling ct stops the read.
@@ -613,7 +613,7 @@ namespace FenleNo.Core.Services
             catch (RpcException) { return null; }
         }
 
-#if false // duplicate of PreviewCloudSyncAsync in GrpcClientService.8.cs
+#if false // duplicate of PreviewCloudSyncAsync in GrpcClientService.SyncPreviewAndUploads.cs
         public async Task<(FenleNoSrv.Protos.CloudSyncPreview? Preview, string ErrorMessage)> PreviewCloudSyncAsync(CancellationToken ct = default)
         {
             try
@@ -624,7 +624,7 @@ namespace FenleNo.Core.Services
         }
 #endif
 
-#if false // duplicate of EnableCloudSyncAsync in GrpcClientService.7.cs, which sends the strategy and tells a version mismatch apart
+#if false // duplicate of EnableCloudSyncAsync in GrpcClientService.CloudSync.cs, which sends the strategy and tells a version mismatch apart
         public async Task<(FenleNoSrv.Protos.CloudSyncResult Result, bool Changed, string ErrorMessage)>
             EnableCloudSyncAsync(bool localOverwritesRemote,
                                  string expectedCloudDataVersion, CancellationToken ct = default)
@@ -642,7 +642,7 @@ namespace FenleNo.Core.Services
         }
 #endif
 
-#if false // duplicate of DisableCloudSyncAsync in GrpcClientService.7.cs
+#if false // duplicate of DisableCloudSyncAsync in GrpcClientService.CloudSync.cs
         public async Task<(FenleNoSrv.Protos.DisableCloudSyncResult Result, string ErrorMessage)>
             DisableCloudSyncAsync(bool clearCloudData, CancellationToken ct = default)
         {

@@ -222,7 +222,7 @@ public partial class GrpcClientService : IDisposable
 
     // ==================== File Browser ====================
 
-#if false // duplicate of GetSubFilesAsync in GrpcClientService.7.cs, which maps every field through MapFile
+#if false // duplicate of GetSubFilesAsync in GrpcClientService.CloudSync.cs, which maps every field through MapFile
     public async IAsyncEnumerable<FileItem> GetSubFilesAsync(
         string path, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct = default)
     {
