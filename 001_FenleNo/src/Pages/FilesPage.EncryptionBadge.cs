@@ -43,7 +43,7 @@ namespace FenleNo.Pages
             return badge;
         }
 
-#if false // duplicate: LookupConverter stands in MediaHomePage.xaml.cs (the view-model binder's, which keeps the page's dictionary)
+#if false // duplicate: LookupConverter stands in FilesPage.ViewModelBinding.cs (the view-model binder's, which keeps the page's dictionary)
         private IValueConverter LookupConverter(string key)
         {
             // Page resources override application resources with the same key; a value that is not

@@ -23,7 +23,7 @@ namespace FenleNo.Pages;
 
 public sealed partial class FilesPage : Page
 {
-#if false // duplicate: the offline download into the current folder stands in FilesPage.7.xaml.cs (OnOfflineDownload: OfflineDownloadDialog)
+#if false // duplicate: the offline download into the current folder stands in FilesPage.Dialogs.cs (OnOfflineDownload: OfflineDownloadDialog)
     private async void OfflineDownload_Click(object sender, RoutedEventArgs e)
     {
         if (ViewModel.ActionTarget is { } folder && await ViewModel.StartOfflineDownloadAsync(folder))

@@ -266,7 +266,7 @@ public sealed partial class FilesPage : Page
         await ViewModel.NavigateToFolderAsync(file);
     }
 
-#if false // duplicate: the unlock prompt stands in FilesPage.7.xaml.cs (PromptUnlockEncryptedFolderAsync: UnlockEncryptedFolderDialog, which keeps asking after a wrong password; a folder inside an archive opens at its own path)
+#if false // duplicate: the unlock prompt stands in FilesPage.Dialogs.cs (PromptUnlockEncryptedFolderAsync: UnlockEncryptedFolderDialog, which keeps asking after a wrong password; a folder inside an archive opens at its own path)
     /// <summary>
     /// Shows the folder password prompt. Returns null if cancelled. On a failed access
     /// check it shows the error and lets the user retry. `Path` is the folder to
@@ -339,7 +339,7 @@ public sealed partial class FilesPage : Page
     }
 #endif
 
-#if false // duplicate: renaming stands in FilesPage.7.xaml.cs (RenameFileAsync: RenameDialog)
+#if false // duplicate: renaming stands in FilesPage.Dialogs.cs (RenameFileAsync: RenameDialog)
     /// <summary>Rename via the host folder's editable name field, committed on Enter/Tab/focus-loss
     /// (no modal dialog).</summary>
     private async Task RenameAsync(FileItem file)
@@ -389,7 +389,7 @@ public sealed partial class FilesPage : Page
         }
     }
 
-#if false // duplicate: moving and copying stand in FilesPage.7.xaml.cs (ResolveTransferConflictAsync: the cloud FolderPickerDialog, conflict policy)
+#if false // duplicate: moving and copying stand in FilesPage.Dialogs.cs (ResolveTransferConflictAsync: the cloud FolderPickerDialog, conflict policy)
     private async Task MoveCopyAsync(IReadOnlyList<FileItem> files)
     {
         var picker = new FolderPicker();

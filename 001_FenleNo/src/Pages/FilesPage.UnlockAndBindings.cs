@@ -69,7 +69,7 @@ public sealed partial class FilesPage : Page
         return new UnlockOutcome(prompt.folder.Path, false);
     }
 
-#if false // x:Bind output (GetBindingConnector, XamlBindingSetters, FilesPage_obj3/obj9_Bindings) for a FilesPage.xaml that does not exist: FilesPage.4.xaml.cs builds the tree in code
+#if false // x:Bind output (GetBindingConnector, XamlBindingSetters, FilesPage_obj3/obj9_Bindings) for a FilesPage.xaml that does not exist: FilesPage.Layout.cs builds the tree in code
     /// <summary>
     /// Called by the XAML runtime once per element that carries x:Bind expressions; the connection
     /// id picks which bindings object serves that element, and any id not listed gets null.

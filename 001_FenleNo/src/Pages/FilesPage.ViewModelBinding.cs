@@ -104,7 +104,7 @@ namespace FenleNo.Pages
 
         /// <summary>
         /// Receives every name the switch does not handle, such as CanGoUp or HasCloudContext. Its
-        /// body stands in FilesPage.4.xaml.cs, beside the buttons it enables; other names are ignored.
+        /// body stands in FilesPage.Layout.cs, beside the buttons it enables; other names are ignored.
         /// </summary>
         partial void ApplyNavigationState(FilesViewModel viewModel, string propertyName);
 

@@ -27,7 +27,7 @@ namespace FenleNo.Pages
         private bool _proStatusRequested; // kick a store-status fetch while the Pro status is unknown, once
 
         // Subtitle extensions whose presence counts toward the "has subtitles" band.
-#if false // duplicate: SubtitleExtensions stands in FilesPage.5.xaml.cs (FileItem.Extension carries no leading dot)
+#if false // duplicate: SubtitleExtensions stands in FilesPage.UnlockAndBindings.cs (FileItem.Extension carries no leading dot)
         private static readonly HashSet<string> SubtitleExtensions =
             new(StringComparer.OrdinalIgnoreCase)
             { ".srt", ".ass", ".ssa", ".vtt", ".sub", ".idx" };
@@ -435,7 +435,7 @@ namespace FenleNo.Pages
         private void AddCloudStorage_Click(object sender, RoutedEventArgs e) =>
             App.Services.GetRequiredService<AppState>().NavigateTo("Clouds");
 
-#if false // duplicates: the new-folder and new-encrypted-folder handlers stand in FilesPage.7.xaml.cs (OnNewFolder, OnCreateEncryptedFolder: NewFolderDialog, CreateEncryptedFolderDialog)
+#if false // duplicates: the new-folder and new-encrypted-folder handlers stand in FilesPage.Dialogs.cs (OnNewFolder, OnCreateEncryptedFolder: NewFolderDialog, CreateEncryptedFolderDialog)
         private async void NewFolder_Click(object sender, RoutedEventArgs e)
         {
             string? name = await NameDialog.ShowAsync(Content.XamlRoot, Lang.NewFolder,

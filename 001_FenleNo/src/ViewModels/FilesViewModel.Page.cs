@@ -8,7 +8,7 @@ using FenleNo.Core.Services;
 namespace FenleNo.ViewModels;
 
 /// <summary>
-/// What the Files page's binder (Pages/MediaHomePage.xaml.cs) shows beside the listing: the status
+/// What the Files page's binder (Pages/FilesPage.ViewModelBinding.cs) shows beside the listing: the status
 /// and free-space texts, the empty state for the case at hand, the column and sort labels, the
 /// sticky filter, the search-results banner and what the inspector shows.
 /// </summary>
