@@ -23,7 +23,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
 
     private static readonly TimeSpan RenderPassWatchPeriod = TimeSpan.FromSeconds(2);
 
-    // #249 — the channel-count listening window: a few seconds into playback, during which
+    // The channel-count listening window: a few seconds into playback, during which
     // each audio channel's level is sampled to learn which channels carry sound (music) and
     // which are silent, resolving "matrix-encoded" PCM down to its real channel count.
     private static readonly TimeSpan ChannelListenWindow = TimeSpan.FromSeconds(5);
@@ -48,7 +48,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         SeekMenuFeature(target);
     }
 
-    // #249 — what one channel carried during the listening window. Three outcomes, because
+    // What one channel carried during the listening window. Three outcomes, because
     // "the metering lavfi is not loaded" and "the channel holds nothing" must not be the same
     // answer, or a track the filter can't hear would be scaled to zero channels and the file
     // would go silent on a receiver that plays it fine.

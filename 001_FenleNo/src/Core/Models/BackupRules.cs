@@ -1,7 +1,7 @@
 namespace FenleNo.Core.Models;
 
 /// <summary>
-/// Verdict for one file path against a backup rule collection (#147). Unlike
+/// Verdict for one file path against a backup rule collection. Unlike
 /// <see cref="BackupFileFilter.ShouldBackUpFile"/>, this keeps the path shape separate
 /// from ordinary rules: a path above the backup root can only match folder / full-path
 /// rules, not filename-only or wildcard-only rules.

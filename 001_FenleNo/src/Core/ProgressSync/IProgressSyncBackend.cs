@@ -39,9 +39,9 @@ public interface IProgressSyncBackend
     /// <summary>
     /// Deletes a file, permanently: it must not leave a recoverable copy in the cloud's
     /// recycle bin, because the only reason to delete progress files at the UI layer
-    /// (not just the storage layer) is to retire them (#27), and a
+    /// (not just the storage layer) is to retire them, and a
     /// recycle-bin copy that persists under a deterministically re-used filename is
-    /// undefined WebApi behavior (#62) that visibly caused the self-file to one day
+    /// undefined WebApi behavior that visibly caused the self-file to one day
     /// "reflect changes".
     /// </summary>
     Task DeletePermanentlyAsync(string path, CancellationToken ct);
@@ -69,7 +69,7 @@ public interface IProgressSyncBackend
 
     /// <summary>
     /// Gmail-named roots on this machine, in one query. Lets our own folders sort to
-    /// the bottom of the browser (#94); the folders are never hidden (#46).
+    /// the bottom of the browser; the folders are never hidden.
     /// </summary>
     Task<IReadOnlySet<string>> SyncedAccountRootsAsync(CancellationToken ct);
 

@@ -4,7 +4,7 @@ namespace FenleNo.Core.ProgressSync;
 /// The explanation dropped into the storage's sync folder the first time that folder is
 /// created, so someone browsing their cloud data knows what these files are before
 /// deleting one (a common reaction to unexplained JSON) and knows what to turn off to
-/// stop (#6: "where the user can turn it off, and what gets deleted").
+/// stop ("where the user can turn it off, and what gets deleted").
 /// </summary>
 public static class SyncReadme
 {

@@ -32,18 +32,18 @@ public enum HelpTopic
     TwoFactor,
 
     /// <summary>
-    /// #97: the public-shareable tokenless-connect feature. Served as <c>help/connect.{lang}.md</c>.
+    /// The public-shareable tokenless-connect feature. Served as <c>help/connect.{lang}.md</c>.
     /// </summary>
     ConnectFenleNo,
 
     /// <summary>
-    /// Cross-device playback/reading progress sync and rename/move tracking (#114). Covers
+    /// Cross-device playback/reading progress sync and rename/move tracking. Covers
     /// both the per-device setting and the manifest/recovery behaviour, in one page.
     /// </summary>
     ProgressSync,
 
     /// <summary>
-    /// MediaServer and LibraryData backup storage (#114): what the storage is for, what it
+    /// MediaServer and LibraryData backup storage: what the storage is for, what it
     /// must never be used for, and how to recover. A separate page from
     /// <see cref="ProgressSync"/> because it explains the storage at rest (the no-delete
     /// rule, the test-file filter) rather than how devices exchange progress.
@@ -51,31 +51,31 @@ public enum HelpTopic
     ProgressSyncStorage,
 
     /// <summary>
-    /// #119: browser access to nested ZIP/RAR archives through a <c>_Archive</c> suffix folder. Served as <c>help/archives.{lang}.md</c>.
+    /// Browser access to nested ZIP/RAR archives through a <c>_Archive</c> suffix folder. Served as <c>help/archives.{lang}.md</c>.
     /// </summary>
     ArchiveFolders,
 
     /// <summary>
-    /// #119: solid-archive read cost per the WebApi ArchiveProvider's own declaration. Served as <c>help/solid-archives.{lang}.md</c>.
+    /// Solid-archive read cost per the WebApi ArchiveProvider's own declaration. Served as <c>help/solid-archives.{lang}.md</c>.
     /// </summary>
     ArchiveSolid,
 
     /// <summary>
-    /// #119: assistive-technology support and its honest limits, kept apart from the Help
+    /// Assistive-technology support and its honest limits, kept apart from the Help
     /// index's five-item promise. Served as <c>help/accessibility.{lang}.md</c>.
     /// </summary>
     Accessibility,
 
     /// <summary>
     /// Mutual cloud-to-local sync between two configured folder pairs. Differs from
-    /// <see cref="TwoWaySync"/> (the folder-to-folder file sync of #25/#59): that one syncs
+    /// <see cref="TwoWaySync"/> (the folder-to-folder file sync): that one syncs
     /// individual files between paths, while this one mirrors whole configured folder pairs
     /// in either direction, including deletions. Served as <c>help/cloud-sync.{lang}.md</c>.
     /// </summary>
     CloudSync,
 
     /// <summary>
-    /// #132: the Media Server plugin.
+    /// The Media Server plugin.
     /// </summary>
     MediaServerPlugin,
 }

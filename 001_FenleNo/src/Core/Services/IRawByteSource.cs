@@ -3,7 +3,7 @@ namespace FenleNo.Core.Services;
 /// <summary>
 /// A source of a byte region in the binary byte space an enclosing archive handler
 /// indexed. Production implementations are backed by WebApi GetFile/SeekableRead;
-/// resident-kilobyte sources are used by the vendor-adversarial fuzz corpora (#119) to
+/// resident-kilobyte sources are used by the vendor-adversarial fuzz corpora to
 /// keep the resident set at the headers plus a block cache.
 /// </summary>
 public interface IRawByteSource
