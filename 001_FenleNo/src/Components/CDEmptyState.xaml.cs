@@ -16,7 +16,7 @@ public sealed partial class CDEmptyState : UserControl
     {
         public const string NoFiles = "\uE8B7";           // Folder
         public const string NoSearchResults = "\uE721";   // Search
-        public const string NoQuameDorcounts = "\uE753";   // Cloud
+        public const string NoCloudAccounts = "\uE753";   // Cloud
         public const string NoTransfers = "\uE896";       // Download
         public const string NoBackups = "\uE78C";         // SaveLocal
         public const string NoTokens = "\uE8D7";          // Permissions

@@ -320,13 +320,13 @@ namespace FenleNo.FenleNo_XamlTypeInfo
         {
              global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::Microsoft.UI.Xaml.Controls.IndexBasedLayoutOrientation).TypeHandle); 
         }
-        private void StaticInitializer_185_QuameDorcountsPage()
+        private void StaticInitializer_185_CloudAccountsPage()
         {
-             global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::FenleNo.Pages.QuameDorcountsPage).TypeHandle); 
+             global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::FenleNo.Pages.CloudAccountsPage).TypeHandle); 
         }
-        private void StaticInitializer_186_QuameDorcountsViewModel()
+        private void StaticInitializer_186_CloudAccountsViewModel()
         {
-             global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::FenleNo.ViewModels.QuameDorcountsViewModel).TypeHandle); 
+             global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::FenleNo.ViewModels.CloudAccountsViewModel).TypeHandle); 
         }
         private void StaticInitializer_187_DashboardPage()
         {

@@ -1857,19 +1857,19 @@ namespace FenleNo.FenleNo_XamlTypeInfo
                 }
                 break;
             case 185:
-                {   // FenleNo.Views.QuameDorcountsPage
+                {   // FenleNo.Views.CloudAccountsPage
                     var xamlType = new global::Microsoft.UI.Xaml.Markup.XamlUserType(this, typeName, userType, GetXamlTypeByName("Microsoft.UI.Xaml.Controls.Page"));
-                    xamlType.Activator = Activate_185_QuameDorcountsPage;
-                    xamlType.StaticInitializer = StaticInitializer_185_QuameDorcountsPage;
+                    xamlType.Activator = Activate_185_CloudAccountsPage;
+                    xamlType.StaticInitializer = StaticInitializer_185_CloudAccountsPage;
                     xamlType.AddMemberName("ViewModel");
                     xamlType.SetIsLocalType();
                     type = xamlType;
                 }
                 break;
             case 186:
-                {   // FenleNo.Views.QuameDorcountsViewModel
+                {   // FenleNo.Views.CloudAccountsViewModel
                     var xamlType = new global::Microsoft.UI.Xaml.Markup.XamlUserType(this, typeName, userType, GetXamlTypeByName("CommunityToolkit.Mvvm.ComponentModel.ObservableObject"));
-                    xamlType.StaticInitializer = StaticInitializer_186_QuameDorcountsViewModel;
+                    xamlType.StaticInitializer = StaticInitializer_186_CloudAccountsViewModel;
                     xamlType.SetIsReturnTypeStub();
                     xamlType.SetIsLocalType();
                     type = xamlType;

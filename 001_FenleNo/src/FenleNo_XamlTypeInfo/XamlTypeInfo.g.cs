@@ -112,8 +112,8 @@ namespace FenleNo.FenleNo_XamlTypeInfo
         private object Activate_181_BackupsViewModel() { return new global::FenleNo.ViewModels.BackupsViewModel(); }
         private object Activate_182_AdaptiveCardGridLayout() { return new global::FenleNo.Pages.AdaptiveCardGridLayout(); }
         private object Activate_183_VirtualizingLayout() { return new global::Microsoft.UI.Xaml.Controls.VirtualizingLayout(); }
-        private object Activate_185_QuameDorcountsPage() { return new global::FenleNo.Pages.QuameDorcountsPage(); }
-        private object Activate_186_QuameDorcountsViewModel() { return new global::FenleNo.ViewModels.QuameDorcountsViewModel(); }
+        private object Activate_185_CloudAccountsPage() { return new global::FenleNo.Pages.CloudAccountsPage(); }
+        private object Activate_186_CloudAccountsViewModel() { return new global::FenleNo.ViewModels.CloudAccountsViewModel(); }
         private object Activate_187_DashboardPage() { return new global::FenleNo.Pages.DashboardPage(); }
         private object Activate_188_DashboardViewModel() { return new global::FenleNo.ViewModels.DashboardViewModel(); }
         private object Activate_189_DevicesPage() { return new global::FenleNo.Pages.DevicesPage(); }

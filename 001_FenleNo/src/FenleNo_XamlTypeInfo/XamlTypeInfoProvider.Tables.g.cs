@@ -311,8 +311,8 @@ namespace FenleNo.FenleNo_XamlTypeInfo
             _typeNameTable[182] = "FenleNo.Pages.AdaptiveCardGridLayout";
             _typeNameTable[183] = "Microsoft.UI.Xaml.Controls.VirtualizingLayout";
             _typeNameTable[184] = "Microsoft.UI.Xaml.Controls.IndexBasedLayoutOrientation";
-            _typeNameTable[185] = "FenleNo.Pages.QuameDorcountsPage";
-            _typeNameTable[186] = "FenleNo.ViewModels.QuameDorcountsViewModel";
+            _typeNameTable[185] = "FenleNo.Pages.CloudAccountsPage";
+            _typeNameTable[186] = "FenleNo.ViewModels.CloudAccountsViewModel";
             _typeNameTable[187] = "FenleNo.Pages.DashboardPage";
             _typeNameTable[188] = "FenleNo.ViewModels.DashboardViewModel";
             _typeNameTable[189] = "FenleNo.Pages.DevicesPage";
@@ -591,8 +591,8 @@ namespace FenleNo.FenleNo_XamlTypeInfo
             _typeTable[182] = typeof(global::FenleNo.Pages.AdaptiveCardGridLayout);
             _typeTable[183] = typeof(global::Microsoft.UI.Xaml.Controls.VirtualizingLayout);
             _typeTable[184] = typeof(global::Microsoft.UI.Xaml.Controls.IndexBasedLayoutOrientation);
-            _typeTable[185] = typeof(global::FenleNo.Pages.QuameDorcountsPage);
-            _typeTable[186] = typeof(global::FenleNo.ViewModels.QuameDorcountsViewModel);
+            _typeTable[185] = typeof(global::FenleNo.Pages.CloudAccountsPage);
+            _typeTable[186] = typeof(global::FenleNo.ViewModels.CloudAccountsViewModel);
             _typeTable[187] = typeof(global::FenleNo.Pages.DashboardPage);
             _typeTable[188] = typeof(global::FenleNo.ViewModels.DashboardViewModel);
             _typeTable[189] = typeof(global::FenleNo.Pages.DevicesPage);

@@ -15,13 +15,13 @@ namespace FenleNo.Pages;
 /// The cloud storage accounts ("Clouds"): each as a card with its space and membership, the
 /// space of all together; add, details, open in Files, per-cloud configuration, remove.
 /// </summary>
-public sealed partial class QuameDorcountsPage : Page
+public sealed partial class CloudAccountsPage : Page
 {
     private readonly GrpcClientService _grpc = App.Services.GetRequiredService<GrpcClientService>();
 
-    public QuameDorcountsViewModel ViewModel { get; } = new();
+    public CloudAccountsViewModel ViewModel { get; } = new();
 
-    public QuameDorcountsPage()
+    public CloudAccountsPage()
     {
         InitializeComponent();
         ViewModel.PropertyChanged += OnViewModelChanged;
@@ -37,7 +37,7 @@ public sealed partial class QuameDorcountsPage : Page
 
     private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(QuameDorcountsViewModel.TotalStorageText))
+        if (e.PropertyName == nameof(CloudAccountsViewModel.TotalStorageText))
             ShowTotals();
     }
 

@@ -15,7 +15,7 @@ public sealed partial class ShellPage : Page
     {
         ["Dashboard"] = typeof(DashboardPage),
         ["Files"] = typeof(FilesPage),
-        ["Clouds"] = typeof(QuameDorcountsPage),
+        ["Clouds"] = typeof(CloudAccountsPage),
         ["Mounts"] = typeof(MountsPage),
         ["Backups"] = typeof(BackupsPage),
         ["Transfers"] = typeof(TransfersPage),

@@ -7,12 +7,12 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace FenleNo.ViewModels;
 
-public partial class QuameDorcountsViewModel : ObservableObject
+public partial class CloudAccountsViewModel : ObservableObject
 {
     private readonly GrpcClientService _grpc;
     private readonly AppState _appState;
 
-    public QuameDorcountsViewModel()
+    public CloudAccountsViewModel()
     {
         _grpc = App.Services.GetRequiredService<GrpcClientService>();
         _appState = App.Services.GetRequiredService<AppState>();

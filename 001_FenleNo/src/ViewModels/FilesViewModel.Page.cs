@@ -35,7 +35,7 @@ public partial class FilesViewModel
     private bool IsFilteredOut => Files.Count > 0;
 
     public string EmptyGlyph => IsFilteredOut ? CDEmptyState.Glyphs.NoSearchResults
-        : CanGoUp ? CDEmptyState.Glyphs.NoFiles : CDEmptyState.Glyphs.NoQuameDorcounts;
+        : CanGoUp ? CDEmptyState.Glyphs.NoFiles : CDEmptyState.Glyphs.NoCloudAccounts;
 
     public string EmptyTitle => Loc.T(IsFilteredOut ? "Files_EmptyFilterTitle"
         : CanGoUp ? "Files_EmptyFolderTitle" : "Files_EmptyRootTitle");

@@ -7,7 +7,7 @@ using Xunit;
 namespace FenleNo.Tests.Backups;
 
 /// <summary>
-/// J46: a cloud's configuration as QuameDorcountsPage.Card_ConfigureRequested reads it for
+/// J46: a cloud's configuration as CloudAccountsPage.Card_ConfigureRequested reads it for
 /// CloudConfigDialog and saves the dialog's Result.
 /// </summary>
 [Collection("Backend")]
@@ -20,7 +20,7 @@ public class CloudConfigTests(BackendFixture backend)
         var grpc = ShellSession.Grpc;
         var server = $"https://dav{Guid.NewGuid():N}.example.com/dav";
         Assert.True((await grpc.LoginWebDavAsync(server, "me", "pw", false)).Success);
-        var clouds = new QuameDorcountsViewModel();
+        var clouds = new CloudAccountsViewModel();
         await clouds.LoadAsync();
         var cloud = Assert.Single(clouds.CloudApis, c => c.UserName.EndsWith(server));
 

@@ -21,7 +21,7 @@ public class CloudAccountsTests(BackendFixture backend)
         Assert.False((await ShellSession.Grpc.AddLocalFolderAsync(file)).Success);
         var (added, error) = await ShellSession.Grpc.AddLocalFolderAsync(folder.FullName);
         Assert.True(added, error);
-        var clouds = new QuameDorcountsViewModel();
+        var clouds = new CloudAccountsViewModel();
         var files = new FilesViewModel();
 
         await clouds.LoadAsync();
