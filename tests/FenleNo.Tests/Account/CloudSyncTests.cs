@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Account;
 [Collection("Backend")]
 public class CloudSyncTests(BackendFixture backend)
 {
-    // J28: the calls CloudSyncEnableDialog and CloudSyncDisableDialog make. Enabling with the preview's version puts
+    // The calls CloudSyncEnableDialog and CloudSyncDisableDialog make. Enabling with the preview's version puts
     // this machine's clouds in the account's list; a preview older than the list is refused as stale.
     [Fact]
     public async Task SyncIsEnabledWithThePreviewsVersionAndDisabledWithTheListCleared()

@@ -7,7 +7,7 @@ namespace FenleNo.Tests.Account;
 [Collection("Backend")]
 public class CredentialsTests(BackendFixture backend)
 {
-    // J22: an account made on this device is in the trusted-device flow, where the Account tab's
+    // An account made on this device is in the trusted-device flow, where the Account tab's
     // TrustedDeviceEmailPasswordDialog sets the e-mail and the password together.
     [Fact]
     public async Task OnItsOwnDeviceTheAccountChangesEMailAndPasswordTogether()

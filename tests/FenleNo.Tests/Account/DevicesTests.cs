@@ -9,7 +9,7 @@ namespace FenleNo.Tests.Account;
 [Collection("Backend")]
 public class DevicesTests(BackendFixture backend)
 {
-    // J25/J26: after signing in, the Security tab lists the session and the Devices tab this device, with the
+    // After signing in, the Security tab lists the session and the Devices tab this device, with the
     // address the call came from; an unknown device is refused with a message, and signing this one out ends the
     // engine's sign-in.
     [Fact]

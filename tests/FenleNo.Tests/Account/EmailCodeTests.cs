@@ -29,7 +29,7 @@ public class EmailCodeTests(BackendFixture backend)
         return user;
     }
 
-    // J18: the code mailed for a reset sets a new password; the old one no longer signs in.
+    // The code mailed for a reset sets a new password; the old one no longer signs in.
     [Fact]
     public async Task AForgottenPasswordIsResetWithTheMailedCode()
     {
@@ -45,7 +45,7 @@ public class EmailCodeTests(BackendFixture backend)
         Assert.True((await Grpc.GetTokenAsync(user, "new horse 8")).Success);
     }
 
-    // J19: a lost authenticator is turned off with the mailed code and the password; sign-in then needs no code.
+    // A lost authenticator is turned off with the mailed code and the password; sign-in then needs no code.
     [Fact]
     public async Task TwoFactorIsTurnedOffByEMail()
     {
@@ -62,7 +62,7 @@ public class EmailCodeTests(BackendFixture backend)
         Assert.True((await Grpc.GetTokenAsync(user, Password)).Success);
     }
 
-    // J20: the mailed code confirms the address, as the Account tab reads it back.
+    // The mailed code confirms the address, as the Account tab reads it back.
     [Fact]
     public async Task TheEMailAddressIsConfirmedWithTheMailedCode()
     {
@@ -77,7 +77,7 @@ public class EmailCodeTests(BackendFixture backend)
         await Grpc.LogoutAsync();
     }
 
-    // J23: the account goes with the mailed code and the password, and can't sign in afterwards.
+    // The account goes with the mailed code and the password, and can't sign in afterwards.
     [Fact]
     public async Task TheAccountIsDeletedWithTheMailedCodeAndThePassword()
     {

@@ -6,7 +6,7 @@ namespace FenleNo.Tests.Account;
 
 public class MembershipRulesTests
 {
-    // J27: what is due for a plan of ¥30 with ¥12.50 in the balance (yuan, as the price) and a coupon of 20, read
+    // What is due for a plan of ¥30 with ¥12.50 in the balance (yuan, as the price) and a coupon of 20, read
     // as ¥20 off or as 20 % of the price; it never goes below zero.
     [Theory]
     [InlineData(false, 5, 12.5)]

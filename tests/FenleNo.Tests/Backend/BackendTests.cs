@@ -14,7 +14,7 @@ public class BackendTests(BackendFixture fx)
 {
     private static string NewName(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
 
-    // J12: the start sequence gives the token the backend wrote, and the first call over it succeeds.
+    // The start sequence gives the token the backend wrote, and the first call over it succeeds.
     [Fact]
     public async Task StartGivesTheWrittenTokenAndGetSystemInfoAnswers()
     {
@@ -24,7 +24,7 @@ public class BackendTests(BackendFixture fx)
         Assert.NotNull(await fx.Client.GetSystemInfoAsync());
     }
 
-    // J12: a second start while a backend already serves the configured port reports the busy port and
+    // A second start while a backend already serves the configured port reports the busy port and
     // starts nothing.
     [Fact]
     public async Task StartOnATakenPortReportsItBusy()
@@ -46,7 +46,7 @@ public class BackendTests(BackendFixture fx)
         Assert.Equal(StatusCode.Unauthenticated, ex.StatusCode);
     }
 
-    // J16/J17: a registered account signs in with its password and not with another; the backend then
+    // A registered account signs in with its password and not with another; the backend then
     // reports it signed in.
     [Fact]
     public async Task SignInTakesTheRightPasswordOnly()
@@ -64,7 +64,7 @@ public class BackendTests(BackendFixture fx)
         Assert.Equal(user, info.UserName);
     }
 
-    // J16/J21: once 2FA is on, the password alone no longer signs in; a wrong code is refused, a code from
+    // Once 2FA is on, the password alone no longer signs in; a wrong code is refused, a code from
     // the authenticator or a recovery code passes.
     [Fact]
     public async Task TwoFactorAccountNeedsItsCode()
@@ -86,7 +86,7 @@ public class BackendTests(BackendFixture fx)
         Assert.True((await fx.Client.LoginWith2FAAsync(user, "secret-1", TotpNow(setup.Secret))).Success);
     }
 
-    // J22: a password change needs the old password; afterwards only the new one signs in.
+    // A password change needs the old password; afterwards only the new one signs in.
     [Fact]
     public async Task PasswordChangeNeedsTheOldPassword()
     {
@@ -101,7 +101,7 @@ public class BackendTests(BackendFixture fx)
         Assert.True((await fx.Client.LoginAsync(user, "secret-2", false)).Success);
     }
 
-    // J27/§6: a signed-in account without a plan leaves the Pro gate known and closed.
+    // A signed-in account without a plan leaves the Pro gate known and closed.
     [Fact]
     public async Task AccountWithoutAPlanKeepsTheProGateClosed()
     {
@@ -115,7 +115,7 @@ public class BackendTests(BackendFixture fx)
         Assert.False(gate.IsProEnabled);
     }
 
-    // J35/J38/J33/J37: a folder is created, a file uploaded into it through the upload queue is listed with
+    // A folder is created, a file uploaded into it through the upload queue is listed with
     // its size, and after a delete it is gone from the listing.
     [Fact]
     public async Task CreateUploadListAndDelete()
@@ -143,7 +143,7 @@ public class BackendTests(BackendFixture fx)
         finally { File.Delete(local); }
     }
 
-    // J37: moving or copying onto a name the folder already holds is reported as a conflict, and the
+    // Moving or copying onto a name the folder already holds is reported as a conflict, and the
     // source stays where it was.
     [Theory]
     [InlineData(false)]
@@ -166,7 +166,7 @@ public class BackendTests(BackendFixture fx)
         Assert.Equal(3, Assert.Single(await List("/" + a)).Size);
     }
 
-    // J39/J60/J64: a file's bytes come back from the URL GetDownloadUrlPath gives, resolved for this run's
+    // A file's bytes come back from the URL GetDownloadUrlPath gives, resolved for this run's
     // port, with a Range request answered by exactly that range.
     [Fact]
     public async Task DownloadUrlServesTheRangeAsked()
@@ -185,7 +185,7 @@ public class BackendTests(BackendFixture fx)
         Assert.Equal(bytes[1000..2000], await response.Content.ReadAsByteArrayAsync());
     }
 
-    // J13: the push stream reports a change in the file system with the folder that changed.
+    // The push stream reports a change in the file system with the folder that changed.
     [Fact]
     public async Task PushMessageReportsAFolderChange()
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace FenleNo.Tests.Backups;
 
 /// <summary>
-/// J46: a cloud's configuration as CloudAccountsPage.Card_ConfigureRequested reads it for
+/// A cloud's configuration as CloudAccountsPage.Card_ConfigureRequested reads it for
 /// CloudConfigDialog and saves the dialog's Result.
 /// </summary>
 [Collection("Backend")]

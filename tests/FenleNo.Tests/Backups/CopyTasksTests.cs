@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FenleNo.Tests.Backups;
 
-/// <summary>J48: the transfers page's copy tasks through TransfersViewModel, after a copy on the Files page.</summary>
+/// <summary>The transfers page's copy tasks through TransfersViewModel, after a copy on the Files page.</summary>
 [Collection("Backend")]
 public class CopyTasksTests(BackendFixture backend)
 {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FenleNo.Tests.Backups;
 
-/// <summary>J47: the mounts page's add, mount, edit and remove through MountsViewModel, as MountsPage calls it.</summary>
+/// <summary>The mounts page's add, mount, edit and remove through MountsViewModel, as MountsPage calls it.</summary>
 [Collection("Backend")]
 public class MountsTests(BackendFixture backend)
 {

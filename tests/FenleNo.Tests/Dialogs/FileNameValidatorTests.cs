@@ -5,7 +5,7 @@ namespace FenleNo.Tests.Dialogs;
 
 public class FileNameValidatorTests
 {
-    // J35: a new folder's name is refused for a forbidden character before its edges are looked at,
+    // A new folder's name is refused for a forbidden character before its edges are looked at,
     // and an empty name is invalid without any reason shown.
     [Theory]
     [InlineData("Photos 2024", null, true)]

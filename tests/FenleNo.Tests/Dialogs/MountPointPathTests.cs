@@ -5,7 +5,7 @@ namespace FenleNo.Tests.Dialogs;
 
 public class MountPointPathTests
 {
-    // J47: the mount dialog joins a parent folder and a name into the mount path; a bare drive
+    // The mount dialog joins a parent folder and a name into the mount path; a bare drive
     // letter is the mount point itself, and an empty part leaves the parent as it is.
     [Theory]
     [InlineData("C:\\Mounts\\", "Work", "C:\\Mounts/Work")]

@@ -16,7 +16,7 @@ public class DirectStreamTests(BackendFixture fx)
 {
     private Metadata Auth => new() { { "authorization", "Bearer " + fx.Token } };
 
-    // J73: with direct streaming on, the server's path is mapped through the rule to the file in
+    // With direct streaming on, the server's path is mapped through the rule to the file in
     // FenleNo and played from the local backend; a path no rule maps plays from the server.
     [Fact]
     public async Task AMappedServerPathPlaysFromTheLocalBackend()
@@ -46,7 +46,7 @@ public class DirectStreamTests(BackendFixture fx)
         Assert.StartsWith(stub.BaseUrl, unmapped.Url);
     }
 
-    // J69: testing a rule maps a path the server reports under its remote prefix and looks the
+    // Testing a rule maps a path the server reports under its remote prefix and looks the
     // result up in FenleNo: found, missing, or no server path under the prefix.
     [Fact]
     public async Task TestingARuleChecksAServerPathMappedIntoFenleNo()
@@ -72,7 +72,7 @@ public class DirectStreamTests(BackendFixture fx)
         Assert.Equal(MappingTester.OutcomeKind.NoMatchingRemote, (await Test("/media/shows", folder)).Kind);
     }
 
-    // J69: auto-configuration reads the plugin's mounted folders and merges them into the rules: the
+    // Auto-configuration reads the plugin's mounted folders and merges them into the rules: the
     // rule for the same server folder is updated and enabled, a new folder adds a rule, an unmounted
     // one adds none, and the user's other rules stay.
     [Fact]

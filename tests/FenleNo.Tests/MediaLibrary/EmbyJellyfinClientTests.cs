@@ -27,7 +27,7 @@ public class EmbyJellyfinClientTests
         return client;
     }
 
-    // J68: the address is probed (kind detected from the product name), a wrong password is refused
+    // The address is probed (kind detected from the product name), a wrong password is refused
     // and the right one signs the client in as the user.
     [Fact]
     public async Task AddServerSignsInWithThePasswordAndRefusesAWrongOne()
@@ -48,7 +48,7 @@ public class EmbyJellyfinClientTests
         Assert.Single(await client.UserViewsAsync());
     }
 
-    // J68: Quick Connect signs in once the code is approved by a signed-in session, not before.
+    // Quick Connect signs in once the code is approved by a signed-in session, not before.
     [Fact]
     public async Task QuickConnectSignsInAfterTheCodeIsApproved()
     {
@@ -71,7 +71,7 @@ public class EmbyJellyfinClientTests
         Assert.Single(await client.UserViewsAsync());
     }
 
-    // J70: libraries, then a library's items sorted and paged, with the total for the pager.
+    // Libraries, then a library's items sorted and paged, with the total for the pager.
     [Fact]
     public async Task ListsLibrariesAndTheirItemsByPage()
     {
@@ -87,7 +87,7 @@ public class EmbyJellyfinClientTests
         Assert.Equal(["Cold Summit"], page.Items!.Select(i => i.Name));
     }
 
-    // J70: an image URL built from the item's tag serves the item's image.
+    // An image URL built from the item's tag serves the item's image.
     [Fact]
     public async Task ImageUrlServesTheItemsImage()
     {
@@ -99,7 +99,7 @@ public class EmbyJellyfinClientTests
         Assert.Equal([1, 2, 3], await http.GetByteArrayAsync(client.ImageUrl(item.Id, "Primary", item.PrimaryImageTag, 400)));
     }
 
-    // J71: search finds items and people by part of the name.
+    // Search finds items and people by part of the name.
     [Fact]
     public async Task SearchFindsItemsAndPeople()
     {
@@ -110,7 +110,7 @@ public class EmbyJellyfinClientTests
         Assert.Equal(["Bo Reyes"], (await client.SearchPeopleAsync("reyes", 20)).Select(p => p.Name));
     }
 
-    // J72: a favorite item or person is listed until it is unmarked; a played item is in the history.
+    // A favorite item or person is listed until it is unmarked; a played item is in the history.
     [Fact]
     public async Task FavoritesAndHistoryFollowTheMarks()
     {
@@ -129,7 +129,7 @@ public class EmbyJellyfinClientTests
         Assert.Equal(["m1"], (await client.PersonItemsAsync("p1", "SortName", "Ascending")).Select(i => i.Id));
     }
 
-    // J73: PlaybackInfo is asked for a playable source, but a .strm pointer keeps the item's own
+    // PlaybackInfo is asked for a playable source, but a .strm pointer keeps the item's own
     // sources, since a probe would open the pointer as media.
     [Fact]
     public async Task PlaybackInfoSkipsTheProbeForStrmPointers()
@@ -146,7 +146,7 @@ public class EmbyJellyfinClientTests
         Assert.Equal("strm", Assert.Single(pointer.MediaSources!).StreamExtension);
     }
 
-    // J73: playback reports carry the position, which the server then offers to resume from.
+    // Playback reports carry the position, which the server then offers to resume from.
     [Fact]
     public async Task PlaybackReportsSetTheResumePoint()
     {
@@ -161,7 +161,7 @@ public class EmbyJellyfinClientTests
         Assert.Equal(("m2", 9_000), (resumed.Id, resumed.ResumePositionMs));
     }
 
-    // J69: the library folders and sample item paths a path mapping is built and tested against.
+    // The library folders and sample item paths a path mapping is built and tested against.
     [Fact]
     public async Task LibraryAndItemPathsComeFromTheServer()
     {

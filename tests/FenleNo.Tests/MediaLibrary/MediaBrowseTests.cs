@@ -35,7 +35,7 @@ public class MediaBrowseTests
         return client;
     }
 
-    // J70/J73: a series lists its seasons in order and a season's episodes; once an episode is played the
+    // A series lists its seasons in order and a season's episodes; once an episode is played the
     // next one is up (with its season and series, as the detail page reads them), and only this series'
     // started episode is the one to resume.
     [Fact]
@@ -59,7 +59,7 @@ public class MediaBrowseTests
         Assert.Equal("e3", (await client.LastResumedEpisodeAsync("s"))?.Id);
     }
 
-    // J70: a library's filter dialog offers its genres and years; a genre or studio chip lists the titles
+    // A library's filter dialog offers its genres and years; a genre or studio chip lists the titles
     // that carry it.
     [Fact]
     public async Task FilterValuesAndTheGenreAndStudioListsComeFromTheLibrary()
@@ -78,7 +78,7 @@ public class MediaBrowseTests
         Assert.Equal(["Summit"], await Listed(null, ["South"]));
     }
 
-    // J73: a film's trailer and second part; an episode without a theme song of its own inherits its
+    // A film's trailer and second part; an episode without a theme song of its own inherits its
     // series' one, whose audio stream serves the song.
     [Fact]
     public async Task TrailersPartsAndTheSeriesThemeSong()

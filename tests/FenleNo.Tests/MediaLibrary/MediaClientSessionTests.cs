@@ -15,7 +15,7 @@ public class MediaClientSessionTests
         Items = { new StubItem { Id = "lib", Name = "Movies", Type = "CollectionFolder", CollectionType = "movies" } },
     };
 
-    // J68: a wrong password is refused; the right one gives the token the session stores with the
+    // A wrong password is refused; the right one gives the token the session stores with the
     // server, and the next start finds the server (and, where DPAPI runs, its token) again.
     [Fact]
     public async Task AddedServerWithItsTokenIsFoundAgainByTheNextSession()
@@ -63,7 +63,7 @@ public class MediaClientSessionTests
         finally { session.Remove(first); }
     }
 
-    // J68 (Emby Connect): the account answer gives the user and token, and each linked server in the
+    // Emby Connect: the account answer gives the user and token, and each linked server in the
     // server list is known by its own SystemId (not Connect's record Id), with both its addresses and
     // the access key to exchange. Read as EmbyConnectClient reads them (case-insensitive names).
     [Fact]

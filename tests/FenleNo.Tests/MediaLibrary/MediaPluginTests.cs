@@ -49,7 +49,7 @@ public class MediaPluginTests(BackendFixture fx)
         folder.Delete(true);
     }
 
-    // J69: auto-configuration finds the server's library folder under a FenleNo cloud of this machine (the
+    // Auto-configuration finds the server's library folder under a FenleNo cloud of this machine (the
     // server mounts the whole drive, with the cloud's folder named otherwise there) and maps that cloud's
     // folder on the server to the local cloud.
     [Fact]
@@ -70,7 +70,7 @@ public class MediaPluginTests(BackendFixture fx)
         finally { await RemoveAsync(folder); }
     }
 
-    // J73: with direct streaming on and no rule of its own, a server path is resolved by the plugin to the
+    // With direct streaming on and no rule of its own, a server path is resolved by the plugin to the
     // file in FenleNo, played from the local backend, and the plugin is told it plays directly.
     [Fact]
     public async Task ThePluginResolvesAServerPathThatNoRuleMaps()
@@ -94,7 +94,7 @@ public class MediaPluginTests(BackendFixture fx)
         finally { await RemoveAsync(folder); }
     }
 
-    // J73: played through the server, a .strm pointer streams as a disc image when the server's stream of it
+    // Played through the server, a .strm pointer streams as a disc image when the server's stream of it
     // reads as one (the ISO 9660 mark at sector 16), else as itself.
     [Fact]
     public async Task AStrmThatStreamsADiscImagePlaysAsAnIso()

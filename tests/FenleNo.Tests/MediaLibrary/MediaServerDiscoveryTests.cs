@@ -8,7 +8,7 @@ namespace FenleNo.Tests.MediaLibrary;
 
 public class MediaServerDiscoveryTests
 {
-    // J68: the LAN scan's broadcast probe reaches a responder on port 7359, whose answers the test
+    // The LAN scan's broadcast probe reaches a responder on port 7359, whose answers the test
     // supplies; duplicates collapse by id, answers without an address or not JSON are dropped.
     [Fact]
     public async Task ScanKeepsAddressedAnswersOncePerServerSortedByName()

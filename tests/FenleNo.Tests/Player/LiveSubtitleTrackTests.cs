@@ -6,7 +6,7 @@ using Xunit;
 namespace FenleNo.Tests.Player;
 
 /// <summary>
-/// J62/J63 with "use the video's subtitles": the probe finds the text track, the orchestrator reads
+/// With "use the video's subtitles": the probe finds the text track, the orchestrator reads
 /// every cue of it through libmpv (Debian's libmpv2) and writes the subtitle file beside a local video.
 /// </summary>
 public class LiveSubtitleTrackTests

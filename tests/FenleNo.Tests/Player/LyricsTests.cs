@@ -7,7 +7,7 @@ using Xunit;
 namespace FenleNo.Tests.Player;
 
 /// <summary>
-/// J60 lyrics as PlayerWindow.LoadLyricsAsync finds them for a song in the drive: a sidecar among
+/// Lyrics as PlayerWindow.LoadLyricsAsync finds them for a song in the drive: a sidecar among
 /// the folder's files, or else the song's own tag read by ranges from its stream URL.
 /// </summary>
 [Collection("Backend")]

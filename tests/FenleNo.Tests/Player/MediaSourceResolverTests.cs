@@ -23,7 +23,7 @@ public class MediaSourceResolverTests(BackendFixture fx)
         return new MediaSourceResolver(grpc, fx.Backend);
     }
 
-    // J60: an .m3u opened on its own plays its entries found in the drive as the queue, titled
+    // An .m3u opened on its own plays its entries found in the drive as the queue, titled
     // from #EXTINF; a missing entry and a nested playlist are left out.
     [Fact]
     public async Task A_playlist_plays_the_entries_it_finds()
@@ -52,7 +52,7 @@ public class MediaSourceResolverTests(BackendFixture fx)
         Assert.StartsWith("http://", source.Url);
     }
 
-    // J60: the subtitles beside a video that carry its name are found with a URL to stream them;
+    // The subtitles beside a video that carry its name are found with a URL to stream them;
     // another video's subtitle is not.
     [Fact]
     public async Task Sibling_subtitles_are_those_named_after_the_video()

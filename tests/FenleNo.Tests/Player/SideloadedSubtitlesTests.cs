@@ -6,7 +6,7 @@ namespace FenleNo.Tests.Player;
 
 public class SideloadedSubtitlesTests
 {
-    // J60: a subtitle the user added from the cloud is kept for the video through the settings the
+    // A subtitle the user added from the cloud is kept for the video through the settings the
     // start-up hands over, so a restart of the engine or a later open attaches and shows it again.
     [Fact]
     public void A_subtitle_added_to_a_video_is_kept_in_the_settings()

@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Services;
 [Collection("Backend")]
 public class CloudAccountsTests(BackendFixture backend)
 {
-    // J45/J46: a folder of this machine added as a cloud lists its files under its root in the Files view, with its
+    // A folder of this machine added as a cloud lists its files under its root in the Files view, with its
     // disk's space, until it is removed; removing it leaves the folder itself alone. A file is no folder to add.
     [Fact]
     public async Task ALocalFolderAddedAsACloudListsItsFilesUntilItIsRemoved()

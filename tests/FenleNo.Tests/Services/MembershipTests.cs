@@ -17,7 +17,7 @@ public class MembershipTests(BackendFixture backend)
         ShellSession.Grpc.SetToken(token);
     }
 
-    // J27: the plans are listed; joining one leaves a payment pending, and neither that nor a made-up
+    // The plans are listed; joining one leaves a payment pending, and neither that nor a made-up
     // activation code makes the account paid.
     [Fact]
     public async Task PlansAreListedAndTheAccountStaysUnpaidAfterJoiningAndAMadeUpCode()
@@ -46,7 +46,7 @@ public class MembershipTests(BackendFixture backend)
         await ShellSession.Grpc.LogoutAsync();
     }
 
-    // J27: a code the billing holds (put there by this test) shows its plan, gives it, and is used up. Through
+    // A code the billing holds (put there by this test) shows its plan, gives it, and is used up. Through
     // the wrappers: the view model's success branch reads Loc, whose resources load only under Windows.
     [Fact]
     public async Task AnActivationCodeTheBillingHoldsGivesItsPlanOnce()

@@ -9,7 +9,7 @@ namespace FenleNo.Tests.Services;
 [Collection("Backend")]
 public class RunningInfoTests(BackendFixture backend)
 {
-    // J29/J31: the dashboard's stats refresh and the system status show the engine's running info; an upload
+    // The dashboard's stats refresh and the system status show the engine's running info; an upload
     // held open is among the open files.
     [Fact]
     public async Task TheDashboardAndSystemStatusShowTheEnginesRunningInfo()

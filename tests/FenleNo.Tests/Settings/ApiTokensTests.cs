@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FenleNo.Tests.Settings;
 
-/// <summary>J51: API tokens through ApiTokensViewModel with what ApiTokenDialog hands back, as ApiTokensPage calls it.</summary>
+/// <summary>API tokens through ApiTokensViewModel with what ApiTokenDialog hands back, as ApiTokensPage calls it.</summary>
 [Collection("Backend")]
 public class ApiTokensTests(BackendFixture backend)
 {

@@ -7,7 +7,7 @@ using Xunit;
 namespace FenleNo.Tests.Settings;
 
 /// <summary>
-/// J53/J54: the disk cache's limit, eviction and folder rules and the log files, through the wrappers
+/// The disk cache's limit, eviction and folder rules and the log files, through the wrappers
 /// SettingsViewModel calls (SaveDiskCacheMaxAsync, ApplyEvictionStrategyAsync, Save/RemoveDiskCacheFolderAsync,
 /// LoadDiskCacheAsync, LoadLogFilesAsync); SettingsViewModel itself reads Loc when it is made.
 /// </summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FenleNo.Tests.Settings;
 
-/// <summary>J50: the WebDAV page's server settings and users through WebDavViewModel, as WebDavPage calls it.</summary>
+/// <summary>The WebDAV page's server settings and users through WebDavViewModel, as WebDavPage calls it.</summary>
 [Collection("Backend")]
 public class WebDavTests(BackendFixture backend)
 {

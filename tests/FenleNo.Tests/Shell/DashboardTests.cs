@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Shell;
 [Collection("Backend")]
 public class DashboardTests(BackendFixture backend)
 {
-    // J29: the dashboard's load (every loader at once, as DashboardPage starts it) shows the account, the clouds
+    // The dashboard's load (every loader at once, as DashboardPage starts it) shows the account, the clouds
     // with their space summed into the storage hero, and the counts of the tiles.
     [Fact]
     public async Task TheDashboardLoadsTheAccountTheCloudsAndTheTiles()

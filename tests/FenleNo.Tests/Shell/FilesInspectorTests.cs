@@ -9,7 +9,7 @@ namespace FenleNo.Tests.Shell;
 public class FilesInspectorTests(BackendFixture backend)
 {
     /// <summary>
-    /// J42: a listed folder has detail properties, so the inspector reads its totals; its own
+    /// A listed folder has detail properties, so the inspector reads its totals; its own
     /// disk-cache rule, saved as the rule dialog's Save does, is listed until its Remove drops it.
     /// </summary>
     [Fact]
@@ -35,7 +35,7 @@ public class FilesInspectorTests(BackendFixture backend)
         Assert.DoesNotContain(await ShellSession.Grpc.ListDiskCacheFolderRulesAsync(), r => r.Path == root);
     }
 
-    /// <summary>J42: Get info shows the file asked about until the selection changes; the inspector then follows the selection.</summary>
+    /// <summary>Get info shows the file asked about until the selection changes; the inspector then follows the selection.</summary>
     [Fact]
     public void GetInfoShowsItsFileUntilTheSelectionChanges()
     {

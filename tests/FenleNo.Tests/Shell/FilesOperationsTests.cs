@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Shell;
 public class FilesOperationsTests(BackendFixture backend)
 {
     /// <summary>
-    /// J35/J37: a folder made in the folder shown is listed, renamed and deleted there; a name already
+    /// A folder made in the folder shown is listed, renamed and deleted there; a name already
     /// taken is refused with the engine's message.
     /// </summary>
     [Fact]
@@ -34,7 +34,7 @@ public class FilesOperationsTests(BackendFixture backend)
         Assert.Empty(vm.FilteredFiles);
     }
 
-    /// <summary>J38: a local folder handed to the upload (the picker's or a drop's) arrives in the folder shown with its tree.</summary>
+    /// <summary>A local folder handed to the upload (the picker's or a drop's) arrives in the folder shown with its tree.</summary>
     [Fact]
     public async Task AnUploadedFolderArrivesWithItsTree()
     {
@@ -57,7 +57,7 @@ public class FilesOperationsTests(BackendFixture backend)
         Directory.Delete(local, true);
     }
 
-    /// <summary>J41: the shared link of a file is an address that serves the file.</summary>
+    /// <summary>The shared link of a file is an address that serves the file.</summary>
     [Fact]
     public async Task AFilesSharedLinkServesIt()
     {

@@ -32,7 +32,7 @@ public class FilesSearchTests(BackendFixture backend)
     }
 
     /// <summary>
-    /// J34: the search dialog's name search (the SearchFiles stream) looks under the whole drive and
+    /// The search dialog's name search (the SearchFiles stream) looks under the whole drive and
     /// gives a locked encrypted folder as locked, so the dialog asks to unlock it before opening it.
     /// </summary>
     [Fact]

@@ -25,7 +25,7 @@ public class FilesUnlockTests(BackendFixture backend)
     }
 
     /// <summary>
-    /// J36: a folder made with its password remembered opens unlocked; the inspector's Lock locks it
+    /// A folder made with its password remembered opens unlocked; the inspector's Lock locks it
     /// again, and relisted (FolderLocked) it asks for its password.
     /// </summary>
     [Fact]

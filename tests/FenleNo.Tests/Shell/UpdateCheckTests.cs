@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Shell;
 
 public class UpdateCheckTests
 {
-    // J15: About's "Check now" reads the release feed and offers the newest installer built for this machine;
+    // About's "Check now" reads the release feed and offers the newest installer built for this machine;
     // pre-releases count only when the user includes them.
     [Fact]
     public async Task TheCheckOffersTheNewestInstallerForThisMachine()

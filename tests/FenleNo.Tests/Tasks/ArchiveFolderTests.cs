@@ -10,7 +10,7 @@ namespace FenleNo.Tests.Tasks;
 [Collection("Backend")]
 public class ArchiveFolderTests(BackendFixture backend)
 {
-    // J43: a zip probed and opened as a folder (as the open dialog does, by a paid account) shows beside it
+    // A zip probed and opened as a folder (as the open dialog does, by a paid account) shows beside it
     // as an archive folder that lists the archive's entries.
     [Fact]
     public async Task AZipOpenedAsAFolderListsItsEntries()

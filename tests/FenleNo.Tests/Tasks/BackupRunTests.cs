@@ -9,7 +9,7 @@ namespace FenleNo.Tests.Tasks;
 [Collection("Backend")]
 public class BackupRunTests(BackendFixture backend)
 {
-    // J49: "run now" on a backup copies its source's files to its destination, except a path its rules leave out.
+    // "run now" on a backup copies its source's files to its destination, except a path its rules leave out.
     [Fact]
     public async Task RunningABackupCopiesItsFilesButNotAnExcludedPath()
     {

@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Tasks;
 [Collection("Backend")]
 public class ConflictTests(BackendFixture backend)
 {
-    // J37: a move onto a name the folder holds comes back as a conflict; retried with the policy the
+    // A move onto a name the folder holds comes back as a conflict; retried with the policy the
     // conflict dialog sends (0 Overwrite, 1 Rename), it replaces the file or lands beside it.
     [Theory]
     [InlineData(0, new[] { "same.txt" })]

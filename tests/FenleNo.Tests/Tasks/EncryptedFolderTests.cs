@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Tasks;
 [Collection("Backend")]
 public class EncryptedFolderTests(BackendFixture backend)
 {
-    // J35/J36: a new encrypted folder is listed locked and can't be opened; a wrong password is refused,
+    // A new encrypted folder is listed locked and can't be opened; a wrong password is refused,
     // the right one unlocks it and it opens.
     [Fact]
     public async Task AnEncryptedFolderOpensOnlyWithItsPassword()

@@ -8,7 +8,7 @@ namespace FenleNo.Tests.Tasks;
 [Collection("Backend")]
 public class OfflineDownloadTests(BackendFixture backend)
 {
-    // J40: a link on this machine (the backend's own download address) added as an offline download is
+    // A link on this machine (the backend's own download address) added as an offline download is
     // fetched into the folder shown, and its task ends finished.
     [Fact]
     public async Task ALinkOnThisMachineLandsInTheFolder()

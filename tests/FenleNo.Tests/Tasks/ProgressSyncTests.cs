@@ -11,7 +11,7 @@ namespace FenleNo.Tests.Tasks;
 [Collection("Backend")]
 public class ProgressSyncTests(BackendFixture backend)
 {
-    // J58: a paid account's position saved on one device goes up to the sync folder (read back through its
+    // A paid account's position saved on one device goes up to the sync folder (read back through its
     // download address) and is read by the same account on another device.
     [Fact]
     public async Task APositionSavedOnOneDeviceIsReadOnAnother()

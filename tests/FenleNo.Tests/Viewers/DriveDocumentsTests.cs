@@ -8,7 +8,7 @@ using Xunit;
 namespace FenleNo.Tests.Viewers;
 
 /// <summary>
-/// J65/J66 for a file in the drive: the readers ask MediaSourceResolver.ResolveDocumentAsync where
+/// For a file in the drive: the readers ask MediaSourceResolver.ResolveDocumentAsync where
 /// to read it (no mount holds it, so the backend's stream URL) and open that URL, the book engine
 /// fetching it whole and the PDF document by range reads.
 /// </summary>

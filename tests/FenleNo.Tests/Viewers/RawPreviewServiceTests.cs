@@ -46,7 +46,7 @@ public class RawPreviewServiceTests : IDisposable
         return [.. b];
     }
 
-    // J64: a local RAW's preview is read from the file itself, cached as a JPEG, and its
+    // A local RAW's preview is read from the file itself, cached as a JPEG, and its
     // metadata is then the head of that cached preview.
     [Fact]
     public async Task LocalRawPreviewIsCachedAndServesTheMetadata()

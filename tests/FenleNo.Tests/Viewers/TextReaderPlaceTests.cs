@@ -4,11 +4,11 @@ using Xunit;
 
 namespace FenleNo.Tests.Viewers;
 
-// The text reader's place (J67): a byte offset in the file's own bytes plus the line's words,
+// The text reader's place: a byte offset in the file's own bytes plus the line's words,
 // turned back into a character when the file is opened again.
 public class TextReaderPlaceTests
 {
-    // J67: a place saved as a byte offset in a BOM'd UTF-8 file opens on the same character.
+    // A place saved as a byte offset in a BOM'd UTF-8 file opens on the same character.
     [Fact]
     public void SavedByteOffsetOpensOnTheSameCharacter()
     {
