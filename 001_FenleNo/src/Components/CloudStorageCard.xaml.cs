@@ -176,8 +176,7 @@ public sealed partial class CloudStorageCard : UserControl
 		{
 			return source;
 		}
-		SolidColorBrush wash = new(solid.Color) { Opacity = opacity };
-		return wash;
+		return new SolidColorBrush(solid.Color) { Opacity = opacity };
 	}
 
 	private void Header_Click(object sender, RoutedEventArgs e) => RaiseIfCloud(DetailRequested);

@@ -467,7 +467,7 @@ public sealed class ProgressSyncSettingsPanel : UserControl
 
     private ContentDialog Dialog(string title, UIElement content, string primary)
     {
-        var d = new ContentDialog
+        return new ContentDialog
         {
             XamlRoot = XamlRoot,
             RequestedTheme = ThemeService.Effective,
@@ -477,7 +477,6 @@ public sealed class ProgressSyncSettingsPanel : UserControl
             CloseButtonText = Loc.T("Common_Cancel"),
             DefaultButton = ContentDialogButton.Primary,
         };
-        return d;
     }
 
     private async Task Run(Func<Task> action)

@@ -69,7 +69,7 @@ namespace FenleNo.Dialogs
         {
             get
             {
-                var edited = new DiskCacheFolderRule
+                return new DiskCacheFolderRule
                 {
                     Path = _rule.Path,
                     Enabled = EnabledToggle.IsOn,
@@ -78,7 +78,6 @@ namespace FenleNo.Dialogs
                     FilterMode = SelectedFilterMode,
                     Extensions = SelectedFilterMode == ExtensionFilterMode.FilterDisabled ? new List<string>() : _extensions.ToList(),
                 };
-                return edited;
             }
         }
 

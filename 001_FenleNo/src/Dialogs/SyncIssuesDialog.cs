@@ -54,8 +54,7 @@ public sealed class SyncIssuesDialog : ContentDialog
             TextWrapping = TextWrapping.Wrap,
         });
 
-        var scroll = new ScrollViewer { Content = content, MaxHeight = 480, MinWidth = 420 };
-        Content = scroll;
+        Content = new ScrollViewer { Content = content, MaxHeight = 480, MinWidth = 420 };
 
         // Zustandsdatei zurücksetzen ist destruktiv → nachfragen.
         SecondaryButtonClick += async (_, args) =>

@@ -110,8 +110,7 @@ public sealed class TwoFactorSetupDialog : ContentDialog
 
         // Height is capped at 520 so the QR code, key and code field scroll instead of overflowing
         // smaller screens.
-        var scroll = new ScrollViewer { Content = panel, MaxHeight = 520 };
-        return scroll;
+        return new ScrollViewer { Content = panel, MaxHeight = 520 };
     }
 
     /// <summary>Einen <c>data:image/...;base64,...</c>-Code (oder einen rohen Base64-Code) als Bitmap dekodieren.</summary>

@@ -743,8 +743,7 @@ public sealed partial class TextReaderWindow : Window
             // Just inside the padding, so the point falls on the first visible line's text, not
             // the border.
             var point = new Windows.Foundation.Point(ContentBox.Padding.Left + 2, ContentBox.Padding.Top + 2);
-            var position = ContentBox.Document.GetRangeFromPoint(point, PointOptions.ClientCoordinates)?.StartPosition ?? 0;
-            return position;
+            return ContentBox.Document.GetRangeFromPoint(point, PointOptions.ClientCoordinates)?.StartPosition ?? 0;
         }
         catch
         {

@@ -32,8 +32,7 @@ public partial class SecurityViewModel : ObservableObject
             // The config is fetched before the users. If the config call fails, the user list
             // keeps its old contents. If only the users call fails, the new config is already
             // shown.
-            var config = await _grpc.GetDavServerConfigAsync();
-            DavConfig = config;
+            DavConfig = await _grpc.GetDavServerConfigAsync();
 
             var users = await _grpc.GetDavUsersAsync();
             DavUsers.Clear();

@@ -609,8 +609,7 @@ public sealed partial class BlurayDisc : IDisposable
         if (!target.StartsWith("http", StringComparison.OrdinalIgnoreCase)) return target;
         // The query part is dropped before logging, so parameters carried after '?' never reach
         // the log.
-        var q = target.Split('?', 2)[0];
-        return q;
+        return target.Split('?', 2)[0];
     }
 
     public void Dispose()
