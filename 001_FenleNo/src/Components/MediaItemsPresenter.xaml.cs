@@ -160,7 +160,7 @@ public sealed partial class MediaItemsPresenter : UserControl
     public void ScrollToTop()
     {
         // The active list is chosen by visibility, which Apply keeps in step with the view mode.
-        ListViewBase list = Wrapped.Visibility == Visibility.Visible ? Wrapped : (ListViewBase)Stacked;
+        ListViewBase list = Wrapped.Visibility == Visibility.Visible ? Wrapped : Stacked;
         // An empty list has no first item to scroll to, so nothing happens.
         if (list.Items.Count > 0)
         {
