@@ -43,11 +43,11 @@ internal sealed class BlurayOverlayEncoder
 
         var overlay = Marshal.PtrToStructure<BlurayNative.BD_OVERLAY>(overlayPtr);
         // Any plane past 1 is treated as plane 1.
-        var plane = overlay.Plane > 1 ? (byte)1 : (byte)overlay.Plane;
+        var plane = overlay.Plane > 1 ? (byte)1 : overlay.Plane;
         switch ((BlurayNative.OverlayCmd)overlay.Cmd)
         {
             case BlurayNative.OverlayCmd.Init:
-                Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Init, 0, 0, (ushort)overlay.W, (ushort)overlay.H, null));
+                Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Init, 0, 0, overlay.W, overlay.H, null));
                 break;
             case BlurayNative.OverlayCmd.Close:
                 Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Close, 0, 0, 0, 0, null));
@@ -56,7 +56,7 @@ internal sealed class BlurayOverlayEncoder
                 Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Clear, 0, 0, 0, 0, null));
                 break;
             case BlurayNative.OverlayCmd.Wipe:
-                Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Wipe, (short)overlay.X, (short)overlay.Y, (ushort)overlay.W, (ushort)overlay.H, null));
+                Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Wipe, (short)overlay.X, (short)overlay.Y, overlay.W, overlay.H, null));
                 break;
             case BlurayNative.OverlayCmd.Draw:
                 Announce("HDMV");
@@ -87,13 +87,13 @@ internal sealed class BlurayOverlayEncoder
         }
 
         var overlay = Marshal.PtrToStructure<BlurayNative.BD_ARGB_OVERLAY>(overlayPtr);
-        var plane = overlay.Plane > 1 ? (byte)1 : (byte)overlay.Plane;
+        var plane = overlay.Plane > 1 ? (byte)1 : overlay.Plane;
         if (MediaLog.IsEnabled)
             MediaLog.Write($"[bluray] argb cmd={(BlurayNative.ArgbOverlayCmd)overlay.Cmd} plane={overlay.Plane} {overlay.W}x{overlay.H}@{overlay.X},{overlay.Y} stride={overlay.Stride}");
         switch ((BlurayNative.ArgbOverlayCmd)overlay.Cmd)
         {
             case BlurayNative.ArgbOverlayCmd.Init:
-                Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Init, 0, 0, (ushort)overlay.W, (ushort)overlay.H, null));
+                Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Init, 0, 0, overlay.W, overlay.H, null));
                 break;
             case BlurayNative.ArgbOverlayCmd.Close:
                 Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Close, 0, 0, 0, 0, null));
@@ -188,7 +188,7 @@ internal sealed class BlurayOverlayEncoder
             // The mask keeps the index inside the 256-entry table.
             var color = lut[rle->Color & 0xFF];
             // Clamped so that a run past the image end stops at the last pixel.
-            var run = Math.Min((int)rle->Len, total - written);
+            var run = Math.Min(rle->Len, total - written);
             while (run > 0)
             {
                 // A run longer than the rest of the row carries on at the start of the next row.
@@ -204,7 +204,7 @@ internal sealed class BlurayOverlayEncoder
 
         // rgba is the shared scratch buffer: the next HDMV Draw overwrites it, and it can be
         // longer than W*H.
-        Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Draw, (short)overlay.X, (short)overlay.Y, (ushort)overlay.W, (ushort)overlay.H, rgba));
+        Emit(new BlurayOverlayMessage(plane, BlurayOverlayOp.Draw, (short)overlay.X, (short)overlay.Y, overlay.W, overlay.H, rgba));
     }
 
     // YCbCr in the Rec.601 TV range, 16-235, chroma 16-240, alpha 0-255.
