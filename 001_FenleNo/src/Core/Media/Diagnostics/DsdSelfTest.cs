@@ -204,9 +204,9 @@ public static class DsdSelfTest
         var source = DsfDsdSource.TryOpen(stream, ownsStream: true);
         if (source is null) return (false, "the synthetic DSF did not parse");
         if (source.Channels != channels) return (false, $"parsed {source.Channels} channels");
-        // A rate value of 0 is what the source reports for this 2822400 Hz file. Any other value
-        // means the header was misread.
-        if ((int)source.Rate != 0) return (false, "parsed as " + DsdFormat.DisplayName(source.Rate));
+        // Dsd64 is what the source reports for this 2822400 Hz file. Any other rate means the
+        // header was misread.
+        if (source.Rate != DsdRate.Dsd64) return (false, "parsed as " + DsdFormat.DisplayName(source.Rate));
 
         using var raw = new DopWaveStream(source, 32);
         // DoP carries 16 DSD bits per channel per PCM frame, so 2822400 / 16 = 176400 Hz.
