@@ -177,7 +177,7 @@ public static class LyricsSidecar
         {
             return (null, s);
         }
-        return ((int?)number, s[(m.Index + m.Length)..]);
+        return (number, s[(m.Index + m.Length)..]);
     }
 
     /// 最后一个 ` - ` 之后的那段名字；没有或其后为空时返回 null。
