@@ -85,7 +85,7 @@ public sealed class MediaEpisodeViewModel
             // RunTimeTicks are 100 ns units, so dividing by 10,000 gives milliseconds. For
             // example, 27,000,000,000 ticks is 2,700,000 ms (45 min), and a resume point of
             // 900,000 ms gives 0.33. A position past the end clamps to 1.
-            progress = Math.Clamp((double)position / (runTicks / 10_000d), 0, 1);
+            progress = Math.Clamp(position / (runTicks / 10_000d), 0, 1);
         }
 
         // The title is "E3 · Pilot" when both parts exist and otherwise the name alone. A null
