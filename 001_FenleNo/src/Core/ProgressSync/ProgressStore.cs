@@ -352,7 +352,7 @@ public static class ProgressStore
             var p = played?.Value as JsonObject;
             var rot = FieldValue(item, FRotate) as JsonObject;
             return new VideoState(key, ms, dur, disc, posOrigin,
-                p != null ? (long?)(p.GetLong("at") ?? played.Stamp / 1000) : null,
+                p != null ? (p.GetLong("at") ?? played.Stamp / 1000) : null,
                 (int)(p?.GetLong("n") ?? 0),
                 played != null && played.Value != null ? OriginOf(acct, played, me) : null,
                 AudioChoiceOf(item, local),
@@ -704,7 +704,7 @@ public static class ProgressStore
             {
                 // a "Subtitles off" choice becomes an explicit off stamp,
                 // distinct from "never chose"
-                object r = subtitleIndex >= 0 ? subtitleRef?.ToTree() : (object)SubOff;
+                object r = subtitleIndex >= 0 ? subtitleRef?.ToTree() : SubOff;
                 if (r == null)
                 {
                     if (ls?.Item1 != 0 || ls?.Item2 != subtitleIndex)
