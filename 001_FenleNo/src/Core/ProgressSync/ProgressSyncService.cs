@@ -1098,7 +1098,7 @@ public static class ProgressSyncService
         if (_shuttingDown) return;
         IProgressSyncBackend? b = _backend;
         long now = Now();
-        ErrorKind kind = b is null ? ErrorKind.Other : (ErrorKind)b.Classify(e);
+        ErrorKind kind = b is null ? ErrorKind.Other : b.Classify(e);
         _meta.Failures++;
         if (_meta.FirstFailureMs == 0) _meta.FirstFailureMs = now;
         // The wait doubles with each consecutive failure and is capped at 60 minutes. With
