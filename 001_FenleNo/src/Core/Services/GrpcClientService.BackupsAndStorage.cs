@@ -370,7 +370,7 @@ public partial class GrpcClientService : IDisposable
 				AuthOptions(30, ct));
 			return new FenleNo.Core.Models.BackupSyncPreviewInfo
 			{
-				State = (int)p.State,
+				State = p.State,
 				DirsListed = (int)p.DirsListed,
 				WouldHold = p.WouldHold,
 				HoldReason = p.HoldReason,
