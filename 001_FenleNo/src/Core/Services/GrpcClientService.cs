@@ -477,7 +477,7 @@ public partial class GrpcClientService : IDisposable
             // Statistics come from this RPC too
             // (TotalFiles / TotalLength / TotalTransferredLength).
             var result = await Client.GetUploadFileListAsync(req, AuthOptions(60, ct));
-            var total = result.TotalFiles > 0 ? (int)result.TotalFiles : result.UploadFiles.Count;
+            var total = result.TotalFiles > 0 ? result.TotalFiles : result.UploadFiles.Count;
             return new UploadListResult
             {
                 Files = result.UploadFiles.Select(u => new UploadTask
