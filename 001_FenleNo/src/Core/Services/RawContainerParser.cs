@@ -572,7 +572,7 @@ namespace FenleNo.Core.Services
                 {
                     if (head.Length < 16)
                         break;
-                    size = (long)RawBytes.Rd32(head, 8, false) << 32 | RawBytes.Rd32(head, 12, false);
+                    size = RawBytes.Rd32(head, 8, false) << 32 | RawBytes.Rd32(head, 12, false);
                     header = 16;
                 }
                 else if (size == 0)
