@@ -22,7 +22,7 @@ public static class HelpLinks
         // Page file + anchor for each topic.
         var (page, anchor) = topic switch
         {
-            HelpTopic.UserGuide           => ("help.html", (string?)null),
+            HelpTopic.UserGuide           => ("help.html", null),
             HelpTopic.AiTranslation       => ("ai-translation.html", null),
             HelpTopic.AiTranslationModels => ("ai-translation.html", "platforms"),
             HelpTopic.AiTranslationFolders => ("ai-translation.html", "batch"),
