@@ -489,7 +489,7 @@ public static class ArchiveFolderDialogs
             panel.Children.Add(Note(Loc.T("Archive_PlanNote")));
             // The number shown is in GiB, rounded to one decimal. An unset cap shows the daemon
             // default: 2 GiB, which displays as 2.0.
-            double limitGib = (double)(settings is { HasArchiveCacheMaxBytes: true }
+            double limitGib = (settings is { HasArchiveCacheMaxBytes: true }
                 ? settings.ArchiveCacheMaxBytes : 2UL * 1024 * 1024 * 1024) / (1024.0 * 1024 * 1024);
             var cache = new NumberBox { Header = Loc.T("Archive_CacheLimit"), Value = Math.Round(limitGib, 1), Minimum = 0, SmallChange = 0.5, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact };
             AutomationProperties.SetName(cache, Loc.T("Archive_CacheLimit"));
