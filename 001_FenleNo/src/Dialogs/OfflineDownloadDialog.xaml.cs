@@ -76,7 +76,7 @@ public sealed partial class OfflineDownloadDialog : ContentDialog
             QuotaBar.Maximum = total;
             // Clamped so a Used value above Total or below zero never pushes Value outside the
             // bar's range.
-            QuotaBar.Value = Math.Clamp((double)quota.Used, 0d, total);
+            QuotaBar.Value = Math.Clamp(quota.Used, 0d, total);
             QuotaText.Text = $"{quota.Used}/{quota.Total}";
             QuotaRemainingText.Text = string.Format(
                 System.Globalization.CultureInfo.CurrentCulture,
