@@ -38,7 +38,7 @@ internal sealed class BlurayOverlayPresenter : IDisposable
             var next = Marshal.AllocHGlobal(frame.Width * frame.Height * 4);
             CopyPremultiplied(frame.Pixels, next, frame.Width * frame.Height);
             bool ok = _mpv.Command("overlay-add", OverlayId,
-                Num(rect.X), Num(rect.Y), "&" + Num((long)next), "0", "bgra",
+                Num(rect.X), Num(rect.Y), "&" + Num(next), "0", "bgra",
                 Num(frame.Width), Num(frame.Height), Num(frame.Width * 4),
                 Num(rect.Width), Num(rect.Height));
             if (!ok)
