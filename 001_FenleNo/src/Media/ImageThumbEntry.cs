@@ -46,7 +46,7 @@ public sealed class ImageThumbEntry
         if (File.ThumbnailImage is { } f) return f;
         if (File.HasLocalPath) return LocalImage.Decode(File.LocalPath, DecodeWidth);
         var raw = !string.IsNullOrEmpty(File.ThumbnailUrl) ? File.ThumbnailUrl
-                : !string.IsNullOrEmpty(File.PreviewUrl) ? File.PreviewUrl : (string?)"";
+                : !string.IsNullOrEmpty(File.PreviewUrl) ? File.PreviewUrl : "";
         // Both urls empty or null means no thumb; the resolver is never called with an empty
         // string.
         if (string.IsNullOrEmpty(raw)) return null;
