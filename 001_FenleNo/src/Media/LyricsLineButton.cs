@@ -25,7 +25,7 @@ public sealed class LyricsLineButton : Button
         };
         Dots = new LyricsDots();
         // Words, translation and dots stack in this order inside the button's one content panel.
-        Content = new StackPanel { Spacing = 4, Children = { (UIElement)Words, (UIElement)TranslationText, (UIElement)Dots } };
+        Content = new StackPanel { Spacing = 4, Children = { Words, TranslationText, Dots } };
     }
 
     public TextBlock Words { get; }
