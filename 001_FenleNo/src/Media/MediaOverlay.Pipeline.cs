@@ -819,7 +819,7 @@ public sealed partial class PlayerEngine
         }
 
         var srcId = mpv.GetInt($"track-list/{index}/src-id", -1);
-        var byPid = discStreams.FirstOrDefault(s => (long)s.Pid == srcId);
+        var byPid = discStreams.FirstOrDefault(s => s.Pid == srcId);
         if (byPid is not null)
         {
             return NormalizeLanguage(byPid.Language);
@@ -925,7 +925,7 @@ public sealed partial class PlayerEngine
         {
             foreach (var (id, demuxerId) in list)
             {
-                if ((long)byPid.Pid == demuxerId)
+                if (byPid.Pid == demuxerId)
                 {
                     return id;
                 }
