@@ -69,7 +69,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         {
             using var image = source.IsLocalPath
                 ? SacdImage.Open(source.Url)
-                : SacdImage.Open((Stream)(HttpRangeStream.TryOpen(source.Url) ?? throw new IOException("no range support")));
+                : SacdImage.Open(HttpRangeStream.TryOpen(source.Url) ?? throw new IOException("no range support"));
             _sacdAlbum = image.AlbumTitle;
             _sacdAlbumArtist = image.AlbumArtist;
             var areas = image.Areas.ToList();
