@@ -136,7 +136,7 @@ public sealed partial class PlayerWindow : Window
 
         internal void OnOverflowClosed(object sender, object e)
         {
-            ((FlyoutBase)owner.OverflowFlyout).Closed -= OnOverflowClosed;
+            owner.OverflowFlyout.Closed -= OnOverflowClosed;
             // Showing is deferred to the dispatcher so the new flyout opens after the close has
             // finished rather than inside the Closed event.
             owner.DispatcherQueue.TryEnqueue(ShowFlyout);
