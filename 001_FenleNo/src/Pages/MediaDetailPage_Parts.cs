@@ -79,7 +79,7 @@ public sealed partial class MediaDetailPage
             : (audio.FirstOrDefault(s => s.IsDefault == true) ?? audio.FirstOrDefault())?.Index;
         // A server-chosen subtitle that isn't offered means "off".
         _selectedSubtitleIndex = _mediaSource?.DefaultSubtitleStreamIndex is { } defaultSubtitle
-            ? (defaultSubtitle >= 0 && subtitles.Any(s => s.Index == defaultSubtitle) ? (int?)defaultSubtitle : null)
+            ? (defaultSubtitle >= 0 && subtitles.Any(s => s.Index == defaultSubtitle) ? defaultSubtitle : null)
             : subtitles.FirstOrDefault(s => s.IsDefault == true)?.Index;
     }
 
