@@ -138,7 +138,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         int before = _menu?.IgContentGeneration ?? _igContentGeneration;
         SendMenuKey(key);
         var timer = _dispatcher.CreateTimer();
-        timer.Interval = TimeSpan.FromMilliseconds(300);
+        timer.Interval = TimeSpan.FromMilliseconds(MenuFeatureProbeMs);
         timer.IsRepeating = false;
         timer.Tick += (sender, _) =>
         {
