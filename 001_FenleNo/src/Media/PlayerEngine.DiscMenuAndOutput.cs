@@ -311,7 +311,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
             // The generation at entry: OnMenuOverlay clears the question as soon as a different
             // generation shows.
             _menuFeatureIgGenAtEntry = _menu?.IgContentGeneration ?? _igContentGeneration;
-            _menuFeatureProbesLeft = _igVisible ? 3 : 0;
+            _menuFeatureProbesLeft = _igVisible ? MenuFeatureProbeAttempts : 0;
             if (!_igVisible) _overlay?.Hide();
             // Set directly rather than recomputed: MenuFeatureActive is not yet true here, and
             // RecomputeMenuInteraction would always grant the menu input.
