@@ -513,7 +513,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         if (_menu == null) return;
         // The target is clamped to [0, duration - 1]; with a duration below one second the upper
         // bound is 0. For example, 7205 s on a 7200 s disc becomes 7199 s.
-        TimeSpan target = TimeSpan.FromSeconds(Math.Clamp(seconds, 0, Math.Max(0, _discDuration - 1)));
+        TimeSpan target = TimeSpan.FromSeconds(Math.Clamp(seconds, 0, Math.Max(0, _discDuration - DiscSeekEndMargin)));
         if (_mpv is { } player
             && BlurayMenuProtocol.SegmentOf(player.GetString("path"), _menu.Id) is { } current
             && player.GetFlag("seekable", false)
