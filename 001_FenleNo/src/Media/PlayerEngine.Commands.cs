@@ -355,7 +355,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         // An empty time-pos means nothing is playing yet, so there is no place to re-read from.
         if (string.IsNullOrEmpty(at)) return;
         // With little buffer ahead of the playhead there is nothing to gain.
-        if (BufferedTo - Position < 3) return;
+        if (BufferedTo - Position < MinimumCacheLeadToRefill) return;
         _seekableCacheSuspended = true;
         // The seekable cache is turned off before the seek, so the seek goes back to the source
         // instead of being served from cached data.
