@@ -145,7 +145,7 @@ public sealed partial class PlayerEngine
 
         // The first LetterboxProbeQuickReadings readings need 0.3s of picture between them; later
         // ones need a full second, so a long title is not sampled at the timer's pace.
-        var interval = _letterboxReadings < LetterboxProbeQuickReadings ? 0.3 : 1.0;
+        var interval = _letterboxReadings < LetterboxProbeQuickReadings ? LetterboxProbeQuickSpacing : LetterboxProbeSpacing;
         if (_letterboxLastAt is { } lastAt)
         {
             // Abs so that a backward jump in time-pos still counts as progress rather than
