@@ -158,7 +158,7 @@ public sealed partial class PlayerEngine
 
             // The clock may have jumped while the seek/idle/read-busy gates held the
             // probe closed; a large jump counts only up to a fixed cap.
-            var cadence = Math.Min(step, 2.0);
+            var cadence = Math.Min(step, LetterboxProbeMaxStep);
             _letterboxSeen += cadence;
             _letterboxStableSeen += cadence;
         }
