@@ -179,9 +179,9 @@ public sealed partial class PlayerEngine
             string? error = null;
             try
             {
-                // The 9 is passed straight to MeasurePictureBounds; error is only meaningful when
+                // LetterboxBlackLevel is passed straight to MeasurePictureBounds; error is only meaningful when
                 // bounds come back null or an exception replaces it.
-                bounds = mpv.MeasurePictureBounds(9, out error);
+                bounds = mpv.MeasurePictureBounds(LetterboxBlackLevel, out error);
             }
             catch (Exception ex)
             {
