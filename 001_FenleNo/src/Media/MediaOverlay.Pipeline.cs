@@ -254,7 +254,7 @@ public sealed partial class PlayerEngine
         bool converged;
         // Convergence needs at least six readings and LetterboxProbeStableSeconds of picture with
         // no growth, then bars that pass both the plausibility and symmetry checks.
-        if (_letterboxUnion is { } settled && _letterboxReadings >= 6 &&
+        if (_letterboxUnion is { } settled && _letterboxReadings >= LetterboxProbeMinReadings &&
             _letterboxStableSeen >= LetterboxProbeStableSeconds)
         {
             var settledBars = LetterboxBars(settled);
