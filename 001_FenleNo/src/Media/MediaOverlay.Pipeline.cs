@@ -326,7 +326,7 @@ public sealed partial class PlayerEngine
 
     /// <summary>A film that is mostly black inside is not framing: reject implausible bars.</summary>
     private static bool IsPlausibleFraming((double Top, double Bottom, double Left, double Right) bars) =>
-        1 - bars.Top - bars.Bottom >= 0.5 && 1 - bars.Left - bars.Right >= 0.5;
+        1 - bars.Top - bars.Bottom >= LetterboxMinActiveFraction && 1 - bars.Left - bars.Right >= LetterboxMinActiveFraction;
 
     /// <summary>Whole-picture framing is symmetric; asymmetric black is content, not bars.</summary>
     private static bool IsSymmetric((double Top, double Bottom, double Left, double Right) bars) =>
