@@ -351,7 +351,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
             // Five reads in a row equal to the one before them end the fast phase and start the
             // periodic watch. _renderPassReading survives a rearm, so the first read after one can
             // already count.
-            if (++_renderPassStable >= 5)
+            if (++_renderPassStable >= RenderPassSettleTicks)
             {
                 _renderPassLooks = 0;
                 _renderPassWatchDue = DateTime.UtcNow + RenderPassWatchPeriod;
