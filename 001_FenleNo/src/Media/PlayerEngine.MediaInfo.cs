@@ -441,7 +441,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         MediaLog.Write($"[audio] {channels} channels with no layout ({layout}): the first 8 play as 7.1 while the rest are listened to");
 
         // With 6 retries, up to 7 listening windows pass before a verdict.
-        ListenToChannels(_channelListenGeneration, channels, 6);
+        ListenToChannels(_channelListenGeneration, channels, ChannelListenRetries);
     }
 
     /// <summary>After the window: reads each channel's measurement and places
