@@ -476,7 +476,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
                     // whose entropy or flat factor is missing: NaN fails both comparisons.
                     heard[i] = level < SilentChannelDb
                         ? ChannelContent.Silence
-                        : level >= LeastJudgedDb && (entropy < 0.3 || flat > 1.0)
+                        : level >= LeastJudgedDb && (entropy < LeastSoundEntropy || flat > MostSoundFlatness)
                             ? ChannelContent.NotSound
                             : ChannelContent.Sound;
                 }
