@@ -84,7 +84,7 @@ public sealed partial class PlayerEngine
         _letterboxUnion = null;
 
         var timer = _dispatcher.CreateTimer();
-        timer.Interval = TimeSpan.FromMilliseconds(300);
+        timer.Interval = TimeSpan.FromMilliseconds(LetterboxProbeTickMs);
         timer.IsRepeating = true;
         timer.Tick += (sender, _) =>
         {
