@@ -540,7 +540,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         {
             // The 1% gap keeps the caption off the control surface. A 20% cover caps the feet at
             // 79.
-            double clear = 100.0 - _controlsCover - 1;
+            double clear = 100.0 - _controlsCover - ControlsGap;
             subFeet = Math.Min(subFeet, clear);
             lineFeet = Math.Min(lineFeet, FeetInVideo(clear, barTop));
         }
