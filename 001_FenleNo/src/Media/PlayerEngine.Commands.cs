@@ -528,7 +528,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         double subFeet = SubtitleFeetTarget(barBottom, below, bitmap ? pictureShare : 1.0);
         double lineFeet = FeetInVideo(subFeet, barTop);
         bool hang = stacked && below && RendererHangsDialogueFromTop;
-        double headFeet = FeetInVideo(100.0 - barBottom + 1 - SubtitleLift, barTop);
+        double headFeet = FeetInVideo(100.0 - barBottom + SubtitleTopPadding - SubtitleLift, barTop);
         // A dialogue hung from the top is anchored near the bottom of the frame, at 98%, instead
         // of at the computed feet.
         if (hang) lineFeet = FeetInVideo(98.0, barTop);
@@ -652,7 +652,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     /// </summary>
     double SubtitleFeetTarget(double bar, bool below, double lineScale) =>
         // 'lineScale' grows the headroom below the picture with the picture's share of the window.
-        Math.Min((below ? Math.Min(100.0 - bar + 1 + SubtitleLineHeight * SubtitleFontScale * lineScale, 98) : Math.Min(100.0 - bar - 5, 98)) - SubtitleLift, 98);
+        Math.Min((below ? Math.Min(100.0 - bar + SubtitleTopPadding + SubtitleLineHeight * SubtitleFontScale * lineScale, 98) : Math.Min(100.0 - bar - 5, 98)) - SubtitleLift, 98);
 
     /// <summary>
     /// The bottom edge of the top bars in percent of the window; 0 while nothing is measured.
