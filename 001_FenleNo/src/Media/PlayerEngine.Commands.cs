@@ -652,7 +652,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     /// </summary>
     double SubtitleFeetTarget(double bar, bool below, double lineScale) =>
         // 'lineScale' grows the headroom below the picture with the picture's share of the window.
-        Math.Min((below ? Math.Min(100.0 - bar + SubtitleTopPadding + SubtitleLineHeight * SubtitleFontScale * lineScale, 98) : Math.Min(100.0 - bar - 5, 98)) - SubtitleLift, 98);
+        Math.Min((below ? Math.Min(100.0 - bar + SubtitleTopPadding + SubtitleLineHeight * SubtitleFontScale * lineScale, 98) : Math.Min(100.0 - bar - PlayerPreferences.SubtitleOverVideoPadding, 98)) - SubtitleLift, 98);
 
     /// <summary>
     /// The bottom edge of the top bars in percent of the window; 0 while nothing is measured.
