@@ -533,7 +533,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         // of at the computed feet.
         if (hang) lineFeet = FeetInVideo(98.0, barTop);
         // Dialogue that would land below the picture is drawn into the bars.
-        bool intoBars = stacked && below && barTop >= 1 && (hang || lineFeet > 100);
+        bool intoBars = stacked && below && barTop >= SmallestUsefulBar && (hang || lineFeet > 100);
         bool margins = intoBars && RendererPushesDialogueIntoMargins;
         // Keep captions clear of the host's control surface.
         if (_controlsCover > 0)
