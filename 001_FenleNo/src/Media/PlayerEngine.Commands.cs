@@ -550,7 +550,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         if (RendererHangsDialogueFromTop)
             mpv.SetInt("image-subs-dialogue-head", hang ? (long)Math.Round(Math.Clamp(headFeet, 0, 200) * 10) : -1L);
         mpv.SetDouble("sub-pos", Math.Clamp(
-            bitmap ? (stacked && !byFeet ? 100.0 + lineFeet - PictureSubtitleAnchorInPicture() : 100.0) : subFeet + 4,
+            bitmap ? (stacked && !byFeet ? 100.0 + lineFeet - PictureSubtitleAnchorInPicture() : 100.0) : subFeet + ScriptBottomMarginAllowance,
             0, MaximumSubtitlePosition));
         if (RendererPushesDialogueIntoMargins)
             mpv.SetInt("image-subs-dialogue-margins", margins ? (long)Math.Round(UsableBarShare(barTop)) : 0L);
