@@ -466,7 +466,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     public void SetSubtitleTextOutline(double outline)
     {
         // The outline is kept to 0–5 in tenths. The shadow below is kept to 0–4.
-        SubtitleTextOutline = Math.Round(Math.Clamp(outline, 0, 5), 1);
+        SubtitleTextOutline = Math.Round(Math.Clamp(outline, 0, PlayerPreferences.MaxSubtitleTextOutline), 1);
         FenleNo.Core.Services.PlayerPreferences.SubtitleTextOutline = SubtitleTextOutline;
         ApplySubtitleStyle();
     }
