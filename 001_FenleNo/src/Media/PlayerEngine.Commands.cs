@@ -473,7 +473,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
 
     public void SetSubtitleTextShadow(double shadow)
     {
-        SubtitleTextShadow = Math.Round(Math.Clamp(shadow, 0, 4), 1);
+        SubtitleTextShadow = Math.Round(Math.Clamp(shadow, 0, PlayerPreferences.MaxSubtitleTextShadow), 1);
         FenleNo.Core.Services.PlayerPreferences.SubtitleTextShadow = SubtitleTextShadow;
         ApplySubtitleStyle();
     }
