@@ -495,7 +495,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     public void SetSubtitleLift(double lift)
     {
         // The lift is a whole percent from -60 to 60, and is subtracted from every feet target.
-        SubtitleLift = Math.Round(Math.Clamp(lift, -60, 60));
+        SubtitleLift = Math.Round(Math.Clamp(lift, PlayerPreferences.MinSubtitleLift, PlayerPreferences.MaxSubtitleLift));
         FenleNo.Core.Services.PlayerPreferences.SubtitleLift = SubtitleLift;
         ApplySubtitleStyle();
     }
