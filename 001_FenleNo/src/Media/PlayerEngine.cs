@@ -92,7 +92,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
     // Reading-subtitle setup: weight, outline and shadow of text subtitles, and how far
     // captions are lifted.
     [ObservableProperty] private bool subtitleTextBold = false;  // subtitle-text-bold → FontWeight
-    [ObservableProperty] private double subtitleTextOutline = 3;        // subtitle-text-outline-size, 0..Max
+    [ObservableProperty] private double subtitleTextOutline = PlayerPreferences.DefaultSubtitleTextOutline;        // subtitle-text-outline-size, 0..Max
     [ObservableProperty] private double subtitleTextShadow;         // dark underlay under the text, 0..1
     [ObservableProperty] private double subtitleLift;              // how far captions are lifted, 0..1
     // How far subtitles show later (+) or sooner (-), in seconds. External cues are
