@@ -299,7 +299,7 @@ public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window
         SubtitleList.Children.Add(StepperRow(Loc.T("Media_SubtitleTextOutline"), $"{_engine.SubtitleTextOutline:0.0}",
             () => Edit(() => _engine.SetSubtitleTextOutline(_engine.SubtitleTextOutline - 0.5)),
             () => Edit(() => _engine.SetSubtitleTextOutline(_engine.SubtitleTextOutline + 0.5)),
-            () => Edit(() => _engine.SetSubtitleTextOutline(3.0))));
+            () => Edit(() => _engine.SetSubtitleTextOutline(PlayerPreferences.DefaultSubtitleTextOutline))));
         SubtitleList.Children.Add(StepperRow(Loc.T("Media_SubtitleTextShadow"), $"{_engine.SubtitleTextShadow:0.0}",
             () => Edit(() => _engine.SetSubtitleTextShadow(_engine.SubtitleTextShadow - 0.5)),
             () => Edit(() => _engine.SetSubtitleTextShadow(_engine.SubtitleTextShadow + 0.5)),
