@@ -303,7 +303,7 @@ public sealed partial class PlayerWindow : Microsoft.UI.Xaml.Window
         SubtitleList.Children.Add(StepperRow(Loc.T("Media_SubtitleTextShadow"), $"{_engine.SubtitleTextShadow:0.0}",
             () => Edit(() => _engine.SetSubtitleTextShadow(_engine.SubtitleTextShadow - 0.5)),
             () => Edit(() => _engine.SetSubtitleTextShadow(_engine.SubtitleTextShadow + 0.5)),
-            () => Edit(() => _engine.SetSubtitleTextShadow(0.0))));
+            () => Edit(() => _engine.SetSubtitleTextShadow(PlayerPreferences.DefaultSubtitleTextShadow))));
         SubtitleList.Children.Add(Separator());
         SubtitleList.Children.Add(SectionHeader("Media_SubtitleDelay"));
         SubtitleList.Children.Add(StepperRow(Loc.T("Media_SubtitleDelay"), FormatDelay(_engine.SubtitleDelay),
