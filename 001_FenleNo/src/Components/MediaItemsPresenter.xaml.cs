@@ -89,7 +89,7 @@ public sealed partial class MediaItemsPresenter : UserControl
         int count = sender.Items.Count;
         // NearEnd fires once per prepared container in that range, not once per page, so the host
         // can receive it many times for the same page.
-        if (count > 0 && args.ItemIndex >= count - 12)
+        if (count > 0 && args.ItemIndex >= count - LibraryPaging.PrefetchTrigger)
         {
             NearEnd?.Invoke(this, EventArgs.Empty);
         }
