@@ -243,12 +243,11 @@ public sealed class ProgressSyncSettingsPanel : UserControl
 
             // Only one health note shows per device, in this order: newer version, then
             // unreadable, then not seen. Unreadable needs more than 3 days, which is 259,200,000
-            // ms. Not seen needs more than 182 days, which is 15,724,800,000 ms. The L suffix
-            // keeps these products in long arithmetic, because 182 days does not fit in an int.
+            // ms. Not seen needs more than 182 days, which is 15,724,800,000 ms.
             if (d.NewerVersion) parts.Add(Loc.T("Progress_Newer"));
-            else if (d.UnreadableSinceMs > 0 && now - d.UnreadableSinceMs > 3L * 24 * 3600 * 1000)
+            else if (d.UnreadableSinceMs > 0 && now - d.UnreadableSinceMs > ProgressSyncService.UnreadableNoticeMs)
                 parts.Add(Loc.T("Progress_Unreadable"));
-            else if (d.LastSyncMs > 0 && now - d.LastSyncMs > 182L * 24 * 3600 * 1000)
+            else if (d.LastSyncMs > 0 && now - d.LastSyncMs > ProgressSyncService.StaleDeviceMs)
                 parts.Add(Loc.T("Progress_NotSeen"));
 
             Button button;
