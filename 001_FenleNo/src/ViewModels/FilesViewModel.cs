@@ -113,7 +113,7 @@ public partial class FilesViewModel : ObservableObject
     [ObservableProperty] private FileItem? _lastClickedFile;
     [ObservableProperty] private bool _isSelectionMode;
 
-    public int GalleryPageSize { get; set; } = 100;
+    public int GalleryPageSize { get; set; } = GallerySettings.DefaultPageSize;
 
     // ---------- navigation ----------
 
