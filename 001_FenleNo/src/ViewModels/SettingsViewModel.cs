@@ -770,7 +770,7 @@ public partial class SettingsViewModel : ObservableObject
     {
         GallerySettings.ResetToDefaults();
         // 页大小走 FilesViewModel,这里一并复位为 100
-        App.Services.GetService<FilesViewModel>()?.GalleryPageSize = 100;
+        App.Services.GetService<FilesViewModel>()?.GalleryPageSize = GallerySettings.DefaultPageSize;
         // Reloading under _loadingLocal shows the reset values without the change hooks writing
         // them back.
         LoadGalleryPreferences();
