@@ -712,7 +712,7 @@ public sealed partial class FileInspectorPane : UserControl
             var app = App.Services.GetRequiredService<BackendService>();
             string absolute = app.ResolveHttpUrl(url);
             // 512 * 1024 = 524,288 bytes.
-            int maxBytes = 512 * 1024;
+            int maxBytes = ExifReader.HeadBytes;
             var rows = await ExifReader.FetchAsync(absolute, maxBytes, ct);
             if (ct.IsCancellationRequested || path != _targetPath)
                 return;
