@@ -1120,7 +1120,7 @@ public sealed partial class ImageViewerWindow : Window
             if (ct.IsCancellationRequested || _closed || file.Path != CurrentPath) return;
             if (_originalUrl == null) return;
 
-            var all = await ExifReader.FetchAsync(_originalUrl, 512 * 1024, ct, file.IsCameraRaw);
+            var all = await ExifReader.FetchAsync(_originalUrl, ExifReader.HeadBytes, ct, file.IsCameraRaw);
             if (ct.IsCancellationRequested || _closed || file.Path != CurrentPath) return;
 
             // The reported dimensions go into the basic section; the remaining
