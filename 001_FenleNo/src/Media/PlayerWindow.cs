@@ -39,7 +39,7 @@ public sealed partial class PlayerWindow : Window
         // older one.
         _live.ModelNotice += text => DispatcherQueue.TryEnqueue(() =>
         {
-            _engine.ShowOsdText(text, 5000);
+            _engine.ShowOsdText(text, LiveTranslationController.ModelNoticeMilliseconds);
             Announce(text, AutomationNotificationKind.Other, AutomationNotificationProcessing.MostRecent, "FenleNo.AiSubtitleModels");
         });
         // Any property change on the translation controller rebuilds the whole subtitle menu and
