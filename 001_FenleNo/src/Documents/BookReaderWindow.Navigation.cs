@@ -73,7 +73,7 @@ public sealed partial class BookReaderWindow
                 _chunkOrder.Remove(key);
                 _chunkOrder.Add(key);
                 // Holds the cache at eight chunks, evicting from the front of _chunkOrder.
-                while (_chunkOrder.Count > 8)
+                while (_chunkOrder.Count > ChunkCacheSize)
                 {
                     _chunks.Remove(_chunkOrder[0]);
                     _chunkOrder.RemoveAt(0);
