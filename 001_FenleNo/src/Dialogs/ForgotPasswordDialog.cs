@@ -59,7 +59,7 @@ public sealed partial class ForgotPasswordDialog : ContentDialog
     {
         Step.Email => EmailBox.Text.Trim().Length > 0,
         Step.Reset => CodeBox.Text.Trim().Length > 0
-                      && NewPasswordField.Password.Length >= 6
+                      && NewPasswordField.Password.Length >= MinimumPasswordLength
                       && NewPasswordField.Password == ConfirmNewPasswordField.Password,
         _ => false,
     };
