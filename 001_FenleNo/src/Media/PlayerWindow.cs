@@ -301,7 +301,7 @@ public sealed partial class PlayerWindow : Window
     /// <summary>
     /// Starting lyrics font size, in device-independent pixels.
     /// </summary>
-    private double _lyricsFontSize = 22;
+    private double _lyricsFontSize = StackedLyricsFontSize;
     private readonly Dictionary<int, LyricsLineButton> _lyricsRows = new();
     private int[] _lyricsOrdinals = Array.Empty<int>();
     /// <summary>
