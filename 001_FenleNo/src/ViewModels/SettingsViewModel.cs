@@ -1016,7 +1016,7 @@ public partial class SettingsViewModel : ObservableObject
             var files = App.Services.GetService<FilesViewModel>();
             // Without a FilesViewModel, 100 is assumed, which is the same default
             // ResetGalleryDefaults applies.
-            var pageSize = files?.GalleryPageSize ?? 100;
+            var pageSize = files?.GalleryPageSize ?? GallerySettings.DefaultPageSize;
             GalleryPageSizeIndex = Math.Max(0, Array.IndexOf(FilesViewModel.GalleryPageSizeOptions, pageSize));
             GenerateVideoPreviews = GallerySettings.GenerateVideoPreviews;
             PreviewCacheSizeIndex = NearestIndex(GallerySettings.CacheSizeOptions,
