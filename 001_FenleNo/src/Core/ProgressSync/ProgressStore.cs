@@ -1075,7 +1075,7 @@ public static class ProgressStore
                 // does not grow a digit per second of listening
                 ["frac"] = System.Math.Round(System.Math.Clamp(fraction, 0, 1) * 10000) / 10000,
                 ["size"] = System.Math.Max(0L, size),
-                [KindText] = text.Length > 64 ? text[..64] : text,
+                [KindText] = text.Length > TextPositions.SnippetLength ? text[..TextPositions.SnippetLength] : text,
             };
             LocalOf(acct, key)["own"] = new JsonObject { ["byte"] = o["byte"], ["frac"] = o["frac"], [KindText] = o[KindText] };
             acct.State.Items.TryGetValue(key, out var item);
