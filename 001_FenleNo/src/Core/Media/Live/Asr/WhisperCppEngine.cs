@@ -18,12 +18,12 @@ public sealed class WhisperCppEngine : ILiveSubtitleEngine, IDisposable
     /// <summary>
     /// All sample counts assume 16 kHz mono, the same rate used by every seconds conversion below.
     /// </summary>
-    private const int WindowSamples = 25 * 16000;      // 25 s: Whisper's context
-    private const int FirstWindowSamples = 8 * 16000;  // 8 s: first subtitle fast
+    private const int WindowSamples = 25 * LiveAudioFormat.SampleRate;      // 25 s: Whisper's context
+    private const int FirstWindowSamples = 8 * LiveAudioFormat.SampleRate;  // 8 s: first subtitle fast
     /// <summary>
     /// 9.6M floats, which is about 38 MB of buffered audio.
     /// </summary>
-    private const int MaxBufferedSamples = 16000 * 60 * 10; // ~10 min backlog cap
+    private const int MaxBufferedSamples = LiveAudioFormat.SampleRate * 60 * 10; // ~10 min backlog cap
 
     private readonly object _gate = new();
     private readonly List<float> _buffer = new();
