@@ -80,7 +80,7 @@ public sealed class RemoteOpenAiEngine : ILiveSubtitleEngine
             // The backlog cap is twelve windows of 16 kHz samples: 8 s windows allow 96 s
             // (1,536,000 samples) and 30 s windows allow 360 s. Past that, the oldest audio is
             // dropped, not the newest.
-            var cap = (int)(WindowSeconds * 12) * 16000;
+            var cap = (int)(WindowSeconds * 12) * LiveAudioFormat.SampleRate;
             if (_buffer.Count > cap)
             {
                 var drop = _buffer.Count - cap;
@@ -118,7 +118,7 @@ public sealed class RemoteOpenAiEngine : ILiveSubtitleEngine
             float[] samples;
             double windowStart;
             int generation;
-            var winSamples = (int)(WindowSeconds * 16000);
+            var winSamples = (int)(WindowSeconds * LiveAudioFormat.SampleRate);
             lock (_gate)
             {
                 // The generation is read under the same lock that takes the samples, so a window
@@ -674,7 +674,7 @@ public sealed class RemoteOpenAiEngine : ILiveSubtitleEngine
     }
 
     /// <summary>16-bit PCM mono WAV — what every OpenAI-style endpoint expects.</summary>
-    public static byte[] EncodeWav(float[] samples, int sampleRate = 16000)
+    public static byte[] EncodeWav(float[] samples, int sampleRate = LiveAudioFormat.SampleRate)
     {
         var dataLen = samples.Length * 2;
         using var ms = new MemoryStream(44 + dataLen);
