@@ -449,7 +449,7 @@ internal sealed partial class MpvAudioExtractor
                           _isolateDialogue && got == 3;
         // Any other rate, channel count or sample format ends the region rather than being read as
         // the wrong audio.
-        if (rate != 16000 || !channelsOk || !format.StartsWith("s16", StringComparison.Ordinal))
+        if (rate != LiveAudioFormat.SampleRate || !channelsOk || !format.StartsWith("s16", StringComparison.Ordinal))
         {
             MediaLog.Write("[live] extractor: unexpected output format, abandoning region");
             return FormatVerdict.Mismatch;
