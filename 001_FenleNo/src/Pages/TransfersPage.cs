@@ -168,10 +168,10 @@ public sealed partial class TransfersPage : Page
         // Count or language updates skip them.
         if (changed)
         {
-            Chk(CopyCard, 0);
-            Chk(DownloadCard, 1);
-            Chk(UploadCard, 2);
-            Chk(SubtitleCard, 3);
+            Chk(CopyCard, TransfersViewModel.CopyTab);
+            Chk(DownloadCard, TransfersViewModel.DownloadTab);
+            Chk(UploadCard, TransfersViewModel.UploadTab);
+            Chk(SubtitleCard, TransfersViewModel.SubtitleTab);
             // An idle queue uses the secondary text brush, and a busy one uses its own accent
             // colour.
             CopyCardState.Foreground = ViewModel.CopyIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentBlueBrush"];
@@ -180,10 +180,10 @@ public sealed partial class TransfersPage : Page
             SubtitleCardState.Foreground = ViewModel.SubtitleIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentPurpleBrush"];
         }
         // 名称+数量随语言/数据刷新。
-        Chl(CopyCard, "Transfer_CopyTasks", ViewModel.CopyCount, 0);
-        Chl(DownloadCard, "Transfer_Downloads", ViewModel.DownloadCount, 1);
-        Chl(UploadCard, "Transfer_Uploads", ViewModel.UploadCount, 2);
-        Chl(SubtitleCard, "Transfer_AiSubtitles", ViewModel.SubtitleCount, 3);
+        Chl(CopyCard, "Transfer_CopyTasks", ViewModel.CopyCount, TransfersViewModel.CopyTab);
+        Chl(DownloadCard, "Transfer_Downloads", ViewModel.DownloadCount, TransfersViewModel.DownloadTab);
+        Chl(UploadCard, "Transfer_Uploads", ViewModel.UploadCount, TransfersViewModel.UploadTab);
+        Chl(SubtitleCard, "Transfer_AiSubtitles", ViewModel.SubtitleCount, TransfersViewModel.SubtitleTab);
 
         // The selected card takes the surface fill and an accent border.
         void Chk(Button card, int tab)
