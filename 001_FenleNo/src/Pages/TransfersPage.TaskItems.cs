@@ -18,9 +18,8 @@ public sealed partial class TransfersPage : Page
 
         var statusIcon = new FontIcon();
         BindToTask(statusIcon, FontIcon.GlyphProperty, task, nameof(UploadTask.StatusGlyph));
-        // OneTime: the icon colour is set from the status brush key when the row is created and is
-        // not refreshed afterwards.
-        BindToTask(statusIcon, IconElement.ForegroundProperty, task, nameof(UploadTask.StatusBrushKey), BindingMode.OneTime, "BrushKeyConverter");
+        // The icon colour follows the status brush key, so a row whose task fails turns to the error colour.
+        BindToTask(statusIcon, IconElement.ForegroundProperty, task, nameof(UploadTask.StatusBrushKey), BindingMode.OneWay, "BrushKeyConverter");
 
         var pauseGlyph = new FontIcon();
         BindToTask(pauseGlyph, FontIcon.GlyphProperty, task, nameof(UploadTask.PauseGlyph));
@@ -45,7 +44,7 @@ public sealed partial class TransfersPage : Page
         BindToTask(progressBar, RangeBase.ValueProperty, task, nameof(UploadTask.Progress));
         BindToTask(progressBar, AutomationProperties.NameProperty, task, nameof(UploadTask.FileName));
         // Visibility is read once at build time through the shared bool-to-visibility converter.
-        BindToTask(progressBar, UIElement.VisibilityProperty, task, nameof(UploadTask.ShowProgress), BindingMode.OneTime, "BoolToVisibilityConverter");
+        BindToTask(progressBar, UIElement.VisibilityProperty, task, nameof(UploadTask.ShowProgress), BindingMode.OneWay, "BoolToVisibilityConverter");
 
         var errorText = new TextBlock();
         BindToTask(errorText, TextBlock.TextProperty, task, nameof(UploadTask.ErrorMessage));
@@ -56,12 +55,12 @@ public sealed partial class TransfersPage : Page
 
         var statusText = new TextBlock();
         BindToTask(statusText, TextBlock.TextProperty, task, nameof(UploadTask.StatusText));
-        BindToTask(statusText, TextBlock.ForegroundProperty, task, nameof(UploadTask.StatusBrushKey), BindingMode.OneTime, "BrushKeyConverter");
+        BindToTask(statusText, TextBlock.ForegroundProperty, task, nameof(UploadTask.StatusBrushKey), BindingMode.OneWay, "BrushKeyConverter");
 
         var statusBadge = new Border { Child = statusText };
         // The same brush key drives the icon, the badge text and this background; the wash
         // converter turns it into the badge fill.
-        BindToTask(statusBadge, Border.BackgroundProperty, task, nameof(UploadTask.StatusBrushKey), BindingMode.OneTime, "WashBrushConverter");
+        BindToTask(statusBadge, Border.BackgroundProperty, task, nameof(UploadTask.StatusBrushKey), BindingMode.OneWay, "WashBrushConverter");
 
         var actionsPanel = new StackPanel
         {
@@ -111,7 +110,7 @@ public sealed partial class TransfersPage : Page
         var processesPanel = new StackPanel { Children = { processSummaryText } };
         // The processes panel is hidden when the task reports no processes, so an empty summary
         // takes no space.
-        BindToTask(processesPanel, UIElement.VisibilityProperty, task, nameof(DownloadTask.HasProcesses), BindingMode.OneTime, "BoolToVisibilityConverter");
+        BindToTask(processesPanel, UIElement.VisibilityProperty, task, nameof(DownloadTask.HasProcesses), BindingMode.OneWay, "BoolToVisibilityConverter");
 
         var errorPanel = new StackPanel { Children = { errorText } };
         BindToTask(errorPanel, UIElement.VisibilityProperty, task, nameof(DownloadTask.HasError), BindingMode.OneWay, "BoolToVisibilityConverter");
