@@ -113,6 +113,16 @@ internal sealed class HeadlessMpv : IDisposable
     public long GetInt(string name, long fallback = 0)
         => _ctx == nint.Zero || MpvNative.mpv_get_property(_ctx, name, MpvNative.Format.Int64, out long v) < 0 ? fallback : v;
 
+    /// <summary>The id of the first external track of this type ("sub", "video"), or -1.</summary>
+    public int ExternalTrackId(string type)
+    {
+        var count = (int)GetInt("track-list/count", 0);
+        for (var i = 0; i < count; i++)
+            if (GetString($"track-list/{i}/type") == type && GetString($"track-list/{i}/external") == "yes")
+                return (int)GetInt($"track-list/{i}/id", -1);
+        return -1;
+    }
+
     public void SetFlag(string name, bool value)
     {
         if (_ctx == nint.Zero) return;

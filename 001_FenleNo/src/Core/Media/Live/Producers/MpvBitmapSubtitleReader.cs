@@ -173,16 +173,9 @@ namespace FenleNo.Core.Media.Live.Producers
                 // otherwise the sid option already chose the track.
                 if (!string.IsNullOrEmpty(_externalSubtitleUrl))
                 {
-                    var trackCount = (int)mpv.GetInt("track-list/count", 0);
-                    for (var i = 0; i < trackCount; i++)
-                        if (mpv.GetString($"track-list/{i}/type") == "sub" &&
-                            mpv.GetString($"track-list/{i}/external") == "yes")
-                        {
-                            var externalSid = (int)mpv.GetInt($"track-list/{i}/id", -1);
-                            if (externalSid > 0)
-                                mpv.Command("set", "sid", externalSid.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                            break;
-                        }
+                    var externalSid = mpv.ExternalTrackId("sub");
+                    if (externalSid > 0)
+                        mpv.Command("set", "sid", externalSid.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 var duration = mpv.GetDouble("duration", 0);
@@ -245,15 +238,9 @@ namespace FenleNo.Core.Media.Live.Producers
             if (!mpv.Command("video-add", source, "auto"))
                 return -1;
 
-            var count = (int)mpv.GetInt("track-list/count", 0);
             // The search takes the first external video track. The clock is assumed to be the only
             // one, since sub-auto is off and only subtitles are passed as files.
-            for (var i = 0; i < count; i++)
-                if (mpv.GetString($"track-list/{i}/type") == "video" &&
-                    mpv.GetString($"track-list/{i}/external") == "yes")
-                    return (int)mpv.GetInt($"track-list/{i}/id", -1);
-
-            return -1;
+            return mpv.ExternalTrackId("video");
         }
 
         private double Walk(HeadlessMpv mpv, SubtitleOcr.Engine engine, int clock,

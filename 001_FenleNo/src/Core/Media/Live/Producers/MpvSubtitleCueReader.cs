@@ -114,14 +114,9 @@ namespace FenleNo.Core.Media.Live.Producers
                 // embedded ones; the caller's subtitleTrackId is not used in that mode.
                 if (!string.IsNullOrEmpty(_externalSubtitleUrl))
                 {
-                    var trackCount = (int)mpv.GetInt("track-list/count", 0);
-                    for (var i = 0; i < trackCount; i++)
-                        if (mpv.GetString($"track-list/{i}/type") == "sub" &&
-                            mpv.GetString($"track-list/{i}/external") == "yes")
-                        {
-                            mpv.Command("set", "sid", mpv.GetInt($"track-list/{i}/id", 1).ToString());
-                            break;
-                        }
+                    var externalSid = mpv.ExternalTrackId("sub");
+                    if (externalSid > 0)
+                        mpv.Command("set", "sid", externalSid.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 var duration = mpv.GetDouble("duration", 0);
