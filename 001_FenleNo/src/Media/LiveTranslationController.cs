@@ -642,11 +642,7 @@ internal sealed class MpvGeneratedSubtitleSink : ILiveCueSink, IDisposable
                 _flushTimer.Change(MinReloadInterval - sinceReload, System.Threading.Timeout.InfiniteTimeSpan);
                 return;
             }
-            _pending = false;
-            WriteFileLocked();
-            if (_trackId >= 0)
-                _engine.ReloadSubtitleTrack(_trackId);
-            _lastReload = DateTime.UtcNow;
+            WriteAndReloadLocked();
         }
     }
 
@@ -680,12 +676,18 @@ internal sealed class MpvGeneratedSubtitleSink : ILiveCueSink, IDisposable
         {
             if (!_pending || _path is null)
                 return;
-            _pending = false;
-            WriteFileLocked();
-            if (_trackId >= 0)
-                _engine.ReloadSubtitleTrack(_trackId);
-            _lastReload = DateTime.UtcNow;
+            WriteAndReloadLocked();
         }
+    }
+
+    // Writes the file and has mpv reload the track; the caller holds _gate.
+    private void WriteAndReloadLocked()
+    {
+        _pending = false;
+        WriteFileLocked();
+        if (_trackId >= 0)
+            _engine.ReloadSubtitleTrack(_trackId);
+        _lastReload = DateTime.UtcNow;
     }
 
     private void WriteFileLocked()
