@@ -695,12 +695,12 @@ public sealed partial class ImageViewerWindow : Window
         var velocity = (_navLastX - _navStartX) / elapsed;
         var magnitude = Math.Abs(_navOffset);
         var strong = magnitude > NavCommitDistance;
-        var flineish = magnitude > NavFlickDistance && Math.Abs(velocity) > NavFlickVelocity;
+        var flicked = magnitude > NavFlickDistance && Math.Abs(velocity) > NavFlickVelocity;
 
         var direction = _navOffset > 0 ? -1 : 1;
         var target = _index + direction;
 
-        if ((strong || flineish) && target >= 0 && target < _items.Count)
+        if ((strong || flicked) && target >= 0 && target < _items.Count)
         {
             // Commit: the track carries the dragged pair off-surface, then the
             // models are advanced while off-screen. The slide is the reveal.

@@ -682,7 +682,7 @@ public sealed partial class PlayerWindow
         // The engine may already be in the menu when it was started there.
         if (!_engine.InDiscMenu) _engine.EnterDiscMenu();
         ApplyDiscMenuChrome();
-        RefreshDiscChrome(podiumOpen: true);
+        RefreshDiscChrome(bringControlsUp: true);
         RefreshDiscMenuButton();
     }
 
@@ -703,8 +703,8 @@ public sealed partial class PlayerWindow
         if (menu) HideSeekPreview();
     }
 
-    /// <summary>The disc navigator: shown while the menu has the input; <paramref name="podiumOpen"/> also brings the controls up.</summary>
-    private void RefreshDiscChrome(bool podiumOpen)
+    /// <summary>The disc navigator: shown while the menu has the input; <paramref name="bringControlsUp"/> also brings the controls up.</summary>
+    private void RefreshDiscChrome(bool bringControlsUp)
     {
         var owns = DiscOwnsScreen;
         DiscNavigator.Visibility = owns ? Visibility.Visible : Visibility.Collapsed;
@@ -723,7 +723,7 @@ public sealed partial class PlayerWindow
                 DiscColourKeys.Children.Add(button);
             }
         }
-        if (podiumOpen && owns)
+        if (bringControlsUp && owns)
         {
             // The key hint shows for a while when the menu takes over, then leaves the keys alone.
             DiscKeyHint.Visibility = Visibility.Visible;

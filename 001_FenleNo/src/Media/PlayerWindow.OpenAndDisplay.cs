@@ -463,21 +463,20 @@ public sealed partial class PlayerWindow : Window
     /// </summary>
     private void UpdateDisplayMatch(DisplayAsk ask = DisplayAsk.Automatic)
     {
-        // Despite its name, this flag is true only for video shown fullscreen in an open player.
-        bool windowed = !_closed && _source is { IsAudioOnly: false } && _chrome.IsFullscreen;
+        bool fullscreenVideo = !_closed && _source is { IsAudioOnly: false } && _chrome.IsFullscreen;
         bool knows = _engine.VideoParamsKnown && _engine.PictureFps > 0;
 
         // Video parameters not known yet while a request stands: leave it alone.
-        if (windowed && !knows && (_displayHdrWanted || _displayFpsWanted > 0))
+        if (fullscreenVideo && !knows && (_displayHdrWanted || _displayFpsWanted > 0))
         {
             return;
         }
 
-        bool hdrWanted = windowed
+        bool hdrWanted = fullscreenVideo
             && _engine.VideoIsHdr && PlayerPreferences.MatchDisplayHdr;
-        double fpsWanted = windowed && PlayerPreferences.MatchDisplayRate
+        double fpsWanted = fullscreenVideo && PlayerPreferences.MatchDisplayRate
             ? _engine.PictureFps : 0;
-        string device = windowed ? DisplayMode.DeviceForWindow(_chrome.Hwnd) : "";
+        string device = fullscreenVideo ? DisplayMode.DeviceForWindow(_chrome.Hwnd) : "";
 
         // When the display this player chose has gone, or the window has left it, nothing is
         // decided while the displays are unsettled. OnDisplaysSettled re-evaluates once they
@@ -485,7 +484,7 @@ public sealed partial class PlayerWindow : Window
         if (ask == DisplayAsk.Automatic && !_closed
             && _displayDeviceWanted.Length > 0)
         {
-            bool presence = !windowed || device != _displayDeviceWanted;
+            bool presence = !fullscreenVideo || device != _displayDeviceWanted;
             if (presence && MovedByDesktopChange())
             {
                 return;

@@ -74,22 +74,22 @@ public sealed partial class PlayerWindow : Window
                 // a menu, before the menu chrome is rebuilt.
                 _dvdMenuActive = false;
                 ApplyDiscMenuChrome();
-                RefreshDiscChrome(podiumOpen: true);
+                RefreshDiscChrome(bringControlsUp: true);
                 BuildDiscTitles();
                 RefreshDiscMenuButton();
                 break;
             case "MenuFeatureActive":
                 ApplyDiscMenuChrome();
-                RefreshDiscChrome(podiumOpen: true);
+                RefreshDiscChrome(bringControlsUp: true);
                 BuildDiscTitles();
                 RefreshDiscMenuButton();
                 break;
             case "MenuState":
-                RefreshDiscChrome(podiumOpen: false);
+                RefreshDiscChrome(bringControlsUp: false);
                 RefreshDiscMenuButton();
                 break;
             case "DiscMenuOwnsInput":
-                RefreshDiscChrome(podiumOpen: false);
+                RefreshDiscChrome(bringControlsUp: false);
                 break;
             case "DiscMenuFailure":
                 BuildDiscTitles();

@@ -205,16 +205,16 @@ public sealed class PdfContinuousLayout
         // layout width divided by the sum of their aspects, and each
         // takes the width its own aspect gives at that height.
         var aspects = pages.Select(Aspect).ToList();
-        // Despite its name, this is the shared row height: width 1000 with aspects 0.75 and 0.75
-        // gives 666.67, and each page is 500 wide.
-        var rowAspect = Width / aspects.Sum();
-        var cumLeftL = 0.0;
+        // For example, width 1000 with aspects 0.75 and 0.75 gives a row 666.67 high, and each
+        // page is 500 wide.
+        var rowHeight = Width / aspects.Sum();
+        var left = 0.0;
         var result = new List<PdfPageRect>(pages.Count);
         for (var i = 0; i < pages.Count; i++)
         {
-            var len = rowAspect * aspects[i];
-            result.Add(new PdfPageRect(pages[i], cumLeftL, Tops[row], len, rowAspect));
-            cumLeftL += len;
+            var len = rowHeight * aspects[i];
+            result.Add(new PdfPageRect(pages[i], left, Tops[row], len, rowHeight));
+            left += len;
         }
         return result;
     }

@@ -257,8 +257,8 @@ public sealed class AsioDsdOutput : IDisposable
         int queued = (int)(tail - head);
 
         // Take at most one callback's bytes, and only whole frames (one byte per channel).
-        int yardWords = _staging.Length;
-        int take = Math.Min(queued, yardWords);
+        int callbackBytes = _staging.Length;
+        int take = Math.Min(queued, callbackBytes);
         // Rounds down to whole frames. For example, 5 queued bytes on 2 channels take 4, and the
         // odd byte waits for its partner.
         take -= take % _channels;
@@ -284,7 +284,7 @@ public sealed class AsioDsdOutput : IDisposable
         SplitPlanar(words, bufferIndex);
 
         // Not a full buffer of DSD: either the stream has ended or this is an underrun.
-        if (take < yardWords)
+        if (take < callbackBytes)
         {
             if (_endOfStream)
             {
