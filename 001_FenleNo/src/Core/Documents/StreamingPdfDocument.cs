@@ -421,11 +421,11 @@ namespace FenleNo.Core.Documents
                         // Annotation rects may list their corners in either order; they are put in
                         // order before mapping.
                         var rawLeft = Math.Min(rect.Left, rect.Right);
-                        var rawTop = Math.Min(rect.Top, rect.Bottom);
+                        var rawBottom = Math.Min(rect.Top, rect.Bottom);
                         var rawRight = Math.Max(rect.Left, rect.Right);
-                        var rawBottom = Math.Max(rect.Top, rect.Bottom);
+                        var rawTop = Math.Max(rect.Top, rect.Bottom);
                         var corners = Normalize(
-                            (rawLeft, rawTop, rawRight, rawBottom), bounds, rotation);
+                            (rawLeft, rawBottom, rawRight, rawTop), bounds, rotation);
                         if (corners is var (left, top, right, bottom))
                         {
                             links.Add(new PdfLinkInfo(left, top, right, bottom, pageIndex, uri));
