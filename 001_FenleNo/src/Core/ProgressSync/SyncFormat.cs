@@ -57,24 +57,24 @@ public static class SyncFormat
         {
             var key = SyncNames.ItemKey(rawKey);
             if (key == null || value is not JsonObject v) continue;
-            var clock = new SyncItem();
+            var item = new SyncItem();
             foreach (var (name, attr) in v)
                 switch (name)
                 {
                     case "kind" or "hash":
-                        if (attr is string) clock.Attrs[name] = attr;
+                        if (attr is string) item.Attrs[name] = attr;
                         break;
                     case "size":
                         // A negative or non-integer size is dropped while the rest of the item is
                         // kept.
-                        if (attr is long l && l >= 0) clock.Attrs[name] = attr;
+                        if (attr is long l && l >= 0) item.Attrs[name] = attr;
                         break;
                     case "f":
                         break;
                     default:
                         // Keeping unknown attributes means fields added by newer builds of the
                         // same format survive a rewrite.
-                        clock.Attrs[name] = attr;  // unknown attributes round-trip
+                        item.Attrs[name] = attr;  // unknown attributes round-trip
                         break;
                 }
             if (v.GetObject("f") is { } cells)
@@ -85,13 +85,13 @@ public static class SyncFormat
                     // a non-positive stamp or an index outside the device table are dropped.
                     if (t[0] is not long stamp || t[1] is not long devIdx || stamp <= 0 || devIdx < 0 || devIdx >= devices.Count) continue;
                     if (devices[(int)devIdx] is not { } devId) continue;
-                    clock.Fields[qual] = new SyncField(stamp, devId, t[2], t.Skip(3).ToList());
+                    item.Fields[qual] = new SyncField(stamp, devId, t[2], t.Skip(3).ToList());
                 }
             // Two raw keys can map to the same ItemKey, so the duplicates are merged field by
             // field, newest wins.
-            if (!parsedItems.TryGetValue(key, out var existing)) parsedItems[key] = clock;
+            if (!parsedItems.TryGetValue(key, out var existing)) parsedItems[key] = item;
             else
-                foreach (var (qual, f) in clock.Fields)
+                foreach (var (qual, f) in item.Fields)
                     if (!existing.Fields.TryGetValue(qual, out var mine) || f.Beats(mine)) existing.Fields[qual] = f;
         }
         return new SyncParseResult.Ok(new SyncFile(device, names, Count("seq"), Count("clock"), Count("clearBefore"), parsedItems));
