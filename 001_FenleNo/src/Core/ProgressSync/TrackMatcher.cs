@@ -85,7 +85,7 @@ public static class TrackMatcher
         int? best = null;
         // Null until the first track passes the filter, so an empty or fully filtered list returns
         // null.
-        long[]? made = null;
+        long[]? bestKey = null;
         for (var i = 0; i < tracks.Count; i++)
         {
             var track = tracks[i];
@@ -105,9 +105,9 @@ public static class TrackMatcher
             };
             // The index is the last key element, so two keys are never equal and the earliest
             // track wins among otherwise equal ones.
-            if (made is null || CompareKeys(key, made) < 0)
+            if (bestKey is null || CompareKeys(key, bestKey) < 0)
             {
-                made = key;
+                bestKey = key;
                 best = i;
             }
         }
