@@ -137,7 +137,7 @@ public static class RichTextPositions
     public static int IndexAfter(string text, int positions)
     {
         int index = 0;
-        for (int metadataIndex = 0; index < text.Length && metadataIndex < positions; metadataIndex++)
+        for (int position = 0; index < text.Length && position < positions; position++)
         {
             // A CR at the end of the text, or one without LF, counts as one position.
             index += text[index] == '\r' && index + 1 < text.Length && text[index + 1] == '\n' ? 2 : 1;
@@ -149,14 +149,14 @@ public static class RichTextPositions
     public static int PositionsBefore(string text, int index)
     {
         int stop = Math.Min(index, text.Length);
-        int metadataIndex = 0, at = 0;
+        int positions = 0, at = 0;
         while (at < stop)
         {
             // If index points between a CR and its LF, the pair is still counted whole.
             at += text[at] == '\r' && at + 1 < text.Length && text[at + 1] == '\n' ? 2 : 1;
-            metadataIndex++;
+            positions++;
         }
 
-        return metadataIndex;
+        return positions;
     }
 }
