@@ -700,7 +700,7 @@ public static class ProgressSyncService
                 for (int attempt = 0; ; attempt++)
                 {
                     name = SyncNames.FileName(label, me.Id, seq);
-                    bytes = Encoding.UTF8.GetBytes(SyncFormat.Encode(SyncFormat.Write(state, me, names, seq, Now(), 10000)));
+                    bytes = Encoding.UTF8.GetBytes(SyncFormat.Encode(SyncFormat.Write(state, me, names, seq, Now(), SyncFormat.MaxItems)));
                     try { await b.WriteNewFileAsync(dir, name, bytes, CancellationToken.None).ConfigureAwait(false); break; }
                     catch (Exception e) when (b.IsAlreadyExists(e) && attempt < 2) { seq++; }
                 }
