@@ -144,7 +144,7 @@ public static class ProgressStore
     // (key, stamp).
     public static event System.Action<IncomingPosition> Incoming;
 
-    // Claims pre-phase-9 progress for the given account once - existing installs
+    // Claims the previous version's progress for the given account once - existing installs
     // must not lose resume points on update. Invoked while the store lock is
     // held, right after the account file is opened.
     public static System.Action<Account, string> LegacyImport { get; set; }
