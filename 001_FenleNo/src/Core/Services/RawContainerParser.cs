@@ -463,7 +463,7 @@ namespace FenleNo.Core.Services
         {
             byte[] head = await _reader.BytesAsync(start, 32);
             if (head.Length < 16) return;
-            string trimmed = _make.ToLowerInvariant();
+            string make = _make.ToLowerInvariant();
 
             // Each header fixes where the IFD starts and what value offsets are relative to. Newer
             // Olympus, OM System and Pentax headers count from the note itself; older ones count
@@ -482,9 +482,9 @@ namespace FenleNo.Core.Services
                 await ScanMakerNoteAsync(start + 10, Ascii(head, 8, 2) != "MM", new[] { start, tiffBase }, MakerNoteKind.Pentax, 0);
             else if (Ascii(head, 0, 9) is "SONY DSC " or "SONY CAM ")
                 await ScanMakerNoteAsync(start + 12, le, new[] { tiffBase }, MakerNoteKind.Sony, 0);
-            else if (trimmed.StartsWith("minolta") || trimmed.StartsWith("konica minolta"))
+            else if (make.StartsWith("minolta") || make.StartsWith("konica minolta"))
                 await ScanMakerNoteAsync(start, le, new[] { tiffBase, start }, MakerNoteKind.Minolta, 0);
-            else if (trimmed.StartsWith("sony"))
+            else if (make.StartsWith("sony"))
                 await ScanMakerNoteAsync(start, le, new[] { tiffBase }, MakerNoteKind.Sony, 0);
         }
 
