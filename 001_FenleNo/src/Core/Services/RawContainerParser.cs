@@ -669,7 +669,7 @@ namespace FenleNo.Core.Services
                 stbl = child;
             }
 
-            long? sizeOffset = null, offsetsBase = null;
+            long? firstSampleSize = null, firstChunkOffset = null;
             foreach (var box in await BoxesAsync(stbl.Payload, stbl.End))
             {
                 byte[] data = await _reader.BytesAsync(box.Payload, 20);
@@ -681,18 +681,18 @@ namespace FenleNo.Core.Services
                         long size = RawBytes.Rd32(data, 4, false);
                         // The fixed sample size is used when nonzero; otherwise the first
                         // per-sample entry. Only the first sample of a track is added.
-                        sizeOffset = size != 0 ? size : data.Length >= 16 ? RawBytes.Rd32(data, 12, false) : null;
+                        firstSampleSize = size != 0 ? size : data.Length >= 16 ? RawBytes.Rd32(data, 12, false) : null;
                         break;
                     // The entry count must be positive before the first chunk offset is read.
                     case "co64" when RawBytes.Rd32(data, 4, false) > 0 && data.Length >= 16:
-                        offsetsBase = RawBytes.Rd32(data, 8, false) << 32 | RawBytes.Rd32(data, 12, false);
+                        firstChunkOffset = RawBytes.Rd32(data, 8, false) << 32 | RawBytes.Rd32(data, 12, false);
                         break;
                     case "stco" when RawBytes.Rd32(data, 4, false) > 0:
-                        offsetsBase = RawBytes.Rd32(data, 8, false);
+                        firstChunkOffset = RawBytes.Rd32(data, 8, false);
                         break;
                 }
             }
-            if (offsetsBase is long o && sizeOffset is long l)
+            if (firstChunkOffset is long o && firstSampleSize is long l)
                 Add(o, l);
         }
 
