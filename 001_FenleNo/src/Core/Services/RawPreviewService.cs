@@ -68,15 +68,14 @@ public sealed class RawPreviewService
             var decoder = await BitmapDecoder.CreateAsync(input.AsRandomAccessStream());
             // Honor the decoder's dimensions instead of assuming it swaps for EXIF ranges 5–8.
             var transposed = decoder.OrientedPixelWidth != decoder.PixelWidth;
-            var oriented = decoder.OrientedPixelWidth;
+            var orientedWidth = decoder.OrientedPixelWidth;
             var orientedHeight = decoder.OrientedPixelHeight;
-            var sourceWidth = oriented;
             // Never upscales. Example: oriented width 6000 and a requested width 300 give scale
             // 0.05.
-            var scale = Math.Min(1d, (double)width / Math.Max(sourceWidth, 1));
+            var scale = Math.Min(1d, (double)width / Math.Max(orientedWidth, 1));
             var transform = new BitmapTransform
             {
-                ScaledWidth = (uint)Math.Max(1, Math.Round((transposed ? decoder.PixelWidth : sourceWidth) * scale)),
+                ScaledWidth = (uint)Math.Max(1, Math.Round((transposed ? decoder.PixelWidth : orientedWidth) * scale)),
                 ScaledHeight = (uint)Math.Max(1, Math.Round((transposed ? decoder.PixelHeight : orientedHeight) * scale)),
                 InterpolationMode = BitmapInterpolationMode.Fant
             };
