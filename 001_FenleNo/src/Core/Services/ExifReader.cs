@@ -256,10 +256,10 @@ namespace FenleNo.Core.Services
                         digitized.Trim()));
 
             // GPS
-            var latDms = Coordinate(await ReadPropertyAsync(props, "/app1/ifd/gps/{ushort=2}"));
-            var lonDms = Coordinate(await ReadPropertyAsync(props, "/app1/ifd/gps/{ushort=4}"));
+            var latDegrees = Coordinate(await ReadPropertyAsync(props, "/app1/ifd/gps/{ushort=2}"));
+            var lonDegrees = Coordinate(await ReadPropertyAsync(props, "/app1/ifd/gps/{ushort=4}"));
             // Both coordinates must parse; a single axis is never shown.
-            if (latDms is { } lat && lonDms is { } lon)
+            if (latDegrees is { } lat && lonDegrees is { } lon)
             {
                 // Missing reference tags default to N and E, so such coordinates appear as
                 // positive north and east values.
