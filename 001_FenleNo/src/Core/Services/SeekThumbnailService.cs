@@ -134,9 +134,9 @@ public sealed class SeekThumbnailService : IDisposable
 
             // Named by milliseconds, not the slot: a file survives a change of
             // interval, and its name still says exactly what it holds.
-            var seconds = (long)Math.Round(slot * _interval * 1000);
+            var milliseconds = (long)Math.Round(slot * _interval * 1000);
             var file    = Path.Combine(_diskDirectory,
-                              seconds.ToString(CultureInfo.InvariantCulture) + "ms.jpg");
+                              milliseconds.ToString(CultureInfo.InvariantCulture) + "ms.jpg");
 
             // The disk cache is read before any capture; an unreadable file counts as absent and
             // is captured again.
