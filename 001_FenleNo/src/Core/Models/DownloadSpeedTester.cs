@@ -203,7 +203,7 @@ public static class DownloadSpeedTester
                 var end = clock.Elapsed;
                 var elapsedSeconds = end.TotalSeconds;
                 var averageRate = elapsedSeconds > 0 ? total / elapsedSeconds : 0;
-                var (minRate, p5Rate, dipRate) = FloorStats(history, averageRate);
+                var (minRate, p5Rate, dipFraction) = FloorStats(history, averageRate);
 
                 onProgress(new Progress
                 {
@@ -213,7 +213,7 @@ public static class DownloadSpeedTester
                     History = history.ToList(),
                     MinBytesPerSecond = minRate,
                     P5BytesPerSecond = p5Rate,
-                    DipFraction = dipRate,
+                    DipFraction = dipFraction,
                     HttpStatus = status,
                     Finished = true,
                 });
@@ -248,24 +248,24 @@ public static class DownloadSpeedTester
     private static (double Min, double P5, double DipFraction) FloorStats(List<double> history, double average)
     {
         // With three samples or fewer, every statistic is zero.
-        var ramp = history.Skip(RampUpSamples).ToList();
-        if (ramp.Count == 0)
+        var settled = history.Skip(RampUpSamples).ToList();
+        if (settled.Count == 0)
             return (0, 0, 0);
 
-        ramp.Sort();
-        double min = ramp[0];
+        settled.Sort();
+        double min = settled[0];
 
         // With 100 samples the index is 99*5/100 = 4, the 5th slowest; below 21 samples it lands
         // on 0 and equals the minimum.
-        int p5Index = Math.Clamp((ramp.Count - 1) * 5 / 100, 0, ramp.Count - 1);
-        double p5 = ramp[p5Index];
+        int p5Index = Math.Clamp((settled.Count - 1) * 5 / 100, 0, settled.Count - 1);
+        double p5 = settled[p5Index];
 
         // A zero average counts no dips rather than comparing against zero.
         int dips = average > 0
-            ? ramp.Count(v => v < average * 0.5)
+            ? settled.Count(v => v < average * 0.5)
             : 0;
 
-        return (min, p5, (double)dips / ramp.Count);
+        return (min, p5, (double)dips / settled.Count);
     }
 
     // HTTPS at port 80, or HTTP at 443, is a mistake you can only make once and regret often.
