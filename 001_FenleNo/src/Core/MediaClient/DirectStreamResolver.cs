@@ -297,15 +297,15 @@ public static class DirectStreamResolver
 
     static async Task<bool> TargetIsDiscImageAsync(string url, CancellationToken ct)
     {
-        var lower = url;
+        var path = url;
         // Query and fragment are cut off so "a.iso?x=1" still shows the "iso" extension.
-        var cut = lower.IndexOfAny(new[] { '?', '#' });
-        if (cut >= 0) lower = lower[..cut];
-        var slash = lower.LastIndexOfAny(new[] { '/', '\\' });
-        var dot = lower.LastIndexOf('.');
+        var cut = path.IndexOfAny(new[] { '?', '#' });
+        if (cut >= 0) path = path[..cut];
+        var slash = path.LastIndexOfAny(new[] { '/', '\\' });
+        var dot = path.LastIndexOf('.');
         // The dot must come after the last separator and not be the final character.
         // "/dir.v2/file" and "name." both give no extension.
-        var ext = dot > slash && dot >= 0 && dot < lower.Length - 1 ? lower[(dot + 1)..] : "";
+        var ext = dot > slash && dot >= 0 && dot < path.Length - 1 ? path[(dot + 1)..] : "";
 
         if (DiscExtensions.Contains(ext)) return true;
         // Known media extensions skip the network probe. Non-HTTP URLs with unknown extensions are
