@@ -42,15 +42,15 @@ public sealed partial class BookReaderWindow : Window
             // the last visible page.
             var next = await StepAsync(_second ?? now, +1, seq);
             if (next is not { } to || _closed || seq != _navSeq) return;
-            PageRef? buffer = null;
+            PageRef? partner = null;
             // The cover always stands alone. Any other page in two-up mode takes the following
             // page as its partner, which may be null at the book's end.
             if (EnsureGeometry().TwoUp && !IsCover(to))
             {
-                buffer = await StepAsync(to, +1, seq);
+                partner = await StepAsync(to, +1, seq);
                 if (_closed || seq != _navSeq) return;
             }
-            ShowSpread(to, buffer);
+            ShowSpread(to, partner);
             MarkMoved();
         }
         catch (BookException ex) when (ex.IsCancelled) { }
@@ -80,7 +80,7 @@ public sealed partial class BookReaderWindow : Window
             // behind.
             var step = await StepAsync(faceL, -1, seq);
             if (step is not { } shown || _closed || seq != _navSeq) return;
-            PageRef? buffer = null;
+            PageRef? partner = null;
             PageRef faceR;
             if (EnsureGeometry().TwoUp && !IsCover(shown))
             {
@@ -88,9 +88,9 @@ public sealed partial class BookReaderWindow : Window
                 if (_closed || seq != _navSeq) return;
                 // The cover is never pulled in as a partner. A cover just before the shown page
                 // leaves that page alone rather than pairing the two.
-                if (back is { } candidate && !IsCover(candidate)) buffer = candidate;
+                if (back is { } candidate && !IsCover(candidate)) partner = candidate;
             }
-            if (buffer is { } pair)
+            if (partner is { } pair)
             {
                 faceR = pair;
                 // The earlier page takes the left face and the stepped-to page the right, keeping
