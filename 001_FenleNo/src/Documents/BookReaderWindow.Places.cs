@@ -81,7 +81,6 @@ public sealed partial class BookReaderWindow : Window
             var step = await StepAsync(faceL, -1, seq);
             if (step is not { } shown || _closed || seq != _navSeq) return;
             PageRef? partner = null;
-            PageRef faceR;
             if (EnsureGeometry().TwoUp && !IsCover(shown))
             {
                 var back = await StepAsync(shown, -1, seq);
@@ -92,15 +91,13 @@ public sealed partial class BookReaderWindow : Window
             }
             if (partner is { } pair)
             {
-                faceR = pair;
                 // The earlier page takes the left face and the stepped-to page the right, keeping
                 // spreads in reading order.
-                ShowSpread(faceR, shown);
+                ShowSpread(pair, shown);
             }
             else
             {
-                faceR = shown;
-                ShowSpread(faceR);
+                ShowSpread(shown);
             }
             MarkMoved();
         }
