@@ -190,7 +190,7 @@ public sealed partial class BookReaderWindow
         var width = Math.Max(240, PageArea.ActualWidth);
         var height = Math.Max(240, PageArea.ActualHeight);
         var baseSize = BaseFontSize();
-        var (side, vertical2) = _prefs.Margins switch
+        var (side, verticalMargin) = _prefs.Margins switch
         {
             BookMarginChoice.Small => (16.0, 6.0),
             BookMarginChoice.Large => (80.0, 28.0),
@@ -198,8 +198,8 @@ public sealed partial class BookReaderWindow
         };
         // Each side is capped at 8% of the width. At 500 wide a Large margin of 80 becomes 40.
         side = Math.Min(side, width * 0.08);              // never more than 16% of the width in total
-        var top = TopInset + vertical2;
-        var bottom = BottomInset + vertical2;
+        var top = TopInset + verticalMargin;
+        var bottom = BottomInset + verticalMargin;
         var areaWidth = Math.Max(160, width - 2 * side);
         var areaHeight = Math.Max(160, height - top - bottom);
         var gap = Math.Max(24, baseSize * 2);
