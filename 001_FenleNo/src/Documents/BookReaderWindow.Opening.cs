@@ -104,12 +104,12 @@ public sealed partial class BookReaderWindow : Window
                     // A negative index means the place falls in no table-of-contents chapter, so
                     // the message without a chapter name is used.
                     int c = ChapterIndexAt((int)p.Sec, p.Byte);
-                    int togo = Percent(start!.Frac);
+                    int openedPercent = Percent(start!.Frac);
                     string here = c >= 0
                         ? string.Format(CultureInfo.CurrentCulture,
-                            CoreServices.Loc.T("Book_SyncOpenedAt"), togo, _toc[c].Title.Trim(), theirName)
+                            CoreServices.Loc.T("Book_SyncOpenedAt"), openedPercent, _toc[c].Title.Trim(), theirName)
                         : string.Format(CultureInfo.CurrentCulture,
-                            CoreServices.Loc.T("Book_SyncOpenedAtNoChapter"), togo, theirName);
+                            CoreServices.Loc.T("Book_SyncOpenedAtNoChapter"), openedPercent, theirName);
                     syncNotice = (here, found.GoToLabel, found.GoSec, found.GoByte, found.GoText, found.GoFrac);
                 }
             }
