@@ -72,7 +72,7 @@ public sealed partial class BookReaderWindow
     /// manipulation, or a scroll input shortly before.</summary>
     private bool ReaderIsScrolling =>
         _scrollPointerDown || _directManipulation ||
-        (Environment.TickCount64 - _userScrollAt) < ScreenBytes;
+        (Environment.TickCount64 - _userScrollAt) < 1500;
     void NoteUserScroll() => _userScrollAt = Environment.TickCount64;
 
     void WireScrolling()
