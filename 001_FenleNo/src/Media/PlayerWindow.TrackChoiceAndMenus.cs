@@ -197,8 +197,8 @@ public sealed partial class PlayerWindow : Window
     /// </summary>
     private void SelectDefaultEmbeddedSubtitle()
     {
-        var needsIt = _source;
-        if (needsIt == null || needsIt.IsDisc || needsIt.IsMediaClient) return;
+        var source = _source;
+        if (source == null || source.IsDisc || source.IsMediaClient) return;
         // This is the same guard as SelectDefaultSubtitle, so a path already settled is never
         // overridden here.
         if (SubtitleAlreadyChosen || _live.IsActive) return;
