@@ -249,8 +249,8 @@ public sealed partial class BookReaderWindow : Window
 			{
 				continue;
 			}
-			var page2 = order[slotIndex];
-			FillFixedSlot(slot, chunks[page2], start + page2, height * aspects[page2], height, seq);
+			var pageInSpread = order[slotIndex];
+			FillFixedSlot(slot, chunks[pageInSpread], start + pageInSpread, height * aspects[pageInSpread], height, seq);
 		}
 		UpdatePlaceDisplay();
 		UpdateLayoutToggles();
