@@ -369,10 +369,10 @@ public sealed partial class BookReaderWindow : Window
 				try
 				{
 					var resource = await client.ResourceAsync(id, CancellationToken.None);
-					var (lines, width2, height2) = await ReaderOcr.LinesInImageAsync(resource.Data.ToByteArray());
-					if (width2 > 0)
+					var (lines, imageWidth, imageHeight) = await ReaderOcr.LinesInImageAsync(resource.Data.ToByteArray());
+					if (imageWidth > 0)
 					{
-						var layout = await client.OcrLayoutAsync(lines, width2, height2, CancellationToken.None);
+						var layout = await client.OcrLayoutAsync(lines, imageWidth, imageHeight, CancellationToken.None);
 						state = new(ReaderTextKind.Ready, Core.Documents.ReaderPageText.From(layout, true));
 					}
 				}
