@@ -470,26 +470,26 @@ public sealed partial class BookReaderWindow
         }).ToList();
         // Keep three screens above and four below the view, and at most
         // MaxPieces pieces, dropping the farther edge first.
-        int first = 0, lastExclusive = _pieces.Count - 1;
-        while (first < lastExclusive && tops[first].Item2 < offset - view * 3) first++;
-        while (lastExclusive > first && tops[lastExclusive].Item1 > offset + view * 4) lastExclusive--;
+        int first = 0, last = _pieces.Count - 1;
+        while (first < last && tops[first].Item2 < offset - view * 3) first++;
+        while (last > first && tops[last].Item1 > offset + view * 4) last--;
         // The total count is then capped at MaxPieces.
-        while (lastExclusive - first + 1 > MaxPieces)
+        while (last - first + 1 > MaxPieces)
         {
             // This compares the gap above the view with the gap below it and drops whichever edge
             // piece is farther away.
-            if (offset - tops[first].Item2 > tops[lastExclusive].Item1 - (offset + view))
+            if (offset - tops[first].Item2 > tops[last].Item1 - (offset + view))
                 first++;
             else
-                lastExclusive--;
+                last--;
         }
-        if (first == 0 && lastExclusive == _pieces.Count - 1) return;
+        if (first == 0 && last == _pieces.Count - 1) return;
         // The height to trim is measured before any removal, from the old first top to the new
         // first top, because later tops shift once pieces go.
         double trimmedAbove = first > 0 ? tops[first].Item1 - tops[0].Item1 : 0;
         // Trailing pieces are removed first, from the highest index down, so lower indices stay
         // valid for the leading removals.
-        for (int i = _pieces.Count - 1; i > lastExclusive; i--) RemovePiece(i);
+        for (int i = _pieces.Count - 1; i > last; i--) RemovePiece(i);
         for (int i = first - 1; i >= 0; i--) RemovePiece(i);
         // Removing pieces above the view moves the content up, so the offset is reduced by the
         // same amount to hold the visible text in place.
