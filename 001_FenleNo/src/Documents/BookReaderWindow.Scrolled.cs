@@ -609,7 +609,7 @@ public sealed partial class BookReaderWindow
         ScrollStack.Children.Clear();
     }
 
-    // ------------------------------------------------ vertical strip (v0)
+    // ------------------------------------------------ vertical strip
 
     /// <summary>Horizontal offset of the strip, or the pending target while
     /// a ChangeView settles.</summary>
