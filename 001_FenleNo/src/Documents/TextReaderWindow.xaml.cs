@@ -774,7 +774,7 @@ public sealed partial class TextReaderWindow : Window
             return;
         }
 
-        var character = position.Byte;
+        var byteOffset = position.Byte;
         var fraction = position.Fraction;
         var snippet = position.Text;
 
@@ -798,7 +798,7 @@ public sealed partial class TextReaderWindow : Window
                 var theirs = position.Byte;
                 var theirFraction = position.Fraction;
                 var theirText = position.Text;
-                character = own;
+                byteOffset = own;
                 fraction = position.OwnFraction ?? 0;
                 snippet = position.OwnText ?? "";
                 ShowSyncNotice(
@@ -809,7 +809,7 @@ public sealed partial class TextReaderWindow : Window
             }
         }
 
-        var start = await LocateAsync(character, fraction, snippet);
+        var start = await LocateAsync(byteOffset, fraction, snippet);
         // The opened place becomes the baseline, so only a move of more than SameLineBytes from it
         // is saved.
         _baselineByte = ByteOffsetOfPosition(start);
