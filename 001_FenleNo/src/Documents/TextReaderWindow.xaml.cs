@@ -475,10 +475,9 @@ public sealed partial class TextReaderWindow : Window
             // The range runs to the document's end so it covers exactly the appended text. `added`
             // is the control's own count, which Piece.Length must hold because a trim removes that
             // many positions, and the control's positions need not match the string's length.
-            var range = TextConstants.MaxUnitCount;
             var before = DocumentLength;
             ContentBox.Document.GetRange(before, before).SetText(TextSetOptions.None, text);
-            Format(ContentBox.Document.GetRange(before, range));
+            Format(ContentBox.Document.GetRange(before, TextConstants.MaxUnitCount));
             added = DocumentLength - before;
         });
         RefreshStatusBar();
