@@ -512,10 +512,8 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         bool bitmap = selected is { IsBitmap: true };
         // A picture subtitle whose dialogue the renderer can tell apart from signs.
         bool stacked = bitmap && RendererTellsDialogueFromSigns;
-        // This is the same lookup as selected. A picture track never counts as a styled script, so
-        // it always gets the plain font scale.
-        var ass = SubtitleTracks.FirstOrDefault(t => t.Id == SelectedSubtitleId);
-        bool assScript = ass is { IsBitmap: false } && IsStyledScript(ass.Codec);
+        // A picture track never counts as a styled script, so it always gets the plain font scale.
+        bool assScript = selected is { IsBitmap: false } && IsStyledScript(selected.Codec);
         mpv.SetDouble("sub-scale", assScript ? SubtitleAssScale : SubtitleFontScale);
         mpv.SetFlag("sub-bold", SubtitleTextBold);
         mpv.SetDouble("sub-border-size", SubtitleTextOutline);
