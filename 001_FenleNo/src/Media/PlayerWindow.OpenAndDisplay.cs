@@ -484,8 +484,8 @@ public sealed partial class PlayerWindow : Window
         if (ask == DisplayAsk.Automatic && !_closed
             && _displayDeviceWanted.Length > 0)
         {
-            bool presence = !fullscreenVideo || device != _displayDeviceWanted;
-            if (presence && MovedByDesktopChange())
+            bool leftChosenDisplay = !fullscreenVideo || device != _displayDeviceWanted;
+            if (leftChosenDisplay && MovedByDesktopChange())
             {
                 return;
             }
