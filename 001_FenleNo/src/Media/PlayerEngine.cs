@@ -91,10 +91,10 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
 
     // Reading-subtitle setup: weight, outline and shadow of text subtitles, and how far
     // captions are lifted.
-    [ObservableProperty] private bool subtitleTextBold = false;  // subtitle-text-bold → FontWeight
-    [ObservableProperty] private double subtitleTextOutline = PlayerPreferences.DefaultSubtitleTextOutline;        // subtitle-text-outline-size, 0..Max
-    [ObservableProperty] private double subtitleTextShadow;         // dark underlay under the text, 0..1
-    [ObservableProperty] private double subtitleLift;              // how far captions are lifted, 0..1
+    [ObservableProperty] private bool subtitleTextBold = false;  // mpv sub-bold
+    [ObservableProperty] private double subtitleTextOutline = PlayerPreferences.DefaultSubtitleTextOutline;        // mpv sub-border-size, 0..Max
+    [ObservableProperty] private double subtitleTextShadow;         // dark underlay under the text (mpv sub-shadow-offset), 0..Max
+    [ObservableProperty] private double subtitleLift;              // how far captions are lifted, in percent, -60..60
     // How far subtitles show later (+) or sooner (-), in seconds. External cues are
     // shifted here; embedded text cues are re-timed through mpv's sub-delay; bitmaps
     // cannot be re-timed without re-rasterising and are left to the track delay row.
