@@ -418,8 +418,8 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         // are added under the same labels.
         if (_placedLayout != null)
         {
-            mpv.Command("af", "remove", "@cdlisten");
-            mpv.Command("af", "remove", "@cdplace");
+            mpv.Command("af", "remove", $"@{ChannelListenLabel}");
+            mpv.Command("af", "remove", $"@{ChannelPlacementLabel}");
         }
 
         _placedLayout = layout;
@@ -437,7 +437,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
 
         // Measured in parallel: astats reports each channel's RMS level,
         // entropy and flat factor.
-        mpv.Command("af", "pre", "@cdlisten:lavfi=[astats=metadata=1:reset=0:measure_overall=none:measure_perchannel=RMS_level+Entropy+Flat_factor]");
+        mpv.Command("af", "pre", $"@{ChannelListenLabel}:lavfi=[astats=metadata=1:reset=0:measure_overall=none:measure_perchannel=RMS_level+Entropy+Flat_factor]");
         MediaLog.Write($"[audio] {channels} channels with no layout ({layout}): the first 8 play as 7.1 while the rest are listened to");
 
         // With 6 retries, up to 7 listening windows pass before a verdict.
@@ -490,7 +490,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
                 }
 
                 // Listening stops here on both paths below.
-                mpv.Command("af", "remove", "@cdlisten");
+                mpv.Command("af", "remove", $"@{ChannelListenLabel}");
 
                 // The peak stays negative infinity only when no channel reported a finite level. A
                 // finite peak still below LeastJudgedDb after the retries is placed anyway, with
@@ -504,7 +504,7 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
                 }
 
                 // The provisional graph is replaced by one built from what was heard.
-                mpv.Command("af", "remove", "@cdplace");
+                mpv.Command("af", "remove", $"@{ChannelPlacementLabel}");
                 mpv.Command("af", "add", $"@{ChannelPlacementLabel}:lavfi=[{PlacementGraph(channels, heard)}]");
                 MediaLog.Write("[audio] channels placed: "
                     + string.Join(" ", heard.Select((h, i) => $"{i + 1}={h switch
