@@ -36,7 +36,7 @@ public sealed partial class PlayerWindow
     private const int LyricsLeadMs = 250;
     private const int LyricsDocCacheSize = 32;
     /// <summary>How long after its own ChangeView a lyrics scroll is still taken as the window's.</summary>
-    private const int PopupDrawWindowMs = 600;
+    private const int LyricsOwnScrollWindowMs = 600;
     /// <summary>The tool bar's divider between the track tools and the window tools.</summary>
     private const double DividerWidth = 16;
     /// <summary>How long a pointer move cannot bring the controls back after they were hidden.</summary>

@@ -217,9 +217,9 @@ public sealed partial class PlayerWindow
     {
         // Intermediate changes with unchanged extent and viewport are scrolling, not layout.
         (double, double) metric = (LyricsScroller.ExtentHeight, LyricsScroller.ViewportHeight);
-        // Within PopupDrawWindowMs of our own ChangeView, events are attributed to it. A later
+        // Within LyricsOwnScrollWindowMs of our own ChangeView, events are attributed to it. A later
         // event falls through, so a lost final event cannot suppress browsing forever.
-        if (_lyricsScrollTarget is { } aim && Environment.TickCount64 - _lyricsScrollAt < PopupDrawWindowMs)
+        if (_lyricsScrollTarget is { } aim && Environment.TickCount64 - _lyricsScrollAt < LyricsOwnScrollWindowMs)
         {
             // Our own animation: its final event releases the target.
             if (!e.IsIntermediate) _lyricsScrollTarget = null;
