@@ -158,9 +158,9 @@ public sealed partial class PlayerEngine
 
             // The clock may have jumped while the seek/idle/read-busy gates held the
             // probe closed; a large jump counts only up to a fixed cap.
-            var cadence = Math.Min(step, LetterboxProbeMaxStep);
-            _letterboxSeen += cadence;
-            _letterboxStableSeen += cadence;
+            var counted = Math.Min(step, LetterboxProbeMaxStep);
+            _letterboxSeen += counted;
+            _letterboxStableSeen += counted;
         }
 
         // Set on the very first reading too, which adds nothing to the seen totals; only the
