@@ -920,12 +920,12 @@ public sealed partial class PlayerEngine
         }
 
         var list = tracks.ToList();
-        var byPid = discStreams.FirstOrDefault(s => s.Number == number);
-        if (byPid is not null)
+        var stream = discStreams.FirstOrDefault(s => s.Number == number);
+        if (stream is not null)
         {
             foreach (var (id, demuxerId) in list)
             {
-                if (byPid.Pid == demuxerId)
+                if (stream.Pid == demuxerId)
                 {
                     return id;
                 }
