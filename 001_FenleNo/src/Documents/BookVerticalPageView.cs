@@ -85,9 +85,9 @@ internal sealed class BookVerticalPageHost : Grid
             _picture.Width = slot.Width;
             _picture.Height = slot.Height;
             // A picture page carries its alternative text itself.
-            var art = _layout.TextOf(page);
-            if (art.Length > 0)
-                AutomationProperties.SetName(_picture, art);
+            var altText = _layout.TextOf(page);
+            if (altText.Length > 0)
+                AutomationProperties.SetName(_picture, altText);
         }
         else
         {

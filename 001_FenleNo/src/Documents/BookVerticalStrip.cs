@@ -248,9 +248,9 @@ internal sealed class VerticalStripPiece : Grid
             if (item.Flow < 0)
             {
                 var block = _layout.ImageBlockOf(item.ImagePage);
-                var art = block >= 0 && block < _layout.Chunk.Blocks.Count
+                var altText = block >= 0 && block < _layout.Chunk.Blocks.Count
                     ? _layout.Chunk.Blocks[block].Image?.Alt ?? "" : "";
-                yield return (-1, 0, 0, art);
+                yield return (-1, 0, 0, altText);
                 continue;
             }
             var (_, first) = LineAt(item.Flow, Math.Max(0, _viewFrom - start));
