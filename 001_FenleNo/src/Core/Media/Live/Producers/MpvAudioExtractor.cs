@@ -290,11 +290,11 @@ internal sealed partial class MpvAudioExtractor
                     }
                 }
 
-                double fedPts = _consumedPts();
+                double consumedPts = _consumedPts();
                 // Seconds that may still be handed over before the consumer falls behind by more
                 // than InFlightCapSeconds. For example, with start 0, consumed 100 and 150 s
                 // handed, the headroom is 100 + 90 - 150 = 40 s, which allows 640000 more samples.
-                double headroom = fedPts + InFlightCapSeconds - (_startTime + written / 16000.0);
+                double headroom = consumedPts + InFlightCapSeconds - (_startTime + written / 16000.0);
                 bool canRead = formatSeen || !_isolateDialogue;
                 // A limit of zero reads nothing this pass. That happens with no headroom, or while
                 // the dialogue layout is still unconfirmed.
@@ -339,7 +339,7 @@ internal sealed partial class MpvAudioExtractor
                 }
                 // Pauses decoding once decoded audio is more than InFlightCapSeconds ahead of the
                 // consumer. Reading is bounded by the same distance through the headroom above.
-                if (pos > fedPts + InFlightCapSeconds)
+                if (pos > consumedPts + InFlightCapSeconds)
                 {
                     toPause = true;
                     pauseReason = pauseReason.Length == 0 ? "backlog" : pauseReason + "+backlog";
@@ -365,7 +365,7 @@ internal sealed partial class MpvAudioExtractor
                         paused_clock.Restart();
                         paused_cycleLog = TimeSpan.Zero;
                         MediaLog.Write($"[live] extractor pause ({pauseReason}) decoded={pos:F1}s " +
-                                       $"handed={handed:F1} consumed={fedPts:F1} " +
+                                       $"handed={handed:F1} consumed={consumedPts:F1} " +
                                        $"wall={wall.Elapsed.TotalSeconds:F0}s" + capText);
                     }
                     else
@@ -380,13 +380,13 @@ internal sealed partial class MpvAudioExtractor
                     paused_cycleLog = paused_clock.Elapsed;
                     MediaLog.Write($"[live] extractor STILL PAUSED {paused_clock.Elapsed.TotalSeconds:F0}s " +
                                    $"({pauseReason}) decoded={pos:F1} handed={handed:F1} " +
-                                   $"consumed={fedPts:F1}" + capText);
+                                   $"consumed={consumedPts:F1}" + capText);
                 }
                 else if (handed - loggedAt >= 30)
                 {
                     loggedAt = handed;
                     MediaLog.Write($"[live] extractor at {handed:F0}s (decoded {pos:F0}) " +
-                                   $"consumed={fedPts:F0} wall={wall.Elapsed.TotalSeconds:F0}s");
+                                   $"consumed={consumedPts:F0} wall={wall.Elapsed.TotalSeconds:F0}s");
                 }
 
                 if (paused)
