@@ -197,8 +197,8 @@ internal sealed partial class MpvAudioExtractor
         // Holds a frame split across reads: 6 bytes is one three-channel frame of 2-byte samples.
         var partial = new List<byte>(6);
         Stopwatch? formatWait = null;
-        var paused_clock = new Stopwatch();
-        var paused_cycleLog = TimeSpan.Zero;
+        var pausedClock = new Stopwatch();
+        var stillPausedLogged = TimeSpan.Zero;
         // MinValue makes the first progress line get logged on the first pass.
         double loggedAt = double.MinValue;
         string pauseReason = "";
@@ -362,8 +362,8 @@ internal sealed partial class MpvAudioExtractor
                     paused = toPause;
                     if (paused)
                     {
-                        paused_clock.Restart();
-                        paused_cycleLog = TimeSpan.Zero;
+                        pausedClock.Restart();
+                        stillPausedLogged = TimeSpan.Zero;
                         MediaLog.Write($"[live] extractor pause ({pauseReason}) decoded={pos:F1}s " +
                                        $"handed={handed:F1} consumed={consumedPts:F1} " +
                                        $"wall={wall.Elapsed.TotalSeconds:F0}s" + capText);
@@ -371,14 +371,14 @@ internal sealed partial class MpvAudioExtractor
                     else
                     {
                         MediaLog.Write($"[live] extractor resume at {handed:F1}s " +
-                                       $"after {paused_clock.Elapsed.TotalSeconds:F1}s paused");
-                        paused_clock.Stop();
+                                       $"after {pausedClock.Elapsed.TotalSeconds:F1}s paused");
+                        pausedClock.Stop();
                     }
                 }
-                else if (paused && paused_clock.Elapsed - paused_cycleLog > TimeSpan.FromSeconds(15))
+                else if (paused && pausedClock.Elapsed - stillPausedLogged > TimeSpan.FromSeconds(15))
                 {
-                    paused_cycleLog = paused_clock.Elapsed;
-                    MediaLog.Write($"[live] extractor STILL PAUSED {paused_clock.Elapsed.TotalSeconds:F0}s " +
+                    stillPausedLogged = pausedClock.Elapsed;
+                    MediaLog.Write($"[live] extractor STILL PAUSED {pausedClock.Elapsed.TotalSeconds:F0}s " +
                                    $"({pauseReason}) decoded={pos:F1} handed={handed:F1} " +
                                    $"consumed={consumedPts:F1}" + capText);
                 }
