@@ -300,8 +300,7 @@ internal sealed partial class MpvAudioExtractor
                 // the dialogue layout is still unconfirmed.
                 Drain(stream, partial, channels, fold, ref written, headroom <= 0 || !canRead ? 0 : (long)(headroom * 16000.0));
 
-                var written_position = written / 16000.0;
-                double handed = _startTime + written_position;
+                double handed = _startTime + written / 16000.0;
                 // onFirstAudio fires once, on the first pass where anything has been handed over.
                 if (!firstAudio && written > 0)
                 {
