@@ -342,15 +342,15 @@ public sealed class NativeDsdSession : System.IDisposable
 
             // Ask for no more than the driver can take right now, so a full
             // buffer costs a sleep rather than a blocked driver callback.
-            int mapWant = Math.Min(_output.WriteAvailable, _chunk.Length);
+            int want = Math.Min(_output.WriteAvailable, _chunk.Length);
             // Drops any partial frame so every write to the device covers whole frames.
-            mapWant -= mapWant % Channels;
+            want -= want % Channels;
             // Once the end of stream has been signalled, the feeder only polls for commands until
             // a seek, queue or jump clears drained.
-            if (mapWant < Channels || drained) { _wake.WaitOne(10); continue; }
+            if (want < Channels || drained) { _wake.WaitOne(10); continue; }
 
             int got;
-            try { got = _source.Read(_chunk.AsSpan(0, mapWant)); }
+            try { got = _source.Read(_chunk.AsSpan(0, want)); }
             catch (Exception ex) { ReportFailure(ex.Message); continue; }
 
             if (got > 0)
@@ -360,7 +360,7 @@ public sealed class NativeDsdSession : System.IDisposable
                 int partial = got % Channels;
                 if (partial != 0)
                 {
-                    // got never exceeds mapWant, and mapWant is a multiple of Channels. So padding
+                    // got never exceeds want, and want is a multiple of Channels. So padding
                     // up to the next frame always stays inside the chunk. With 2 channels, 4099
                     // bytes read become 4100.
                     int padded = got - partial + Channels;
