@@ -74,9 +74,9 @@ public static class LyricsSidecar
             {
                 var bare = Norm(Stem(name));
                 var (num, core) = SplitNumber(bare);
-                var aa = AfterDash(bare);
+                var afterDash = AfterDash(bare);
                 // AfterDash may return null, which never equals a non-empty title.
-                if (core != title && aa != title)
+                if (core != title && afterDash != title)
                 {
                     continue;
                 }
