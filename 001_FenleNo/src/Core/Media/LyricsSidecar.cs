@@ -89,13 +89,13 @@ public static class LyricsSidecar
                 }
 
                 // 曲号一致的候选优先于没有曲号的候选。
-                var uniq = num is not null && num == t.Number;
+                var numberMatches = num is not null && num == t.Number;
                 // The first match in sorted order is kept; a later one replaces it only by
                 // matching the track number and only if the kept one did not.
                 if (best is null ||
-                    (uniq && !best.Value.Item2))
+                    (numberMatches && !best.Value.Item2))
                 {
-                    best = (name, uniq);
+                    best = (name, numberMatches);
                 }
             }
             if (best is { } b)
