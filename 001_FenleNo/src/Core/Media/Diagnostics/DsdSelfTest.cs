@@ -45,11 +45,11 @@ public static class DsdSelfTest
             sampled[0] == 0xAA && sampled[1] == 0x55 && sampled[2] == 0xAA && sampled[3] == 0x55);
 
         // DSF needs both steps
-        var dfs = DsdByteNormalizer.PrepareForDac(block, 2, 4096, true);
+        var dsfPrepared = DsdByteNormalizer.PrepareForDac(block, 2, 4096, true);
         // After interleaving, byte 0 is 0xAA (10101010). Reversed, that is 0x55, and 0x55 reverses
         // to 0xAA. The expected values therefore prove that both steps ran.
         Check("DSF preparation deinterleaves and reverses in one pass",
-            dfs[0] == 0x55 && dfs[1] == 0xAA);
+            dsfPrepared[0] == 0x55 && dsfPrepared[1] == 0xAA);
 
         // framing. First byte goes in the upper position, second in the lower.
         var encoder = new DopEncoder(2);
