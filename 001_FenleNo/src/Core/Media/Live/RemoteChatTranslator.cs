@@ -98,7 +98,7 @@ public sealed class RemoteChatTranslator : TextTranslatorBase
                 MediaLog.Write("[live] translate line failed: " + e.Message);
                 return null;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 MediaLog.Write("[live] one line refused by the endpoint's content filter — kept as spoken");
                 return trimmed;
