@@ -581,12 +581,12 @@ public sealed class MpvPlayer : IDisposable
             {
                 int i = y * w + x;
                 if (!ink[i]) continue;
-                int isolated = 0;
+                int inkedNeighbours = 0;
                 // dy steps a whole row (w entries), dx one pixel, giving the eight neighbours.
                 for (int dy = -w; dy <= w; dy += w)
                     for (int dx = -1; dx <= 1; dx++)
-                        if ((dx | dy) != 0 && ink[i + dy + dx]) isolated++;
-                if (isolated >= SubtitleNeighbours) { int p = i * 4; kept[p] = cut[p]; kept[p + 1] = cut[p + 1]; kept[p + 2] = cut[p + 2]; }
+                        if ((dx | dy) != 0 && ink[i + dy + dx]) inkedNeighbours++;
+                if (inkedNeighbours >= SubtitleNeighbours) { int p = i * 4; kept[p] = cut[p]; kept[p + 1] = cut[p + 1]; kept[p + 2] = cut[p + 2]; }
             }
         return kept;
     }
