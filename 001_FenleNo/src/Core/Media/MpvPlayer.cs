@@ -460,14 +460,14 @@ public sealed class MpvPlayer : IDisposable
         {
             // A row below the threshold never starts a band.
             if (rows[y] < SubtitleRowInk) { y++; continue; }
-            int runTop = y, runBottom = y, arm = 0;
+            int runTop = y, runBottom = y, uninkedRows = 0;
             long ink = 0;
-            // The band ends once arm exceeds the gap, i.e. after SubtitleLineGap + 1 consecutive
+            // The band ends once uninkedRows exceeds the gap, i.e. after SubtitleLineGap + 1 consecutive
             // uninked rows. Those rows are consumed, not rescanned.
-            for (; y < h && arm <= SubtitleLineGap; y++)
+            for (; y < h && uninkedRows <= SubtitleLineGap; y++)
             {
-                if (rows[y] >= SubtitleRowInk) { runBottom = y; arm = 0; ink += rows[y]; }
-                else arm++;
+                if (rows[y] >= SubtitleRowInk) { runBottom = y; uninkedRows = 0; ink += rows[y]; }
+                else uninkedRows++;
             }
             // Strict comparison: on equal ink the earlier band wins.
             if (ink > best) { best = ink; bestTop = runTop; bestBottom = runBottom; }
