@@ -40,13 +40,13 @@ internal sealed class BlurayBlockSource : IDisposable
             return 0;
         }
         // Widened to long before multiplying so large LBAs don't overflow int.
-        var offset = (long)lba * 2048L;
+        var offset = lba * 2048L;
         if (offset < 0 || offset >= Length)
         {
             return 0;
         }
         // Clipped at the image end, so the last read may deliver fewer sectors than requested.
-        var total = (int)Math.Min((long)blockCount * 2048L, Length - offset);
+        var total = (int)Math.Min(blockCount * 2048L, Length - offset);
         var copied = 0;
         while (copied < total)
         {

@@ -293,7 +293,7 @@ public sealed partial class BlurayDisc : IDisposable
         {
             // Clips are laid out as an array of BLURAY_CLIP_INFO, so entry i sits i struct sizes
             // past the start.
-            var clip = (BlurayNative.BLURAY_CLIP_INFO*)((IntPtr)info->Clips + (long)i * sizeof(BlurayNative.BLURAY_CLIP_INFO));
+            var clip = (BlurayNative.BLURAY_CLIP_INFO*)((IntPtr)info->Clips + i * sizeof(BlurayNative.BLURAY_CLIP_INFO));
             var triple = (id: ClipIdOf(clip), inTime: clip->InTime, outTime: clip->OutTime);
             identities.Add(triple.id);
 
@@ -404,7 +404,7 @@ public sealed partial class BlurayDisc : IDisposable
         var chapters = new List<BlurayChapter>((int)info->ChapterCount);
         for (uint i = 0; i < info->ChapterCount; i++)
         {
-            var c = ((BlurayNative.BLURAY_TITLE_CHAPTER*)((IntPtr)info->Chapters + (long)i * sizeof(BlurayNative.BLURAY_TITLE_CHAPTER)))[0];
+            var c = ((BlurayNative.BLURAY_TITLE_CHAPTER*)((IntPtr)info->Chapters + i * sizeof(BlurayNative.BLURAY_TITLE_CHAPTER)))[0];
             // Chapter numbers shown to users start at 1, while libbluray's Idx starts at 0.
             chapters.Add(new BlurayChapter((int)c.Idx + 1, Ticks(c.Start), Ticks(c.Duration)));
         }
