@@ -177,11 +177,11 @@ internal static class SubtitleOcr
             var dst = y * outW * 4;
             for (var x = 0; x < outW; x++)
             {
-                var item = Luma(bgr0, src + ((left + x / scale) * 4)) >= threshold;
-                if (item) strokePixels++;
+                var stroke = Luma(bgr0, src + ((left + x / scale) * 4)) >= threshold;
+                if (stroke) strokePixels++;
                 // Glyphs at or above the threshold turn black and everything else white, which is
                 // the polarity the recognizer wants.
-                var ink = item ? (byte)0 : (byte)255;
+                var ink = stroke ? (byte)0 : (byte)255;
                 var p = dst + x * 4;
                 // Alpha is written as 255 even though the bitmap is created with alpha ignored.
                 pixels[p] = ink; pixels[p + 1] = ink; pixels[p + 2] = ink; pixels[p + 3] = 255;
