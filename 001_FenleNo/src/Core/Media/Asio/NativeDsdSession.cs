@@ -63,7 +63,7 @@ public sealed class NativeDsdSession : System.IDisposable
         _currentTrackBytes = source.TotalDsdBytes;
 
         // ~64 KiB of DSD per pass, rounded down to a whole frame.
-        var raw = 65536; int block = Math.Max(raw / Channels * Channels, Channels);
+        int block = Math.Max(65536 / Channels * Channels, Channels);
         _chunk = new byte[block];
 
         _feeder = new Thread(FeederLoop) { Name = "asio-dsd-feeder", IsBackground = true };
