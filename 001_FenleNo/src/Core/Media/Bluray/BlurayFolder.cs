@@ -160,11 +160,11 @@ public sealed class BlurayFolder
         // '/' is escaped too. Root "/Movies/Disc" and sample "/Movies/Disc/BDMV/index.bdmv" search
         // for "Movies%2FDisc%2FBDMV%2Findex.bdmv". What precedes it plus "Movies%2FDisc%2F" is the
         // prefix, and what follows is the suffix.
-        var nameAt = folderParts + Encode(name);
+        var encodedSample = folderParts + Encode(name);
 
         // The search is ordinal and Encode writes upper-case hex, so an address using lower-case
         // escapes is not matched. Only the first occurrence is used.
-        var at = sampleUrl.IndexOf(nameAt, StringComparison.Ordinal);
+        var at = sampleUrl.IndexOf(encodedSample, StringComparison.Ordinal);
         if (at < 0)
         {
             MediaLog.Write("[bluray] the disc folder's download URL is not shaped as expected, " +
@@ -175,7 +175,7 @@ public sealed class BlurayFolder
         var folder = new BlurayFolder(
             root,
             prefix: sampleUrl.Substring(0, at) + folderParts,
-            suffix: sampleUrl[(at + nameAt.Length)..],
+            suffix: sampleUrl[(at + encodedSample.Length)..],
             local: false,
             entries);
 
