@@ -174,7 +174,7 @@ internal sealed class BlurayOverlayCompositor
 
         // A draw that changes the menu plane's visible content bumps the
         // generation.
-        bool track = plane == _planes[1];
+        bool menuPlane = plane == _planes[1];
         bool changed = false;
 
         for (int row = 0; row < h; row++)
@@ -189,7 +189,7 @@ internal sealed class BlurayOverlayCompositor
             {
                 // Only the menu plane needs the compare, and only until the first
                 // differing row has been found.
-                if (track && !changed && !src.SequenceEqual(dst)) changed = true;
+                if (menuPlane && !changed && !src.SequenceEqual(dst)) changed = true;
                 src.CopyTo(dst);
                 continue;
             }
@@ -206,7 +206,7 @@ internal sealed class BlurayOverlayCompositor
             }
         }
 
-        if (track && changed) NoteIgContentChanged();
+        if (menuPlane && changed) NoteIgContentChanged();
     }
 
     /// <summary>Composite canvas sized to the larger of the two planes.</summary>
