@@ -67,7 +67,7 @@ public sealed partial class PlayerWindow
         ProgressStore.SaveVideo(path,
             (long)Math.Round(_engine.Position * 1000), (long)Math.Round(_engine.Duration * 1000));
         // The choices are restored from the CURRENT file, so a disc title
-        // remembers its own languages as well (Spec §1.2).
+        // remembers its own languages as well.
         SaveFileChoices(source);
     }
 
@@ -93,7 +93,7 @@ public sealed partial class PlayerWindow
     /// <summary>
     /// Remembers the chosen audio and subtitles, with the signature that will
     /// recognise them in any file — the list survives every project version,
-    /// and the preferred language catches the rest (Spec §1.2).
+    /// and the preferred language catches the rest.
     /// </summary>
     private void SaveFileChoices(MediaSource source)
     {
@@ -116,7 +116,7 @@ public sealed partial class PlayerWindow
         // left behind to haunt a changed file list.
         ProgressStore.SetLocalExtra(path, "wtracks", null);
 
-        // Delays are bound to the same signature as the track (Spec §1.3).
+        // Delays are bound to the same signature as the track.
         var delays = ProgressStore.GetAdjustments(path);
         // The stored delays are copied, so the values kept for other tracks of this file survive.
         // Only the current tracks' entries are replaced below.
@@ -239,7 +239,7 @@ public sealed partial class PlayerWindow
 
     /// <summary>
     /// Each track keeps its own timing fix; what was set for one is discarded
-    /// when another is chosen (Spec §1.3 — no global offset).
+    /// when another is chosen, with no global offset.
     /// </summary>
     private void RestoreDelays(string path)
     {
@@ -268,7 +268,7 @@ public sealed partial class PlayerWindow
     private void NoteUserPickedAudio()
     {
         _userPickedTrack = true;
-        ProgressStore.NoteUserPickedAudio();  // later titles keep this language (Spec §1.3)
+        ProgressStore.NoteUserPickedAudio();  // later titles keep this language
     }
 
     private void NoteUserPickedSubtitle()
@@ -291,7 +291,7 @@ public sealed partial class PlayerWindow
         // Positions reported for any other file are ignored.
         if (SyncNames.ItemKey(_progressPath) != position.Key) return;
         // Only shortly after opening: an offer during viewing would appear at
-        // any moment, at a time of the other device's choosing (Spec §1.6)
+        // any moment, at a time of the other device's choosing
         if (_progressStartedAt is not { } started
             || Environment.TickCount64 - started > JumpOfferWindowMs) return;
         // A position within 60 s of the playhead is not worth offering. For example, 600000 ms
@@ -390,7 +390,7 @@ public sealed partial class PlayerWindow
         _seekThumbs.BeginMedia(_source?.Url ?? "");
         _seekPreviewSlot = -1;
         // Disc titles are partial MPLS extracts: sparse sampling that may have
-        // no frame over the label — see docs/DISC_PLAYBACK_SPEC.md §5.
+        // no frame over the label.
         var source = _source;
         if (source == null || source.IsDisc || !_engine.HasVideoTrack || _engine.Duration <= 0 || _engine.InDiscMenu) return;
         // The cloud path is sent when there is one; otherwise the URL is used.

@@ -7,7 +7,7 @@ using System.Text.Json;
 namespace FenleNo.Core.Media.Live;
 
 /// <summary>
-/// The platform-free heart of the live track's timing model (SPEC §6.11), mirroring
+/// The platform-free heart of the live track's timing model, mirroring
 /// the native <c>LiveTiming</c> and the web <c>live-timing.js</c>: the engine streams
 /// cues stamped at their *signal* position, the player applies a personal per-source
 /// <i>offset</i>, and an edit re-marks as a <i>shift</i> that never changes the owner's
@@ -15,11 +15,11 @@ namespace FenleNo.Core.Media.Live;
 /// </summary>
 public static class LiveTiming
 {
-    /// <summary>The default latency compensation, in seconds (SPEC §6.11).</summary>
+    /// <summary>The default latency compensation, in seconds.</summary>
     public const double DefaultOffset = 0.4;
 
     /// <summary>Offset choices, in milliseconds: −500 … +500 at 50-ms steps (negative =
-    /// early). Kept under the native picker's 1-second wheel range (SPEC §6.11).</summary>
+    /// early). Kept under the native picker's 1-second wheel range.</summary>
     public static readonly IReadOnlyList<int> ChoicesMs = Enumerable.Range(0, 21).Select(i => -500 + (i * 50)).ToArray();
 
     /// <summary>Normalize a custom endpoint as the preset picker keeps it: trimmed,
@@ -27,7 +27,7 @@ public static class LiveTiming
     /// this exact form).</summary>
     public static string NormalizeEndpoint(string? endpoint) => (endpoint ?? "").Trim().TrimEnd('/').ToLowerInvariant();
 
-    /// <summary>The offset key of the on-device engine (SPEC §6.11).</summary>
+    /// <summary>The offset key of the on-device engine.</summary>
     public static string OnDeviceKey(string? whisperModelId) => "ondevice:whisper:" + (whisperModelId ?? "").Trim();
 
     /// <summary>The offset key of a custom OpenAI-compatible endpoint.</summary>
@@ -44,7 +44,7 @@ public static class LiveTiming
 
     /// <summary>Snap a free-form source offset to the nearest 50-ms choice, in
     /// milliseconds, so the click-to-type field shows the same positions as clicking
-    /// −/+ through the range (SPEC §6.11).</summary>
+    /// −/+ through the range.</summary>
     public static int NearestChoiceMs(double seconds)
     {
         // Rounds half to even (Math.Round default), so 0.0125 s gives 12 ms, not 13; values past
@@ -56,7 +56,7 @@ public static class LiveTiming
     }
 
     /// <summary>Parse the offsets-map setting. Valid-but-nonsense JSON (e.g. <c>[]</c>)
-    /// yields an empty map — identical on every surface (SPEC §6.11).</summary>
+    /// yields an empty map — identical on every surface.</summary>
     public static Dictionary<string, double> ParseMap(string? json)
     {
         if (string.IsNullOrWhiteSpace(json))
@@ -79,14 +79,13 @@ public static class LiveTiming
         }
     }
 
-    /// <summary>Serialize the map with sorted keys so a roundtrip is byte-identical
-    /// (SPEC §6.11).</summary>
+    /// <summary>Serialize the map with sorted keys so a roundtrip is byte-identical.</summary>
     public static string SerializeMap(IReadOnlyDictionary<string, double> map)
         => JsonSerializer.Serialize(new SortedDictionary<string, double>(map.ToDictionary(p => p.Key, p => p.Value), StringComparer.Ordinal));
 
     /// <summary>One-time migration (idempotent): the single legacy offsets fold into
     /// their keys under <i>insert-if-absent</i>, so a second run — or a surface that
-    /// already migrated — changes nothing (SPEC §6.11).</summary>
+    /// already migrated — changes nothing.</summary>
     public static Dictionary<string, double> Migrate(
         IReadOnlyDictionary<string, double> map, double? legacyOnDevice, string onDeviceKey, double? legacyRemote, string remoteKey)
     {
@@ -108,15 +107,14 @@ public static class LiveTiming
     }
 
     /// <summary>Parse a legacy single-offset string: finite numbers only — "NaN"/"∞"
-    /// must not read as a value (SPEC §6.11).</summary>
+    /// must not read as a value.</summary>
     public static double? ParseLegacy(string? stored)
         => double.TryParse(stored, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) && double.IsFinite(d) ? d : null;
 
     /// <summary>The cache-window shift for a changed offset, in seconds, or <c>null</c>
     /// (no key match, no recorded offset for the replayed window, or the change rounds
     /// away). The cached cues were stamped at their *signal* position, so when the
-    /// offset changes each drops by the change in the offset actually applied to them
-    /// (SPEC §6.11 / ADR-0016).</summary>
+    /// offset changes each drops by the change in the offset actually applied to them.</summary>
     public static double? CacheShift(string recordedKey, double? recordedOffset, string key, double offset)
     {
         // A replayed window recorded under another source, or with no offset on record, cannot be
@@ -136,6 +134,6 @@ public static class LiveTiming
 
     /// <summary>A secret's account name: <c>"{kind}::{endpoint}"</c> in the
     /// normalized endpoint form — the Rust side reads exactly this name, so the
-    /// normalization must stay identical (SPEC §6.6).</summary>
+    /// normalization must stay identical.</summary>
     public static string SecretName(string kind, string? endpoint) => kind + "::" + NormalizeEndpoint(endpoint);
 }
