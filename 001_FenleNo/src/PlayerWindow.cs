@@ -173,17 +173,17 @@ public sealed partial class PlayerWindow: Window {
 
     private async Task<bool> ShowCoverArtAsync( byte[] picture ) {
         try {
-            BitmapImage bitmapImage = new BitmapImage();
+            BitmapImage coverImage = new BitmapImage();
             // Each BitmapImage needs its own stream, because SetSourceAsync reads the stream it is
             // given. The tiny 24 px decode feeds the blurred backdrop.
-            BitmapImage bitmapImage2 = new BitmapImage { DecodePixelWidth = 24 };
-            BitmapImage bitmapImage3 = new BitmapImage { DecodePixelWidth = LyricsArtDecodeWidth };
-            BitmapImage[] array = new BitmapImage[3] {
-                bitmapImage,
-                bitmapImage2,
-                bitmapImage3
+            BitmapImage backdropImage = new BitmapImage { DecodePixelWidth = 24 };
+            BitmapImage lyricsImage = new BitmapImage { DecodePixelWidth = LyricsArtDecodeWidth };
+            BitmapImage[] images = new BitmapImage[3] {
+                coverImage,
+                backdropImage,
+                lyricsImage
             };
-            foreach ( BitmapImage image in array ) {
+            foreach ( BitmapImage image in images ) {
                 using ( InMemoryRandomAccessStream stream = new InMemoryRandomAccessStream() ) {
                     await stream.WriteAsync( picture.AsBuffer() );
                     stream.Seek( 0 );
@@ -191,12 +191,12 @@ public sealed partial class PlayerWindow: Window {
                 }
             }
 
-            CoverArt.Source = bitmapImage;
+            CoverArt.Source = coverImage;
             CoverArt.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
             AudioPlaceholderIcon.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
-            CoverArtBackdrop.Source = bitmapImage2;
+            CoverArtBackdrop.Source = backdropImage;
             FadeInBackdrop();
-            SetLyricsArtwork( bitmapImage3 );
+            SetLyricsArtwork( lyricsImage );
             return true;
         } catch {
             return false;
