@@ -92,17 +92,17 @@ public static class Program
             return 0;
         }
 
-        int blurayMenuProbeArg = Array.IndexOf(args, "--bluray-probe");
-        if (blurayMenuProbeArg >= 0)
+        int blurayProbeArg = Array.IndexOf(args, "--bluray-probe");
+        if (blurayProbeArg >= 0)
         {
-            if (blurayMenuProbeArg + 1 >= args.Length)
+            if (blurayProbeArg + 1 >= args.Length)
             {
                 WriteToConsole("Usage: FenleNo.exe --bluray-probe <iso path, BDMV folder or URL> [--read] [--menus [seconds]] [--stream] [--files] [--menus-in-process]");
                 return 2;
             }
 
             WriteToConsole(BlurayProbe.Run(
-                args[blurayMenuProbeArg + 1],
+                args[blurayProbeArg + 1],
                 Array.IndexOf(args, "--read") >= 0,
                 MenuSeconds(args),
                 Array.IndexOf(args, "--stream") >= 0,
