@@ -259,7 +259,7 @@ internal sealed partial class StubFileSrv
             FindBackup(request.SourcePath);
             var issues = RunOf(request.SourcePath).Issues.Where(i => request.IssueIds.Contains(i.Id)).ToList();
             if (issues.Count != request.IssueIds.Count) return Task.FromResult(Fail("no such issue"));
-            if ((int)request.Action != 0) return Task.FromResult(Fail("this action does not apply to a failed copy"));
+            if (request.Action != 0) return Task.FromResult(Fail("this action does not apply to a failed copy"));
             foreach (var issue in issues)
             {
                 issue.Resolved = true;

@@ -51,7 +51,7 @@ public class SacdTests
         {
             var sec = S(AudioStart + s);
             sec[0] = 0x20;
-            sec[1] = (byte)(0x10 | (AudioPerSector >> 8));
+            sec[1] = 0x10 | (AudioPerSector >> 8);
             sec[2] = AudioPerSector & 0xFF;
             for (var i = 0; i < AudioPerSector; i++, at++) sec[3 + i] = (byte)(at % 2 == 0 ? 0x11 : 0x22);
         }
