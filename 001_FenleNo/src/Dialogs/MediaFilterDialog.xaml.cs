@@ -278,13 +278,13 @@ public sealed partial class MediaFilterDialog : ContentDialog
             var visible = matching.Where(o => selected.Contains(o.Value))
                 .Concat(matching.Where(o => !selected.Contains(o.Value))).ToList();
 
-            // This counts selections across all options, not just those matching the search. The
-            // cap can therefore exceed the matching list, and Take simply returns fewer.
-            var matchingSelectedCount = options.Count(o => selected.Contains(o.Value));
+            // Selections are counted across all options, so the cap can exceed the matching list,
+            // and Take simply returns fewer.
+            var allSelectedCount = options.Count(o => selected.Contains(o.Value));
             // Collapsed, the cap grows to at least the number of selected values. Selected chips
             // are sorted first, so every selection still gets a chip. With 55 selected the cap
             // becomes 55, not 40.
-            var cap = expanded ? HardCap : Math.Max(CollapsedCap, matchingSelectedCount);
+            var cap = expanded ? HardCap : Math.Max(CollapsedCap, allSelectedCount);
             var shown = visible.Take(cap).ToList();
             var hidden = visible.Count - shown.Count;
 
