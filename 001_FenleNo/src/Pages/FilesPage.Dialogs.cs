@@ -34,14 +34,14 @@ public sealed partial class FilesPage : Page
         // same files and destination with the newly chosen policy and recursion.
         while (conflict)
         {
-            var dlg2 = new ConflictResolutionDialog(Content.XamlRoot, op);
+            var conflictDlg = new ConflictResolutionDialog(Content.XamlRoot, op);
             // Shows the error from the previous retry, so a failed policy choice is explained
             // before the user picks again.
-            if (errMsg != null) dlg2.ShowError(errMsg);
-            await dlg2.ShowAsync();
-            if (!dlg2.Confirmed) return;
+            if (errMsg != null) conflictDlg.ShowError(errMsg);
+            await conflictDlg.ShowAsync();
+            if (!conflictDlg.Confirmed) return;
             (_, errMsg, conflict) = await ViewModel.TransferAsync(files, dlg.Result, move,
-            policyOverride: dlg2.PolicyValue, recursive: dlg2.Recursive);
+            policyOverride: conflictDlg.PolicyValue, recursive: conflictDlg.Recursive);
         }
     }
 
