@@ -168,10 +168,10 @@ public sealed partial class TransfersPage : Page
         // Count or language updates skip them.
         if (changed)
         {
-            Chk(CopyCard, TransfersViewModel.CopyTab);
-            Chk(DownloadCard, TransfersViewModel.DownloadTab);
-            Chk(UploadCard, TransfersViewModel.UploadTab);
-            Chk(SubtitleCard, TransfersViewModel.SubtitleTab);
+            ApplySelection(CopyCard, TransfersViewModel.CopyTab);
+            ApplySelection(DownloadCard, TransfersViewModel.DownloadTab);
+            ApplySelection(UploadCard, TransfersViewModel.UploadTab);
+            ApplySelection(SubtitleCard, TransfersViewModel.SubtitleTab);
             // An idle queue uses the secondary text brush, and a busy one uses its own accent
             // colour.
             CopyCardState.Foreground = ViewModel.CopyIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentBlueBrush"];
@@ -180,13 +180,13 @@ public sealed partial class TransfersPage : Page
             SubtitleCardState.Foreground = ViewModel.SubtitleIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentPurpleBrush"];
         }
         // 名称+数量随语言/数据刷新。
-        Chl(CopyCard, "Transfer_CopyTasks", ViewModel.CopyCount, TransfersViewModel.CopyTab);
-        Chl(DownloadCard, "Transfer_Downloads", ViewModel.DownloadCount, TransfersViewModel.DownloadTab);
-        Chl(UploadCard, "Transfer_Uploads", ViewModel.UploadCount, TransfersViewModel.UploadTab);
-        Chl(SubtitleCard, "Transfer_AiSubtitles", ViewModel.SubtitleCount, TransfersViewModel.SubtitleTab);
+        ApplyLabel(CopyCard, "Transfer_CopyTasks", ViewModel.CopyCount, TransfersViewModel.CopyTab);
+        ApplyLabel(DownloadCard, "Transfer_Downloads", ViewModel.DownloadCount, TransfersViewModel.DownloadTab);
+        ApplyLabel(UploadCard, "Transfer_Uploads", ViewModel.UploadCount, TransfersViewModel.UploadTab);
+        ApplyLabel(SubtitleCard, "Transfer_AiSubtitles", ViewModel.SubtitleCount, TransfersViewModel.SubtitleTab);
 
         // The selected card takes the surface fill and an accent border.
-        void Chk(Button card, int tab)
+        void ApplySelection(Button card, int tab)
         {
             var on = ViewModel.SelectedTab == tab;
             card.Background = on ? surface : new SolidColorBrush(Microsoft.UI.Colors.Transparent);
@@ -195,7 +195,7 @@ public sealed partial class TransfersPage : Page
 
         // The card's first line is its queue name and count; screen readers hear it with the
         // selected state.
-        void Chl(Button card, string key, int count, int tab)
+        void ApplyLabel(Button card, string key, int count, int tab)
         {
             var label = $"{Loc.T(key)} ({count})";
             if (card.Content is Panel { Children: [TextBlock name, ..] })
