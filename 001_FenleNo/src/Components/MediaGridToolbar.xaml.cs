@@ -75,13 +75,11 @@ public sealed partial class MediaGridToolbar : UserControl
                 GroupName = "MediaGridViewMode",
                 Content = new FontIcon { Glyph = mode.Glyph(), FontSize = 13 },
             };
-            // Copy of the loop variable held by the Checked lambda for this button.
-            var captured = mode;
             button.Checked += (_, _) =>
             {
                 if (!this._applying)
                 {
-                    this.ViewModeChanged?.Invoke(this, captured);
+                    this.ViewModeChanged?.Invoke(this, mode);
                 }
             };
             this._viewModeButtons.Add(button);

@@ -570,15 +570,12 @@ public sealed partial class MediaDetailPage : Page, IMediaServerPage
         {
             var chip = new Button { Content = value, Style = (Style)Application.Current.Resources["MediaCMetaChipStyle"] };
             AutomationProperties.SetName(chip, string.Format(Loc.T("Media_DetailChipAction"), value));
-            // Each chip's click handler needs the value of its own chip, so the value is copied
-            // into a local before the closure captures it.
-            var captured = value;
             chip.Click += (_, _) =>
             {
                 // Reads Server when the chip is clicked, not when it is built, so a cleared server
                 // turns the click into a no-op.
                 if (Server is not { } server) return;
-                MediaNav.Navigate(typeof(MediaFilteredLibraryPage), new MediaFilterArg(server, kind, captured));
+                MediaNav.Navigate(typeof(MediaFilteredLibraryPage), new MediaFilterArg(server, kind, value));
             };
             row.Children.Add(chip);
         }
@@ -602,12 +599,11 @@ public sealed partial class MediaDetailPage : Page, IMediaServerPage
             content.Children.Add(new FontIcon { Glyph = "\uE8A7", FontSize = 11 });
             var chip = new Button { Content = content, Style = (Style)Application.Current.Resources["MediaCMetaChipStyle"] };
             AutomationProperties.SetName(chip, string.Format(Loc.T("Media_DetailOpenIn"), label));
-            var captured = url;
             chip.Click += (_, _) =>
             {
                 // Hands the link to the shell to open with the default handler; a launch failure
                 // is logged and the page is left unchanged.
-                try { Process.Start(new ProcessStartInfo(captured) { UseShellExecute = true }); }
+                try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
                 catch (Exception ex) { App.LogException(ex); }
             };
             row.Children.Add(chip);

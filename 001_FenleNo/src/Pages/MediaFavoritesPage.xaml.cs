@@ -118,12 +118,10 @@ public sealed partial class MediaFavoritesPage : Page, IMediaServerPage
                         byType[type].Select(i => MediaItemViewModel.From(i, client))),
                 };
                 rail.ItemInvoked += Item_Invoked;
-                var capturedType = type;
-                var capturedTitle = title;
                 // "See all" opens the list page for this rail's type only, using the rail's title
                 // as the page title.
                 rail.SeeAllInvoked += (_, _) => MediaNav.Navigate(typeof(MediaFavoritesListPage),
-                    new MediaFavoritesListArg(server, capturedType, capturedTitle));
+                    new MediaFavoritesListArg(server, type, title));
                 TypeRails.Children.Add(rail);
             }
 

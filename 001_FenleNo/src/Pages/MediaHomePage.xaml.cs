@@ -202,8 +202,7 @@ public sealed partial class MediaHomePage : Page, IMediaServerPage
             };
             rail.ItemInvoked += Item_Invoked;
             // "See all" opens the library this rail was built for.
-            var target = library;
-            rail.SeeAllInvoked += (_, _) => OpenLibrary(target);
+            rail.SeeAllInvoked += (_, _) => OpenLibrary(library);
             LatestRails.Children.Add(rail);
         }
 

@@ -248,11 +248,10 @@ public sealed partial class TransfersPage : Page
             () => ViewModel.SetStatusFilterAsync(null));
         foreach (var status in Enum.GetValues<UploadStatus>())
         {
-            var captured = status;
             // Tags are stored as int so they compare with the int? values that MarkMenuSelections
             // derives from the enum filters.
             AddFilterItem(StatusFilterMenu, UploadStatusInfo.DisplayName(status), (int)status,
-                () => ViewModel.SetStatusFilterAsync(captured));
+                () => ViewModel.SetStatusFilterAsync(status));
         }
         MarkMenuSelections();
     }
@@ -264,9 +263,8 @@ public sealed partial class TransfersPage : Page
             () => ViewModel.SetOperatorFilterAsync(null));
         foreach (var op in Enum.GetValues<UploadOperatorType>())
         {
-            var captured = op;
             AddFilterItem(OperatorFilterMenu, UploadStatusInfo.DisplayName(op), (int)op,
-                () => ViewModel.SetOperatorFilterAsync(captured));
+                () => ViewModel.SetOperatorFilterAsync(op));
         }
         MarkMenuSelections();
     }
@@ -276,9 +274,8 @@ public sealed partial class TransfersPage : Page
         PageSizeMenu.Items.Clear();
         foreach (var size in TransfersViewModel.PageSizeOptions)
         {
-            var captured = size;
             AddFilterItem(PageSizeMenu, size.ToString(), size,
-                () => ViewModel.SetPageSizeCommand.ExecuteAsync(captured));
+                () => ViewModel.SetPageSizeCommand.ExecuteAsync(size));
         }
         MarkMenuSelections();
     }
@@ -337,7 +334,6 @@ public sealed partial class TransfersPage : Page
         foreach (var page in ViewModel.UploadPageWindow)
         {
             var isSelected = page == ViewModel.UploadPage;
-            var captured = page;
             var btn = new Button
             {
                 Content = page.ToString(),
@@ -357,7 +353,7 @@ public sealed partial class TransfersPage : Page
             if (isSelected) name += ", " + Loc.T("Common_Selected");
             AutomationProperties.SetName(btn, name);
             ToolTipService.SetToolTip(btn, name);
-            btn.Click += async (_, _) => await ViewModel.GoToPageCommand.ExecuteAsync(captured);
+            btn.Click += async (_, _) => await ViewModel.GoToPageCommand.ExecuteAsync(page);
             PageNumbers.Children.Add(btn);
         }
     }
