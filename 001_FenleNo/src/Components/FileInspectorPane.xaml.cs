@@ -711,9 +711,7 @@ public sealed partial class FileInspectorPane : UserControl
                 return;
             var app = App.Services.GetRequiredService<BackendService>();
             string absolute = app.ResolveHttpUrl(url);
-            // 512 * 1024 = 524,288 bytes.
-            int maxBytes = ExifReader.HeadBytes;
-            var rows = await ExifReader.FetchAsync(absolute, maxBytes, ct);
+            var rows = await ExifReader.FetchAsync(absolute, ExifReader.HeadBytes, ct);
             if (ct.IsCancellationRequested || path != _targetPath)
                 return;
             RenderExif(rows);

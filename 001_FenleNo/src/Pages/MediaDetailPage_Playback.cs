@@ -282,9 +282,8 @@ public sealed partial class MediaDetailPage
         // otherwise.
         var selected = resolved.Sources.FirstOrDefault(s => s.Id == _selectedSourceId)
                        ?? resolved.Sources.FirstOrDefault();
-        var resolvedItem = resolved.Item;
         var followed = await FollowStrmPointerAsync(selected, client, ct);
-        return new PlayTarget(resolvedItem, followed, resolved.PlaySessionId);
+        return new PlayTarget(resolved.Item, followed, resolved.PlaySessionId);
     }
 
     // Plays a series as one queue around the starter episode: up to
