@@ -250,12 +250,12 @@ namespace FenleNo.Pages
         {
             // An empty version shows only the licence, with no leading separator. For example,
             // "MIT" instead of " · MIT".
-            var version = entry.Version.Length == 0
+            var versionAndLicense = entry.Version.Length == 0
                 ? entry.License
                 : $"{entry.Version} · {entry.License}";
             // This gives screen readers one name for the whole row, such as "Name, 1.0 · MIT",
             // instead of two separate text items.
-            var accessibleName = $"{entry.Name}, {version}";
+            var accessibleName = $"{entry.Name}, {versionAndLicense}";
 
             // Text column shared by both row kinds.
             var text = new StackPanel
@@ -273,7 +273,7 @@ namespace FenleNo.Pages
                     },
                     new TextBlock
                     {
-                        Text = version,
+                        Text = versionAndLicense,
                         FontSize = 11,
                         TextWrapping = TextWrapping.Wrap,
                         Foreground = (Brush)Application.Current.Resources["CDOnSurfaceVariantBrush"],
