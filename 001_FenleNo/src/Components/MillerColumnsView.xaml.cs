@@ -95,8 +95,8 @@ public sealed partial class MillerColumnsView : UserControl
             foreach (var segment in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
             {
                 current += "/" + segment;
-                var root = _columns[^1];
-                var folder = root.Items.FirstOrDefault(f =>
+                var parent = _columns[^1];
+                var folder = parent.Items.FirstOrDefault(f =>
                     f.IsDirectory && string.Equals(f.Name, segment, StringComparison.OrdinalIgnoreCase));
                 // Building stops at the first segment that is not a folder here. Reveal then looks
                 // in the deepest column reached.
@@ -105,8 +105,8 @@ public sealed partial class MillerColumnsView : UserControl
                 _appending = current;
                 // This raises SelectionChanged, which OnColumnSelectionChanged ignores while
                 // _isNavigating is set.
-                root.List.SelectedItem = folder;
-                ScrollReveal.CenterInView(root.List, folder);
+                parent.List.SelectedItem = folder;
+                ScrollReveal.CenterInView(parent.List, folder);
                 await AppendColumnAsync(current, ct);
                 _appending = "";
                 if (ct.IsCancellationRequested) return;
