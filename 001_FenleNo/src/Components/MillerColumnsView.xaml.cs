@@ -225,9 +225,9 @@ public sealed partial class MillerColumnsView : UserControl
         if (index < 0) return;
         // Each column owns two host children, its shell then its divider. Column 2 sits at
         // children 4 and 5.
-        int host = index * 2;
-        if (host + 1 < ColumnHost.Children.Count) ColumnHost.Children.RemoveAt(host + 1); // divider
-        if (host < ColumnHost.Children.Count) ColumnHost.Children.RemoveAt(host);          // shell
+        int shellIndex = index * 2;
+        if (shellIndex + 1 < ColumnHost.Children.Count) ColumnHost.Children.RemoveAt(shellIndex + 1); // divider
+        if (shellIndex < ColumnHost.Children.Count) ColumnHost.Children.RemoveAt(shellIndex);          // shell
         column.StopLoading();
         _columns.RemoveAt(index);
     }
