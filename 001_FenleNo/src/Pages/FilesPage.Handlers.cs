@@ -101,13 +101,13 @@ public sealed partial class FilesPage : Page
 
             // Only one content dialog can be shown at a time, so a second one is refused while
             // another is open.
-            var db = main?.Dialogs;
-            if (db is null || db.IsOpen)
+            var dialogs = main?.Dialogs;
+            if (dialogs is null || dialogs.IsOpen)
             {
                 return false;
             }
 
-            var unlock = await db.ShowUnlockPasswordAsync(folder.Name);
+            var unlock = await dialogs.ShowUnlockPasswordAsync(folder.Name);
             if (ContentDialogLifecycle.IsDisallowed(XamlRoot))
             {
                 return false;
