@@ -414,8 +414,8 @@ public sealed partial class FilesPage : Page
 
         // Reloads the parent folder so its listing shows the folder as unlocked. A top-level path
         // such as "/Photos" has the slash at 0 and yields "", the root.
-        var parent = folder.Path.LastIndexOf('/');
-        await ViewModel.AfterUnlockAsync(parent > 0 ? folder.Path[..parent] : "");
+        var lastSlash = folder.Path.LastIndexOf('/');
+        await ViewModel.AfterUnlockAsync(lastSlash > 0 ? folder.Path[..lastSlash] : "");
 
         // Rebuild the columns down to the unlocked folder.
         await Columns.NavigateToAsync(unlock.Path, "");
