@@ -941,9 +941,9 @@ public sealed partial class FileInspectorPane : UserControl
             return;
         // Backslashes are normalised and a trailing slash is dropped before taking the parent.
         // "/a/b/file.txt" gives "/a/b"; "/file.txt", or a name with no slash, gives "".
-        string parent = originalPath.Replace('\\', '/').TrimEnd('/');
-        int lastSlash = parent.LastIndexOf('/');
-        string parentPath = lastSlash > 0 ? parent[..lastSlash] : "";
+        string normalized = originalPath.Replace('\\', '/').TrimEnd('/');
+        int lastSlash = normalized.LastIndexOf('/');
+        string parentPath = lastSlash > 0 ? normalized[..lastSlash] : "";
         NavigateToPathRequested?.Invoke(this, parentPath);
         CloseRequested?.Invoke(this, EventArgs.Empty);
     }
