@@ -71,8 +71,8 @@ public sealed partial class CloudAccountsPage : Page
 
     private async void Add_Click(object sender, RoutedEventArgs e)
     {
-        var window = App.MainWindow is { } w ? WinRT.Interop.WindowNative.GetWindowHandle(w) : 0;
-        var dialog = new AddCloudDialog(XamlRoot, window);
+        var windowHandle = App.MainWindow is { } w ? WinRT.Interop.WindowNative.GetWindowHandle(w) : 0;
+        var dialog = new AddCloudDialog(XamlRoot, windowHandle);
         await dialog.ShowAsync();
 
         // A QR sign-in runs in its own dialog once the form has closed.
