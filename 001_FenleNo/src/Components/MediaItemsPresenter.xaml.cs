@@ -152,8 +152,8 @@ public sealed partial class MediaItemsPresenter : UserControl
 
         // Banner and list modes never reach here because the grid is collapsed for them, so any
         // other mode uses the poster width.
-        string width = ViewMode == LibraryViewMode.Thumbnail ? "MediaCThumbWidth" : "MediaCPosterWidth";
-        MediaTileGrid.Centre(Wrapped, ActualWidth, MediaTileGrid.TileWidth(width));
+        string widthKey = ViewMode == LibraryViewMode.Thumbnail ? "MediaCThumbWidth" : "MediaCPosterWidth";
+        MediaTileGrid.Centre(Wrapped, ActualWidth, MediaTileGrid.TileWidth(widthKey));
     }
 
     /// <summary>Scroll the active list back to its first row.</summary>
