@@ -161,7 +161,7 @@ public sealed partial class TransfersPage : Page
         _cardLook = look;
 
         var accent = (SolidColorBrush)Microsoft.UI.Xaml.Application.Current.Resources["CDBrandBrush"];
-        var t2 = (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDOnSurfaceVariantBrush"];
+        var secondaryText = (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDOnSurfaceVariantBrush"];
         var surface = (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDSurfaceVariantBrush"];
 
         // Check state and state colours are reapplied only when the tab or an idle flag changes.
@@ -174,10 +174,10 @@ public sealed partial class TransfersPage : Page
             ApplySelection(SubtitleCard, TransfersViewModel.SubtitleTab);
             // An idle queue uses the secondary text brush, and a busy one uses its own accent
             // colour.
-            CopyCardState.Foreground = ViewModel.CopyIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentBlueBrush"];
-            DownloadCardState.Foreground = ViewModel.DownloadIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentGreenBrush"];
-            UploadCardState.Foreground = ViewModel.UploadIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentOrangeBrush"];
-            SubtitleCardState.Foreground = ViewModel.SubtitleIsIdle ? t2 : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentPurpleBrush"];
+            CopyCardState.Foreground = ViewModel.CopyIsIdle ? secondaryText : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentBlueBrush"];
+            DownloadCardState.Foreground = ViewModel.DownloadIsIdle ? secondaryText : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentGreenBrush"];
+            UploadCardState.Foreground = ViewModel.UploadIsIdle ? secondaryText : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentOrangeBrush"];
+            SubtitleCardState.Foreground = ViewModel.SubtitleIsIdle ? secondaryText : (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources["CDAccentPurpleBrush"];
         }
         // 名称+数量随语言/数据刷新。
         ApplyLabel(CopyCard, "Transfer_CopyTasks", ViewModel.CopyCount, TransfersViewModel.CopyTab);
@@ -190,7 +190,7 @@ public sealed partial class TransfersPage : Page
         {
             var on = ViewModel.SelectedTab == tab;
             card.Background = on ? surface : new SolidColorBrush(Microsoft.UI.Colors.Transparent);
-            card.BorderBrush = on ? accent : t2;
+            card.BorderBrush = on ? accent : secondaryText;
         }
 
         // The card's first line is its queue name and count; screen readers hear it with the
