@@ -120,19 +120,19 @@ public sealed partial class TransfersPage : Page
 
         // Size, buffer and speed sit in one line while each is still bound and updated on its
         // own (a Run's Text is no dependency property in WinUI 3, so it can't be bound).
-        var fileSizeRun = new TextBlock();
-        BindToTask(fileSizeRun, TextBlock.TextProperty, task, nameof(DownloadTask.FileSizeFormatted));
+        var fileSizeText = new TextBlock();
+        BindToTask(fileSizeText, TextBlock.TextProperty, task, nameof(DownloadTask.FileSizeFormatted));
 
-        var bufferRun = new TextBlock();
-        BindToTask(bufferRun, TextBlock.TextProperty, task, nameof(DownloadTask.BufferLabel));
+        var bufferText = new TextBlock();
+        BindToTask(bufferText, TextBlock.TextProperty, task, nameof(DownloadTask.BufferLabel));
 
-        var speedRun = new TextBlock();
-        BindToTask(speedRun, TextBlock.TextProperty, task, nameof(DownloadTask.SpeedFormatted));
+        var speedText = new TextBlock();
+        BindToTask(speedText, TextBlock.TextProperty, task, nameof(DownloadTask.SpeedFormatted));
 
         var statsText = new StackPanel
         {
             Orientation = Orientation.Horizontal,
-            Children = { fileSizeRun, bufferRun, speedRun },
+            Children = { fileSizeText, bufferText, speedText },
         };
 
         var layout = new StackPanel
