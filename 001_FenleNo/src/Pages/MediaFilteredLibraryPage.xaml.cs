@@ -40,9 +40,9 @@ public sealed partial class MediaFilteredLibraryPage : Page, IMediaServerPage
         Items.ItemsSource = _items;
         EmptyText.Text = Loc.T("Media_LibraryEmpty");
         Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(MoreRing, Loc.T("Media_LibraryLoadingMore"));
-        // wiki「媒体库 2.0」§12.2：刷新通知订阅。
+        // 刷新通知订阅。
         MediaNav.RefreshRequested += OnRefreshRequested;
-        // wiki「媒体库 2.0」§3/§10.2：页大小。
+        // 页大小。
         MediaClientPrefs.LibraryPageSizeChanged += OnPageSizeChanged;
         Unloaded += (_, _) =>
         {
@@ -54,7 +54,7 @@ public sealed partial class MediaFilteredLibraryPage : Page, IMediaServerPage
 
     private async void Items_NearEnd(object? sender, EventArgs e) => await LoadMoreAsync();
 
-    /// <summary>全局页大小改变：回第 1 页重载（wiki「媒体库 2.0」§3/§7.4）。</summary>
+    /// <summary>全局页大小改变：回第 1 页重载。</summary>
     private void OnPageSizeChanged(object? sender, EventArgs e) =>
         DispatcherQueue?.TryEnqueue(async () => { _page = 0; await ReloadAsync(); });
 
@@ -182,7 +182,7 @@ public sealed partial class MediaFilteredLibraryPage : Page, IMediaServerPage
             // scrolling stops asking.
             if (batch.Count < want) _pageExhausted = true;
 
-            // 这一页取空（如条目已被删除）时回到第 1 页（wiki「媒体库 2.0」§21.4）。
+            // 这一页取空（如条目已被删除）时回到第 1 页。
             if (replacing && batch.Count == 0 && _totalCount > 0 && _page > 0)
             {
                 _page = 0;
@@ -212,7 +212,7 @@ public sealed partial class MediaFilteredLibraryPage : Page, IMediaServerPage
         catch (Exception ex) { ShowError(ex.Message); }
     }
 
-    // wiki「媒体库 2.0」§12.2：任何详情页的写入点设脏之后，订阅页在回来时重新拉取。
+    // 任何详情页的写入点设脏之后，订阅页在回来时重新拉取。
     private void OnRefreshRequested(object? sender, string serverId)
     {
         if (Server is null || !MediaNav.RefreshApplies(serverId, Server.Id)) return;

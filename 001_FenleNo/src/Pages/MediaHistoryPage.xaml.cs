@@ -10,7 +10,7 @@ using System.Collections.ObjectModel;
 namespace FenleNo.Pages;
 
 /// <summary>
-/// 服务器播放历史（wiki「媒体库 2.0」§10.5）。
+/// 服务器播放历史。
 /// </summary>
 public sealed partial class MediaHistoryPage : Page, IMediaServerPage
 {
@@ -28,7 +28,7 @@ public sealed partial class MediaHistoryPage : Page, IMediaServerPage
         _session = App.Services.GetRequiredService<MediaClientSession>();
         Items.ItemsSource = _items;
         EmptyText.Text = Loc.T("Media_HistoryEmpty");
-        // wiki「媒体库 2.0」§12.2：播放结束等导致历史变化的情形，详情页设脏后此页回来会重拉。
+        // 播放结束等导致历史变化的情形，详情页设脏后此页回来会重拉。
         MediaNav.RefreshRequested += OnRefreshRequested;
         Unloaded += (_, _) =>
         {
