@@ -154,14 +154,13 @@ namespace FenleNo.Core.Media.Live.Producers
 
         private double Walk(HeadlessMpv mpv, ref bool hitEof, double duration)
         {
-            if (_startTime > 0.05)
-            {
-                // The exact seek lands just before the start, 0.05 s early, so a cue starting
-                // right at _startTime is still the next one sub-seek finds.
-                mpv.Command("seek", HeadlessMpv.Num(Math.Max(0, _startTime - 0.05)),
-                    "absolute", "exact");
-                Settle(mpv);
-            }
+            // The exact seek lands just before the start, 0.05 s early, so a cue starting
+            // right at _startTime is still the next one sub-seek finds. It is made at the very
+            // start too: sub-seek finds only cues handed to the subtitle decoder, and right after
+            // loading mpv may not have handed it the first one yet.
+            mpv.Command("seek", HeadlessMpv.Num(Math.Max(0, _startTime - 0.05)),
+                "absolute", "exact");
+            Settle(mpv);
 
             double last = _startTime;
             // Negative infinity lets the first cue through at any start time.
