@@ -23,6 +23,14 @@ public class TextDecodingTests
     }
 
     [Fact]
+    public void MostlyAsciiUtf16WithoutBomIsNotTakenForUtf8()
+    {
+        string text = "Chapter one: a plain line of text.";
+        var result = TextDecoding.Decode(Encoding.Unicode.GetBytes(text));
+        Assert.Equal(new TextDecoding.Result(text, "utf16le", false), result);
+    }
+
+    [Fact]
     public void ShiftJisKanaTextIsRecognisedByScore()
     {
         TextDecoding.EnsureProvider();

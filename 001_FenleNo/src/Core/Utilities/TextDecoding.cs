@@ -6,7 +6,7 @@ using System.Text;
 namespace FenleNo.Core.Utilities
 {
     // Decodes text files for the text viewer: a byte-order mark, a user-chosen encoding,
-    // UTF-8 and BOM-less UTF-16 are tried first, then the legacy code pages of the common
+    // BOM-less UTF-16 and UTF-8 are tried first, then the legacy code pages of the common
     // CJK and Western locales are scored against each other. Returns null when nothing
     // decodes.
     public static class TextDecoding
@@ -66,8 +66,8 @@ namespace FenleNo.Core.Utilities
         public readonly record struct Result(string Text, string EncodingKey, bool Sanitized);
 
         // Detection: a byte-order mark wins outright; then a user-chosen encoding is tried,
-        // strictly and then sanitized; then UTF-8 (also with a cut-off trailing sequence
-        // removed), then UTF-16 without a BOM, then a score-ranked multi-encoding decode.
+        // strictly and then sanitized; then UTF-16 without a BOM, then UTF-8 (also with a
+        // cut-off trailing sequence removed), then a score-ranked multi-encoding decode.
         public static Result? Decode(ReadOnlySpan<byte> data, string preferredKey = null)
         {
             EnsureProvider();
@@ -85,15 +85,8 @@ namespace FenleNo.Core.Utilities
                 if (TryDecode(data, given.CodePage, strict: false) is { } sanitized)
                     return new Result(sanitized, given.Key, true);
             }
-            if (TryDecode(data, 65001, strict: true) is { } utf8Clean)
-                return new Result(utf8Clean, "utf8", false);
-            // Bytes cut mid-character at a chunk boundary: re-check without the tail.
-            var trimmed = TrimToUtf8Boundary(data);
-            // Only retried when trimming removed something; otherwise the strict decode above
-            // already failed on the same bytes.
-            if (trimmed.Length != data.Length &&
-                TryDecode(trimmed, 65001, strict: true) is { } utf8Trimmed)
-                return new Result(utf8Trimmed, "utf8", false);
+            // UTF-16 without a BOM is checked before UTF-8: its zero bytes are valid UTF-8, so
+            // mostly-ASCII UTF-16 would otherwise decode as UTF-8 with a NUL after each character.
             var utf16 = DetectUtf16WithoutBom(data);
             if (utf16 is { })
             {
@@ -103,6 +96,15 @@ namespace FenleNo.Core.Utilities
                 if (TryDecode(data, cp, strict: true) is { } wide)
                     return new Result(wide, utf16, false);
             }
+            if (TryDecode(data, 65001, strict: true) is { } utf8Clean)
+                return new Result(utf8Clean, "utf8", false);
+            // Bytes cut mid-character at a chunk boundary: re-check without the tail.
+            var trimmed = TrimToUtf8Boundary(data);
+            // Only retried when trimming removed something; otherwise the strict decode above
+            // already failed on the same bytes.
+            if (trimmed.Length != data.Length &&
+                TryDecode(trimmed, 65001, strict: true) is { } utf8Trimmed)
+                return new Result(utf8Trimmed, "utf8", false);
             return DetectByScore(data);
         }
 
