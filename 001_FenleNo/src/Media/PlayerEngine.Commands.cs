@@ -752,8 +752,9 @@ public sealed partial class PlayerEngine : ObservableObject, IDisposable
         }
         // Same overshoot, the film stream's way.
         if (delta > 0 && MenuFeatureActive && MenuFeatureIsMini) { SeekMenuFeature(_discDuration); return; }
-        // Without a disc, mpv's chapter walk is used, formatted in the current culture.
-        _mpv?.Command("add", "chapter", delta.ToString());
+        // Without a disc, mpv's chapter walk is used; mpv reads the ASCII minus sign, whatever
+        // the culture.
+        _mpv?.Command("add", "chapter", delta.ToString(CultureInfo.InvariantCulture));
     }
 
     public void GoToPlaylistEntry(int index)
