@@ -362,8 +362,9 @@ public sealed partial class ImageViewerWindow : Window
 
         try
         {
-            _originalUrl ??= await OriginalUrlAsync(file, ct);
+            var url = _originalUrl ?? await OriginalUrlAsync(file, ct);
             if (ct.IsCancellationRequested || _closed) return;
+            _originalUrl = url;
             if (_originalUrl == null || !Uri.TryCreate(_originalUrl, UriKind.Absolute, out var uri))
             {
                 ShowError(Loc.T("Media_ErrorNoUrl"));
@@ -1116,8 +1117,9 @@ public sealed partial class ImageViewerWindow : Window
         PropertiesRing.IsActive = true;
         try
         {
-            _originalUrl ??= await OriginalUrlAsync(file, ct);
+            var url = _originalUrl ?? await OriginalUrlAsync(file, ct);
             if (ct.IsCancellationRequested || _closed || file.Path != CurrentPath) return;
+            _originalUrl = url;
             if (_originalUrl == null) return;
 
             var all = await ExifReader.FetchAsync(_originalUrl, ExifReader.HeadBytes, ct, file.IsCameraRaw);
